@@ -1,0 +1,17 @@
+using System.Xml;
+using System.Xml.Serialization;
+using System.Runtime.CompilerServices;
+
+namespace SolteNia.FileStation.XmlResponse
+{	
+	[XmlRootAttribute("QDocRoot")]
+	public class GetFirmewareVerionResponse
+	{
+		[XmlElement("firmware")] public Firmware firmware;
+	}
+	
+	public class Firmware
+	{
+		public string version;
+	}
+}

@@ -1,0 +1,103 @@
+using System;
+using System.Text;
+using System.IO;
+using System.Net.Http;
+using QtsHttp.Comm;
+using QtsHttp.FileStation.RequestBase;
+using QtsHttp.Network;
+using QtsHttp.QtsHttpRequest;
+using QtsHttp.FileStation.Authentication.Request;
+using QtsHttp.FileStation.Authentication.Response;
+using QtsHttp.FileStation.JsonResponse;
+using QtsHttp.FileStation.WebFileManCGI;
+using QtsHttp.Json.Parser;
+using Windows.Data.Json;
+using Windows.Data.Xml.Dom;
+using Windows.Networking.Sockets;
+using Windows.Security.Cryptography.Certificates;
+using Windows.Security.Cryptography;
+using Windows.Storage.Streams;
+using Windows.Web.Http;
+using System.Threading.Tasks;
+
+namespace QtsHttp.FileStation.Request
+{
+	public partial class FSRequest : FSRequestBase
+	{
+		public async Task GetUploadID()
+		{
+			this.OperationResult = APIResult.Success;
+			string pstrSendMsg = string.Empty;
+			string blz = string.Empty;
+			string stringResult = string.Empty;
+			string strSesion = string.Empty;
+			string uploadid = string.Empty;
+			string tmp_server = string.Empty;
+
+			if (RequestParam.ContainsKey("sid"))
+				strSesion = RequestParam["sid"];
+
+			if (RequestParam.ContainsKey("UploadID"))
+				uploadid = RequestParam["UploadID"];
+
+			if (RequestParam.ContainsKey("UploadTempPath"))
+				tmp_server = RequestParam["UploadTempPath"];
+
+			HttpRequestWebFileManCGI request = new HttpRequestWebFileManCGI();
+
+			if (IsSecureConn)
+			{
+				blz = request.HOSTNAME_PORT;
+				blz = String.Format(blz, "https://", HostName, PortNum);
+				pstrSendMsg = request.GET_DELETE_CHUNK_FILE;
+
+				pstrSendMsg = String.Format(pstrSendMsg, blz, request.FS_REQUEST_CGI, strSesion, uploadid, tmp_server);
+			}
+			else
+			{
+				blz = request.HOSTNAME_PORT;
+				blz = String.Format(blz, "http://", HostName, PortNum);
+				pstrSendMsg = request.GET_DELETE_CHUNK_FILE;
+
+				pstrSendMsg = String.Format(pstrSendMsg, blz, request.FS_REQUEST_CGI, strSesion, uploadid, tmp_server);
+			}
+
+			pstrSendMsg = pstrSendMsg + "&" + Guid.NewGuid().ToString("N");
+			Stream stream = await QtsWebSocket.SendHttpRequestAsync("GET", pstrSendMsg, "", null);
+			OperationResult = QtsWebSocket.RequestOperation;
+
+			if (OperationResult == APIResult.FailureNetworkTimeout || OperationResult == APIResult.SuccessAbort
+				|| OperationResult == APIResult.Failure)
+			{
+				return;
+			}
+
+			Stream content = stream;
+
+			using (var reader = new StreamReader(content, Encoding.UTF8))
+			{
+				stringResult = await reader.ReadToEndAsync();
+			}
+
+			GetUploadIDResponse responseJson = JasonParser.Deserialize<GetUploadIDResponse>(stringResult);
+
+			if (responseJson == null)
+			{
+				throw new QnException.QNAPIResultFailException();
+			}
+
+			if (responseJson.status == 0)
+			{
+				OperationResult = APIResult.Success;
+			}
+			else if (responseJson.status == 5)
+			{
+				throw new QnException.QNfileNotExistException();
+			}
+			else
+			{
+				throw new QnException.QNAPIResultFailException();
+			}
+		}
+	}
+}

@@ -1,0 +1,14 @@
+using System.Runtime.Serialization;
+
+namespace QtsHttp.FileStation.JsonResponse
+{
+    [DataContract]
+    public class MoveFileResponse
+    {
+        [DataMember]
+        public int status { get; set; }
+
+        [DataMember]
+        public int pid { get; set; }
+    }
+}

@@ -1,0 +1,32 @@
+using System.IO;
+using System.Runtime.Serialization.Json;
+using System.Text;
+
+namespace QtsHttp.Json.Parser
+{
+    class JasonParser
+    {
+        public static string Serialize<T>(T obj)
+        {
+            MemoryStream stream = new MemoryStream();
+            DataContractJsonSerializer serializer = new DataContractJsonSerializer(obj.GetType());
+            serializer.WriteObject(stream, obj);
+            byte[] bytes = stream.ToArray();
+            string result = Encoding.UTF8.GetString(bytes, 0, bytes.Length);
+            stream.Dispose();
+            return result;
+        }
+
+        public static T Deserialize<T>(string json)
+        {
+            T obj = System.Activator.CreateInstance<T>();
+            MemoryStream ms = new MemoryStream(Encoding.Unicode.GetBytes(json));
+            DataContractJsonSerializer serializer = new DataContractJsonSerializer(obj.GetType());
+            obj = (T)serializer.ReadObject(ms);
+            ms.Dispose();
+            return obj;
+        }
+
+
+    }
+}
