@@ -21,7 +21,9 @@ namespace NasStandIn
 			string sid = LoginSid(call);
 			if (sid == null)
 			{
-				call.Xml("<authPassed><![CDATA[0]]></authPassed><errorValue><![CDATA[-1]]></errorValue>");
+				// a refused login is not a QDocRoot answer: the client reads it as an authorization failure
+				call.ContentType = "text/xml";
+				call.Text("<authFailed><authPassed>0</authPassed></authFailed>");
 				return;
 			}
 			call.Xml("<authPassed><![CDATA[1]]></authPassed><isAdmin><![CDATA[1]]></isAdmin><authSid><![CDATA[" + sid + "]]></authSid>");

@@ -1,7 +1,7 @@
 using System.Linq;
 using System.Runtime.CompilerServices;
 
-namespace SolteNia.Comm
+namespace QtsHttp.Comm
 {
 	public enum APIResult
 	{

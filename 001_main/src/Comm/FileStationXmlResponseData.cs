@@ -2,7 +2,7 @@ using System.Xml;
 using System.Xml.Serialization;
 using System.Runtime.CompilerServices;
 
-namespace SolteNia.FileStation.XmlResponse
+namespace QtsHttp.FileStation.XmlResponse
 {	
 	[XmlRootAttribute("QDocRoot")]
 	public class GetFirmewareVerionResponse

@@ -3,7 +3,7 @@ using System.Xml;
 using System.Xml.Serialization;
 using System.Runtime.CompilerServices;
 
-namespace SolteNia.System.XmlResponse
+namespace QtsHttp.System.XmlResponse
 {
     /// <summary>
     /// Deserialize the login respond

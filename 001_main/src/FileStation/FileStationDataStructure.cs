@@ -1,6 +1,6 @@
 using System;
 
-namespace SolteNia.FileStation.WebFileManDataStructure
+namespace QtsHttp.FileStation.WebFileManDataStructure
 {
 	public class QTypeDef
 	{

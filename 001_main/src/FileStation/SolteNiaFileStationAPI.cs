@@ -8,13 +8,14 @@ using System.Net.Http;
 using System.Runtime.Serialization.Json;
 using System.Xml.Serialization;
 
-using SolteNia.Comm;
-using SolteNia.FileStation.WebFileManDataStructure;
-using SolteNia.FileStation.XmlResponse;
-using SolteNia.FileStationNasSystem.RequestCTX;
-using SolteNia.FileStaion;
+using QtsHttp.Comm;
+using QtsHttp.FileStation.WebFileManDataStructure;
+using QtsHttp.FileStation.XmlResponse;
+using QtsHttp.FileStationNasSystem.RequestCTX;
+using QtsHttp.FileStaion;
+using SolteNia = QtsHttp;
 
-namespace SolteNia.FileStaion
+namespace QtsHttp.FileStaion
 {
 	public enum CompressFormatType
 	{
@@ -133,7 +134,7 @@ namespace SolteNia.FileStaion
 	}
 
 
-	public interface ISolteNiaFileStation
+	public partial interface IQtsHttpFileStation
 	{
 		/// <summary>
 		///  Synchronize CreateChunkedUploadID

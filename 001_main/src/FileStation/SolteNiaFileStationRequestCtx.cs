@@ -4,11 +4,11 @@ using System.Net.Http;
 using System.Xml.Serialization;
 using System.Runtime.Serialization.Json;
 
-using SolteNia.Comm;
-using SolteNia.FileStation.WebFileManDataStructure;
-using SolteNia.FileStation.XmlResponse;
+using QtsHttp.Comm;
+using QtsHttp.FileStation.WebFileManDataStructure;
+using QtsHttp.FileStation.XmlResponse;
 
-namespace SolteNia.FileStaion
+namespace QtsHttp.FileStaion
 {
     public delegate void SyncProgressBtyesCallback(object lpData, long lTotalBytesTransferred);
     public delegate void SyncProgressCallback(object lpData, int nProgress);

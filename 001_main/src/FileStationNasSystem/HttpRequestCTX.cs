@@ -3,19 +3,19 @@ using System.Runtime.Serialization.Json;
 using System.Xml.Serialization;
 using System.Runtime.CompilerServices;
 
-using SolteNia.Comm;
-using SolteNia.FileStation.WebFileManDataStructure;
-using SolteNia.FileStation.XmlResponse;
-using SolteNia.System.XmlResponse;
-using SolteNia.FileStaion;
-using SolteNia.System;
+using QtsHttp.Comm;
+using QtsHttp.FileStation.WebFileManDataStructure;
+using QtsHttp.FileStation.XmlResponse;
+using QtsHttp.System.XmlResponse;
+using QtsHttp.FileStaion;
+using QtsHttp.System;
 
-namespace SolteNia.FileStationNasSystem.RequestCTX
+namespace QtsHttp.FileStationNasSystem.RequestCTX
 {
     /// <summary>
     ///  Cmd Operations
     /// </summary>
-    public enum SOLTENIAOperationFS
+    public enum QTSHTTPOperationFS
     {
         UnKnown = 256,
         Login = 257,
@@ -61,7 +61,7 @@ namespace SolteNia.FileStationNasSystem.RequestCTX
         GetFirmwareVersion
     }
 
-    public enum SOLTENIAOperationSys
+    public enum QTSHTTPOperationSys
     {
         Unknown = 512,
         Login = 513,

@@ -5,12 +5,12 @@ using System.Net.Http;
 using System.Xml.Serialization;
 using System.Runtime.Serialization.Json;
 
-using SolteNia.Comm;
-using SolteNia.FileStation.WebFileManDataStructure;
-using SolteNia.FileStation.XmlResponse;
-using SolteNia.System.XmlResponse;
+using QtsHttp.Comm;
+using QtsHttp.FileStation.WebFileManDataStructure;
+using QtsHttp.FileStation.XmlResponse;
+using QtsHttp.System.XmlResponse;
 
-namespace SolteNia.System
+namespace QtsHttp.System
 {
 	public enum APIType
 	{
@@ -27,7 +27,7 @@ namespace SolteNia.System
 		SystemApiV1
 	}
 
-    public interface ISolteNiaSystem
+    public interface IQtsHttpSystem
     {
         /// <summary>
         /// AsyncDestroyRequest

@@ -5,9 +5,8 @@ using QtsHttp.FileStationNasSystem.RequestCTX;
 using System.Collections.Generic;
 using QtsHttp.System.Request;
 using QtsHttp.System;
-using QtsHttp.System.Response;
-using QtsHttp.System.Response.Xml.Result;
 using System.Threading;
+using QnException = QtsHttp.Comm.QnException;
 
 namespace QtsHttp.ServerAPI
 {

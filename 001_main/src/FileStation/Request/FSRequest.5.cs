@@ -3,7 +3,6 @@ using System.Linq;
 using System.Text;
 using QtsHttp.Comm;
 using QtsHttp.FileStaion;
-using QtsHttp.Http;
 using System.IO;
 using QtsHttp.TransBridge;
 using QtsHttp.FileStation.JsonResponse;

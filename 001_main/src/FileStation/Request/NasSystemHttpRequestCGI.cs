@@ -1,4 +1,3 @@
-using Windows.Security.Cryptography.Certificates;
 
 namespace QtsHttp.System.RequestSystemCGI
 {

@@ -9,6 +9,7 @@ using System;
 using System.IO;
 using System.Text;
 using System.Threading.Tasks;
+using QnException = QtsHttp.Comm.QnException;
 
 namespace QtsHttp.FileStation.Request
 {

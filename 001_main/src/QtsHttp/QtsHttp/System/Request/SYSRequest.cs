@@ -12,7 +12,7 @@ namespace QtsHttp.System.Request
     using global::System.Threading;
     using global::System.Threading.Tasks;
     using global::System.Xml.Serialization;
-    using TransBridge.HttpSocketComponent;
+    using static TransBridge.HttpSocketComponent;
     using XmlResponse;
 
     /// <summary>
@@ -74,7 +74,7 @@ namespace QtsHttp.System.Request
 
             this.RequestAgentName = requestCTX.RequestAgentName;
             this.TimeOutMilliseconds = requestCTX.TimeOutMilliseconds;
-            this.SYSCancellation = requestCTX.cancellationToken;
+            this.SYSCancellation = requestCTX.cancellationToken ?? new CancellationTokenSource();
             this.ExtData = requestCTX.ObjExtData;
             this.HttpSYSResponseCallback = requestCTX.HttpSYSResponseCallback;
             this.GetSystemSettingInfo = new SettingInfo();

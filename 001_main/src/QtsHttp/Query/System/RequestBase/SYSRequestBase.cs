@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
 using QtsHttp.Comm;
-using QtsHttp.FileStationNasSystem.ResultCTX;
-using QtsHttp.Parser;
 
 namespace QtsHttp.System.RequestBase
 {

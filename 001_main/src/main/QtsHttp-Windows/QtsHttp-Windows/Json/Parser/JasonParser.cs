@@ -19,7 +19,7 @@ namespace QtsHttp.Json.Parser
 
         public static T Deserialize<T>(string json)
         {
-            T obj = System.Activator.CreateInstance<T>();
+            T obj = global::System.Activator.CreateInstance<T>();
             MemoryStream ms = new MemoryStream(Encoding.Unicode.GetBytes(json));
             DataContractJsonSerializer serializer = new DataContractJsonSerializer(obj.GetType());
             obj = (T)serializer.ReadObject(ms);
