@@ -108,6 +108,7 @@ namespace NasStandIn
 		public void Dispose()
 		{
 			try { listener.Close(); } catch (ObjectDisposedException) { }
+			StopFinder();
 		}
 
 		async Task Loop()

@@ -10,12 +10,14 @@ namespace NasStandIn
 		{
 			if (args.Length < 6)
 			{
-				Console.Error.WriteLine("usage: NasStandIn <port> <share-root-folder> <user> <password> <server-name> <firmware-version>");
+				Console.Error.WriteLine("usage: NasStandIn <port> <share-root-folder> <user> <password> <server-name> <firmware-version> [finder-address]");
 				return 2;
 			}
 			using (var nas = new NasServer(int.Parse(args[0]), args[1], args[2], args[3], args[4], args[5]))
 			{
 				nas.Start();
+				if (args.Length > 6)
+					nas.StartFinder(args[6]);
 				Console.WriteLine("NAS stand-in '" + nas.ServerName + "' on http://127.0.0.1:" + nas.Port + "/ serving " + nas.Root);
 				var quit = new ManualResetEventSlim();
 				Console.CancelKeyPress += (s, e) => { e.Cancel = true; quit.Set(); };

@@ -184,7 +184,7 @@ namespace ZalroVo.Search
             await this.socket.BindServiceNameAsync(port.ToString());
 
             using (var stream = await this.socket.GetOutputStreamAsync(
-               new HostName("255.255.255.255"),
+               new HostName(ProtocolDefine.DEVICE_BCCLIENT_ADDRESS),
                port.ToString()))
             {
                 using (var writer = new DataWriter(stream))
@@ -206,12 +206,12 @@ namespace ZalroVo.Search
             int len = 0;
             byte zero = 0;
 
-            using (var reader = new System.IO.StreamReader(inStream, Encoding.Unicode))
+            using (var reader = new System.IO.StreamReader(inStream, Encoding.Latin1, false))
             {
                 base64 = await reader.ReadToEndAsync();
             }
 
-            byte[] UdpRawData = Encoding.Unicode.GetBytes(base64);
+            byte[] UdpRawData = Encoding.Latin1.GetBytes(base64);
 
             ResponseCTX ctx = new ResponseCTX();
             ctx.RemoteNASInfo = new RemoteNAS();
@@ -259,7 +259,7 @@ namespace ZalroVo.Search
                 Array.Clear(testData, 0, testData.Length);
                 string nasFwVersion = String.Empty;
                 len = this.getTagData(UdpRawData, UdpRawData.Length, 2, testData, testData.Length);
-                nasFwVersion = this.ComposeFwVersion(len, testData);
+                nasFwVersion = len > 0 ? this.ComposeFwVersion(len, testData) : String.Empty;
                 ctx.RemoteNASInfo.Version = nasFwVersion;
 
                 Array.Clear(testData, 0, testData.Length);
@@ -286,7 +286,7 @@ namespace ZalroVo.Search
                 Array.Clear(testData, 0, testData.Length);
                 string externalIPAddress = String.Empty;
                 this.getTagData(UdpRawData, UdpRawData.Length, 553, testData, testData.Length);
-                if ((testData[0] != 0x00 && testData[1] != 0x00 && testData[2] != 0x00) && (testData[3] != 0x00))
+                if ((testData[0] != 0x00 || testData[1] != 0x00 || testData[2] != 0x00) || (testData[3] != 0x00))
                 {
                     externalIPAddress = String.Format("{0}.{1}.{2}.{3}", testData[0], testData[1], testData[2], testData[3]);
                 }
@@ -318,7 +318,7 @@ namespace ZalroVo.Search
                 else if (dt.getTag() == (int)TagBaseProtocol.TAG_EXTENSION)
                 {
                     ExtDataTag edt = new ExtDataTag(dt.getTagData());
-                    if (edt.getTag() == tag_id)
+                    if (tag_id > 0xFF && edt.getTag() == tag_id)
                     {
                         int retLen = edt.getLen();
                         if (retLen > tagBufLen)
