@@ -154,7 +154,7 @@ namespace NasStandIn
 
 		void Handle(NasCall call)
 		{
-			bool util = call.Path.EndsWith("/utilRequest.cgi");
+			bool util = call.Path.EndsWith("/utilRequest.cgi") || call.Path.Contains("/utilRequest.cgi/");
 			string name = util ? call["func"] : call.Path;
 			if (name == null || !handlers.TryGetValue(name, out var method))
 			{
