@@ -124,7 +124,8 @@ namespace QtsHttp.FileStaion
 
 		GetTranscodeFileList,
 
-		GetChunkUploadID
+		GetChunkUploadID,
+		NASChangeFolder
 	}
 
 	public enum APIVersion

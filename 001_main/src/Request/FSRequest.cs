@@ -6,20 +6,15 @@ using QtsHttp.FileStaion;
 using QtsHttp.TransBridge;
 using QtsHttp.Comm.QnException;
 using QtsHttp.FileStation.RequestBase;
-using QtsHttp.FileStaion.CallBackAPI;
-using QtsHttp.FileStaion.InvokeAPI;
-using QtsHttp.FileStation.PostAPI;
 using QtsHttp.FileStation.JsonResponse;
 using QtsHttp.FileStation.WebFileManCGI;
-using QtsHttp.Json.DataContractJson;
 using QtsHttp.Json.Parser;
 using QtsHttp.Comm;
-using QtsHttp.URLEncode;
 using System.Text;
 using System.IO;
 namespace QtsHttp.FileStation.Request
 {
-    public class FSRequest:FSRequestBase
+    public partial class FSRequest:FSRequestBase
     {
         #region Implementation
         #region Get Domain IP List

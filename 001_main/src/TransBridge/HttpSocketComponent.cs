@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.Concurrent;
 using System.Net.Http;
 using System.Net;
 using System.Text;
@@ -1252,7 +1253,67 @@ namespace QtsHttp.TransBridge
 
  
         #endregion
+
+        /// <summary>
+        /// The session ids of the servers this client is logged in to, by CommonFunction.ServerUniqueID
+        /// </summary>
+        public ConcurrentDictionary<string, string> SID { get { return _sid; } }
+        private static readonly ConcurrentDictionary<string, string> _sid = new ConcurrentDictionary<string, string>();
+
+        /// <summary>
+        /// Logs the request's user in to File Station again and returns the NAS's answer, empty when it can't be reached
+        /// </summary>
+        public async Task<string> CheckLoginStatus(QtsHttp.FileStation.Request.FSRequest request, string strFunctionName)
+        {
+            Stream response = await SendHttpRequestAsync("POST", request.LoginStatusUrl(), request.LoginStatusData());
+            if (response == null)
+                return string.Empty;
+            using (StreamReader reader = new StreamReader(response, Encoding.UTF8))
+            {
+                return await reader.ReadToEndAsync();
+            }
+        }
+
+        /// <summary>
+        /// The request forms without a callback: the caller reads the response from the returned stream.
+        /// </summary>
+        public Task<Stream> SendHttpRequestAsync(String requestMethod, String url, String postData = "")
+        {
+            return SendHttpRequestAsync(requestMethod, url, postData, delegate { });
+        }
+
+        public Task<Stream> SendHttpRequestForUploadAsync(String requestMethod, String url, Stream requestUploadStream, String requestUploadPath, ulong requestOffset)
+        {
+            return SendHttpRequestForUploadAsync(requestMethod, url, requestUploadStream, requestUploadPath, requestOffset, delegate { });
+        }
+
+        /// <summary>
+        /// Download with the request body as bytes; the accepted content types are not sent (only Content-Type is).
+        /// </summary>
+        public Task<Stream> SendHttpRequestForDownloadAsync(String requestMethod, String url, byte[] postData, String acceptTypes, SendRequestCallBack responseCallback)
+        {
+            return SendHttpRequestForDownloadAsync(requestMethod, url, Encoding.UTF8.GetString(postData), responseCallback);
+        }
     }
 
- 
+    /// <summary>
+    /// Base64 data sent as the body of a request
+    /// </summary>
+    public class SendBase64Data
+    {
+        public string Base64Data;
+
+        public static explicit operator SendBase64Data(string base64Data)
+        {
+            return new SendBase64Data { Base64Data = base64Data };
+        }
+    }
+
+    public static class SendBase64DataExtension
+    {
+        public static Task<Stream> SendHttpRequestAsync(this HttpSocketComponent socket, String requestMethod, String url, String postData, SendBase64Data base64Data)
+        {
+            return socket.SendHttpRequestAsync(requestMethod, url, postData + (base64Data == null ? "" : base64Data.Base64Data));
+        }
+    }
 }

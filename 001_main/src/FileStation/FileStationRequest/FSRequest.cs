@@ -2,22 +2,14 @@ using System;
 using System.IO;
 using System.Text;
 using System.Threading.Tasks;
-using QtsHttp.Net;
-using QtsHttp.Net.NetPanel;
 using QtsHttp.Comm;
-using QtsHttp.Comm.LOG;
 using QtsHttp.Comm.CMDObject;
 using QtsHttp.FileStation.RequestBase;
 using QtsHttp.FileStation.WebFileManDataStructure;
 using QtsHttp.FileStation.WebFileManCGI;
 using QtsHttp.FileStation.JsonResponse;
-using QtsHttp.FileStation.WebFileManDataStructure.DsDeleteObject;
-using QtsHttp.FileStion.WebFileManDataStructure;
-using QtsHttp.FileStion.WebFileManDataStructure.DsDownloadObject;
-using QtsHttp.FileStion.WebFileManDataStructure.DsUploadObject;
 using QtsHttp.Json.Parser;
 using QtsHttp.TransBridge;
-using QtsHttp.TransBridge.ClientCommand;
 using QtsHttp.FileStaion;
 
 namespace QtsHttp.FileStation.Request
@@ -144,18 +136,18 @@ namespace QtsHttp.FileStation.Request
 
                 streamResult.Dispose();
 
-                QtsHttp.FileStation.JsonResponse.GetShareLinkResponse response = JasonParser.Deserialize<QtsHttp.FileStation.JsonResponse.GetShareLinkResponse>(strResponse);
+                QtsHttp.FileStation.JsonResponse.CreShareLinkResponse response = JasonParser.Deserialize<QtsHttp.FileStation.JsonResponse.CreShareLinkResponse>(strResponse);
 
                 if (response == null || response.status != QTypeDef.Q_OK)
                 {
                     throw new QtsHttp.Comm.QnException.QNAPIResultFailException();
                 }
 
-                responseCTX.expireTiime = response.expire_time.ToString();
+                ShareLink.ExpireTime = response.expire_time.ToString();
 
-                foreach (QtsHttp.FileStation.JsonResponse.LinkInfo linkInfo in response.links)
+                foreach (QtsHttp.FileStation.JsonResponse.CreShareLinksInfo linkInfo in response.links)
                 {
-                    responseCTX.linkUrl = linkInfo.link_url;
+                    ShareLinkURL = linkInfo.link_url;
                     fileName = linkInfo.filename;
                 }
             });

@@ -6,11 +6,9 @@ using QtsHttp;
 using QtsHttp.Json;
 using QtsHttp.Json.Parser;
 using QtsHttp.Comm;
-using QtsHttp.Request;
 using QtsHttp.Comm.QnException;
 using QtsHttp.FileStation.WebFileManCGI;
 using QtsHttp.FileStation.JsonResponse;
-using QtsHttp.FileStation.FSDelegate;
 using QtsHttp.FileStaion;
 using QtsHttp.TransBridge;
 

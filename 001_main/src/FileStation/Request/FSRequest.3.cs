@@ -4,19 +4,19 @@ using System.Runtime.Serialization.Json;
 using System.Text;
 using System.Net.Http;
 
-using SolteNia.Comm;
-using SolteNia.Comm.QnException;
-using SolteNia.FileStation.RequestBase;
-using SolteNia.FileStation.JsonResponse;
-using SolteNia.FileStation.WebFileManCGI;
-using SolteNia.FileStation.WebFileManDataStructure;
-using SolteNia.FileStation.SharingAPI;
-using SolteNia.Json.Parser;
-using SolteNia.FileStaion;
+using QtsHttp.Comm;
+using QtsHttp.Comm.QnException;
+using QtsHttp.FileStation.RequestBase;
+using QtsHttp.FileStation.JsonResponse;
+using QtsHttp.FileStation.WebFileManCGI;
+using QtsHttp.FileStation.WebFileManDataStructure;
+using QtsHttp.Json.Parser;
+using QtsHttp.FileStaion;
 
 using System.IO;
-namespace SolteNia.FileStation.Request
+namespace QtsHttp.FileStation.Request
 {
+    using System = global::System;
     public partial class FSRequest : FSRequestBase
     {
 
@@ -94,9 +94,9 @@ namespace SolteNia.FileStation.Request
             strPostData = webFileCgi.COMPRESS_FILES_DATA;
             strPostData = string.Format(strPostData, strCompressName, strCompressFormat, strCompressLevel, strPassword, strCompressEncrypt, strCompressFilePath, ulTotalFileNum, strCompressUpdateMode, strCompressFileNameList);
             urlParams = urlParams + "&" + Guid.NewGuid().ToString("N");
-            await this.CalvelixWebSocket.SendHttpRequestAsync("POST", urlParams, strPostData, async (returenResponse) =>
+            await this.QtsWebSocket.SendHttpRequestAsync("POST", urlParams, strPostData, async (sender, returenResponse) =>
             {
-                this.OperationResult = this.CalvelixWebSocket.RequestOperation;
+                this.OperationResult = this.QtsWebSocket.RequestOperation;
                 if (this.OperationResult == APIResult.FailureNetworkTimeout || this.OperationResult == APIResult.SuccessAbort || this.OperationResult == APIResult.Failure)
                 {
                     responseCTX.lResult = this.OperationResult;
@@ -141,9 +141,9 @@ namespace SolteNia.FileStation.Request
                         urlParams = urlParams2;
                         // Add a unique guid to the api to avoid UI caching
                         urlParams = urlParams + "&" + Guid.NewGuid().ToString("N");
-                        await this.CalvelixWebSocket.SendHttpRequestAsync("GET", urlParams, "", (progressResponse) =>
+                        await this.QtsWebSocket.SendHttpRequestAsync("GET", urlParams, "", (sender, progressResponse) =>
                         {
-                            this.OperationResult = this.CalvelixWebSocket.RequestOperation;
+                            this.OperationResult = this.QtsWebSocket.RequestOperation;
                             string progressValue;
                             using (StreamReader sr = new StreamReader(progressResponse, Encoding.UTF8))
                             {
@@ -281,9 +281,9 @@ namespace SolteNia.FileStation.Request
             strPostData = webFileCgi.COMPRESS_FILES_DATA;
             strPostData = string.Format(strPostData, strCompressName, strCompressFormat, strCompressLevel, strPassword, strCompressEncrypt, strCompressFilePath, ulTotalFileNum, strCompressUpdateMode, strCompressFileNameList);
             urlParams = urlParams + "&" + Guid.NewGuid().ToString("N");
-            System.IO.Stream returenResponse = await this.CalvelixWebSocket.SendHttpRequestAsync("POST", urlParams, strPostData, null);
+            System.IO.Stream returenResponse = await this.QtsWebSocket.SendHttpRequestAsync("POST", urlParams, strPostData, null);
 
-            this.OperationResult = this.CalvelixWebSocket.RequestOperation;
+            this.OperationResult = this.QtsWebSocket.RequestOperation;
             if (this.OperationResult == APIResult.FailureNetworkTimeout || this.OperationResult == APIResult.SuccessAbort || this.OperationResult == APIResult.Failure)
             {
 
@@ -331,8 +331,8 @@ namespace SolteNia.FileStation.Request
 
                     try
                     {
-                        System.IO.Stream progressResponse = await this.CalvelixWebSocket.SendHttpRequestAsync("GET", urlParams, "", null);
-                        this.OperationResult = this.CalvelixWebSocket.RequestOperation;
+                        System.IO.Stream progressResponse = await this.QtsWebSocket.SendHttpRequestAsync("GET", urlParams, "", null);
+                        this.OperationResult = this.QtsWebSocket.RequestOperation;
                         using (StreamReader sr = new StreamReader(progressResponse, Encoding.UTF8))
                         {
 
@@ -371,7 +371,7 @@ namespace SolteNia.FileStation.Request
                         //When application is cancelling let me be success abort
                         if (FSCancellation.IsCancellationRequested)
                         {
-                            cancelCompress(strSid);
+                            RequestExtractFileCancel(strSid);
                             throw new QNSuccessAbortException();
 
                         }

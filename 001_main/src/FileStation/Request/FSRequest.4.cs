@@ -4,26 +4,16 @@ using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Security.Cryptography;
-using Windows.Storage.Pickers;
-using Windows.UI.Xaml;
-using LitJson;
 using QtsHttp.Json.Parser;
 using QtsHttp.Comm;
 using QtsHttp.Comm.QnException;
 using QtsHttp.TransBridge;
-using QtsHttp.TransBridge.HttpSocketComponent;
 using QtsHttp.FileStation.RequestBase;
 using QtsHttp.FileStation.WebFileManCGI;
 using QtsHttp.FileStation.JsonResponse;
-using QtsHttp.ImageTools;
-using Windows.Storage.Streams;
-using Windows.Storage;
-using Windows.Storage.FileProperties;
 using System.Runtime.Serialization.Json;
 using QtsHttp.FileStaion;
 using System.IO;
-using QtsHttp.MD5;
-using Windows.Foundation;
 
 namespace QtsHttp.FileStation.Request
 {

@@ -9,11 +9,11 @@ using System.Xml.Linq;
 using System.IO;
 using QtsHttp.FileStationNasSystem.RequestCTX;
 using QtsHttp.FileStationNasSystem.RequestExecute;
-using QtsHttp.RepairImage;
 using QtsHttp.FileStationNasSystem.ResponseExecute;
 
 namespace QtsHttp.FileStation.Request
 {
+    using System = global::System;
     /// <summary>
     /// This class implement the request of fsion
     /// It can perform a async http request.
@@ -72,7 +72,7 @@ namespace QtsHttp.FileStation.Request
             this.RequestAgentName = requestCTX.strRequestAgentName;
             this.TimeOutMilliseconds = requestCTX.nTimeOutMilliseconds;
             this.ExtData = requestCTX.objExtData;
-            this.FSCancellation = requestCTX.cancellationToken;
+            this.FSCancellation = requestCTX.cancellationToken ?? new System.Threading.CancellationTokenSource();
             this.HttpFSSyncProgressCallback = requestCTX.HttpFSSyncProgressCallback;
             this.HttpFSSyncProgressBytesCallback = requestCTX.HttpFSSyncProgressBytesCallback;
             this.HttpFSResponseCallback = requestCTX.HttpFSResponseCallback;
@@ -83,6 +83,7 @@ namespace QtsHttp.FileStation.Request
             vExtractFileList = new List<ExtractEntry>();
             NasInfo = new NASInfo();
             UploadStream = requestCTX.UploadStream;
+            Actions.Add(requestCTX);
 
             QtsWebSocket.SendAgentName = RequestAgentName;
             QtsWebSocket.SendTimeoutMillSec = TimeOutMilliseconds;
@@ -169,86 +170,89 @@ namespace QtsHttp.FileStation.Request
             switch (lOperation)
             {
                 case QTSHTTPOperationFS.Login:
-                    WebFileManLoginAsync();
+                    WebFileManLoginWithCallback();
                     break;
                 case QTSHTTPOperationFS.Logout:
-                    WebFileManLogoutAsync();
+                    WebFileManLogoutWithCallback();
                     break;
                 case QTSHTTPOperationFS.GstShareFolderList:
-                    WebFileManGetShareFolderListAsync();
+                    RequestShareFolderList();
                     break;
                 case QTSHTTPOperationFS.GetFileListCount:
                 case QTSHTTPOperationFS.GetFileList:
-                    WebFileManGetFileListAsync();
+                    GetFileList();
                     break;
                 case QTSHTTPOperationFS.GetFileStatus:
-                    WebFileManGetFileStatusAsync();
+                    RequestGetFileStatus();
                     break;
                 case QTSHTTPOperationFS.Search:
-                    WebFileManSearchAsync();
+                    GetFileListCalbackSync();
                     break;
                 case QTSHTTPOperationFS.CreateFolder:
-                    WebFileManCreateFolderAsync();
+                    CreateFolder();
                     break;
                 case QTSHTTPOperationFS.Delete:
-                    WebFileManDeleteFileAsync();
+                    DeleteFile();
                     break;
                 case QTSHTTPOperationFS.Copy:
-                    WebFileManCopyFileAsync();
+                    HandleParamAsyncImpl();
                     break;
                 case QTSHTTPOperationFS.Move:
                     WebFileManMoveFileAsync();
                     break;
                 case QTSHTTPOperationFS.CreateShareLink:
-                    WebFileManCreateShareLinkAsync();
+                    HttpFSCreateShareLinkAsyncRequest();
                     break;
                 case QTSHTTPOperationFS.GetShareLinkList:
-                    WebFileManGetShareLinkListAsync();
+                    getShareLinkList();
                     break;
                 case QTSHTTPOperationFS.DeleteShareLink:
-                    WebFileManDeleteShareLinkAsync();
+                    postDeleteShareLinks();
                     break;
                 case QTSHTTPOperationFS.UploadFile:
-                    WebFileManUploadFileAsync();
+                    LocalUploadFileAsync();
                     break;
                 case QTSHTTPOperationFS.DownloadFile:
-                    WebFileManDownloadFileAsync();
+                    SendAsyncRequestToDownload();
                     break;
                 case QTSHTTPOperationFS.Rename:
-                    WebFileManRenameFileAsync();
+                    SendRenameFileRequestAsync();
                     break;
                 case QTSHTTPOperationFS.UpdateModifyTime:
-                    WebFileManUpdateFileModifyTimeAsync();
+                    OnSetModifDateHttpRequestInBackground();
                     break;
                 case QTSHTTPOperationFS.CompressFiles:
-                    WebFileManCompressFilesAsync();
+                    CompressFileByCallback();
                     break;
                 case QTSHTTPOperationFS.ListContentsExtractedFile:
-                    WebFileManListContentOfExtractedFileAsync();
+                    RequestListExtractDirectoryFiles();
                     break;
                 case QTSHTTPOperationFS.ExtractedFile:
-                    WebFileManExtractFileAsync();
+                    ExactFile();
                     break;
                 case QTSHTTPOperationFS.GetDomainIPList:
-                    WebFileManGetDomainIPListAsync();
+                    GetDomainList();
                     break;
                 case QTSHTTPOperationFS.GetTranscodeList:
-                    WebFileManGetTranscodeFileListAsync();
+                    GetTranscodeFileList();
                     break;
                 case QTSHTTPOperationFS.AddVideoTransCode:
-                    WebFileManAddVideoTranscodeFileAsync();
+                    AddVideoTranscodeFileAsync();
                     break;
                 case QTSHTTPOperationFS.DeleteVideoTransCode:
-                    WebFileManDeleteTranscodeFileAsync();
+                    DeleteVideoTranscodeFileAsync();
                     break;
                 case QTSHTTPOperationFS.CreateChunkedUploadID:
-                    WebFileManGetChunkedUploadIDAsync();
+                    SendGetRetrunValueRequest();
                     break;
                 case QTSHTTPOperationFS.ChunkedUpload:
-                    WebFileManChunkedUploadFileAsync();
+                    HandleUpload();
                     break;
                 case QTSHTTPOperationFS.DeleteChunkedUploadFile:
-                    WebFileManDeleteChunkedUploadFileAsync();
+                    DeleteChunkedUploadFile();
+                    break;
+                case QTSHTTPOperationFS.GetFirmwareVersion:
+                    WebFileManGetFirmwareVersionAsync();
                     break;
                 default:
                     OperationResult = APIResult.FailureParameterInvalid;
@@ -292,7 +296,7 @@ namespace QtsHttp.FileStation.Request
                 case QTSHTTPOperationFS.Copy:
                     await WebFileManCopyFile();
                     break;
-                case QTSHTTPOperationFS.CopyMoveProgress:
+                case QTSHTTPOperationFS.QueryProgress:
                     await WebFileManQueryProcess();
                     break;
                 case QTSHTTPOperationFS.Move:
@@ -317,7 +321,40 @@ namespace QtsHttp.FileStation.Request
                     await WebFileManRenameFile();
                     break;
                 case QTSHTTPOperationFS.UpdateModifyTime:
-                    await WebFileManUpdateFileModifyTime();
+                    await OnSetModifDateRequestAsync();
+                    break;
+                case QTSHTTPOperationFS.CompressFiles:
+                    await CompressFile();
+                    break;
+                case QTSHTTPOperationFS.ListContentsExtractedFile:
+                    await RequestListExtractDirectoryFilesAsync();
+                    break;
+                case QTSHTTPOperationFS.ExtractedFile:
+                    await CompressExtractfileSync();
+                    break;
+                case QTSHTTPOperationFS.GetDomainIPList:
+                    await GetDomainIPList();
+                    break;
+                case QTSHTTPOperationFS.GetTranscodeList:
+                    await GetTranscodeFileListAsync();
+                    break;
+                case QTSHTTPOperationFS.AddVideoTransCode:
+                    await AddVideoTranscodeFileApi();
+                    break;
+                case QTSHTTPOperationFS.DeleteVideoTransCode:
+                    await SendVideoTransInfoRequestAsync();
+                    break;
+                case QTSHTTPOperationFS.CreateChunkedUploadID:
+                    await SendGetUploadIdRequestAsync();
+                    break;
+                case QTSHTTPOperationFS.ChunkedUpload:
+                    await UploadChunkedFileAsync();
+                    break;
+                case QTSHTTPOperationFS.DeleteChunkedUploadFile:
+                    await GetUploadID();
+                    break;
+                case QTSHTTPOperationFS.GetFirmwareVersion:
+                    await WebFileManGetFirmwareVersion();
                     break;
                 default:
                     OperationResult = APIResult.FailureParameterInvalid;
@@ -334,128 +371,6 @@ namespace QtsHttp.FileStation.Request
            await WebFileManLogin();
         }
         
-        private async Task WebFileManLogin()
-        {
-            if (string.IsNullOrEmpty(UserName))
-            {
-                OperationResult = APIResult.FailureParameterInvalid;
-                return;
-            }
-            // addition request param
-            string userPassword = string.Empty;
-            if (null != Password && (false == Password.StartsWith("ENCR:")))
-            {
-                userPassword = CommonFunction.EncodePassword(UserName, Password);
-            }
-            else
-            {
-                userPassword = CommonFunction.EncodePassword(UserName, null);
-            }
-
-            if (string.IsNullOrEmpty(userPassword))
-            {
-                OperationResult = APIResult.FailureParameterInvalid;
-                return;
-            }
-            RequestParam.Add(FSConstant.FSPassword, userPassword);
-            one_way = true;
-
-            bool bRet = false;
-            bRet = await PerformEntireRequestAsync();
-            if (false == bRet && ResultCode.Result_Timeout == m_ResultCode)
-            {
-                string response = await QtsWebSocket.CheckLoginStatus(this);
-                if (string.IsNullOrEmpty(response))
-                {
-                    OperationResult = APIResult.FailureAuthenticationFailed;
-                    return;
-                }
-
-                // Analyze data
-                byte[] byteArray = Encoding.UTF8.GetBytes(response);
-                System.IO.MemoryStream stream = new System.IO.MemoryStream(byteArray);
-                var xmlElement = XElement.Load(stream);
-
-                SessionId = RespondParser.ProtocolLoginParser(xmlElement);
-                if (!string.IsNullOrEmpty(SessionId))
-                {
-                    bRet = false;
-                    foreach (var item in Actions)
-                    {
-                        item.cancellationToken.Dispose();
-                    }
-                    QtsWebSocket.SID[CommonFunction.ServerUniqueID(HostName, PortNum)] = SessionId;
-                    bRet = await PerformEntireRequestAsync();
-                }
-                else
-                {
-                    if (ResultCode.Result_UserResponseForbidden == response_code)
-                    {
-                        OperationResult = APIResult.FailureUserResponseForbidden;
-                    }
-                    else if (ResultCode.Result_LoginLimitedOfTryTime == response_code)
-                    {
-                        OperationResult = APIResult.FailureLoginLimitedOfTryTime;
-                    }
-                    else
-                    {
-                        OperationResult = APIResult.FailureAuthenticationFailed;
-                    }
-                    // the request fail
-                    return;
-                }
-            }
-            one_way = false;
-
-            // success
-            if (true == bRet)
-            {
-                // check the result code
-                if (ResultCode.Result_Success == response_code)
-                {
-                    OperationResult = APIResult.Success;
-                }
-                else if (ResultCode.Result_WriteAccessForbidden == response_code)
-                {
-                    OperationResult = APIResult.FailureWriteAccessForbidden;
-                }
-                else if (ResultCode.Result_WriteAccessForbiddenOfQuotaExceed == response_code)
-                {
-                    OperationResult = APIResult.FailureWriteAccessForbiddenOfQuotaExceed;
-                }
-                else if (ResultCode.Result_WriteAccessForbiddenOfDiskCapacity == response_code)
-                {
-                    OperationResult = APIResult.FailureWriteAccessForbiddenOfDiskCapacity;
-                }
-                else if (   ResultCode.Result_WriteAccessForbiddenOfMONGODHealth == response_code ||
-                            ResultCode.Result_WriteAccessForbiddenOfFSNotReponding == response_code ||
-                            ResultCode.Result_WriteAccessForbiddenOfFSCheckingQuota == response_code
-                         )
-                {
-                    OperationResult = APIResult.FailureWriteAccessForbiddenOfOTHER;
-                }
-                else
-                {
-                    OperationResult = APIResult.UnKnown;
-                }
-            }
-            // the request fail
-            else
-            {
-                // There is a timeout
-                if (ResultCode.Result_Timeout == m_ResultCode)
-                {
-                    OperationResult = APIResult.FailureTimeOut;
-                }
-                // fail
-                else
-                {
-                    OperationResult = APIResult.FailureAuthenticationFailed;
-                }
-            }
-
-        }
-
         /// <summary>
         /// This function implement the logout request
         /// This function is suitable to NAS
@@ -463,28 +378,6 @@ namespace QtsHttp.FileStation.Request
         private async void WebFileManLogoutAsync()
         {
             await WebFileManLogout();
-        }
-
-        private async Task WebFileManLogout()
-        {
-            // addition request param
-            RequestParam["sid"] = SessionId;
-
-            bool bRet = await PerformEntireRequestAsync();
-            string strSid;
-            QtsWebSocket.SID.TryRemove(CommonFunction.ServerUniqueID(HostName, PortNum), out strSid);
-
-            // success
-            if (ResultCode.Result_Success == response_code || ResultCode.Result_Not_Login == response_code )
-            {
-                OperationResult = APIResult.Success;
-                SessionId = string.Empty;
-            }
-            // fail
-            else
-            {
-                OperationResult = APIResult.FailureLogoutFailed;
-            }
         }
 
         /// <summary>

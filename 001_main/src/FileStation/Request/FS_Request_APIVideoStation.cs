@@ -7,24 +7,22 @@ using System.IO;
 
 using QtsHttp.FileStation.RequestBase;
 using QtsHttp.FileStation.WebFileManCGI;
-using QtsHttp.FileStation.FileManClass;
 using QtsHttp.FileStaion;
 using QtsHttp.FileStation.JsonResponse;
-using QtsHttp.FileStation.ServiceClass;
 
 using QtsHttp.Json;
 using QtsHttp.Json.Parser;
 using QtsHttp.Comm;
 using QtsHttp.Comm.QnException;
-using QtsHttp.TransBridge.HttpSocketComponent;
 using QtsHttp.TransBridge;
 
 namespace QtsHttp.FileStation.Request
 {
+    using System = global::System;
     //FileStation api request class file.
     //This class file include following functions.
     //1. Video Station API Request: "VideoTranscodeFile", "DeleteVideoTranscodeFile"
-    public class FSRequest : FSRequestBase
+    public partial class FSRequest : FSRequestBase
     {
         //Using video Station trandcode transcode API request to transcode 
         //media contents.

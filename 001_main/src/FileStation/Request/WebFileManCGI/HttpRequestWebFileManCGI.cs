@@ -33,6 +33,7 @@ namespace QtsHttp.FileStation.WebFileManCGI
 		public string DELETE_SHARE_DATA = "file_total=1&download_link={0}&filename={1}";
         public string POST_UPLOAD_FILE = "{0}/{1}func=upload&sid={2}&dest_path={3}&overwrite={4}";
 		public string POST_DOWNLOAD_FILE1 = "{0}/{1}func=download&sid={2}";
+		public string POST_DOWNLOAD_FILE = "{0}func=download&sid={1}&isfolder=0&source_total=1&source_file={2}";
         public string DOWNLOAD_OFFSET_FILE = "func=download&sid={0}&isfolder=0&source_total=1&source_path={1}&source_file={2}&offset={3}";
         public string DOWNLOAD_FILE = "func=download&sid={0}&isfolder=0&source_total=1&source_path={1}&source_file={2}";
 		public string POST_GET_LINK_LIST = "{0}/{1}func=get_share_link&sid={2}";
@@ -56,6 +57,7 @@ namespace QtsHttp.FileStation.WebFileManCGI
 		public string GET_DELETE_VIDEOTRANSCODE_FILE = "{0}/{1}func=delete_transcode&sid={2}" + "&op=5&path={3}&file_total=1&mode=2&file_name={4}";
 		public string GET_TRANSCODE_FILES_LIST = "{0}/{1}func=get_list&sid={2}&path={3}&dir=ASC" + "&sort=filename&start=0&limit={4}&type=2&{5}";
 		public string POST_TRAN = "{0}/{1}func=video_list&sid={2}";
+		public string POST_VIDEO_TRANSCODE = "{0}/{1}func=video_ml_queue&sid={2}";
 		public string TRAN_DATA = "source_path={0}&source_total={1}&{2}";
 		public string POST_COMPRESS_FILES = "{0}/{1}func=compress&sid={2}";
 		public string COMPRESS_FILES_DATA = "compress_name={0}&type={1}&level={2}&pwd={3}&encryipt={4}&path={5}" + "&total={6}&mode={7}&{8}";

@@ -1,5 +1,4 @@
 using QtsHttp.Comm;
-using QtsHttp.Connection;
 using QtsHttp.Json.Parser;
 using System;
 using System.IO;

@@ -1,20 +1,18 @@
 using System;
 using System.Threading.Tasks;
 using QtsHttp.Comm;
-using QtsHttp.Server;
 using QtsHttp.FileStation.RequestBase;
 using QtsHttp.FileStation.WebFileManCGI;
 using QtsHttp.Json.Parser;
-using QtsHttp.File;
 using QtsHttp.FileStaion;
 using QtsHttp.FileStation.JsonResponse;
 using QtsHttp.FileStation.WebFileManDataStructure;
 using System.IO;
-using Windows.Storage.Streams;
 
 namespace QtsHttp.FileStation.Request
 {
-    public class FSRequest : FSRequestBase
+    using System = global::System;
+    public partial class FSRequest : FSRequestBase
     {
         public async void getShareLinkList()
         {

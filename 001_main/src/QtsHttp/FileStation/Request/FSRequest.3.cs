@@ -1,5 +1,6 @@
 namespace QtsHttp.FileStation.Request
 {
+    using System = global::System;
 	public partial class FSRequest : global::QtsHttp.FileStation.RequestBase.FSRequestBase
 	{
 		public async global::System.Threading.Tasks.Task UploadChunkedFileAsync()

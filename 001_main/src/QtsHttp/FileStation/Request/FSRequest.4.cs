@@ -4,21 +4,11 @@ using System.IO;
 using System.Net.Http;
 using QtsHttp.Comm;
 using QtsHttp.FileStation.RequestBase;
-using QtsHttp.Network;
-using QtsHttp.QtsHttpRequest;
-using QtsHttp.FileStation.Authentication.Request;
-using QtsHttp.FileStation.Authentication.Response;
 using QtsHttp.FileStation.JsonResponse;
 using QtsHttp.FileStation.WebFileManCGI;
 using QtsHttp.Json.Parser;
-using Windows.Data.Json;
-using Windows.Data.Xml.Dom;
-using Windows.Networking.Sockets;
-using Windows.Security.Cryptography.Certificates;
-using Windows.Security.Cryptography;
-using Windows.Storage.Streams;
-using Windows.Web.Http;
 using System.Threading.Tasks;
+using QnException = QtsHttp.Comm.QnException;
 
 namespace QtsHttp.FileStation.Request
 {

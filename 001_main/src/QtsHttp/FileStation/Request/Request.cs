@@ -254,27 +254,6 @@ namespace QtsHttp.FileStation.Request
             }
         }
 
-        async Task cancelExtract(string strSid)
-        {
-            string strBaseUrl;
-            string strHost = "";
-            strHost = theArpcHttp.GetHost() as string;
-            if (theArpcHttp.GetUseHTTPS() as bool? == true)
-            {
-                strBaseUrl = "https://" + strHost + ":" + theArpcHttp.GetPort() as string;
-            }
-            else
-            {
-                strBaseUrl = "http://" + strHost + ":" + theArpcHttp.GetPort() as string;
-            }
-            string strApiUrl = strBaseUrl + "/cgi-bin/filemanager/utilRequest.cgi";
-
-            string strParameters = "func=extract&sid=" + strSid;
-            strParameters += "&act=cancel"; ;
-            string strResult = await theArpcHttp.RequestPOST(strApiUrl, strParameters, "application/x-www-form-urlencoded; charset=UTF-8") as string;
-            ResultWebFileManCommonResponse result = (ResultWebFileManCommonResponse)GetWebFmCommonResponse(strResult);
-        }
-
         async void WebFileManGetDomainIPListAsync()
         {
             ThreadPool.QueueUserWorkItem(o => WebFileManGetDomainIPList());

@@ -7,10 +7,10 @@ namespace QtsHttp.FileStation.Request
     using QtsHttp.FileStation.RequestBase;
     using QtsHttp.FileStation.WebFileManCGI;
     using QtsHttp.Json.Parser;
-    using System;
-    using System.IO;
-    using System.Text;
-    using System.Threading.Tasks;
+    using global::System;
+    using global::System.IO;
+    using global::System.Text;
+    using global::System.Threading.Tasks;
 
     public partial class FSRequest : FSRequestBase
     {

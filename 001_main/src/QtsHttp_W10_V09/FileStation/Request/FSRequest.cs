@@ -2,23 +2,18 @@ using QtsHttp.Comm;
 using QtsHttp.FileStation.JsonResponse;
 using QtsHttp.FileStation.RequestBase;
 using QtsHttp.FileStation.WebFileManDataStructure;
-using QtsHttp.FileStationNasSystem.Handler;
 using QtsHttp.Json.Parser;
-using QtsHttp.NetworkingSystem.Handler;
-using QtsHttp.NetworkingSystem.Rest;
 using System;
 using System.IO;
 using System.Security.Cryptography;
 using System.Text;
 using System.Threading.Tasks;
-using Windows.Networking.Sockets;
 using QtsHttp.FileStaion;
 using QtsHttp.FileStationNasSystem.RequestCTX;
-using Windows.Storage.Streams;
-using Windows.Data.Xml.Dom;
 
 namespace QtsHttp.FileStation.Request
 {
+    using System = global::System;
     public partial class FSRequest : FSRequestBase
     {
         private async void responseCallback(object sender, Stream returenResponse)

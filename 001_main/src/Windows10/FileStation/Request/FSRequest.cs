@@ -7,11 +7,9 @@ using QtsHttp.FileStaion;
 using QtsHttp.FileStation.RequestBase;
 using QtsHttp.FileStation.WebFileManCGI;
 using QtsHttp.Json.Parser;
-using QtsHttp.TransBridge.HttpSocketComponent;
 using QtsHttp.FileStation.JsonResponse;
 using System.Text;
 using System.Threading.Tasks;
-using Windows.Storage;
 
 namespace QtsHttp.FileStation.Request
 {

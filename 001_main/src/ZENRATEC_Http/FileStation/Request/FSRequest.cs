@@ -6,7 +6,6 @@ using QtsHttp.FileStation.RequestBase;
 using QtsHttp.FileStation.WebFileManCGI;
 using QtsHttp.FileStation.WebFileManDataStructure;
 using QtsHttp.Json.Parser;
-using QtsHttp.TransBridge.HttpSocketComponent;
 using System;
 using System.IO;
 using System.Text;
@@ -340,7 +339,7 @@ namespace QtsHttp.FileStation.Request
 					this.OperationResult = APIResult.Failure;
 				}
 				responseCTX.lResult = this.OperationResult;
-				responseCTX.eAPIType = APIType.Download;
+				responseCTX.eAPIType = APIType.DownloadFile;
 				responseCTX.lpData = base.ExtData;
 				responseCTX.fsRequest = this;
 				base.HttpFSResponseCallback(responseCTX);

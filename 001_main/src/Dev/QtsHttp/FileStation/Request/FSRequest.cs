@@ -14,7 +14,6 @@ using QtsHttp.FileStaion;
 using QtsHttp.TransBridge;
 using QtsHttp.Json.Parser;
 using QtsHttp.FileStation.JsonResponse;
-using QtsHttp.Utility;
 
 namespace QtsHttp.FileStation.Request
 {
@@ -193,17 +192,17 @@ namespace QtsHttp.FileStation.Request
             if (this.RequestParam != null && this.RequestParam.ContainsKey("fileName")) //Must To Check From Response Data
                 fileName = this.RequestParam["fileName"];                               
 
-            if (this.ShareLink != null && !string.IsNullOrEmpty(this.ShareLink.Mail))
-                emailAddress = this.ShareLink.Mail;
+            if (this.RequestParam != null && this.RequestParam.ContainsKey("emailaddressee"))
+                emailAddress = this.RequestParam["emailaddressee"];
 
-            if (this.ShareLink != null && !string.IsNullOrEmpty(this.ShareLink.Subject))
-                emailSubject = this.ShareLink.Subject;
+            if (this.RequestParam != null && this.RequestParam.ContainsKey("emailsubject"))
+                emailSubject = this.RequestParam["emailsubject"];
 
-            if (this.ShareLink != null && !string.IsNullOrEmpty(this.ShareLink.Content))
-                emailContent = this.ShareLink.Content;
+            if (this.RequestParam != null && this.RequestParam.ContainsKey("emailcontent"))
+                emailContent = this.RequestParam["emailcontent"];
 
-            strDownloadType     = this.ShareLink.DownloadType.ToString();       //Network/P2P/HTTP
-            strValidDuration    = this.ShareLink.validDurationType.ToString();  //1H/1D/1W/1M/Permanently/Specific
+            strDownloadType     = gDownloadLinkTypes[(this.RequestParam1.ContainsKey("downloadtype") ? this.RequestParam1["downloadtype"] : 1) - 1];       //Network/P2P/HTTP
+            strValidDuration    = gValidDurationTypes[(this.RequestParam1.ContainsKey("validdurationtype") ? this.RequestParam1["validdurationtype"] : 1) - 1];  //1H/1D/1W/1M/Permanently/Specific
 
             strHasPwd           = (password == null || password == string.Empty) ? "false" : "true";
             strSSL              = useSSL == 0 && this.IsSecureConn == true ? "&_sc_hdr_x-forwarded_proto=https" : "";  //Forward HTTPS Connection

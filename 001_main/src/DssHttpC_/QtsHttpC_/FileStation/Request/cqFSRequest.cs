@@ -13,7 +13,6 @@ using QtsHttp.FileStation.RequestBase;
 using QtsHttp.FileStation.WebFileManCGI;
 using QtsHttp.FileStation.WebFileManDataStructure;
 using QtsHttp.Comm.QnException;
-using QtsHttp.TransBridge.HttpSocketComponent;
 
 namespace QtsHttp.FileStation.Request
 {

@@ -1,9 +1,9 @@
 namespace QtsHttp.FileStation.Request
 {
-    using System;
-    using System.IO;
-    using System.Text;
-    using System.Threading.Tasks;
+    using global::System;
+    using global::System.IO;
+    using global::System.Text;
+    using global::System.Threading.Tasks;
 
     using QtsHttp.Comm;
     using QtsHttp.Comm.QnException;
@@ -13,7 +13,8 @@ namespace QtsHttp.FileStation.Request
     using QtsHttp.FileStation.WebFileManCGI;
     using QtsHttp.FileStation.WebFileManDataStructure;
     using QtsHttp.Json.Parser;
-    using QtsHttp.TransBridge.HttpSocketComponent;
+    using static QtsHttp.TransBridge.HttpSocketComponent;
+    using System = global::System;
 
     public partial class FSRequest : FSRequestBase
     {

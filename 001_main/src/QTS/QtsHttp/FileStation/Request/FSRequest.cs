@@ -1,3 +1,4 @@
+using QnException = QtsHttp.Comm.QnException;
 using QtsHttp.Comm;
 using QtsHttp.Common.Logger;
 using QtsHttp.FileStaion;
@@ -6,7 +7,6 @@ using QtsHttp.FileStation.WebFileManCGI;
 using QtsHttp.FileStation.WebFileManDataStructure;
 using QtsHttp.Json.Parser;
 using QtsHttp.TransBridge;
-using QtsHttp.TransBridge.HttpSocketComponent;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -14,6 +14,7 @@ using System.Text;
 
 namespace QtsHttp.FileStation.Request
 {
+    using System = global::System;
     /// <summary>
     /// FileStation Request class
     /// </summary>
@@ -23,7 +24,7 @@ namespace QtsHttp.FileStation.Request
         /// Delete Share link
         /// </summary>
         /// <returns></returns>
-        async protected override System.Threading.Tasks.Task LocalDeleteShareLinkAsync()
+        async protected System.Threading.Tasks.Task LocalDeleteShareLinkAsync()
         {
             OperationResult = APIResult.Success;
             string strURL = string.Empty;
@@ -82,7 +83,7 @@ namespace QtsHttp.FileStation.Request
             OperationResult = APIResult.Success;
         }
 
-        async protected override void LocalUploadFileAsync()
+        async protected void LocalUploadFileAsync()
         {
             OperationResult = APIResult.Success;
             string strURL = string.Empty;
@@ -177,7 +178,7 @@ namespace QtsHttp.FileStation.Request
         /// Upload File
         /// </summary>
         /// <returns></returns>
-        async protected override System.Threading.Tasks.Task LocalUploadFileSyncAsync()
+        async protected System.Threading.Tasks.Task LocalUploadFileSyncAsync()
         {
             OperationResult = APIResult.Success;
             string strURL = string.Empty;
@@ -245,7 +246,7 @@ namespace QtsHttp.FileStation.Request
         /// Download File
         /// </summary>
         /// <returns></returns>
-        async protected override void LocalDownloadFileAsync()
+        async protected void LocalDownloadFileAsync()
         {
             OperationResult = APIResult.Success;
             string srcFileName = string.Empty;

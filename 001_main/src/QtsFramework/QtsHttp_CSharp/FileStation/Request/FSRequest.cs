@@ -1,20 +1,15 @@
-using QtsHttp.TransBridge.HttpSocketComponent;
 using System.Threading.Tasks;
 using QtsHttp.Comm.QnException;
 using QtsHttp.FileStaion;
 using QtsHttp.FileStation.RequestBase;
 using QtsHttp.FileStation.WebFileManCGI;
-using QtsHttp.WebSocketLib;
 using System;
 using QtsHttp.Comm;
 using System.IO;
 using System.Text;
 using QtsHttp.FileStation.JsonResponse;
-using QtsHttp.FileStation.WebFileManRequestParam;
 using QtsHttp.Json.Parser;
 using QtsHttp.FileStation.WebFileManDataStructure;
-using QtsHttp.TransBridge.DES;
-using QtsHttp.RFC2617;
 
 namespace QtsHttp.FileStation.Request
 {

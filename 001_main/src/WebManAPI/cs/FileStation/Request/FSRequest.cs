@@ -1,18 +1,15 @@
 using QtsHttp.Comm;
 using QtsHttp.Comm.QnException;
 using QtsHttp.FileStaion;
-using QtsHttp.FileStation.FSResponse;
 using QtsHttp.FileStation.RequestBase;
 using QtsHttp.FileStation.WebFileManCGI;
 using QtsHttp.FileStation.WebFileManDataStructure;
 using QtsHttp.Json.Parser;
-using QtsHttp.TransBridge.HttpSocketComponent;
 using System;
 using System.Text;
 using System.Threading.Tasks;
 using QtsHttp.FileStation.JsonResponse;
 using System.IO;
-using QtsHttp.Core;
 
 namespace QtsHttp.FileStation.Request
 {

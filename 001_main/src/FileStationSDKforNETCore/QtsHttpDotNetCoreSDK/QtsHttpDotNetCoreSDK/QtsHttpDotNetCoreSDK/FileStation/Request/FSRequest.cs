@@ -1,18 +1,16 @@
+using QnException = QtsHttp.Comm.QnException;
 using System;
 using System.IO;
 using System.Text;
 using System.Runtime.Serialization.Json;
-using QtsHttp.UrlSafeBase64;
 using QtsHttp.Json.Parser;
-using QtsHttp.TransBridge.HttpSocketComponent;
+using static QtsHttp.TransBridge.HttpSocketComponent;
 using QtsHttp.Comm;
 using QtsHttp.FileStation.WebFileManDataStructure;
 using QtsHttp.FileStation.RequestBase;
 using QtsHttp.FileStaion;
 using QtsHttp.FileStation.JsonResponse;
-using QtsHttp.NetworkModel;
 using QtsHttp.FileStation.WebFileManCGI;
-using QtsHttp.Security.Ctyptography;
 using System.Threading.Tasks;
 
 namespace QtsHttp.FileStation.Request
