@@ -1,6 +1,9 @@
 using System;
 using System.IO;
+using System.Threading.Tasks;
 using NasStandIn;
+using QtsHttp;
+using QtsHttp.FileStaion;
 
 namespace BackEnd.Tests
 {
@@ -22,6 +25,33 @@ namespace BackEnd.Tests
 			Nas = new NasServer(0, Root, User, Password, ServerName, Firmware);
 			Nas.Start();
 		}
+
+		/// <summary>A Server for the stand-in, as a caller makes one.</summary>
+		public Server NewServer(string password = Password)
+		{
+			var server = new Server(new ServerInfo("127.0.0.1", User, password, false, "tester"));
+			server.SetFileStationPortNum(Nas.Port);
+			return server;
+		}
+
+		/// <summary>Signs in to File Station and opens it.</summary>
+		public async Task<IQtsHttpFileStation> OpenFileStation()
+		{
+			var server = NewServer();
+			await server.Login(StationType.FileStation);
+			return server.OpenFileStation();
+		}
+
+		/// <summary>Writes a file under the share root and returns its local path.</summary>
+		public string Put(string nasPath, byte[] content)
+		{
+			string local = Path.Combine(Root, nasPath.TrimStart('/'));
+			Directory.CreateDirectory(Path.GetDirectoryName(local));
+			File.WriteAllBytes(local, content);
+			return local;
+		}
+
+		public string Local(string nasPath) => Path.Combine(Root, nasPath.TrimStart('/'));
 
 		public void Dispose()
 		{

@@ -1,6 +1,5 @@
 using System.Threading.Tasks;
-using QtsHttp.Comm;
-using QtsHttp.ServerAPI;
+using QtsHttp.FileStaion;
 using Xunit;
 
 namespace BackEnd.Tests
@@ -14,26 +13,34 @@ namespace BackEnd.Tests
 		[Fact]
 		public async Task LoginReadsSettingsEnablesFileStationAndLogsOut()
 		{
-			var sys = new QtsHttpSystem();
-			Assert.Equal(APIResult.Success, await sys.Login("127.0.0.1", NasFixture.User, NasFixture.Password, false, nas.Nas.Port));
+			var server = nas.NewServer();
+			server.ServerInfo.PortNumber = nas.Nas.Port;
+			await server.Login(StationType.NasSystem);
+			Assert.Equal(QtsHttp.System.APIVersion.SystemApiV1, server.QuerySystemVersion());
+			var sys = server.OpenSystem();
 
 			var setting = await sys.GetSystemSetting(null);
 			Assert.Equal(NasFixture.ServerName, setting.GetServerName);
 			Assert.Equal(nas.Nas.Port, setting.GetSysPort);
 			Assert.False(setting.IsSSL);
 
+			var done = new TaskCompletionSource<QtsHttp.System.ResponseCTX>();
+			await sys.GetSystemSettingAsync(null, ctx => done.TrySetResult(ctx));
+			Assert.Equal(QtsHttp.Comm.APIResult.Success, (await done.Task.WaitAsync(System.TimeSpan.FromSeconds(10))).lResult);
+
 			await sys.EnableFileStation(null);
 			Assert.True(nas.Nas.FileStationEnabled);
 
-			Assert.Equal(APIResult.Success, await sys.Logout());
+			await server.CloseSystem(sys);
 			Assert.Empty(nas.Nas.Sessions);
 		}
 
 		[Fact]
 		public async Task WrongPasswordFails()
 		{
-			var sys = new QtsHttpSystem();
-			var ex = await Assert.ThrowsAnyAsync<System.Exception>(() => sys.Login("127.0.0.1", NasFixture.User, "wrong", false, nas.Nas.Port));
+			var server = nas.NewServer("wrong");
+			server.ServerInfo.PortNumber = nas.Nas.Port;
+			var ex = await Assert.ThrowsAnyAsync<System.Exception>(() => server.Login(StationType.NasSystem));
 			Assert.Equal("QNauthorizationFailedException", ex.GetType().Name);
 		}
 	}

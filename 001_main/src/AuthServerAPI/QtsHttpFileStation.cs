@@ -19,8 +19,7 @@ namespace QtsHttp.ServerAPI
             if(parentFolderEntry == null) throw new ArgumentNullException("parentFolderEntry");
             if(String.IsNullOrEmpty(strCreateFolderName)) throw new ArgumentException("strCreateFolderName");
 
-            string strCreateFolderPath = parentFolderEntry.FullName;
-            return await CreateFolderAsync(strCreateFolderPath, strCreateFolderName, objExtData, pfHttpFSCallback);
+            return await CreateFolder(parentFolderEntry, strCreateFolderName, objExtData, pfHttpFSCallback);
         }
         public async Task CopyFile(FileEntry fromEntry,
                         string strToPath,
@@ -31,22 +30,11 @@ namespace QtsHttp.ServerAPI
         {
             if(pfHttpFSCallback == null) throw new ArgumentNullException("pfHttpFSCallback");
 
-            IRequestBase requestSession = await CopyFileAsync(fromEntry, 
+            await Copy(fromEntry, 
                                                                strToPath, 
                                                                nMode, 
                                                                objExtData, 
-                                                               null);
-            ManageEntry req = (ManageEntry) requestSession;
-            req.StartWork();
-            while (requestSession.IsFinish() != true )
-            {
-                if(!pfHttpFSCallback(requestSession.GetProgress(), requestSession.GetErrorCode()))
-                {
-                    if(reqCancellation != null)
-                        reqCancellation.Cancel();
-                }
-                await Task.Delay(REQ_SLEEP_INTERVAL);
-            }
+                                                               pfHttpFSCallback, reqCancellation);
         }
         public async Task<IRequestBase> CopyFileAsync(FileEntry fromEntry,
                                           string strToPath,
@@ -56,9 +44,9 @@ namespace QtsHttp.ServerAPI
         {
             if(fromEntry == null) throw new ArgumentNullException("fromEntry");
             if(String.IsNullOrEmpty(strToPath)) throw new ArgumentException("strToPath");
-            if(String.IsNullOrEmpty(fromEntry.FullName)) throw new ArgumentException("fromEntry.FullName");
+            if(String.IsNullOrEmpty(fromEntry.FileName)) throw new ArgumentException("fromEntry.FileName");
             
-            return await CopyFileAsync(fromEntry.FullName, 
+            return await Copy(fromEntry, 
                                 strToPath,
                                 nMode,
                                 objExtData,
@@ -73,22 +61,11 @@ namespace QtsHttp.ServerAPI
         {
             if(pfHttpFSCallback == null) throw new ArgumentNullException("pfHttpFSCallback");
 
-            IRequestBase requestSession = await MoveFileAsync(fromEntry, 
+            await FileStationMove_Copy(fromEntry, 
                                                               strToPath, 
                                                               nMode, 
                                                               objExtData, 
-                                                              null);
-            ManageEntry req = (ManageEntry) requestSession;
-            req.StartWork();
-            while (requestSession.IsFinish() != true )
-            {
-                if(!pfHttpFSCallback(requestSession.GetProgress(), requestSession.GetErrorCode()))
-                {
-                    if(reqCancellation != null)
-                        reqCancellation.Cancel();
-                }
-                await Task.Delay(REQ_SLEEP_INTERVAL);
-            }
+                                                              pfHttpFSCallback, reqCancellation);
         }
         public async Task<IRequestBase> MoveFileAsync(FileEntry fromEntry,
                                           string strToPath,
@@ -98,9 +75,9 @@ namespace QtsHttp.ServerAPI
         {
             if(fromEntry == null) throw new ArgumentNullException("fromEntry");
             if(String.IsNullOrEmpty(strToPath)) throw new ArgumentException("strToPath");
-            if(String.IsNullOrEmpty(fromEntry.FullName)) throw new ArgumentException("fromEntry.FullName");
+            if(String.IsNullOrEmpty(fromEntry.FileName)) throw new ArgumentException("fromEntry.FileName");
             
-            return await MoveFileAsync(fromEntry.FullName, 
+            return await FileStationMove_CopyQCL_File(fromEntry, 
                                 strToPath,
                                 nMode,
                                 objExtData,
@@ -108,10 +85,7 @@ namespace QtsHttp.ServerAPI
         }
         public async Task DeleteFile(FileEntry deleteFileEntry, CancellationTokenSource reqCancellation)
         {
-            IRequestBase requestSession = await DeleteFileAsync(deleteFileEntry, null, null);
-            Boolean Completed = await CheckOperationCompleted(requestSession, reqCancellation);
-            if(!Completed) 
-                throw new Exception("Delete file fail");
+            await FileStationDelete(deleteFileEntry, reqCancellation);
         }
         public async Task<IRequestBase> DeleteFileAsync(FileEntry deleteFileEntry,
                                           object objExtData,
@@ -119,7 +93,7 @@ namespace QtsHttp.ServerAPI
         {
             if(deleteFileEntry == null) throw new ArgumentNullException("deleteFileEntry");
             
-            return await DeleteFileAsync(deleteFileEntry.FullName, 
+            return await FileStationDeleteAsync(deleteFileEntry, 
                            objExtData,
                            pfHttpFSCallback);
         }
@@ -127,10 +101,7 @@ namespace QtsHttp.ServerAPI
                                              string strCreateFolderName,
                                              CancellationTokenSource reqCancellation)
         {
-            IRequestBase requestSession = await CreateFolderAsync(strCreateFolderPath, strCreateFolderName, null, null);
-            Boolean Completed = await CheckOperationCompleted(requestSession, reqCancellation);
-            if(!Completed) 
-                throw new Exception("Create Folder fail");
+            await FileStationCreateFolder(strCreateFolderPath, strCreateFolderName, reqCancellation);
         }
         public async Task<IRequestBase> CreateFolderByPathAsync(string strCreateFolderPath, 
                                                                 string strCreateFolderName,
@@ -140,8 +111,7 @@ namespace QtsHttp.ServerAPI
             if(String.IsNullOrEmpty(strCreateFolderPath)) throw new ArgumentException("strCreateFolderPath");
             if(String.IsNullOrEmpty(strCreateFolderName)) throw new ArgumentException("strCreateFolderName");
 
-            String strAbsPath = MakeFileEntryPath(strCreateFolderPath);
-            return await CreateFolderAsync(strAbsPath + strCreateFolderName, objExtData, pfHttpFSCallback);
+            return await CreateFolder(strCreateFolderPath, strCreateFolderName, objExtData, pfHttpFSCallback);
         }
         public async Task CopyFileByPath(string strFromPath,
                               string strToPath,
@@ -152,22 +122,11 @@ namespace QtsHttp.ServerAPI
         {
             if(pfHttpFSCallback == null) throw new ArgumentNullException("pfHttpFSCallback");
 
-            IRequestBase requestSession = await CopyFileByPathAsync(strFromPath,
+            await Copy(strFromPath,
                                                                     strToPath,
                                                                     nMode,
                                                                     objExtData,
-                                                                    null);
-            ManageEntry req = (ManageEntry) requestSession;
-            req.StartWork();
-            while (requestSession.IsFinish() != true )
-            {
-                if(!pfHttpFSCallback(requestSession.GetProgress(), requestSession.GetErrorCode()))
-                {
-                    if(reqCancellation != null)
-                        reqCancellation.Cancel();
-                }
-                await Task.Delay(REQ_SLEEP_INTERVAL);
-            }            
+                                                                    pfHttpFSCallback, reqCancellation);
         }
         public async Task<IRequestBase> CopyFileByPathAsync(string strFromPath,
                                                 string strToPath,
@@ -178,9 +137,8 @@ namespace QtsHttp.ServerAPI
             if(String.IsNullOrEmpty(strFromPath)) throw new ArgumentException("strFromPath");
             if(String.IsNullOrEmpty(strToPath)) throw new ArgumentException("strToPath");
             
-            String strToHttpType = MakeFileEntryPath(strToPath);
-            return await CopyFileAsync(strFromPath + HTTP_PATH_TYPE, 
-                                strToHttpType,
+            return await Copy(strFromPath, 
+                                strToPath,
                                 nMode,
                                 objExtData,
                                 pfHttpFSCallback);
@@ -194,22 +152,11 @@ namespace QtsHttp.ServerAPI
         {
             if(pfHttpFSCallback == null) throw new ArgumentNullException("pfHttpFSCallback");
 
-            IRequestBase requestSession = await MoveFileByPathAsync(strFromPath,
+            await Move(strFromPath,
                                                                     strToPath,
                                                                     nMode,
                                                                     objExtData,
-                                                                    null);
-            ManageEntry req = (ManageEntry) requestSession;
-            req.StartWork();
-            while (requestSession.IsFinish() != true )
-            {
-                if(!pfHttpFSCallback(requestSession.GetProgress(), requestSession.GetErrorCode()))
-                {
-                    if(reqCancellation != null)
-                        reqCancellation.Cancel();
-                }
-                await Task.Delay(REQ_SLEEP_INTERVAL);
-            }            
+                                                                    pfHttpFSCallback, reqCancellation);
         }
         public async Task<IRequestBase> MoveFileByPathAsync(string strFromPath,
                                                 string strToPath,
@@ -220,9 +167,8 @@ namespace QtsHttp.ServerAPI
             if(String.IsNullOrEmpty(strFromPath)) throw new ArgumentException("strFromPath");
             if(String.IsNullOrEmpty(strToPath)) throw new ArgumentException("strToPath");
             
-            String strToHttpType = MakeFileEntryPath(strToPath);
-            return await MoveFileAsync(strFromPath + HTTP_PATH_TYPE, 
-                                strToHttpType,
+            return await Move(strFromPath, 
+                                strToPath,
                                 nMode,
                                 objExtData,
                                 pfHttpFSCallback);
@@ -230,10 +176,7 @@ namespace QtsHttp.ServerAPI
         public async Task DeleteFileByPath(String strDeletePath,
                             CancellationTokenSource reqCancellation)
         {
-            IRequestBase requestSession = await DeleteFileByPathAsync(strDeletePath, null, null);
-            Boolean Completed = await CheckOperationCompleted(requestSession, reqCancellation);
-            if(!Completed) 
-                throw new Exception("Delete file fail");
+            await DeleteAsync(strDeletePath, reqCancellation);
         }
         public async Task<IRequestBase> DeleteFileByPathAsync(String strDeletePath,
                                             object objExtData,
@@ -241,20 +184,14 @@ namespace QtsHttp.ServerAPI
         {
             if(String.IsNullOrEmpty(strDeletePath)) throw new ArgumentException("strDeletePath");
 
-            if(! IsFileEntryShareFolder(strDeletePath))
-                strDeletePath += HTTP_PATH_TYPE;
-            return await DeleteFileAsync(strDeletePath, objExtData, pfHttpFSCallback);
+            return await DeleteAsync(strDeletePath, objExtData, pfHttpFSCallback);
         }
         public async Task<List<FileEntry>> SearchFile(string strPath,
                                    string strQuery,
                                    int nFileLimit,
                                    CancellationTokenSource reqCancellation)
         {
-            IRequestBase requestSession = await SearchFileAsync(strPath, strQuery, nFileLimit, null, null);
-            Boolean Completed = await CheckOperationCompleted(requestSession, reqCancellation);
-            if(!Completed) 
-                throw new Exception("Search file fail");
-            return ((FileSearchSession)requestSession).GetSearchResult();
+            return await SearchAsync(strPath, strQuery, nFileLimit, reqCancellation);
         }
         public async Task<IRequestBase> SearchFileAsync(string strPath,
                                          string strQuery,
@@ -262,7 +199,7 @@ namespace QtsHttp.ServerAPI
                                          object objExtData,
                                          AsyncResponseCallback pfHttpFSCallback)
         {
-            return await MainFileSearchAsync(strPath, 
+            return await SearchAsync(strPath, 
                                             strQuery, 
                                             nFileLimit, 
                                             objExtData, 
@@ -271,31 +208,7 @@ namespace QtsHttp.ServerAPI
         public async Task<FileStatus> GetFileStatus(string strPath,
                                  CancellationTokenSource reqCancellation)
         {
-            FileStatus fileStatus = new FileStatus();
-            IRequestBase requestSession = await GetFileStatusAsync(strPath, null, null);
-            Boolean Completed = await CheckOperationCompleted(requestSession, reqCancellation);
-
-            if(!Completed) 
-                return null;
-            if(requestSession.GetErrorCode() != STATUS_OK)
-                return fileStatus;
-
-            String strData = ((QtsHttpXMLRequest)requestSession).GetData();
-            XmlDocument doc = ParseXmlString(strData);
-            XmlElement rootElement = doc.DocumentElement;
-            String realPath;
-            String ModTime;
-
-            if(!ParseStringFromXML(ref rootElement, TAG_FILE_REAL_PATH, out realPath))
-                return fileStatus;
-
-            if(!ParseStringFromXML(ref rootElement, TAG_FILE_MODIFIED_TIME, out ModTime))
-                return fileStatus;
-            fileStatus.RealPath = realPath;
-            // Time format example: 2017/1/3 上午 01:34:58
-            DateTime formatDateTime = DateTime.ParseExact(ModTime, USE_NATIVE_DATE_FORMAT, CultureInfo.CurrentCulture);
-            fileStatus.LastModifiedTime = ((DateTimeOffset)formatDateTime).ToUnixTimeSeconds();
-            return fileStatus;
+            return await GetFileStatusAsync(strPath, reqCancellation);
         }
         public async Task<IRequestBase> GetFileStatusAsync(string strPath,
                                             object objExtData,
@@ -303,61 +216,27 @@ namespace QtsHttp.ServerAPI
         {
             if(String.IsNullOrEmpty(strPath)) throw new ArgumentException("strPath");
 
-            Uri url = BuildFileEntryInfoRequestURL(strPath);
-            QtsHttpXMLRequest requestSession = new QtsHttpXMLRequest(objExtData, url, mHostConnection, QtsHttpRequestType.FS_FILE_ENTRY_INFO, pfHttpFSCallback);
-            mSessionQueue.Add(requestSession);
-            return requestSession;
+            return await GetFileStatus_ASync(strPath, objExtData, pfHttpFSCallback);
         }
         public async Task RenameFile(string strRenamePath,
                           string strNewName,
                           CancellationTokenSource reqCancellation)
         {
-            IRequestBase requestSession = await RenameFileAsync(strRenamePath, strNewName, null, null);
-            Boolean Completed = await CheckOperationCompleted(requestSession, reqCancellation);
-            if(!Completed) 
-                throw new Exception("Rename file fail");
+            await Rename(strRenamePath, strNewName, reqCancellation);
         }
         public async Task<IRequestBase> RenameFileAsync(string strRenamePath,
                                          string strNewName,
                                          object objExtData,
                                          AsyncResponseCallback pfHttpFSCallback)
         {
-            return await MainRenameFileAsync(strRenamePath, strNewName, objExtData, pfHttpFSCallback);       
+            return await Rename_ASync(strRenamePath, strNewName, objExtData, pfHttpFSCallback);       
         }
 
         public async Task<FileStatus> UpdateFileModifyDate(string strUpdateFilePath, 
                                             long modifyTime,
                                             CancellationTokenSource reqCancellation)
         {
-            FileStatus fileStatus = new FileStatus();
-            IRequestBase requestSession = await UpdateFileModifyDateAsync(strUpdateFilePath, 
-                                                                           modifyTime, 
-                                                                           null, 
-                                                                           null);
-            Boolean Completed = await CheckOperationCompleted(requestSession, reqCancellation);
-            
-            if(!Completed) 
-                return null;
-            if(requestSession.GetErrorCode() != STATUS_OK)
-                return fileStatus;
-            
-            String strData = ((QtsHttpXMLRequest)requestSession).GetData();
-            XmlDocument doc = ParseXmlString(strData);
-            XmlElement rootElement = doc.DocumentElement;
-            String realPath;
-            String ModTime;
-
-            if(!ParseStringFromXML(ref rootElement, TAG_FILE_REAL_PATH, out realPath))
-                return fileStatus;
-            if(!ParseStringFromXML(ref rootElement, TAG_FILE_MODIFIED_TIME, out ModTime))
-                return fileStatus;
-            
-            fileStatus.RealPath = realPath;
-            // Time format example: 2017/1/3 上午 01:34:58
-            DateTime formatDateTime = DateTime.ParseExact(ModTime, USE_NATIVE_DATE_FORMAT, CultureInfo.CurrentCulture);
-            fileStatus.LastModifiedTime = ((DateTimeOffset)formatDateTime).ToUnixTimeSeconds();
-
-            return fileStatus;
+            return await UpdateModifyTimeWithFileStatusResult(strUpdateFilePath, modifyTime, reqCancellation);
         }
         public async Task<IRequestBase> UpdateFileModifyDateAsync(string strUpdateFilePath,
                                                    long modifyTime,
@@ -366,10 +245,7 @@ namespace QtsHttp.ServerAPI
         {
             if(String.IsNullOrEmpty(strUpdateFilePath)) throw new ArgumentException("strUpdateFilePath");
 
-            Uri url = BuildFileEntryInfoRequestURL(strUpdateFilePath, modifyTime);
-            QtsHttpXMLRequest requestSession = new QtsHttpXMLRequest(objExtData, url, mHostConnection, QtsHttpRequestType.FS_FILE_ENTRY_SETTING, pfHttpFSCallback);
-            mSessionQueue.Add(requestSession);
-            return requestSession;
+            return await UpdateModifyTime_ASync(strUpdateFilePath, modifyTime, objExtData, pfHttpFSCallback);
         }
         public async Task CompressFiles(String strCompressName,
                              String compressFilePath,
@@ -386,7 +262,7 @@ namespace QtsHttp.ServerAPI
         {
             if(pfHttpFSCallback == null) throw new ArgumentNullException("pfHttpFSCallback");
 
-            IRequestBase requestSession = await CompressFilesAsync(strCompressName,
+            await SendCompressRequestSync(strCompressName,
                                                              compressFilePath,
                                                              totalFileNum,
                                                              fileList,
@@ -396,18 +272,7 @@ namespace QtsHttp.ServerAPI
                                                              encryptType,
                                                              updateMode,
                                                              objExtData,
-                                                             null);
-            ManageEntry req = (ManageEntry) requestSession;
-            req.StartWork();
-            while (requestSession.IsFinish() != true )
-            {
-                if(!pfHttpFSCallback(requestSession.GetProgress(), requestSession.GetErrorCode()))
-                {
-                    if(reqCancellation != null)
-                        reqCancellation.Cancel();
-                }
-                await Task.Delay(REQ_SLEEP_INTERVAL);
-            }
+                                                             pfHttpFSCallback, reqCancellation);
         }
         public async Task<IRequestBase> CompressFilesAsync(String strCompressName,
                                                 String compressFilePath,
@@ -425,35 +290,7 @@ namespace QtsHttp.ServerAPI
             if(String.IsNullOrEmpty(compressFilePath)) throw new ArgumentException("compressFilePath");
             if(totalFileNum <= 0) throw new Exception("Wrong file num");
             if(fileList.Count <= 0) throw new Exception("Empty file list");
-            Uri postUri = BuildCompressFilesUrl(strCompressName, compressFilePath, totalFileNum);
-            Dictionary<string, string> keyValues = new Dictionary<string, string>();
-            keyValues.Add(FORMDATA_DOP_CMD, DOP_CMD_CREATE_COMPRESS_FILE);
-            keyValues.Add(FORMDATA_DOP_CMD_TYPE, DOP_CMD_TYPE_COMPRESS_FORMAT + SPLIT_FLAG + ((int)compressFormat));
-            keyValues.Add(FORMDATA_DOP_CMD_EXTRA, DOP_CMD_EXTRA_COMPRESS_PWD + strPWD
-                                        + SPLIT_FLAG + DOP_CMD_EXTRA_COMPRESS_LEVEL + (int)compressLevel
-                                        + SPLIT_FLAG + DOP_CMD_EXTRA_COMPRESS_ENC_TYPE + (int)encryptType
-                                        + SPLIT_FLAG + DOP_CMD_EXTRA_COMPRESS_UPDATE_MODE + (int)updateMode);
-
-            String strTemp = "";
-            for (int nIndex = 0; nIndex < fileList.Count; nIndex++)
-            {
-                FileEntry curEntry = fileList[nIndex];
-                if (curEntry.EntryType == FileEntryType.ENTRY_FILE ||
-                    curEntry.EntryType == FileEntryType.ENTRY_FOLDER)
-                {
-                    strTemp += curEntry.FullName + SPLIT_FLAG;
-                }
-            }
-
-            if (strTemp.Length <= 0)
-                throw new Exception("No file found");
-            String strWholePath = strTemp.Remove(strTemp.Length - 1);
-            keyValues.Add(FORMDATA_DOP_CMD_SOURCE_FILE, strWholePath);
-
-            QtsHttpFormDataRequest requestSession = new QtsHttpFormDataRequest(objExtData, postUri, mHostConnection, QtsHttpRequestType.FS_COMPRESS_FILES, pfHttpFSCallback);
-            requestSession.AddFormData(keyValues);
-            mSessionQueue.Add(requestSession);
-            return requestSession;
+            return await SendCompressRequestAsync(strCompressName, compressFilePath, totalFileNum, fileList, compressFormat, strPWD, compressLevel, encryptType, updateMode, objExtData, pfHttpFSCallback);
         }
 
         public async Task<List<ExtractEntry>> ListContentsOfExtractedFile(String strExtractedFileFullName,
@@ -461,16 +298,10 @@ namespace QtsHttp.ServerAPI
                                                         int nFileLimit,
                                                         CancellationTokenSource reqCancellation)
         {
-            IRequestBase requestSession = await ListContentsOfExtractedFileAsync(strExtractedFileFullName, 
+            return await SendExtractFilesListRequestSync(strExtractedFileFullName, 
                                                                                   nStartIdx, 
                                                                                   nFileLimit, 
-                                                                                  null, 
-                                                                                  null);
-            Boolean Completed = await CheckOperationCompleted(requestSession, reqCancellation);
-            if(!Completed) 
-                throw new Exception("Get list content fail");
-
-            return ((QtsExtractFileListRequest)requestSession).GetExtractEntry();
+                                                                                  reqCancellation);
         }
         public async Task<IRequestBase> ListContentsOfExtractedFileAsync(String strExtractedFileFullName,
                                                           int nStartIdx,
@@ -480,12 +311,9 @@ namespace QtsHttp.ServerAPI
         {
             if(String.IsNullOrEmpty(strExtractedFileFullName)) throw new ArgumentException("strExtractedFileFullName");
 
-            Uri getUri = BuildListContentsOfExtractedFileUrl(strExtractedFileFullName,
+            return await SendExtractFilesListRequestAsync(strExtractedFileFullName,
                                                nStartIdx,
-                                               nFileLimit);
-            QtsExtractFileListRequest requestSession = new QtsExtractFileListRequest(objExtData, getUri, mHostConnection, QtsHttpRequestType.FS_LIST_EXTRACTED_FILE, pfHttpFSCallback);
-            mSessionQueue.Add(requestSession);
-            return requestSession;
+                                               nFileLimit, objExtData, pfHttpFSCallback);
         }     
     }
 }

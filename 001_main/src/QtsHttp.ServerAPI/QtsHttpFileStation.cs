@@ -3,22 +3,18 @@ using System.Threading.Tasks;
 using System.Collections.Generic;
 
 using QtsHttp.Comm;
-using QtsHttp.Comm.HttpComm;
-using QtsHttp.Comm.HttpComm.QtsHttpCGI;
 
 using QtsHttp.Comm.QnException;
 using QtsHttp.FileStationNasSystem.RequestCTX;
-using QtsHttp.ServerAPI.RequestCTXFactories;
 
 using QtsHttp.FileStaion;
 using QtsHttp.FileStation.Request;
-using QtsHttp.FileStation.ResponseJsonModel;
 
-using QtsHttpComm.HttpComm;
 
 
 namespace QtsHttp.ServerAPI
 {
+    using System = global::System;
     /// <summary>
     /// FileStation implementation
     /// </summary>
@@ -430,7 +426,7 @@ namespace QtsHttp.ServerAPI
             reqCtx.RequestParam = new Dictionary<string, string>();
             reqCtx.RequestParam.Add("sid", Sid);
             reqCtx.RequestParam.Add("deletepath", ProcPath);
-            reqCtx.RequestParam.Add("deletefilename", ProcFileName);
+            reqCtx.RequestParam.Add("deletename", ProcFileName);
             reqCtx.RequestParam.Add("computername", ServerInfo.ComputerName);
             reqCtx.RequestParam1 = new Dictionary<string, ulong>();
             reqCtx.objExtData = null;
@@ -456,12 +452,12 @@ namespace QtsHttp.ServerAPI
                         }
                         else
                         {
-                            throw new QNFileActionFailedException("DELETE failed", (int) nStatus);
+                            throw new QNAPIResultFailException();
                         }
                     }
                     else
                     {
-                        throw new QNFileActionFailedException("DELETE failed: can not get response");
+                        throw new QNAPIResultFailException();
                     }
                 }
             }

@@ -3,7 +3,6 @@ using QtsHttp.FileStaion;
 using QtsHttp.FileStation.Request;
 using QtsHttp.FileStationNasSystem;
 using QtsHttp.FileStationNasSystem.RequestCTX;
-using QtsHttp.FileStationNasSystemInfo;
 using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;

@@ -147,6 +147,16 @@ namespace QtsHttp.FileStation.Request
         }
 
         /// <summary>
+        /// Reads a status of the NAS's answer to this request, e.g. "Deletename[0].Deletestatus"; a request carries
+        /// one item, so every status is the answer code of the request (ResultCode.Result_Success is 0)
+        /// </summary>
+        public bool TryGetResponseContent(string strKey, out uint nValue)
+        {
+            nValue = (uint)response_code;
+            return !string.IsNullOrEmpty(strKey);
+        }
+
+        /// <summary>
         /// The File Station login of this request's user, to check whether its session still stands
         /// </summary>
         internal string LoginStatusUrl()

@@ -12,6 +12,23 @@ namespace QtsHttp.FileStationNasSystem.RequestCTX
 		public SyncProgressBtyesCallback HttpFSSyncProgressBytesCallback;
 		public AsyncResponseCallback HttpFSResponseCallback;
 
+		public const String KEYWORD_FILE_PATH = "TranscodeFilePath";
+		public const String KEYWORD_FILE_COUNT = "totalFileNum";
+		public const String KEYWORD_FILE_EXTRACT_FILE_NAME = "ExtractedFile";
+		public const String KEYWORD_FILE_EXTRACT_DEST_PATH = "destPath";
+		public const String KEYWORD_FILE_EXTRACT_PASSWORD = "password";
+		public const String KEYWORD_FILE_EXTRACT_MODE = "extractMode";
+		public const String KEYWORD_FILE_PART_EXTRACT_TOTAL_SIZE = "partTotalFileNum";
+		public const String KEYWORD_FILE_PART_EXTRACT_FILE_NAME = "extractFileNameList";
+		public const String KEYWORD_FILE_OVERWRITE = "overWrite";
+		public const String KEYWORD_FILE_PATH_MODE = "extractPathMode";
+		public const String KEYWORD_UPLOAD_PATH = "UploadFilePath";
+		public const String KEYWORD_UPLOAD_REQUEST_PATH = "UploadDestFilePath";
+		public const String KEYWORD_UPLOAD_ORI_DEST_PATH = "RenameDestFileName";
+		public const String KEYWORD_UPLOAD_UPLOAD_ID = "UploadID";
+		public const String KEYWORD_UPLOAD_UPLOAD_TEMP_PATH = "UploadTempPath";
+		public const String KEYWORD_UPLOAD_MIME_TYPE = "FileTime";
+
 		private QTSHTTPOperationFS lOperation_;
 
 		public QTSHTTPOperationFS lOperation
@@ -114,6 +131,14 @@ namespace QtsHttp.FileStationNasSystem.RequestCTX
 		{
 			get { return cancellationToken_; }
 			set { cancellationToken_ = value; }
+		}
+
+		private Boolean bDownloadMode_;
+
+		public Boolean bDownloadMode
+		{
+			get { return bDownloadMode_; }
+			set { bDownloadMode_ = value; }
 		}
 
 		private Stream UploadStream_;

@@ -13,11 +13,13 @@ using QtsHttp.FileStaion;
 using QtsHttp.FileStation.Request;
 using QtsHttp.FileStation.WebFileManDataStructure;
 using QtsHttp.FileStationNasSystem.RequestCTX;
+using Request = QtsHttp.FileStation.Request;
 
 #endregion
 
 namespace QtsHttp.ServerAPI
 {
+    using System = global::System;
     public partial class QtsHttpFileStation : QtsHttp.FileStaion.IQtsHttpFileStation
     {
         public async Task<IRequestBase> UpdateModifyTime_ASync(string strUpdateFilePath, long modifyTime, object objExtData, AsyncResponseCallback pfHttpFSCallback)
@@ -384,10 +386,13 @@ namespace QtsHttp.ServerAPI
         {
             APIResult ret = APIResult.Failure;
 
+            if (!HasLogin)
+                throw new QNnotAuthorizationException();
+
             //------------------------------------- Prepare RequestCTX ---------------------------------
             RequestCTX myReqCTX = new RequestCTX();
             myReqCTX.bAsync = false;
-            myReqCTX.lOperation = QTSHTTPOperationFS.Compress;
+            myReqCTX.lOperation = QTSHTTPOperationFS.CompressFiles;
             myReqCTX.lPortNum = ServerInfo.PortNumber;
             myReqCTX.strHostName = ServerInfo.HostName;
             myReqCTX.strUserName = ServerInfo.UserName;
@@ -407,19 +412,21 @@ namespace QtsHttp.ServerAPI
             myReqCTX.RequestParam = new Dictionary<string, string>();
             for (int i = 0; i < totalFileNum; i++)
             {
-                myReqCTX.RequestParam.Add("filename_" + i, fileList[i].strPath);
+                myReqCTX.RequestParam["compressFileNameList"] = (i == 0 ? "" : myReqCTX.RequestParam["compressFileNameList"] + "&") + "compress_file=" + fileList[i].FileName;
             }
             myReqCTX.RequestParam.Add("sid", Sid);
-            myReqCTX.RequestParam.Add("path", compressFilePath);
+            myReqCTX.RequestParam.Add("compressName", strCompressName);
+            myReqCTX.RequestParam.Add("compressFilePath", compressFilePath);
             myReqCTX.RequestParam.Add("total_file_num", totalFileNum.ToString(System.Globalization.CultureInfo.InvariantCulture));
-            myReqCTX.RequestParam.Add("format", ((int)compressFormat).ToString(System.Globalization.CultureInfo.InvariantCulture));
-            myReqCTX.RequestParam.Add("pwd", strPWD);
-            myReqCTX.RequestParam.Add("level", ((int)compressLevel).ToString(System.Globalization.CultureInfo.InvariantCulture));
-            myReqCTX.RequestParam.Add("encrypttype", ((int)encryptType).ToString(System.Globalization.CultureInfo.InvariantCulture));
-            myReqCTX.RequestParam.Add("update_mode", ((int)updateMode).ToString(System.Globalization.CultureInfo.InvariantCulture));
+            myReqCTX.RequestParam.Add("compressFormat", compressFormat == CompressFormatType.Type_7Z ? "7z" : "zip");
+            myReqCTX.RequestParam.Add("password", strPWD);
+            myReqCTX.RequestParam.Add("compressLevel", compressLevel.ToString().ToLower());
+            myReqCTX.RequestParam.Add("compressEncrypt", encryptType.ToString());
+            myReqCTX.RequestParam.Add("compressUpdateMode", ((int)updateMode).ToString(System.Globalization.CultureInfo.InvariantCulture));
 
             myReqCTX.RequestParam1 = new Dictionary<string, ulong>();
             myReqCTX.RequestParam1.Add("PathInfoFlags", DsGetPathFolderInformation.WFM_PATH_INFO_ALL);
+            myReqCTX.RequestParam1.Add("totalFileNum", (ulong)totalFileNum);
 
             // The object contains your data, QnAPI will pass it to AsyncResponseCallback if the callback is not null.
             myReqCTX.objExtData = objExtData;

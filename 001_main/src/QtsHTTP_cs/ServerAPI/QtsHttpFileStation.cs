@@ -5,7 +5,6 @@ using System.Linq;
 using System.Threading;
 //PLATFORM DEPENDENCY PORTIONS [BEGIN] ///////////////////////////////
 using System.Net.Http;
-using QtsHttp.Utility.StaticUtility;
 //PLATFORM DEPENDENCY PORTIONS [END] /////////////////////////////////
 using System.Security.Cryptography;
 using System.Threading.Tasks;
@@ -13,11 +12,9 @@ using System.Threading.Tasks;
 using QtsHttp.Comm;
 using QtsHttp.Comm.QnException;
 using QtsHttp.FileStation.Request;
-using QtsHttp.FileStation.Response;
 using QtsHttp.FileStation.WebFileManDataStructure;
 using QtsHttp.FileStaion;
 using QtsHttp.FileStationNasSystem.RequestCTX;
-using QtsHttp.Http;
 
 
 namespace QtsHttp.ServerAPI
@@ -39,7 +36,7 @@ namespace QtsHttp.ServerAPI
             FSRequest        req            = null;
 
             //set inquire file (or folder) statistic data (number of files or folders inside a folder) argument information
-            if (false == this.HasLogin) response = APIResult.FailureNotAuthorization;
+            if (false == this.HasLogin) return null;
             reqInfo                 = new RequestCTX();
             reqInfo.bAsync          = true;
             reqInfo.lOperation      = QTSHTTPOperationFS.GetFileListCount;

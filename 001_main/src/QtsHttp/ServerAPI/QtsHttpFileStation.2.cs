@@ -1,3 +1,4 @@
+using QnException = QtsHttp.Comm.QnException;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -7,29 +8,23 @@ using System.Net;
 using System.Net.Http;
 using System.Threading;
 
-using Windows.Storage;
-using Windows.Storage.Streams;
-using Windows.Graphics.Imaging;
-using Windows.Storage.FileProperties;
 using System.Threading.Tasks;
 using QtsHttp.Comm;
 using QtsHttp.Comm.QnException;
 using QtsHttp.FileStaion;
 using QtsHttp.FileStation.Request;
-using QtsHttp.FileStationFop.Response;
-using QtsHttp.FileStationNasSystem.ResponseDeserialize;
 using QtsHttp.FileStationNasSystem.RequestCTX;
-using QtsHttp.FileStationNasSystem.Request;
 
 namespace QtsHttp.ServerAPI
 {
+    using System = global::System;
     /// <summary>
     /// This class implement file station operation
     /// </summary>
     public partial class QtsHttpFileStation : IQtsHttpFileStation
     {
         #region public function
-        async Task<IRequestBase> IQtsHttpFileStation.DownloadAsync(FileEntry downloadFileEntry, string strToFilePath, long lOffset, Object objExtData, AsyncResponseCallback pfHttpFSCallback)
+        async Task<IRequestBase> IQtsHttpFileStation.DownloadFileAsync(FileEntry downloadFileEntry, string strToFilePath, long lOffset, Object objExtData, AsyncResponseCallback pfHttpFSCallback)
         {
             APIResult apiResult = APIResult.Failure;
             // check login state first
@@ -84,7 +79,7 @@ namespace QtsHttp.ServerAPI
                 return null;
         }
 
-        async Task<Stream> IQtsHttpFileStation.DownloadAsync(FileEntry downloadFileEntry, string strToFilePath, long lOffset, Object objExtData, SyncProgressCallback pfHttpFSCallback, CancellationTokenSource reqCancellation)
+        async Task<Stream> IQtsHttpFileStation.DownloadFile(FileEntry downloadFileEntry, string strToFilePath, long lOffset, Object objExtData, SyncProgressCallback pfHttpFSCallback, CancellationTokenSource reqCancellation)
         {
             APIResult apiResult = APIResult.Failure;
             // check login state first
@@ -175,7 +170,7 @@ namespace QtsHttp.ServerAPI
             return response;
         }
 
-        async Task<IRequestBase> IQtsHttpFileStation.DownloadFolderAsync(String strDownloadFileFullPath, String strToFilePath, long lOffset, Object objExtData, AsyncResponseCallback pfHttpFSCallback)
+        async Task<IRequestBase> IQtsHttpFileStation.DownloadFileByPathAsync(String strDownloadFileFullPath, String strToFilePath, long lOffset, Object objExtData, AsyncResponseCallback pfHttpFSCallback)
         {
             APIResult apiResult = APIResult.Failure;
 
@@ -233,7 +228,7 @@ namespace QtsHttp.ServerAPI
                 return null;
         }
 
-        async Task<Stream> IQtsHttpFileStation.DownloadFolderAsync(String strDownloadFileFullPath, String strToFilePath, long lOffset, Object objExtData, SyncProgressCallback pfHttpFSCallback, CancellationTokenSource reqCancellation)
+        async Task<Stream> IQtsHttpFileStation.DownloadFileByPath(String strDownloadFileFullPath, String strToFilePath, long lOffset, Object objExtData, SyncProgressCallback pfHttpFSCallback, CancellationTokenSource reqCancellation)
         {
             APIResult apiResult = APIResult.Failure;
 
@@ -328,7 +323,7 @@ namespace QtsHttp.ServerAPI
             return response;
         }
 
-        async Task<ShareLink> IQtsHttpFileStation.ShareLinkAsync(ShareLinkInfo ShareLinkInfo, CancellationTokenSource reqCancellation)
+        async Task<ShareLink> IQtsHttpFileStation.CreateShareLink(ShareLinkInfo ShareLinkInfo, CancellationTokenSource reqCancellation)
         {
             ShareLink response = null;
             APIResult apiResult = APIResult.Failure;
@@ -340,7 +335,7 @@ namespace QtsHttp.ServerAPI
             // prepare RequestCTX and FSRequest
             RequestCTX requestCTX = new RequestCTX();
             requestCTX.bAsync = false;
-            requestCTX.lOperation = QTSHTTPOperationFS.ShareLink;
+            requestCTX.lOperation = QTSHTTPOperationFS.CreateShareLink;
             requestCTX.lPortNum = ServerInfo.PortNumber;
             requestCTX.strHostName = ServerInfo.HostName;
             requestCTX.strUserName = ServerInfo.UserName;
@@ -351,18 +346,22 @@ namespace QtsHttp.ServerAPI
             requestCTX.cancellationToken = reqCancellation;
 
             requestCTX.RequestParam = new Dictionary<String, String>();
+            requestCTX.RequestParam.Add("sid", Sid);
+            requestCTX.RequestParam.Add("hostname", ServerInfo.HostName);
+            requestCTX.RequestParam.Add("filepath", ShareLinkInfo.ShareFilePath.Substring(0, ShareLinkInfo.ShareFilePath.LastIndexOf("/")));
+            requestCTX.RequestParam.Add("filename", ShareLinkInfo.ShareFilePath.Substring(ShareLinkInfo.ShareFilePath.LastIndexOf("/") + 1));
 
             /// add path paramter
             // raw json format "[\"" + strPath + "\"]"
             StringBuilder strRequestParameters = new StringBuilder();
             strRequestParameters.Append("[");
             uint idx = 0;
-            foreach (var path in ShareLinkInfo.Paths)
+            foreach (var path in ShareLinkInfo.ShareFilePath.Split(';'))
             {
                 strRequestParameters.Append("\"");
                 strRequestParameters.Append(System.Net.WebUtility.UrlEncode(path));
                 strRequestParameters.Append("\"");
-                if ((idx + 1) < ShareLinkInfo.Paths.Count())
+                if ((idx + 1) < ShareLinkInfo.ShareFilePath.Split(';').Length)
                 {
                     strRequestParameters.Append(", ");
                 }
@@ -372,15 +371,15 @@ namespace QtsHttp.ServerAPI
             requestCTX.RequestParam.Add("path", strRequestParameters.ToString()); // request parameter for share link
 
             requestCTX.RequestParam1 = new Dictionary<String, UInt64>();
-            requestCTX.RequestParam1.Add("authenticate", (ulong)(ShareLinkInfo.Authenticate ? 1 : 0));
-            if (ShareLinkInfo.Authenticate)
+            requestCTX.RequestParam1.Add("useSSL", (ulong)(ShareLinkInfo.IsSecureMode ? 1 : 0));
+            if (!String.IsNullOrEmpty(ShareLinkInfo.Password))
             {
-                requestCTX.RequestParam.Add("pw", ShareLinkInfo.Password);
+                requestCTX.RequestParam.Add("password", ShareLinkInfo.Password);
             }
-            requestCTX.RequestParam1.Add("expiry_mode", (ulong)ShareLinkInfo.ExpiredTimeMode);
-            requestCTX.RequestParam.Add("expiry_time", ""); // default always to infinite
-            requestCTX.RequestParam1.Add("expire_in", (ulong)ShareLinkInfo.ExpiredIn);
-            requestCTX.RequestParam1.Add("expiry_time_type", (ulong)ShareLinkInfo.ExpiredTimeType);
+            requestCTX.RequestParam1.Add("validdurationtype", ShareLinkInfo.DateTime.CompareTo("0") == 0 ? QtsHttp.FileStation.WebFileManDataStructure.DsGetShareLink.WFM_VALID_DURATION_FOREVER_TYPE : QtsHttp.FileStation.WebFileManDataStructure.DsGetShareLink.WFM_VALID_DURATION_SPECIFIED_TIME_TYPE);
+            requestCTX.RequestParam.Add("datetime", ShareLinkInfo.DateTime);
+            requestCTX.RequestParam1.Add("downloadtype", QtsHttp.FileStation.WebFileManDataStructure.DsGetShareLink.WFM_CREATE_DOWNLOAD_TYPE);
+            requestCTX.RequestParam1.Add("networktype", QtsHttp.FileStation.WebFileManDataStructure.DsGetShareLink.WFM_INTERNET_NETWORK_TYPE);
 
             FSRequest fsRequest = new FSRequest(requestCTX);
             lock (LockingVar)
@@ -394,7 +393,7 @@ namespace QtsHttp.ServerAPI
 
                 if (apiResult == APIResult.Success)
                 {
-                    response = fsRequest.GetRequestResult<ShareLink>();
+                    response = fsRequest.ResponseShareLink();
                 }
             }
             catch (Exception ex)

@@ -1,4 +1,4 @@
-using QtshttpApi.FileStation.Request;
+using QnException = QtsHttp.Comm.QnException;
 using QtsHttp.Common;
 using QtsHttp.Comm;
 using QtsHttp.FileStaion;
@@ -11,6 +11,7 @@ using System.Threading.Tasks;
 
 namespace QtsHttp.ServerAPI
 {
+    using System = global::System;
     public partial class QtsHttpFileStation : QtsHttp.FileStaion.IQtsHttpFileStation
     {
         public async Task CreateFolder(FileEntry parentFolderEntry, string strCreateFolderName, CancellationTokenSource reqCancellation)
@@ -71,7 +72,7 @@ namespace QtsHttp.ServerAPI
                         {
                             if (reqItr == fsReq)
                             {
-                                FSRequestList.Remove(reqItr);
+                                FSRequestList.Remove((FSRequest)reqItr);
                                 fsReq = null;
                                 break;
                             }
@@ -125,7 +126,7 @@ namespace QtsHttp.ServerAPI
 
             result = await fsReq.Send();
 
-            return fsReq;
+            return result == APIResult.Success ? fsReq : null;
         }
         public async Task Copy(FileEntry fromEntry, string strToPath, int nMode, object objExtData, SyncProgressCallback pfHttpFSCallback, CancellationTokenSource reqCancellation)
         {
@@ -189,7 +190,7 @@ namespace QtsHttp.ServerAPI
                         {
                             if (reqItr == fsReq)
                             {
-                                FSRequestList.Remove(reqItr);
+                                FSRequestList.Remove((FSRequest)reqItr);
                                 fsReq = null;
                                 break;
                             }
@@ -237,7 +238,6 @@ namespace QtsHttp.ServerAPI
 
             lock (LockingVar)
             {
-                FSRequestList = new List<FSRequest>();
                 FSRequestList.Add(fsReq);
             }
 

@@ -1,3 +1,4 @@
+using QnException = QtsHttp.Comm.QnException;
 using System;
 using System.Collections.Generic;
 using System.Threading;
@@ -8,7 +9,6 @@ using QtsHttp.FileStation.Request;
 using QtsHttp.FileStationNasSystem;
 using QtsHttp.FileStationNasSystem.RequestCTX;
 using QtsHttp.FileStaion;
-using QtsHttp.Util.CallContext;
 using System.IO;
 
 namespace QtsHttp.ServerAPI
@@ -19,76 +19,6 @@ namespace QtsHttp.ServerAPI
 
 	public partial class QtsHttpFileStation : IQtsHttpFileStation
 	{
-		public async Task<string> CreateChunkedUploadID(string strUploadTempPath, CancellationTokenSource reqCancellation)
-		{
-			APIResult res = APIResult.Failure;
-			if (false == HasLogin)
-				throw new QnException.QNnotAuthorizationException();
-
-			RequestCTX reqCTX = new RequestCTX();
-
-			reqCTX.bAsync = false;
-			reqCTX.lOperation = QTSHTTPOperationFS.CreateChunkedUploadID;
-			reqCTX.lPortNum = ServerInfo.PortNumber;
-			reqCTX.strHostName = ServerInfo.HostName;
-			reqCTX.strUserName = ServerInfo.UserName;
-			reqCTX.strPassword = ServerInfo.Password;
-			reqCTX.bIsSecureConn = ServerInfo.IsSecureMode;
-			reqCTX.strRequestAgentName = AgentName;
-			reqCTX.nTimeOutMilliseconds = TimeOutMillSec;
-			reqCTX.cancellationToken = reqCancellation;
-			reqCTX.RequestParam = new Dictionary<string, string>();
-			reqCTX.RequestParam.Add("sid", Sid);
-			reqCTX.RequestParam.Add("UploadTempPath", strUploadTempPath);
-			reqCTX.RequestParam1 = new Dictionary<string, ulong>();
-			reqCTX.objExtData = null;
-			reqCTX.HttpFSSyncProgressCallback = null;
-			reqCTX.HttpFSResponseCallback = null;
-			FSRequest reqFS = new FSRequest(reqCTX);
-
-			// the API call would not take so long => thread safe
-			lock (QtsHttpFileStation.LockingVar)
-			{
-				FSRequestList.Add(reqFS);
-			}
-
-			string strUploadID = String.Empty;
-
-			try
-			{
-				// the API call would not take too long
-				res = await reqFS.Send();
-				if (res == APIResult.Success)
-				{
-					strUploadID = reqFS.ResponseChunkUploadID();
-				}
-			}
-			catch (Exception ex)
-			{
-				throw ex;
-			}
-			finally
-			{
-				if (reqFS != null)
-				{
-					lock (QtsHttpFileStation.LockingVar)
-					{
-						foreach (FSRequest r in FSRequestList)
-						{
-							if (r == reqFS)
-							{
-								FSRequestList.Remove(r);
-								reqFS = null;
-								break;
-							}
-						}
-					}
-				}
-			}
-
-			return strUploadID;
-		}
-
 		public async Task<IRequestBase> CreateChunkedUploadID(string strUploadTempPath, object objExtData, AsyncResponseCallback pfHttpFSCallback)
 		{
 			APIResult res = APIResult.Failure;
@@ -276,72 +206,6 @@ namespace QtsHttp.ServerAPI
 				return reqFS;
 			else
 				return null;
-		}
-
-		public async Task DeleteChunkedUploadFile(string strUploadID, string strUploadTempPath, CancellationTokenSource reqCancellation)
-		{
-			APIResult res = APIResult.Failure;
-			if (false == HasLogin)
-				throw new QnException.QNnotAuthorizationException();
-
-			RequestCTX reqCTX = new RequestCTX();
-
-			reqCTX.bAsync = false;
-			reqCTX.lOperation = QTSHTTPOperationFS.DeleteChunkedUploadFile;
-			reqCTX.lPortNum = ServerInfo.PortNumber;
-			reqCTX.strHostName = ServerInfo.HostName;
-			reqCTX.strUserName = ServerInfo.UserName;
-			reqCTX.strPassword = ServerInfo.Password;
-			reqCTX.bIsSecureConn = ServerInfo.IsSecureMode;
-			reqCTX.strRequestAgentName = AgentName;
-			reqCTX.nTimeOutMilliseconds = TimeOutMillSec;
-			reqCTX.cancellationToken = reqCancellation;
-			reqCTX.RequestParam = new Dictionary<string, string>();
-			reqCTX.RequestParam.Add("sid", Sid);
-			reqCTX.RequestParam.Add("UploadID", strUploadID);
-			reqCTX.RequestParam.Add("UploadTempPath", strUploadTempPath);
-			reqCTX.RequestParam1 = new Dictionary<string, ulong>();
-			reqCTX.objExtData = null;
-			reqCTX.HttpFSSyncProgressCallback = null;
-			reqCTX.HttpFSResponseCallback = null;
-			FSRequest reqFS = new FSRequest(reqCTX);
-
-			// the API call would not take so long => thread safe
-			lock (QtsHttpFileStation.LockingVar)
-			{
-				FSRequestList.Add(reqFS);
-			}
-
-			try
-			{
-				// the API call would not take too long
-				res = await reqFS.Send();
-				if (res == APIResult.Success)
-				{
-				}
-			}
-			catch (Exception ex)
-			{
-				throw ex;
-			}
-			finally
-			{
-				if (reqFS != null)
-				{
-					lock (QtsHttpFileStation.LockingVar)
-					{
-						foreach (FSRequest r in FSRequestList)
-						{
-							if (r == reqFS)
-							{
-								FSRequestList.Remove(r);
-								reqFS = null;
-								break;
-							}
-						}
-					}
-				}
-			}
 		}
 
 		public async Task<IRequestBase> DeleteChunkedUploadFile(string strUploadID, string strUploadTempPath, object objExtData, AsyncResponseCallback pfHttpFSCallback)

@@ -12,6 +12,7 @@ using QtsHttp.Comm.QnException;
 
 namespace QtsHttp.ServerAPI
 {
+    using System = global::System;
     public partial class QtsHttpFileStation : IQtsHttpFileStation
     {
         #region private member
@@ -58,12 +59,13 @@ namespace QtsHttp.ServerAPI
 
             #region internal process control parameter
             reqCTX.bAsync = false;
-            reqCTX.lOperation = QTSHTTPOperationFS.GetExtractTaskStatus;
+            reqCTX.lOperation = QTSHTTPOperationFS.ExtractedFile;
             #endregion
 
             #region http setting
             reqCTX.strHostName = ServerInfo.HostName;
             reqCTX.lPortNum = ServerInfo.PortNumber;
+            reqCTX.bIsSecureConn = ServerInfo.IsSecureMode;
             reqCTX.strRequestAgentName = AgentName;
             reqCTX.nTimeOutMilliseconds = TimeOutMillSec;
             reqCTX.cancellationToken = reqCancellation;
@@ -73,11 +75,12 @@ namespace QtsHttp.ServerAPI
             #region operation parameters
             reqCTX.RequestParam = new Dictionary<string, string>();
             reqCTX.RequestParam1 = new Dictionary<string, ulong>();
+            reqCTX.RequestParam.Add("sid", Sid);
             
             reqCTX.RequestParam.Add(RequestCTX.KEYWORD_FILE_EXTRACT_FILE_NAME, strExtractedFileFullName);
             reqCTX.RequestParam.Add(RequestCTX.KEYWORD_FILE_EXTRACT_DEST_PATH, strToPath);
             reqCTX.RequestParam.Add(RequestCTX.KEYWORD_FILE_EXTRACT_PASSWORD, strPWD);
-            reqCTX.RequestParam1.Add(RequestCTX.KEYWORD_FILE_EXTRACT_MODE, (ulong)extractMode);
+            reqCTX.RequestParam.Add(RequestCTX.KEYWORD_FILE_EXTRACT_MODE, extractMode == ExtractMode.ALL ? "extract_all" : "extract_part");
             reqCTX.RequestParam1.Add(RequestCTX.KEYWORD_FILE_PART_EXTRACT_TOTAL_SIZE, (ulong)partTotalFileSize);
 
             string pPartExtractFileSet;
@@ -90,17 +93,17 @@ namespace QtsHttp.ServerAPI
                 {
                     if (i == 0)
                     {
-                        pPartExtractFileSet = partExtractfileList[i];
+                        pPartExtractFileSet = "part_file=" + partExtractfileList[i];
                         continue;
                     }
-                    pPartExtractFileSet += ";";
+                    pPartExtractFileSet += "&part_file=";
                     pPartExtractFileSet += partExtractfileList[i];
                 }
                 reqCTX.RequestParam.Add(RequestCTX.KEYWORD_FILE_PART_EXTRACT_FILE_NAME, pPartExtractFileSet);
             }
 
              reqCTX.RequestParam1.Add(RequestCTX.KEYWORD_FILE_OVERWRITE, (ulong)overWrite);
-             reqCTX.RequestParam1.Add(RequestCTX.KEYWORD_FILE_PATH_MODE, (ulong)extractPathMode);
+             reqCTX.RequestParam.Add(RequestCTX.KEYWORD_FILE_PATH_MODE, extractPathMode == ExtractPathMode.None ? "none" : "full");
             #endregion // operation control parameters
 
             #region asynchrous control parameters
@@ -194,12 +197,13 @@ namespace QtsHttp.ServerAPI
 
             #region internal process control parameter
             reqCTX.bAsync = true;
-            reqCTX.lOperation = QTSHTTPOperationFS.GetExtractTaskStatus;
+            reqCTX.lOperation = QTSHTTPOperationFS.ExtractedFile;
             #endregion
 
             #region http setting
             reqCTX.strHostName = ServerInfo.HostName;
             reqCTX.lPortNum = ServerInfo.PortNumber;
+            reqCTX.bIsSecureConn = ServerInfo.IsSecureMode;
             reqCTX.nTimeOutMilliseconds = TimeOutMillSec;
             reqCTX.cancellationToken = new System.Threading.CancellationTokenSource();
             #endregion // http setting
@@ -207,11 +211,12 @@ namespace QtsHttp.ServerAPI
             #region operation parameters
             reqCTX.RequestParam = new Dictionary<string, string>();
             reqCTX.RequestParam1 = new Dictionary<string, ulong>();
+            reqCTX.RequestParam.Add("sid", Sid);
             
             reqCTX.RequestParam.Add(RequestCTX.KEYWORD_FILE_EXTRACT_FILE_NAME, strExtractedFileFullName);
             reqCTX.RequestParam.Add(RequestCTX.KEYWORD_FILE_EXTRACT_DEST_PATH, strToPath);
             reqCTX.RequestParam.Add(RequestCTX.KEYWORD_FILE_EXTRACT_PASSWORD, strPWD);
-            reqCTX.RequestParam1.Add(RequestCTX.KEYWORD_FILE_EXTRACT_MODE, (ulong)extractMode);
+            reqCTX.RequestParam.Add(RequestCTX.KEYWORD_FILE_EXTRACT_MODE, extractMode == ExtractMode.ALL ? "extract_all" : "extract_part");
             reqCTX.RequestParam1.Add(RequestCTX.KEYWORD_FILE_PART_EXTRACT_TOTAL_SIZE, (ulong)partTotalFileSize);
 
             string pPartExtractFileSet;
@@ -224,17 +229,17 @@ namespace QtsHttp.ServerAPI
                 {
                     if (i == 0)
                     {
-                        pPartExtractFileSet = partExtractfileList[i];
+                        pPartExtractFileSet = "part_file=" + partExtractfileList[i];
                         continue;
                     }
-                    pPartExtractFileSet += ";";
+                    pPartExtractFileSet += "&part_file=";
                     pPartExtractFileSet += partExtractfileList[i];
                 }
                 reqCTX.RequestParam.Add(RequestCTX.KEYWORD_FILE_PART_EXTRACT_FILE_NAME, pPartExtractFileSet);
             }
 
              reqCTX.RequestParam1.Add(RequestCTX.KEYWORD_FILE_OVERWRITE, (ulong)overWrite);
-             reqCTX.RequestParam1.Add(RequestCTX.KEYWORD_FILE_PATH_MODE, (ulong)extractPathMode);
+             reqCTX.RequestParam.Add(RequestCTX.KEYWORD_FILE_PATH_MODE, extractPathMode == ExtractPathMode.None ? "none" : "full");
 
             #endregion // operation control parameters
 
@@ -294,12 +299,13 @@ namespace QtsHttp.ServerAPI
 
             #region internal process control parameter
             reqCTX.bAsync = false;
-            reqCTX.lOperation = QTSHTTPOperationFS.GetTranscodeFileList;
+            reqCTX.lOperation = QTSHTTPOperationFS.GetTranscodeList;
             #endregion
 
             #region http setting
             reqCTX.strHostName = ServerInfo.HostName;
             reqCTX.lPortNum = ServerInfo.PortNumber;
+            reqCTX.bIsSecureConn = ServerInfo.IsSecureMode;
             reqCTX.strRequestAgentName = AgentName;
             reqCTX.nTimeOutMilliseconds = TimeOutMillSec;
             reqCTX.cancellationToken = reqCancellation;
@@ -309,6 +315,7 @@ namespace QtsHttp.ServerAPI
             #region operation parameters
             reqCTX.RequestParam = new Dictionary<string, string>();
             reqCTX.RequestParam1 = new Dictionary<string, ulong>();
+            reqCTX.RequestParam.Add("sid", Sid);
 
             reqCTX.RequestParam.Add(RequestCTX.KEYWORD_FILE_PATH, strTranscodeFilePath);
             reqCTX.RequestParam1.Add(RequestCTX.KEYWORD_FILE_COUNT, (ulong)totalFileNum);
@@ -342,7 +349,7 @@ namespace QtsHttp.ServerAPI
 
                 if (retCode == APIResult.Success)
                 {
-                    int nFileNum = request.ResponseTranscodeFileList(fileList);
+                    fileList = request.ResponseFileList();
                     return fileList;
                 }
                 else
@@ -400,12 +407,13 @@ namespace QtsHttp.ServerAPI
 
             #region internal process control parameter
             reqCTX.bAsync = true;
-            reqCTX.lOperation = QTSHTTPOperationFS.GetTranscodeFileList;
+            reqCTX.lOperation = QTSHTTPOperationFS.GetTranscodeList;
             #endregion
 
             #region http setting
             reqCTX.strHostName = ServerInfo.HostName;
             reqCTX.lPortNum = ServerInfo.PortNumber;
+            reqCTX.bIsSecureConn = ServerInfo.IsSecureMode;
             reqCTX.nTimeOutMilliseconds = TimeOutMillSec;
             reqCTX.cancellationToken = new System.Threading.CancellationTokenSource();
             #endregion // http setting
@@ -413,6 +421,7 @@ namespace QtsHttp.ServerAPI
             #region operation parameters
             reqCTX.RequestParam = new Dictionary<string, string>();
             reqCTX.RequestParam1 = new Dictionary<string, ulong>();
+            reqCTX.RequestParam.Add("sid", Sid);
 
             reqCTX.RequestParam.Add(RequestCTX.KEYWORD_FILE_PATH, strTranscodeFilePath);
             reqCTX.RequestParam1.Add(RequestCTX.KEYWORD_FILE_COUNT, (ulong)totalFileNum);
@@ -472,12 +481,13 @@ namespace QtsHttp.ServerAPI
 
             #region internal process control parameter
             reqCTX.bAsync = false;
-            reqCTX.lOperation = QTSHTTPOperationFS.AddVideoTranscode;
+            reqCTX.lOperation = QTSHTTPOperationFS.AddVideoTransCode;
             #endregion
 
             #region http setting
             reqCTX.strHostName = ServerInfo.HostName;
             reqCTX.lPortNum = ServerInfo.PortNumber;
+            reqCTX.bIsSecureConn = ServerInfo.IsSecureMode;
             reqCTX.strRequestAgentName = AgentName;
             reqCTX.nTimeOutMilliseconds = TimeOutMillSec;
             reqCTX.cancellationToken = reqCancellation;
@@ -487,8 +497,10 @@ namespace QtsHttp.ServerAPI
             #region operation parameters
             reqCTX.RequestParam = new Dictionary<string, string>();
             reqCTX.RequestParam1 = new Dictionary<string, ulong>();
+            reqCTX.RequestParam.Add("sid", Sid);
 
-            reqCTX.RequestParam.Add(RequestCTX.KEYWORD_FILE_PATH, strVideoFileFullPath);
+            reqCTX.RequestParam.Add("VideoTranscodeFilePath", strVideoFileFullPath.Substring(0, strVideoFileFullPath.LastIndexOf("/")));
+            reqCTX.RequestParam.Add("VideoTranscodeFileName", strVideoFileFullPath.Substring(strVideoFileFullPath.LastIndexOf("/") + 1));
             #endregion // operation control parameters
 
             #region asynchrous control parameters
@@ -568,12 +580,13 @@ namespace QtsHttp.ServerAPI
 
             #region internal process control parameter
             reqCTX.bAsync = true;
-            reqCTX.lOperation = QTSHTTPOperationFS.AddVideoTranscode;
+            reqCTX.lOperation = QTSHTTPOperationFS.AddVideoTransCode;
             #endregion
 
             #region http setting
             reqCTX.strHostName = ServerInfo.HostName;
             reqCTX.lPortNum = ServerInfo.PortNumber;
+            reqCTX.bIsSecureConn = ServerInfo.IsSecureMode;
             reqCTX.nTimeOutMilliseconds = TimeOutMillSec;
             reqCTX.cancellationToken = new System.Threading.CancellationTokenSource();
             #endregion // http setting
@@ -581,8 +594,10 @@ namespace QtsHttp.ServerAPI
             #region operation parameters
             reqCTX.RequestParam = new Dictionary<string, string>();
             reqCTX.RequestParam1 = new Dictionary<string, ulong>();
+            reqCTX.RequestParam.Add("sid", Sid);
 
-            reqCTX.RequestParam.Add(RequestCTX.KEYWORD_FILE_PATH, strVideoFileFullPath);
+            reqCTX.RequestParam.Add("VideoTranscodeFilePath", strVideoFileFullPath.Substring(0, strVideoFileFullPath.LastIndexOf("/")));
+            reqCTX.RequestParam.Add("VideoTranscodeFileName", strVideoFileFullPath.Substring(strVideoFileFullPath.LastIndexOf("/") + 1));
             #endregion // operation control parameters
 
             #region asynchrous control parameters
@@ -639,12 +654,13 @@ namespace QtsHttp.ServerAPI
 
             #region internal process control parameter
             reqCTX.bAsync = false;
-            reqCTX.lOperation = QTSHTTPOperationFS.DeleteVideoTranscode;
+            reqCTX.lOperation = QTSHTTPOperationFS.DeleteVideoTransCode;
             #endregion
 
             #region http setting
             reqCTX.strHostName = ServerInfo.HostName;
             reqCTX.lPortNum = ServerInfo.PortNumber;
+            reqCTX.bIsSecureConn = ServerInfo.IsSecureMode;
             reqCTX.strRequestAgentName = AgentName;
             reqCTX.nTimeOutMilliseconds = TimeOutMillSec;
             reqCTX.cancellationToken = reqCancellation;
@@ -654,8 +670,10 @@ namespace QtsHttp.ServerAPI
             #region operation parameters
             reqCTX.RequestParam = new Dictionary<string, string>();
             reqCTX.RequestParam1 = new Dictionary<string, ulong>();
+            reqCTX.RequestParam.Add("sid", Sid);
 
-            reqCTX.RequestParam.Add(RequestCTX.KEYWORD_FILE_PATH, strVideoFileFullPath);
+            reqCTX.RequestParam.Add("DeleteVideoTranscodeFilePath", strVideoFileFullPath.Substring(0, strVideoFileFullPath.LastIndexOf("/")));
+            reqCTX.RequestParam.Add("DeleteVideoTranscodeFileName", strVideoFileFullPath.Substring(strVideoFileFullPath.LastIndexOf("/") + 1));
             #endregion // operation control parameters
 
             #region asynchrous control parameters
@@ -736,12 +754,13 @@ namespace QtsHttp.ServerAPI
 
             #region internal process control parameter
             reqCTX.bAsync = true;
-            reqCTX.lOperation = QTSHTTPOperationFS.DeleteVideoTranscode;
+            reqCTX.lOperation = QTSHTTPOperationFS.DeleteVideoTransCode;
             #endregion
 
             #region http setting
             reqCTX.strHostName = ServerInfo.HostName;
             reqCTX.lPortNum = ServerInfo.PortNumber;
+            reqCTX.bIsSecureConn = ServerInfo.IsSecureMode;
             reqCTX.nTimeOutMilliseconds = TimeOutMillSec;
             reqCTX.cancellationToken = new System.Threading.CancellationTokenSource();
             #endregion // http setting
@@ -749,8 +768,10 @@ namespace QtsHttp.ServerAPI
             #region operation parameters
             reqCTX.RequestParam = new Dictionary<string, string>();
             reqCTX.RequestParam1 = new Dictionary<string, ulong>();
+            reqCTX.RequestParam.Add("sid", Sid);
 
-            reqCTX.RequestParam.Add(RequestCTX.KEYWORD_FILE_PATH, strVideoFileFullPath);
+            reqCTX.RequestParam.Add("DeleteVideoTranscodeFilePath", strVideoFileFullPath.Substring(0, strVideoFileFullPath.LastIndexOf("/")));
+            reqCTX.RequestParam.Add("DeleteVideoTranscodeFileName", strVideoFileFullPath.Substring(strVideoFileFullPath.LastIndexOf("/") + 1));
             #endregion // operation control parameters
 
             #region asynchrous control parameters
@@ -806,12 +827,13 @@ namespace QtsHttp.ServerAPI
 
             #region internal process control parameter
             reqCTX.bAsync = false;
-            reqCTX.lOperation = QTSHTTPOperationFS.GetFirmwareVersion;
+            reqCTX.lOperation = QTSHTTPOperationFS.CreateChunkedUploadID;
             #endregion
 
             #region http setting
             reqCTX.strHostName = ServerInfo.HostName;
             reqCTX.lPortNum = ServerInfo.PortNumber;
+            reqCTX.bIsSecureConn = ServerInfo.IsSecureMode;
             reqCTX.strRequestAgentName = AgentName;
             reqCTX.nTimeOutMilliseconds = TimeOutMillSec;
             reqCTX.cancellationToken = reqCancellation;
@@ -822,6 +844,8 @@ namespace QtsHttp.ServerAPI
 
             reqCTX.RequestParam = new Dictionary<string, string>();
             reqCTX.RequestParam1 = new Dictionary<string, ulong>();
+            reqCTX.RequestParam.Add("sid", Sid);
+            reqCTX.RequestParam.Add(RequestCTX.KEYWORD_UPLOAD_UPLOAD_TEMP_PATH, strUploadTempPath);
             #endregion // operation control parameters
 
             #region asynchrous control parameters
@@ -853,7 +877,7 @@ namespace QtsHttp.ServerAPI
 
                 if (retCode == APIResult.Success)
                 {
-                    sRespFirmwareVersion = request.ResponseFirmwareVersion();
+                    sRespFirmwareVersion = request.ResponseChunkUploadID();
                 }
 
                 #endregion // send request
@@ -910,12 +934,13 @@ namespace QtsHttp.ServerAPI
 
             #region internal process control parameter
             reqCTX.bAsync = true;
-            reqCTX.lOperation = QTSHTTPOperationFS.GetFirmwareVersion;
+            reqCTX.lOperation = QTSHTTPOperationFS.CreateChunkedUploadID;
             #endregion
 
             #region http setting
             reqCTX.strHostName = ServerInfo.HostName;
             reqCTX.lPortNum = ServerInfo.PortNumber;
+            reqCTX.bIsSecureConn = ServerInfo.IsSecureMode;
             reqCTX.nTimeOutMilliseconds = TimeOutMillSec;
             reqCTX.cancellationToken = new System.Threading.CancellationTokenSource();
             #endregion // http setting
@@ -923,6 +948,8 @@ namespace QtsHttp.ServerAPI
             #region operation parameters
             reqCTX.RequestParam = new Dictionary<string, string>();
             reqCTX.RequestParam1 = new Dictionary<string, ulong>();
+            reqCTX.RequestParam.Add("sid", Sid);
+            reqCTX.RequestParam.Add(RequestCTX.KEYWORD_UPLOAD_UPLOAD_TEMP_PATH, strUploadTempPath);
             #endregion // operation control parameters
 
             #region asynchrous control parameters
@@ -986,12 +1013,13 @@ namespace QtsHttp.ServerAPI
 
             #region internal process control parameter
             reqCTX.bAsync = false;
-            reqCTX.lOperation = QTSHTTPOperationFS.ChunkedUploadFile;
+            reqCTX.lOperation = QTSHTTPOperationFS.ChunkedUpload;
             #endregion
 
             #region http setting
             reqCTX.strHostName = ServerInfo.HostName;
             reqCTX.lPortNum = ServerInfo.PortNumber;
+            reqCTX.bIsSecureConn = ServerInfo.IsSecureMode;
             reqCTX.strRequestAgentName = AgentName;
             reqCTX.nTimeOutMilliseconds = TimeOutMillSec;
             reqCTX.cancellationToken = reqCancellation;
@@ -1000,6 +1028,7 @@ namespace QtsHttp.ServerAPI
             #region operation parameters
             reqCTX.RequestParam = new Dictionary<string, string>();
             reqCTX.RequestParam1 = new Dictionary<string, ulong>();
+            reqCTX.RequestParam.Add("sid", Sid);
 
             reqCTX.RequestParam.Add(RequestCTX.KEYWORD_UPLOAD_PATH, strUploadFilePath);
             reqCTX.RequestParam.Add(RequestCTX.KEYWORD_UPLOAD_REQUEST_PATH, strToFilePath);
@@ -1007,12 +1036,13 @@ namespace QtsHttp.ServerAPI
             reqCTX.RequestParam.Add(RequestCTX.KEYWORD_UPLOAD_UPLOAD_ID, strUploadID);
             reqCTX.RequestParam.Add(RequestCTX.KEYWORD_UPLOAD_UPLOAD_TEMP_PATH, strUploadTempPath);
             reqCTX.RequestParam.Add(RequestCTX.KEYWORD_UPLOAD_MIME_TYPE, strMT);
+            reqCTX.UploadStream = streamUpload;
             
             #endregion // operation control parameters
 
             #region asynchrous control parameters
             reqCTX.objExtData = objExtData;
-            reqCTX.HttpFSSyncProgressBtyesCallback = pfHttpFSCallback;
+            reqCTX.HttpFSSyncProgressBytesCallback = pfHttpFSCallback;
             #endregion // asynchrous control parameters
 
             #endregion // init CTX
@@ -1097,12 +1127,13 @@ namespace QtsHttp.ServerAPI
 
             #region internal process control parameter
             reqCTX.bAsync = true;
-            reqCTX.lOperation = QTSHTTPOperationFS.ChunkedUploadFile;
+            reqCTX.lOperation = QTSHTTPOperationFS.ChunkedUpload;
             #endregion
 
             #region http setting
             reqCTX.strHostName = ServerInfo.HostName;
             reqCTX.lPortNum = ServerInfo.PortNumber;
+            reqCTX.bIsSecureConn = ServerInfo.IsSecureMode;
             reqCTX.nTimeOutMilliseconds = TimeOutMillSec;
             reqCTX.cancellationToken = new System.Threading.CancellationTokenSource();
             #endregion // http setting
@@ -1110,6 +1141,7 @@ namespace QtsHttp.ServerAPI
             #region operation parameters
             reqCTX.RequestParam = new Dictionary<string, string>();
             reqCTX.RequestParam1 = new Dictionary<string, ulong>();
+            reqCTX.RequestParam.Add("sid", Sid);
 
             reqCTX.RequestParam.Add(RequestCTX.KEYWORD_UPLOAD_PATH, strUploadFilePath);
             reqCTX.RequestParam.Add(RequestCTX.KEYWORD_UPLOAD_REQUEST_PATH, strToFilePath);
@@ -1117,11 +1149,12 @@ namespace QtsHttp.ServerAPI
             reqCTX.RequestParam.Add(RequestCTX.KEYWORD_UPLOAD_UPLOAD_ID, strUploadID);
             reqCTX.RequestParam.Add(RequestCTX.KEYWORD_UPLOAD_UPLOAD_TEMP_PATH, strUploadTempPath);
             reqCTX.RequestParam.Add(RequestCTX.KEYWORD_UPLOAD_MIME_TYPE, strMT);
+            reqCTX.UploadStream = streamUpload;
             #endregion // operation control parameters
 
             #region asynchrous control parameters
             reqCTX.objExtData = lpData;
-            reqCTX.HttpFSSyncProgressBtyesCallback = null;
+            reqCTX.HttpFSSyncProgressBytesCallback = null;
             reqCTX.HttpFSResponseCallback = pfHttpFSCallback;
             #endregion // asynchrous control parameters
 
@@ -1175,12 +1208,13 @@ namespace QtsHttp.ServerAPI
 
             #region internal process control parameter
             reqCTX.bAsync = false;
-            reqCTX.lOperation = QTSHTTPOperationFS.DeleteChunkedUploadedFile;
+            reqCTX.lOperation = QTSHTTPOperationFS.DeleteChunkedUploadFile;
             #endregion
 
             #region http setting
             reqCTX.strHostName = ServerInfo.HostName;
             reqCTX.lPortNum = ServerInfo.PortNumber;
+            reqCTX.bIsSecureConn = ServerInfo.IsSecureMode;
             reqCTX.strRequestAgentName = AgentName;
             reqCTX.nTimeOutMilliseconds = TimeOutMillSec;
             reqCTX.cancellationToken = reqCancellation;
@@ -1190,6 +1224,7 @@ namespace QtsHttp.ServerAPI
             #region operation parameters
             reqCTX.RequestParam = new Dictionary<string, string>();
             reqCTX.RequestParam1 = new Dictionary<string, ulong>();
+            reqCTX.RequestParam.Add("sid", Sid);
 
             #region remainder
             reqCTX.RequestParam.Add(RequestCTX.KEYWORD_UPLOAD_UPLOAD_ID, strUploadID);
@@ -1281,12 +1316,13 @@ namespace QtsHttp.ServerAPI
 
             #region internal process control parameter
             reqCTX.bAsync = true;
-            reqCTX.lOperation = QTSHTTPOperationFS.DeleteChunkedUploadedFile;
+            reqCTX.lOperation = QTSHTTPOperationFS.DeleteChunkedUploadFile;
             #endregion
 
             #region http setting
             reqCTX.strHostName = ServerInfo.HostName;
             reqCTX.lPortNum = ServerInfo.PortNumber;
+            reqCTX.bIsSecureConn = ServerInfo.IsSecureMode;
             reqCTX.nTimeOutMilliseconds = TimeOutMillSec;
             reqCTX.cancellationToken = new System.Threading.CancellationTokenSource();
             #endregion // http setting
@@ -1294,6 +1330,7 @@ namespace QtsHttp.ServerAPI
             #region operation parameters
             reqCTX.RequestParam = new Dictionary<string, string>();
             reqCTX.RequestParam1 = new Dictionary<string, ulong>();
+            reqCTX.RequestParam.Add("sid", Sid);
 
             #region remainder
             reqCTX.RequestParam.Add(RequestCTX.KEYWORD_UPLOAD_UPLOAD_ID, strUploadID);
@@ -1396,12 +1433,13 @@ namespace QtsHttp.ServerAPI
 
             #region internal process control parameter
             reqCTX.bAsync = false;
-            reqCTX.lOperation = QTSHTTPOperationFS.GetFirmwareVersion;
+            reqCTX.lOperation = QTSHTTPOperationFS.GetDomainIPList;
             #endregion
 
             #region http setting
             reqCTX.strHostName = ServerInfo.HostName;
             reqCTX.lPortNum = ServerInfo.PortNumber;
+            reqCTX.bIsSecureConn = ServerInfo.IsSecureMode;
             reqCTX.strRequestAgentName = AgentName;
             reqCTX.nTimeOutMilliseconds = TimeOutMillSec;
             reqCTX.cancellationToken = reqCancellation;
@@ -1412,6 +1450,7 @@ namespace QtsHttp.ServerAPI
 
             reqCTX.RequestParam = new Dictionary<string, string>();
             reqCTX.RequestParam1 = new Dictionary<string, ulong>();
+            reqCTX.RequestParam.Add("sid", Sid);
             #endregion // operation control parameters
 
             #region asynchrous control parameters
@@ -1493,12 +1532,13 @@ namespace QtsHttp.ServerAPI
 
             #region internal process control parameter
             reqCTX.bAsync = true;
-            reqCTX.lOperation = QTSHTTPOperationFS.GetFirmwareVersion;
+            reqCTX.lOperation = QTSHTTPOperationFS.GetDomainIPList;
             #endregion
 
             #region http setting
             reqCTX.strHostName = ServerInfo.HostName;
             reqCTX.lPortNum = ServerInfo.PortNumber;
+            reqCTX.bIsSecureConn = ServerInfo.IsSecureMode;
             reqCTX.nTimeOutMilliseconds = TimeOutMillSec;
             reqCTX.cancellationToken = new System.Threading.CancellationTokenSource();
             #endregion // http setting
@@ -1506,6 +1546,7 @@ namespace QtsHttp.ServerAPI
             #region operation parameters
             reqCTX.RequestParam = new Dictionary<string, string>();
             reqCTX.RequestParam1 = new Dictionary<string, ulong>();
+            reqCTX.RequestParam.Add("sid", Sid);
             #endregion // operation control parameters
 
             #region asynchrous control parameters

@@ -3,11 +3,8 @@ using System.Threading;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 
-using QtsHttp.CGI;
 using QtsHttp.Comm;
 using QtsHttp.Comm.QnException;
-using QtsHttp.Comm.Utilities;
-using QtsHttp.Comm.Debug;
 using QtsHttp.FileStation;
 using QtsHttp.FileStation.Request;
 using QtsHttp.FileStaion;
@@ -350,7 +347,7 @@ namespace QtsHttp.ServerAPI
 
             RequestCTX reqCTX = new RequestCTX();
             reqCTX.bAsync = false;
-            reqCTX.lOperation = QTSHTTPOperationFS.ExtractFiles;
+            reqCTX.lOperation = QTSHTTPOperationFS.ExtractedFile;
             reqCTX.lPortNum = ServerInfo.PortNumber;
             reqCTX.strHostName = ServerInfo.HostName;
             reqCTX.strUserName = ServerInfo.UserName;
@@ -362,20 +359,22 @@ namespace QtsHttp.ServerAPI
 
             reqCTX.RequestParam = new Dictionary<string, string>();
             reqCTX.RequestParam.Add("sid", Sid);
-            reqCTX.RequestParam.Add("extractedfile", strExtractedFileFullName);
+            reqCTX.RequestParam.Add("ExtractedFile", strExtractedFileFullName);
             reqCTX.RequestParam.Add("encodename", "utf-8");
-            reqCTX.RequestParam.Add("topath", strToPath);
+            reqCTX.RequestParam.Add("destPath", strToPath);
             reqCTX.RequestParam.Add("password", strPWD);
+            reqCTX.RequestParam1 = new Dictionary<string, UInt64>();
+            reqCTX.RequestParam1.Add("partTotalFileNum", (UInt64)partTotalFileSize);
 
-            if (extractMode == ExtractMode.All)
+            if (extractMode == ExtractMode.ALL)
             {
-                reqCTX.RequestParam.Add("extractAll", "True");
+                reqCTX.RequestParam.Add("extractMode", "extract_all");
                 reqCTX.RequestParam.Add("extractPartial", "False");
                 reqCTX.RequestParam.Add("extractFiles", "[]");
             }
             else
             {
-                reqCTX.RequestParam.Add("extractAll", "False");
+                reqCTX.RequestParam.Add("extractMode", "extract_part");
                 reqCTX.RequestParam.Add("extractPartial", "True");
                 #region Construct the extract files string with format as below
                 // File list with each file in a line. Please refer to below example.
@@ -397,31 +396,31 @@ namespace QtsHttp.ServerAPI
                         extractFileString = extractFileString + "\r\n";
                 }
                 extractFileString = extractFileString + "]";
-                reqCTX.RequestParam.Add("extractFiles", extractFileString);
+                reqCTX.RequestParam.Add("extractFileNameList", "part_file=" + string.Join("&part_file=", partExtractfileList));
                 #endregion
             }
-            if (extractPathMode == ExtractPathMode.IgnorePath)
+            if (extractPathMode == ExtractPathMode.None)
             {
-                reqCTX.RequestParam.Add("extractPath", "false");
+                reqCTX.RequestParam.Add("extractPathMode", "none");
             }
             else
             {
-                reqCTX.RequestParam.Add("extractPath", "true");
+                reqCTX.RequestParam.Add("extractPathMode", "full");
             }
 
             if (overWrite == OverWrite.Skip)
             {
-                reqCTX.RequestParam.Add("overWrite", "false");
+                reqCTX.RequestParam1.Add("overWrite", 0);
                 reqCTX.RequestParam.Add("rename", "false");
             }
-            else if (overWrite == OverWrite.Rename)
+            else if ((int)overWrite == 2)
             {
-                reqCTX.RequestParam.Add("overWrite", "false");
+                reqCTX.RequestParam1.Add("overWrite", 0);
                 reqCTX.RequestParam.Add("rename", "true");
             }
-            else if (overWrite == OverWrite.Replace)
+            else if (overWrite == OverWrite.OverWrite)
             {
-                reqCTX.RequestParam.Add("overWrite", "true");
+                reqCTX.RequestParam1.Add("overWrite", 1);
                 reqCTX.RequestParam.Add("rename", "false");
             }
 
@@ -539,7 +538,7 @@ namespace QtsHttp.ServerAPI
 
             RequestCTX reqCTX = new RequestCTX();
             reqCTX.bAsync = true;
-            reqCTX.lOperation = QTSHTTPOperationFS.ExtractFiles;
+            reqCTX.lOperation = QTSHTTPOperationFS.ExtractedFile;
             reqCTX.lPortNum = ServerInfo.PortNumber;
             reqCTX.strHostName = ServerInfo.HostName;
             reqCTX.strUserName = ServerInfo.UserName;
@@ -551,20 +550,22 @@ namespace QtsHttp.ServerAPI
 
             reqCTX.RequestParam = new Dictionary<string, string>();
             reqCTX.RequestParam.Add("sid", Sid);
-            reqCTX.RequestParam.Add("extractedfile", strExtractedFileFullName);
+            reqCTX.RequestParam.Add("ExtractedFile", strExtractedFileFullName);
             reqCTX.RequestParam.Add("encodename", "utf-8");
-            reqCTX.RequestParam.Add("topath", strToPath);
+            reqCTX.RequestParam.Add("destPath", strToPath);
             reqCTX.RequestParam.Add("password", strPWD);
+            reqCTX.RequestParam1 = new Dictionary<string, UInt64>();
+            reqCTX.RequestParam1.Add("partTotalFileNum", (UInt64)partTotalFileSize);
 
-            if (extractMode == ExtractMode.All)
+            if (extractMode == ExtractMode.ALL)
             {
-                reqCTX.RequestParam.Add("extractAll", "true");
+                reqCTX.RequestParam.Add("extractMode", "extract_all");
                 reqCTX.RequestParam.Add("extractPartial", "false");
                 reqCTX.RequestParam.Add("extractFiles", "[]");
             }
             else
             {
-                reqCTX.RequestParam.Add("extractAll", "false");
+                reqCTX.RequestParam.Add("extractMode", "extract_part");
                 reqCTX.RequestParam.Add("extractPartial", "true");
                 #region Construct the extract files string with format as below
                 // File list with each file in a line. Please refer to below example.
@@ -586,31 +587,31 @@ namespace QtsHttp.ServerAPI
                         extractFileString = extractFileString + "\r\n";
                 }
                 extractFileString = extractFileString + "]";
-                reqCTX.RequestParam.Add("extractFiles", extractFileString);
+                reqCTX.RequestParam.Add("extractFileNameList", "part_file=" + string.Join("&part_file=", partExtractfileList));
                 #endregion
             }
-            if (extractPathMode == ExtractPathMode.IgnorePath)
+            if (extractPathMode == ExtractPathMode.None)
             {
-                reqCTX.RequestParam.Add("extractPath", "false");
+                reqCTX.RequestParam.Add("extractPathMode", "none");
             }
             else
             {
-                reqCTX.RequestParam.Add("extractPath", "true");
+                reqCTX.RequestParam.Add("extractPathMode", "full");
             }
 
             if (overWrite == OverWrite.Skip)
             {
-                reqCTX.RequestParam.Add("overWrite", "false");
+                reqCTX.RequestParam1.Add("overWrite", 0);
                 reqCTX.RequestParam.Add("rename", "false");
             }
-            else if (overWrite == OverWrite.Rename)
+            else if ((int)overWrite == 2)
             {
-                reqCTX.RequestParam.Add("overWrite", "false");
+                reqCTX.RequestParam1.Add("overWrite", 0);
                 reqCTX.RequestParam.Add("rename", "true");
             }
-            else if (overWrite == OverWrite.Replace)
+            else if (overWrite == OverWrite.OverWrite)
             {
-                reqCTX.RequestParam.Add("overWrite", "true");
+                reqCTX.RequestParam1.Add("overWrite", 1);
                 reqCTX.RequestParam.Add("rename", "false");
             }
 

@@ -7,8 +7,6 @@ using System.Runtime.Serialization.Json;
 using QtsHttp.FileStation.Request;
 using QtsHttp.FileStationNasSystem.RequestCTX;
 using QtsHttp.Comm.QnException;
-using QtsHttp.Comm.Http;
-using QtsHttp.FileStation.Response;
 using QtsHttp.FileStaion;
 using QtsHttp.Comm;
 using System.Threading;
@@ -79,76 +77,6 @@ namespace QtsHttp.ServerAPI
 		}
 
 
-		public async Task AddVideoTranscode(string strVideoFileFullPath, CancellationTokenSource reqCancellation)
-		{
-			APIResult ret = Comm.APIResult.Failure;
-			if (HasLogin == false)
-				throw new QNnotAuthorizationException();
-
-			int intSlashIndex = strVideoFileFullPath.LastIndexOf("/");
-			string strFilePath = strVideoFileFullPath.Substring(0, intSlashIndex);
-			string strFileName = strVideoFileFullPath.Substring(intSlashIndex + 1, strVideoFileFullPath.Length - strFilePath.Length - 1);
-
-			RequestCTX ctx = new RequestCTX();
-			ctx.bAsync = false;
-			ctx.lOperation = QTSHTTPOperationFS.AddVideoTransCode;
-			ctx.lPortNum = ServerInfo.PortNumber;
-			ctx.strHostName = ServerInfo.HostName;
-			ctx.strUserName = ServerInfo.UserName;
-			ctx.strPassword = ServerInfo.Password;
-			ctx.bIsSecureConn = ServerInfo.IsSecureMode;
-			ctx.strRequestAgentName = AgentName;
-			ctx.nTimeOutMilliseconds = TimeOutMillSec;
-			ctx.cancellationToken = reqCancellation;
-			ctx.RequestParam = new Dictionary<string, string>();
-			ctx.RequestParam.Add("sid", Sid);
-			ctx.RequestParam.Add("VideoTranscodeFilePath", strFilePath);
-			ctx.RequestParam.Add("VideoTranscodeFileName", strFileName);
-			ctx.RequestParam1 = new Dictionary<string, ulong>();
-
-			ctx.objExtData = null;
-			ctx.HttpFSSyncProgressCallback = null;
-			ctx.HttpFSResponseCallback = null;
-
-			FSRequest req = new FSRequest(ctx);
-
-			lock (LockingVar)
-			{
-				FSRequestList.Add(req);
-			}
-
-			try
-			{
-				try
-				{
-					ret = await req.Send();
-				}
-				catch (Exception ex)
-				{
-					throw ex;
-				}
-			}
-			finally
-			{
-				if (req != null)
-				{
-					lock (LockingVar)
-					{
-						foreach (FSRequest item in FSRequestList)
-						{
-							if (item == req)
-							{
-								FSRequestList.Remove(item);
-								req = null;
-								break;
-							}
-						}
-					}
-				}
-			}
-		}
-
-
 		public async Task<IRequestBase> AddVideoTranscodeAsync(string strVideoFileFullPath, AsyncResponseCallback pfHttpFSCallback, object objExtData = null)
 		{
 			APIResult ret = Comm.APIResult.Failure;
@@ -198,76 +126,6 @@ namespace QtsHttp.ServerAPI
 			else
 			{
 				return null;
-			}
-		}
-
-
-		public async Task DeleteVideoTranscode(string strVideoFileFullPath, CancellationTokenSource reqCancellation)
-		{
-			APIResult ret = Comm.APIResult.Failure;
-			if (HasLogin == false)
-				throw new QNnotAuthorizationException();
-
-			int intSlashIndex = strVideoFileFullPath.LastIndexOf("/");
-			string strFilePath = strVideoFileFullPath.Substring(0, intSlashIndex);
-			string strFileName = strVideoFileFullPath.Substring(intSlashIndex + 1, strVideoFileFullPath.Length - strFilePath.Length - 1);
-
-			RequestCTX ctx = new RequestCTX();
-			ctx.bAsync = false;
-			ctx.lOperation = QTSHTTPOperationFS.DeleteVideoTransCode;
-			ctx.lPortNum = ServerInfo.PortNumber;
-			ctx.strHostName = ServerInfo.HostName;
-			ctx.strUserName = ServerInfo.UserName;
-			ctx.strPassword = ServerInfo.Password;
-			ctx.bIsSecureConn = ServerInfo.IsSecureMode;
-			ctx.strRequestAgentName = AgentName;
-			ctx.nTimeOutMilliseconds = TimeOutMillSec;
-			ctx.cancellationToken = reqCancellation;
-			ctx.RequestParam = new Dictionary<string, string>();
-			ctx.RequestParam.Add("sid", Sid);
-			ctx.RequestParam.Add("DeleteVideoTranscodeFilePath", strFilePath);
-			ctx.RequestParam.Add("DeleteVideoTranscodeFileName", strFileName);
-			ctx.RequestParam1 = new Dictionary<string, ulong>();
-
-			ctx.objExtData = null;
-			ctx.HttpFSSyncProgressCallback = null;
-			ctx.HttpFSResponseCallback = null;
-
-			FSRequest req = new FSRequest(ctx);
-
-			lock (LockingVar)
-			{
-				FSRequestList.Add(req);
-			}
-
-			try
-			{
-				try
-				{
-					ret = await req.Send();
-				}
-				catch (Exception ex)
-				{
-					throw ex;
-				}
-			}
-			finally
-			{
-				if (req != null)
-				{
-					lock (LockingVar)
-					{
-						foreach (FSRequest item in FSRequestList)
-						{
-							if (item == req)
-							{
-								FSRequestList.Remove(item);
-								req = null;
-								break;
-							}
-						}
-					}
-				}
 			}
 		}
 

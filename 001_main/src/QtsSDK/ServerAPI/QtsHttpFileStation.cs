@@ -3,14 +3,9 @@ using System.Threading;
 using System.Net.Http;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using QtsHttp.LogFactory;
 using QtsHttp.FileStation.Request;
-using QtsHttp.RequestFormat.Json;
-using QtsHttp.EncyptionHash;
 using QtsHttp.FileStationNasSystem.RequestCTX;
-using QtsHttp.FileStation.ResponseData;
 using QtsHttp.FileStaion;
-using QtsHttp.NasSystem.Security;
 using QtsHttp.Comm;
 using QtsHttp.Comm.QnException;
 

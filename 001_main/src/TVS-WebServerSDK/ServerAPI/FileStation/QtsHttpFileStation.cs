@@ -1,10 +1,6 @@
-using QtsHttp.Comm.CommHttpRequest;
-using QtsHttp.Comm.HttpCommand;
 using QtsHttp.FileStaion;
-using QtsHttp.FileStation.FileStationSyncRequest;
 using QtsHttp.FileStation.WebFileManDataStructure;
 using QtsHttp.FileStationNasSystem.RequestCTX;
-using QtsHttp.StationSyncRequest;
 using System;
 using System.Collections.Generic;
 using System.Threading;
@@ -350,7 +346,7 @@ namespace QtsHttp.ServerAPI
             UInt64 nWfmStartIndex = 0;
             UInt64 nWfmLimit = 1;
             RequestCTX ctx = new RequestCTX();
-            ctx.bAsync = false;
+            ctx.bAsync = true;
             ctx.lOperation = QTSHTTPOperationFS.GetFileListCount;
             ctx.lPortNum = this.ServerInfo.PortNumber;
             ctx.strHostName = this.ServerInfo.HostName;
