@@ -98,9 +98,12 @@ namespace NasStandIn
 			return port;
 		}
 
-		public void Start()
+		/// <summary>Serves on 127.0.0.1 and on each further address given (e.g. the finder's loopback address).</summary>
+		public void Start(params string[] addresses)
 		{
 			listener.Prefixes.Add("http://127.0.0.1:" + Port + "/");
+			foreach (string address in addresses)
+				listener.Prefixes.Add("http://" + address + ":" + Port + "/");
 			listener.Start();
 			Task.Run(Loop);
 		}

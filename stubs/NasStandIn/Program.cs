@@ -15,9 +15,10 @@ namespace NasStandIn
 			}
 			using (var nas = new NasServer(int.Parse(args[0]), args[1], args[2], args[3], args[4], args[5]))
 			{
-				nas.Start();
-				if (args.Length > 6)
-					nas.StartFinder(args[6]);
+				string[] finder = args.Length > 6 ? new[] { args[6] } : new string[0];
+				nas.Start(finder);
+				foreach (string address in finder)
+					nas.StartFinder(address);
 				Console.WriteLine("NAS stand-in '" + nas.ServerName + "' on http://127.0.0.1:" + nas.Port + "/ serving " + nas.Root);
 				var quit = new ManualResetEventSlim();
 				Console.CancelKeyPress += (s, e) => { e.Cancel = true; quit.Set(); };
