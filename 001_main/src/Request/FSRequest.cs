@@ -289,7 +289,7 @@ namespace QtsHttp.FileStation.Request
                         fileEntry.FileName = TranscodeItem.filename;
                         fileEntry.Mp4_240  = TranscodeItem.mp4_240;
                         fileEntry.Mp4_360  = TranscodeItem.mp4_360;
-                        fileEntry.Mp4_720  = TranscodeItem.mp4_360;
+                        fileEntry.Mp4_720  = TranscodeItem.mp4_720;
 
                         this.vFileList.Add(fileEntry);
                     }
@@ -380,7 +380,7 @@ namespace QtsHttp.FileStation.Request
                 fileEntry.FileName = TranscodeItem.filename;
                 fileEntry.Mp4_240  = TranscodeItem.mp4_240;
                 fileEntry.Mp4_360  = TranscodeItem.mp4_360;
-                fileEntry.Mp4_720  = TranscodeItem.mp4_360;
+                fileEntry.Mp4_720  = TranscodeItem.mp4_720;
 
                 this.vFileList.Add(fileEntry);
             }
