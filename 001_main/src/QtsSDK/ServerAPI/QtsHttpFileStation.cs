@@ -131,6 +131,10 @@ namespace QtsHttp.ServerAPI
             ctx.RequestParam.Add("hostname", this.ServerInfo.HostName);
             ctx.RequestParam.Add("filepath", path);
             ctx.RequestParam.Add("filename", name);
+            // the async fragment (HttpFSCreateShareLinkAsyncRequest) reads these keys in camel case
+            ctx.RequestParam.Add("hostName", this.ServerInfo.HostName);
+            ctx.RequestParam.Add("filePath", path);
+            ctx.RequestParam.Add("fileName", name);
             ctx.RequestParam.Add("emailaddressee", "");
             ctx.RequestParam.Add("emailsubject", "");
             ctx.RequestParam.Add("emailcontent", "");
@@ -142,6 +146,7 @@ namespace QtsHttp.ServerAPI
                 ctx.RequestParam1.Add("validdurationtype", QtsHttp.FileStation.WebFileManDataStructure.DsGetShareLink.WFM_VALID_DURATION_FOREVER_TYPE);
             else
                 ctx.RequestParam1.Add("validdurationtype", QtsHttp.FileStation.WebFileManDataStructure.DsGetShareLink.WFM_VALID_DURATION_SPECIFIED_TIME_TYPE);
+            ctx.RequestParam1.Add("validDurationType", ctx.RequestParam1["validdurationtype"]);
 
             if (ShareLinkInfo.IsSecureMode == false)
                 ctx.RequestParam1.Add("useSSL", 0);

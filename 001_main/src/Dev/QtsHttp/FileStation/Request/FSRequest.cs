@@ -180,7 +180,7 @@ namespace QtsHttp.FileStation.Request
 
             webFileCgi = new HttpRequestWebFileManCGI();
 
-            strDateTime = DateTime.Now.ToString("yyyyMMddHHmmss");
+            strDateTime = validDurationType == DsGetShareLink.WFM_VALID_DURATION_SPECIFIED_TIME_TYPE ? String.Format(webFileCgi.GET_LINK_DATA_WITH_DATETIME, this.RequestParam["datetime"]) : String.Empty;
 
             if (this.RequestParam != null && this.RequestParam.ContainsKey("password"))
                 password = this.RequestParam["password"];                                                       //Password Maybe Is Null
@@ -425,10 +425,18 @@ namespace QtsHttp.FileStation.Request
 
                                 this.OperationResult = APIResult.Success;
                             }
+
+                            // the answer of the second request is the result
+                            responseCTX.lResult = this.OperationResult;
+                            responseCTX.eAPIType = APIType.CreateShareLink;
+                            responseCTX.lpData = this.ExtData;
+                            responseCTX.fsRequest = this;
+                            this.HttpFSResponseCallback(responseCTX);
                         };
                     }
 
                     await this.QtsWebSocket.SendHttpRequestAsync("POST", urlParams, linkDataParams, activeCallback);
+                    return;
                 }
 
                 responseCTX.lResult = this.OperationResult;
