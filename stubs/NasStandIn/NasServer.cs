@@ -73,6 +73,9 @@ namespace NasStandIn
 		/// <summary>Session ids handed out by the logins that have not logged out.</summary>
 		public readonly ConcurrentDictionary<string, string> Sessions = new ConcurrentDictionary<string, string>();
 
+		/// <summary>Called with each signed-in utilRequest.cgi call before it is answered: a test can hold it there (a request still running).</summary>
+		public Action<NasCall> Answering;
+
 		readonly HttpListener listener = new HttpListener();
 		readonly Dictionary<string, MethodInfo> handlers = new Dictionary<string, MethodInfo>();
 
@@ -167,6 +170,7 @@ namespace NasStandIn
 				call.Json(new { status = 3, success = "false" });
 				return;
 			}
+			Answering?.Invoke(call);
 			method.Invoke(this, new object[] { call });
 		}
 

@@ -299,7 +299,7 @@ namespace QtsHttp.FileStation.RequestBase
                 {
                     if (IsAsync == true)
                     {
-                        ExecuteAsync();
+                        await Task.Run(ExecuteAsync);
                     }
                     else
                     {

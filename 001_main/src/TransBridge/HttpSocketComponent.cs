@@ -60,6 +60,7 @@ namespace QtsHttp.TransBridge
             {
                 if (taskRequestStream != null) taskRequestStream.TrySetCanceled();
                 if (taskGetResponse != null) taskGetResponse.TrySetCanceled();
+                timeoutEvent.Set();
             }, false);
 
             _request = HttpWebRequest.CreateHttp(url);
@@ -450,6 +451,7 @@ namespace QtsHttp.TransBridge
             {
                 if (taskRequestStream != null) taskRequestStream.TrySetCanceled();
                 if (taskGetResponse != null) taskGetResponse.TrySetCanceled();
+                timeoutEvent.Set();
             }, false);
 
             _request = HttpWebRequest.CreateHttp(url);
@@ -871,6 +873,7 @@ namespace QtsHttp.TransBridge
                 
                 if (taskRequestStream != null) taskRequestStream.TrySetCanceled();
                 if (taskGetResponse != null) taskGetResponse.TrySetCanceled();
+                timeoutEvent.Set();
 
             }, false);
 

@@ -1406,6 +1406,7 @@ namespace QtsHttp.ServerAPI
                     {
                         if (o == request)
                         {
+                            o.Abort();
                             FSRequestList.Remove(o);
                             request = null;
                             break;

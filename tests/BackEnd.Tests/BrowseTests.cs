@@ -1,0 +1,150 @@
+using System;
+using System.Linq;
+using System.Net.Http;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using QtsHttp.Comm;
+using QtsHttp.FileStaion;
+using Xunit;
+
+namespace BackEnd.Tests
+{
+	/// <summary>Jobs 3-8 and 24: firmware version, shares, folder lists, file status, search, file URLs, cancel.</summary>
+	public class BrowseTests : IClassFixture<NasFixture>
+	{
+		static readonly TimeSpan Wait = TimeSpan.FromSeconds(10);
+		readonly NasFixture nas;
+
+		public BrowseTests(NasFixture nas) { this.nas = nas; }
+
+		/// <summary>Runs an …Async member and waits for its callback.</summary>
+		static async Task<ResponseCTX> Answer(Func<AsyncResponseCallback, Task<IRequestBase>> start)
+		{
+			var done = new TaskCompletionSource<ResponseCTX>();
+			Assert.NotNull(await start(ctx => done.TrySetResult(ctx)));
+			var answer = await done.Task.WaitAsync(Wait);
+			Assert.Equal(APIResult.Success, answer.lResult);
+			return answer;
+		}
+
+		[Fact]
+		public async Task FirmwareVersion()
+		{
+			var fs = await nas.OpenFileStation();
+			Assert.Equal(NasFixture.Firmware, await fs.GetFirmwareVersion(null));
+			var answer = await Answer(cb => fs.GetFirmwareVersionAsync(null, cb));
+			Assert.Equal(NasFixture.Firmware, answer.fsRequest.ResponseFirmwareVersion());
+		}
+
+		[Fact]
+		public async Task ListFolder()
+		{
+			nas.Put("/Public/list/a.txt", new byte[3]);
+			nas.Put("/Public/list/b.txt", new byte[5]);
+			nas.Put("/Public/list/sub/c.txt", new byte[1]);
+			var fs = await nas.OpenFileStation();
+
+			Assert.Equal(3, await fs.GetFileListCount("/Public/list", null));
+			var page = await fs.GetFileList("/Public/list", 1, 2, null);
+			Assert.Equal(new[] { "b.txt", "sub" }, page.Select(e => e.FileName));
+			Assert.Equal(new[] { 5L, 0L }, page.Select(e => e.FileSize));
+			Assert.Equal(new[] { false, true }, page.Select(e => e.IsDir));
+			Assert.All(page, e => Assert.Equal("/Public/list", e.FilePath));
+
+			var count = await Answer(cb => fs.GetFileListCountAsync("/Public/list", null, cb));
+			Assert.Equal(3, count.fsRequest.ResponseFileListCount());
+			var list = await Answer(cb => fs.GetFileListAsync("/Public/list", 0, 10, null, cb));
+			Assert.Equal(new[] { "a.txt", "b.txt", "sub" }, list.fsRequest.ResponseFileList().Select(e => e.FileName));
+		}
+
+		[Fact]
+		public async Task FileStatus()
+		{
+			string local = nas.Put("/Public/stat/status.zip", new byte[7]);
+			var time = new DateTime(2021, 3, 4, 5, 6, 7, DateTimeKind.Local);
+			System.IO.File.SetLastWriteTime(local, time);
+			var fs = await nas.OpenFileStation();
+
+			var status = await fs.GetFileStatus("/Public/stat/status.zip", null);
+			Assert.Equal(("status.zip", "/Public/stat", 7L, false, true), (status.FileName, status.FilePath, status.FileSize, status.IsDir, status.IsCompressed));
+			Assert.Equal("2021/03/04 05:06:07", status.MT);
+			Assert.Equal(NasFixture.User, status.Owner);
+			Assert.False(string.IsNullOrEmpty(status.Group));
+			Assert.Matches("^[0-7]{3}$", status.FolderPermission);
+
+			var answer = await Answer(cb => fs.GetFileStatusAsync("/Public/stat", null, cb));
+			Assert.True(answer.fsRequest.ResponseFileStatus().IsDir);
+			await Assert.ThrowsAsync<ArgumentException>(() => fs.GetFileStatusAsync("", null, ctx => { }));
+		}
+
+		[Fact]
+		public async Task SearchFile()
+		{
+			nas.Put("/Multimedia/find/one-hit.txt", new byte[1]);
+			nas.Put("/Multimedia/find/deep/two-HIT.txt", new byte[2]);
+			nas.Put("/Multimedia/find/miss.txt", new byte[1]);
+			var fs = await nas.OpenFileStation();
+
+			var hits = await fs.SearchFile("/Multimedia/find", "hit", 10, null);
+			Assert.Equal(new[] { "one-hit.txt", "two-HIT.txt" }, hits.Select(e => e.FileName).OrderBy(n => n));
+			var answer = await Answer(cb => fs.SearchFileAsync("/Multimedia/find", "HIT", 10, null, cb));
+			Assert.Equal(new[] { 1L, 2L }, answer.fsRequest.ResponseFileList().Select(e => e.FileSize).OrderBy(n => n));
+		}
+
+		[Fact]
+		public async Task FileAndThumbnailUrls()
+		{
+			byte[] photo = Encoding.UTF8.GetBytes("photo bytes");
+			byte[] note = Encoding.UTF8.GetBytes("note bytes");
+			nas.Put("/Multimedia/pics/my photo.jpg", photo);
+			nas.Put("/Multimedia/pics/note.txt", note);
+			var server = nas.NewServer();
+			await server.Login(StationType.FileStation);
+			var fs = server.OpenFileStation();
+			using var http = new HttpClient();
+
+			Assert.Equal(photo, await http.GetByteArrayAsync(fs.GetFileURL("/Multimedia/pics/my photo.jpg")));
+			Assert.Equal(note, await http.GetByteArrayAsync(fs.GetFileURL("/Multimedia/pics/note.txt")));
+			Assert.Equal(photo, await http.GetByteArrayAsync(fs.GetImgThumbURL("/Multimedia/pics/my photo.jpg")));
+
+			// signed out, there is no URL to hand out
+			await server.CloseFileStation(fs);
+			Assert.Equal("", fs.GetFileURL("/Multimedia/pics/note.txt"));
+		}
+
+		[Fact]
+		public async Task CancelRunningRequests()
+		{
+			var fs = await nas.OpenFileStation();
+			var arrived = new SemaphoreSlim(0);
+			var held = new SemaphoreSlim(0);
+			nas.Nas.Answering = call => { if (call["func"] == "get_list") { arrived.Release(); held.Wait(Wait); } };
+			try
+			{
+				foreach (bool destroy in new[] { false, true })
+				{
+					var done = new TaskCompletionSource<ResponseCTX>();
+					var request = await fs.GetFileListAsync("/Public", 0, 10, null, ctx => done.TrySetResult(ctx));
+					Assert.True(await arrived.WaitAsync(Wait));
+					Assert.True(destroy ? fs.DestroyRequest(request) : request.Abort());
+					Assert.Equal(APIResult.SuccessAbort, (await done.Task.WaitAsync(Wait)).lResult);
+					held.Release();
+				}
+
+				var plain = Task.Run(() => fs.GetFileList("/Public", 0, 10, null));
+				Assert.True(await arrived.WaitAsync(Wait));
+				Assert.Equal(APIResult.Success, ((QtsHttp.ServerAPI.QtsHttpFileStation)fs).AbortAllOperation());
+				await Assert.ThrowsAnyAsync<OperationCanceledException>(() => plain.WaitAsync(Wait));
+			}
+			finally
+			{
+				nas.Nas.Answering = null;
+				held.Release(3);
+			}
+			// later calls on the same File Station still work: the shares, one folder entry each
+			var shares = await Answer(cb => fs.GetShareFolderListAsync(null, cb));
+			Assert.Equal(new[] { "Multimedia", "Public" }, shares.fsRequest.ResponseFileList().Where(e => e.IsDir).Select(e => e.FileName).OrderBy(n => n));
+		}
+	}
+}
