@@ -177,7 +177,7 @@ namespace QtsHttp.FileStation.Request
                                 HttpFSResponseCallback(responseCTX);
                             }
                         });
-                    } while (nPercent < 100 && !FSCancellation.IsCancellationRequested);
+                    } while (nPercent < 100 && !FSCancellation.IsCancellationRequested && OperationResult != APIResult.Failure);
 
                     if (HttpFSResponseCallback != null && nPercent == 100)
                     {
@@ -359,7 +359,7 @@ namespace QtsHttp.FileStation.Request
                             OperationResult = APIResult.SuccessInprogress;
                         }
                         else
-                            OperationResult = APIResult.Failure;
+                            throw new QNAPIResultFailException();
 
                         if (ress < 100)
                         {

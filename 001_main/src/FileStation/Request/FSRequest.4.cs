@@ -253,6 +253,7 @@ namespace QtsHttp.FileStation.Request
             {
                 strLimit = RequestParam1["limit"];
             }
+            strExtractedFile = Uri.EscapeDataString(strExtractedFile);
 
             
              

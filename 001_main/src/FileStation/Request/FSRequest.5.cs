@@ -179,10 +179,15 @@ namespace QtsHttp.FileStation.Request
                             }
 
                             var excProgress = JasonParser.Deserialize<CompressExtractProgress>(responseValue);
-                            if(excProgress == null || excProgress.status != QTypeDef.Q_OK)
+                            if(excProgress == null || (excProgress.status != QTypeDef.Q_OK && excProgress.status != 6))
                             {
                                 // Failure get extract status.
                                 this.OperationResult = APIResult.Failure;
+                                responseCTX.lResult = this.OperationResult;
+                                responseCTX.eAPIType = APIType.ExtractedFile;
+                                responseCTX.lpData = this.ExtData;
+                                responseCTX.fsRequest = this;
+                                this.HttpFSResponseCallback(responseCTX);
                                 return;
                             }
 

@@ -142,7 +142,7 @@ namespace QtsHttp.FileStation.Request
                             this.OperationResult = APIResult.SuccessInprogress;
                         }
                         else
-                            this.OperationResult = APIResult.Failure;
+                            throw new QNAPIResultFailException();
 
                         if (ExtractedProgress < 100 && !this.FSCancellation.IsCancellationRequested)
                         {

@@ -1,0 +1,103 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Text;
+using System.Threading.Tasks;
+using QtsHttp.Comm;
+using QtsHttp.FileStaion;
+using Xunit;
+
+namespace BackEnd.Tests
+{
+	public class ArchiveTests : IClassFixture<NasFixture>
+	{
+		readonly NasFixture nas;
+
+		public ArchiveTests(NasFixture nas) { this.nas = nas; }
+
+		static async Task<ResponseCTX> Done(Func<AsyncResponseCallback, Task> start)
+		{
+			var done = new TaskCompletionSource<ResponseCTX>();
+			await start(ctx => { if (ctx.lResult != APIResult.SuccessInprogress) done.TrySetResult(ctx); });
+			return await done.Task.WaitAsync(TimeSpan.FromSeconds(10));
+		}
+
+		/// <summary>A zip made here, under the share root: a.txt, d/b.txt and d/c.txt.</summary>
+		string PutZip(string nasPath)
+		{
+			nas.Put(nasPath + ".src/a.txt", Encoding.UTF8.GetBytes("alpha"));
+			nas.Put(nasPath + ".src/d/b.txt", Encoding.UTF8.GetBytes("bravo"));
+			nas.Put(nasPath + ".src/d/c.txt", Encoding.UTF8.GetBytes("charlie"));
+			ZipFile.CreateFromDirectory(nas.Local(nasPath + ".src"), nas.Local(nasPath));
+			return nasPath;
+		}
+
+		[Fact]
+		public async Task CompressZipAnd7z()
+		{
+			nas.Put("/Public/cz/a.txt", Encoding.UTF8.GetBytes("alpha"));
+			nas.Put("/Public/cz/b.txt", Encoding.UTF8.GetBytes("bravo"));
+			var files = new List<FileEntry> { new FileEntry { FileName = "a.txt" }, new FileEntry { FileName = "b.txt" } };
+			var fs = await nas.OpenFileStation();
+			var progress = new List<int>();
+
+			await fs.CompressFiles("both.zip", "/Public/cz", 2, files, CompressFormatType.Type_Zip, "", CompressLevel.Fast,
+				CompressEncryptType.ZipCrypto, CompressUpdateMode.AddReplace, null, (o, p) => progress.Add(p));
+			Assert.Equal(100, progress.Last());
+			using (var zip = ZipFile.OpenRead(nas.Local("/Public/cz/both.zip")))
+				Assert.Equal(new[] { "a.txt", "b.txt" }, zip.Entries.Select(e => e.FullName).OrderBy(n => n));
+
+			var answer = await Done(cb => fs.CompressFilesAsync("both.7z", "/Public/cz", 2, files, CompressFormatType.Type_7Z, "secret",
+				CompressLevel.Large, CompressEncryptType.AES256, CompressUpdateMode.AddReplace, null, cb));
+			Assert.Equal(APIResult.Success, answer.lResult);
+			Assert.Equal(new byte[] { (byte)'7', (byte)'z', 0xBC, 0xAF }, File.ReadAllBytes(nas.Local("/Public/cz/both.7z")).Take(4));
+		}
+
+		[Fact]
+		public async Task ListArchiveContents()
+		{
+			string zip = PutZip("/Public/lc/l&1 a.zip");
+			var fs = await nas.OpenFileStation();
+
+			var entries = await fs.ListContentsOfExtractedFile(zip, 0, 50);
+			Assert.Contains(entries, e => e.FileName == "a.txt" && e.FileSize == 5 && !e.IsDir);
+			Assert.Contains(entries, e => e.FileName == "d/b.txt" && e.FileSize == 5);
+
+			var answer = await Done(cb => fs.ListContentsOfExtractedFileAsync(zip, 0, 50, null, cb));
+			Assert.Equal(APIResult.Success, answer.lResult);
+			Assert.Equal(entries.Select(e => e.FileName), answer.fsRequest.ResponseExtractFileList().Select(e => e.FileName));
+		}
+
+		[Fact]
+		public async Task ExtractAllAndPart()
+		{
+			string zip = PutZip("/Public/ex/e.zip");
+			var fs = await nas.OpenFileStation();
+
+			var progress = new List<int>();
+			await fs.ExtractFiles(zip, "/Public/ex/all", "", ExtractMode.ALL, 0, null, OverWrite.OverWrite, ExtractPathMode.Full, null, (o, p) => progress.Add(p));
+			Assert.Equal(100, progress.Last());
+			Assert.Equal("alpha", File.ReadAllText(nas.Local("/Public/ex/all/a.txt")));
+			Assert.Equal("bravo", File.ReadAllText(nas.Local("/Public/ex/all/d/b.txt")));
+
+			var answer = await Done(cb => fs.ExtractFilesAsync(zip, "/Public/ex/part", "", ExtractMode.Part, 2, new List<string> { "d/b.txt", "d/c.txt" },
+				OverWrite.Skip, ExtractPathMode.None, null, cb));
+			Assert.Equal(APIResult.Success, answer.lResult);
+			Assert.Equal(new[] { "b.txt", "c.txt" }, Directory.GetFileSystemEntries(nas.Local("/Public/ex/part")).Select(Path.GetFileName).OrderBy(n => n));
+		}
+
+		[Fact]
+		public async Task MissingArchiveOrNameFails()
+		{
+			var fs = await nas.OpenFileStation();
+			var missing = await Assert.ThrowsAnyAsync<Exception>(() => fs.ListContentsOfExtractedFile("/Public/none.zip", 0, 50));
+			Assert.Equal("QNfileNotExistException", missing.GetType().Name);
+			var answer = await Done(cb => fs.ListContentsOfExtractedFileAsync("/Public/none.zip", 0, 50, null, cb));
+			Assert.Equal(APIResult.FailureFileNotExist, answer.lResult);
+			await Assert.ThrowsAsync<ArgumentException>(() => fs.CompressFilesAsync("", "/Public", 1, new List<FileEntry> { new FileEntry { FileName = "x" } },
+				CompressFormatType.Type_Zip, "", CompressLevel.Normal, CompressEncryptType.AES256, CompressUpdateMode.AddReplace, null, ctx => { }));
+		}
+	}
+}
