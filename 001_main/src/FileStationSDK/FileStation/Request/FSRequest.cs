@@ -194,14 +194,14 @@ namespace QtsHttp.FileStation.Request
                                 _bytes = null;
                             }
 
-                            await QtsWebSocket.SendHttpRequestForUploadAsync("POST", urlParams, fileStream, uploadFilePath, offset, async delegate(object uploadSender, Stream uploadReturenResponse)
+                            await QtsWebSocket.SendHttpRequestForUploadAsync("POST", urlParams, fileStream, uploadFilePath, (ulong)nReadBytes, async delegate(object uploadSender, Stream uploadReturenResponse)
                             {
                                 OperationResult = QtsWebSocket.RequestOperation;
 
                                 if (OperationResult == APIResult.FailureNetworkTimeout || OperationResult == APIResult.SuccessAbort || OperationResult == APIResult.Failure)
                                 {
                                     responseCTX.lResult = OperationResult;
-                                    responseCTX.eAPIType = APIType.UploadFile;
+                                    responseCTX.eAPIType = APIType.ChunkedUpload;
                                     responseCTX.lpData = ExtData;
                                     responseCTX.fsRequest = this;
                                     responseCTX.nProgress = 0;
@@ -221,7 +221,7 @@ namespace QtsHttp.FileStation.Request
                                     }
                                 }
 
-                                returenResponse.Dispose();
+                                uploadReturenResponse.Dispose();
 
                                 UploadFileResponse uploadFileResponse = null;
                                 uploadFileResponse = JasonParser.Deserialize<UploadFileResponse>(responseValue);
@@ -254,6 +254,14 @@ namespace QtsHttp.FileStation.Request
                                 }
                             });
                         }
+                    }
+                    else
+                    {
+                        responseCTX.lResult = OperationResult;
+                        responseCTX.eAPIType = APIType.ChunkedUpload;
+                        responseCTX.lpData = ExtData;
+                        responseCTX.fsRequest = this;
+                        HttpFSResponseCallback(responseCTX);
                     }
                 }
             });

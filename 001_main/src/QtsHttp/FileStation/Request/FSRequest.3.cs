@@ -124,6 +124,7 @@ namespace QtsHttp.FileStation.Request
 			{
 				throw new global::QtsHttp.Comm.QnException.QNAPIResultFailException();
 			}
+			System.UInt64 requestOffset = uploadedSize;
 			if (uploadedSize != (System.UInt64)0)
 			{
 				System.Int32 readSize = 0;
@@ -137,7 +138,7 @@ namespace QtsHttp.FileStation.Request
 				while (uploadedSize != (System.UInt64)0);
 				skipBuffer = null;
 			}
-			System.IO.Stream uploadResponse = await this.QtsWebSocket.SendHttpRequestForUploadAsync("POST", requestUrl, uploadStream, uploadFilePath, uploadedSize, null);
+			System.IO.Stream uploadResponse = await this.QtsWebSocket.SendHttpRequestForUploadAsync("POST", requestUrl, uploadStream, uploadFilePath, requestOffset, null);
 			this.OperationResult = this.QtsWebSocket.RequestOperation;
 			if (this.OperationResult == global::QtsHttp.Comm.APIResult.FailureNetworkTimeout || this.OperationResult == global::QtsHttp.Comm.APIResult.SuccessAbort || this.OperationResult == global::QtsHttp.Comm.APIResult.Failure)
 			{

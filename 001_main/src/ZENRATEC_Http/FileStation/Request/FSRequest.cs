@@ -318,10 +318,11 @@ namespace QtsHttp.FileStation.Request
 			await base.QtsWebSocket.SendHttpRequestForDownloadAsync("GET", empty, "", async delegate(object sender, Stream returenResponse)
 			{
 				string responseValue = string.Empty;
-				StreamReader streamReader = new StreamReader(returenResponse, Encoding.UTF8);
+				MemoryStream downloadStream = new MemoryStream();
+				StreamReader streamReader = new StreamReader(returenResponse ?? Stream.Null, Encoding.UTF8);
 				try
 				{
-					responseValue = await streamReader.ReadToEndAsync();
+					await streamReader.BaseStream.CopyToAsync(downloadStream);
 				}
 				finally
 				{
@@ -330,9 +331,13 @@ namespace QtsHttp.FileStation.Request
 						streamReader.Dispose();
 					}
 				}
-				if (responseValue.CompareTo("000") == 0)
+				if (base.QtsWebSocket.RequestOperation == APIResult.Success)
 				{
-					this.OperationResult = APIResult.SuccessNext;
+					this.OperationResult = APIResult.Success;
+					downloadStream.Position = 0;
+					base.DownloadStream = downloadStream;
+					responseCTX.nProgress = 100;
+					responseCTX.lTotalBytesTransferred = downloadStream.Length;
 				}
 				else
 				{
@@ -419,6 +424,7 @@ namespace QtsHttp.FileStation.Request
 				return;
 			}
 			base.DownloadStream = returenResponse;
+			if (base.HttpFSSyncProgressCallback != null) base.HttpFSSyncProgressCallback(base.ExtData, 100);
 		}
 	}
 }
