@@ -317,18 +317,16 @@ namespace QtsHttp.FileStation.Request
 
 			await base.QtsWebSocket.SendHttpRequestForDownloadAsync("GET", empty, "", async delegate(object sender, Stream returenResponse)
 			{
-				string responseValue = string.Empty;
 				MemoryStream downloadStream = new MemoryStream();
-				StreamReader streamReader = new StreamReader(returenResponse ?? Stream.Null, Encoding.UTF8);
 				try
 				{
-					await streamReader.BaseStream.CopyToAsync(downloadStream);
+					if (returenResponse != null) await returenResponse.CopyToAsync(downloadStream);
 				}
 				finally
 				{
-					if (streamReader != null)
+					if (returenResponse != null)
 					{
-						streamReader.Dispose();
+						returenResponse.Dispose();
 					}
 				}
 				if (base.QtsWebSocket.RequestOperation == APIResult.Success)
