@@ -317,22 +317,25 @@ namespace QtsHttp.FileStation.Request
 
 			await base.QtsWebSocket.SendHttpRequestForDownloadAsync("GET", empty, "", async delegate(object sender, Stream returenResponse)
 			{
-				string responseValue = string.Empty;
-				StreamReader streamReader = new StreamReader(returenResponse, Encoding.UTF8);
+				MemoryStream downloadStream = new MemoryStream();
 				try
 				{
-					responseValue = await streamReader.ReadToEndAsync();
+					if (returenResponse != null) await returenResponse.CopyToAsync(downloadStream);
 				}
 				finally
 				{
-					if (streamReader != null)
+					if (returenResponse != null)
 					{
-						streamReader.Dispose();
+						returenResponse.Dispose();
 					}
 				}
-				if (responseValue.CompareTo("000") == 0)
+				if (base.QtsWebSocket.RequestOperation == APIResult.Success)
 				{
-					this.OperationResult = APIResult.SuccessNext;
+					this.OperationResult = APIResult.Success;
+					downloadStream.Position = 0;
+					base.DownloadStream = downloadStream;
+					responseCTX.nProgress = 100;
+					responseCTX.lTotalBytesTransferred = downloadStream.Length;
 				}
 				else
 				{
@@ -419,6 +422,7 @@ namespace QtsHttp.FileStation.Request
 				return;
 			}
 			base.DownloadStream = returenResponse;
+			if (base.HttpFSSyncProgressCallback != null) base.HttpFSSyncProgressCallback(base.ExtData, 100);
 		}
 	}
 }
