@@ -35,7 +35,7 @@ namespace QtsHttp.ServerAPI
 
             requestCTX.RequestParam = new Dictionary<string, string>();
             requestCTX.RequestParam.Add("sid", Sid);
-            requestCTX.RequestParam.Add("parentfolderpath", parentFolderEntry.FilePath);
+            requestCTX.RequestParam.Add("parentfolderpath", parentFolderEntry.FilePath + "/" + parentFolderEntry.FileName);
             requestCTX.RequestParam.Add("createfoldername", strCreateFolderName);
             requestCTX.RequestParam.Add("computername", ServerInfo.ComputerName);
 
@@ -105,7 +105,7 @@ namespace QtsHttp.ServerAPI
 
             requestCTX.RequestParam = new Dictionary<string, string>();
             requestCTX.RequestParam.Add("sid", Sid);
-            requestCTX.RequestParam.Add("parentfolderpath", parentFolderEntry.FilePath);
+            requestCTX.RequestParam.Add("parentfolderpath", parentFolderEntry.FilePath + "/" + parentFolderEntry.FileName);
             requestCTX.RequestParam.Add("createfoldername", strCreateFolderName);
             requestCTX.RequestParam.Add("computername", ServerInfo.ComputerName);
 

@@ -197,6 +197,11 @@ namespace QtsHttp.FileStation.Request
                                 if (progressResp == null || progressResp.status != WebFileManDataStructure.QTypeDef.Q_OK)
                                 {
                                     OperationResult = APIResult.Failure;
+                                    responseCTX.lResult = OperationResult;
+                                    responseCTX.eAPIType = APIType.CopyFile;
+                                    responseCTX.lpData = ExtData;
+                                    responseCTX.fsRequest = this;
+                                    HttpFSResponseCallback(responseCTX);
                                 }
                                 else
                                 {
@@ -216,7 +221,7 @@ namespace QtsHttp.FileStation.Request
                                     HttpFSResponseCallback(responseCTX);
                                 }
                             });
-                        } while (nPercent < 100 && FSCancellation.IsCancellationRequested == false);
+                        } while (nPercent < 100 && OperationResult == APIResult.Success && FSCancellation.IsCancellationRequested == false);
 
                         if (HttpFSResponseCallback != null &&
                             nPercent == 100)
