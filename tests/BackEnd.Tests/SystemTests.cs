@@ -31,6 +31,11 @@ namespace BackEnd.Tests
 			await sys.EnableFileStation(null);
 			Assert.True(nas.Nas.FileStationEnabled);
 
+			var enabled = new TaskCompletionSource<QtsHttp.System.ResponseCTX>();
+			var request = await sys.EnableFileStationAsync(null, ctx => enabled.TrySetResult(ctx));
+			Assert.Equal(QtsHttp.Comm.APIResult.Success, (await enabled.Task.WaitAsync(System.TimeSpan.FromSeconds(10))).lResult);
+			Assert.True(sys.DestroyRequest(request));
+
 			await server.CloseSystem(sys);
 			Assert.Empty(nas.Nas.Sessions);
 		}
