@@ -213,8 +213,8 @@ namespace NasStandIn
 						return;
 					}
 					File.Move(upload.DataFile, dest, true);
-					if (call["settime"] == "1" && TransferUnixTime(call["mtime"], out DateTime mtime))
-						File.SetLastWriteTimeUtc(dest, mtime);
+					if (call["settime"] == "1" && FsParseSeconds(call["mtime"], out long mtime))
+						File.SetLastWriteTimeUtc(dest, DateTimeOffset.FromUnixTimeSeconds(mtime).UtcDateTime);
 					// the id stays known (empty) until delete_chunked_upload_file; its temp folder goes now
 					Directory.Delete(upload.Folder, true);
 					call.Json(new { status = 1 });
@@ -248,20 +248,6 @@ namespace NasStandIn
 		{
 			string[] names = (path ?? "").Split('/', '\\');
 			return names[names.Length - 1].Trim();
-		}
-
-		/// <summary>Reads the client's mtime: Unix seconds, maybe fractional, maybe with a ',' (or other) decimal mark.</summary>
-		static bool TransferUnixTime(string text, out DateTime utc)
-		{
-			utc = DateTime.MinValue;
-			var sb = new StringBuilder();
-			foreach (char c in (text ?? "").Trim())
-				sb.Append(char.IsDigit(c) || c == '-' ? c : '.');
-			if (!double.TryParse(sb.ToString(), NumberStyles.Float, CultureInfo.InvariantCulture, out double seconds))
-				return false;
-			try { utc = DateTime.UnixEpoch.AddSeconds(seconds); }
-			catch (ArgumentOutOfRangeException) { return false; }
-			return true;
 		}
 
 		static readonly Regex partName = new Regex("(?:^|[;\\s])name=\"([^\"]*)\"", RegexOptions.IgnoreCase);

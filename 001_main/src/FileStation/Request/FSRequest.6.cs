@@ -41,7 +41,6 @@ namespace QtsHttp.FileStation.Request
         private string SessionId
         {
             get { return RequestParam.ContainsKey("sid") ? RequestParam["sid"] : FSSid; }
-            set { FSSid = value; }
         }
 
         private string DownloadFileName

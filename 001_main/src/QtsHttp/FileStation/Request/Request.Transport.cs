@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Runtime.Serialization;
 using System.Text;
-using System.Threading;
 using System.Threading.Tasks;
 using QtsHttp.Comm;
 using QtsHttp.FileStaion;
@@ -200,7 +199,7 @@ namespace QtsHttp.FileStation.Request
             /// </summary>
             public async Task<string> RequestPOST(string url, string data, string contentType)
             {
-                Stream answer = await Socket().SendHttpRequestAsync("POST", url, data);
+                Stream answer = await owner.QtsWebSocket.SendHttpRequestAsync("POST", url, data);
                 return await ReadAnswer(answer);
             }
 
@@ -214,17 +213,8 @@ namespace QtsHttp.FileStation.Request
                 string uploadUrl = url + (url.IndexOf('?') < 0 ? "?" : "&") + "sid=" + Uri.EscapeDataString(sid)
                     + "&parameters=" + Uri.EscapeDataString(parameters);
                 Stream upload = new MemoryStream(Encoding.UTF8.GetBytes(content));
-                Stream answer = await Socket().SendHttpRequestForUploadAsync("POST", uploadUrl, upload, destDir + "/" + tempName, offset);
+                Stream answer = await owner.QtsWebSocket.SendHttpRequestForUploadAsync("POST", uploadUrl, upload, destDir + "/" + tempName, offset);
                 return await ReadAnswer(answer);
-            }
-
-            private HttpSocketComponent Socket()
-            {
-                if (owner.QtsWebSocket.RequestCancel == null)
-                {
-                    owner.QtsWebSocket.RequestCancel = owner.FSCancellation ?? new CancellationTokenSource();
-                }
-                return owner.QtsWebSocket;
             }
 
             private async Task<string> ReadAnswer(Stream answer)
