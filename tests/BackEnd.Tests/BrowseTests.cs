@@ -118,8 +118,16 @@ namespace BackEnd.Tests
 		{
 			var fs = await nas.OpenFileStation();
 			var arrived = new SemaphoreSlim(0);
-			var held = new SemaphoreSlim(0);
-			nas.Nas.Answering = call => { if (call["func"] == "get_list") { arrived.Release(); held.Wait(Wait); } };
+			// each held request waits for its own release, so a release cannot answer a later request
+			var held = new System.Collections.Generic.List<SemaphoreSlim>();
+			nas.Nas.Answering = call =>
+			{
+				if (call["func"] != "get_list") return;
+				var own = new SemaphoreSlim(0);
+				lock (held) held.Add(own);
+				arrived.Release();
+				own.Wait(Wait);
+			};
 			try
 			{
 				foreach (bool destroy in new[] { false, true })
@@ -129,7 +137,7 @@ namespace BackEnd.Tests
 					Assert.True(await arrived.WaitAsync(Wait));
 					Assert.True(destroy ? fs.DestroyRequest(request) : request.Abort());
 					Assert.Equal(APIResult.SuccessAbort, (await done.Task.WaitAsync(Wait)).lResult);
-					held.Release();
+					lock (held) held[held.Count - 1].Release();
 				}
 
 				var plain = Task.Run(() => fs.GetFileList("/Public", 0, 10, null));
@@ -140,8 +148,21 @@ namespace BackEnd.Tests
 			finally
 			{
 				nas.Nas.Answering = null;
-				held.Release(3);
+				lock (held) held.ForEach(own => own.Release());
 			}
+
+			// an upload aborted midway is not sent: SuccessAbort, and no file, whole or cut off, on the NAS
+			var inProgress = new TaskCompletionSource<bool>();
+			var final = new TaskCompletionSource<ResponseCTX>();
+			var upload = await fs.UploadFileByPathAsync("local.bin", "/Public/cut.bin", new System.IO.MemoryStream(new byte[20_000_000]), null,
+				ctx => { if (ctx.lResult == APIResult.SuccessInprogress) inProgress.TrySetResult(true); else final.TrySetResult(ctx); });
+			await inProgress.Task.WaitAsync(Wait);
+			Assert.True(upload.Abort());
+			Assert.Equal(APIResult.SuccessAbort, (await final.Task.WaitAsync(Wait)).lResult);
+			var cancel = new CancellationTokenSource();
+			await Assert.ThrowsAnyAsync<OperationCanceledException>(() => fs.UploadFileByPath("local.bin", "/Public/cut.bin", null,
+				new System.IO.MemoryStream(new byte[20_000_000]), (o, bytes) => { if (bytes > 2_000_000) cancel.Cancel(); }, cancel));
+			Assert.False(System.IO.File.Exists(nas.Local("/Public/cut.bin")));
 			// later calls on the same File Station still work: the shares, one folder entry each
 			var shares = await Answer(cb => fs.GetShareFolderListAsync(null, cb));
 			Assert.Equal(new[] { "Multimedia", "Public" }, shares.fsRequest.ResponseFileList().Where(e => e.IsDir).Select(e => e.FileName).OrderBy(n => n));

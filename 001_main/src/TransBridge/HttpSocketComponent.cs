@@ -1108,6 +1108,8 @@ namespace QtsHttp.TransBridge
 
 				//BeginGetResponse
 				taskGetResponse = new TaskCompletionSource<HttpWebResponse>();
+				if (this.RequestCancel.IsCancellationRequested) taskGetResponse.TrySetCanceled();
+				if (!taskGetResponse.Task.IsCanceled) //a cancelled upload is not sent
 				_request.BeginGetResponse(asyncResult =>
 				{
 					try
@@ -1130,6 +1132,7 @@ namespace QtsHttp.TransBridge
 					}
 
 				}, _request);
+				if (!taskGetResponse.Task.IsCanceled)
 				timeoutEvent.Reset();
 				isInTime = timeoutEvent.WaitOne(this.SendTimeoutMillSec);        
 
