@@ -37,19 +37,21 @@ namespace BackEnd.Tests
 			byte[] a = Bytes(2_500_000, 1), b = Bytes(2_200_000, 2);
 
 			var synced = new List<long>();
-			await fs.UploadFileByPath(@"C:\local\a.bin", "/Public/up/a.bin", null, new MemoryStream(a), (o, n) => synced.Add(n));
-			Assert.Equal(a, File.ReadAllBytes(nas.Local("/Public/up/a.bin")));
+			await fs.UploadFileByPath(@"C:\local\local a.bin", "/Public/up/wanted a.bin", null, new MemoryStream(a), (o, n) => synced.Add(n));
+			Assert.Equal(a, File.ReadAllBytes(nas.Local("/Public/up/wanted a.bin")));
 			Assert.Equal(new long[] { 1 << 20, 2 << 20, a.Length }, synced);
 
 			var done = new TaskCompletionSource<ResponseCTX>();
 			var progress = new List<long>();
-			await fs.UploadFileByPathAsync("local/b.bin", "/Public/up/b.bin", new MemoryStream(b), "ext", Until(done, progress));
+			await fs.UploadFileByPathAsync("local/local b.bin", "/Public/up/wanted b.bin", new MemoryStream(b), "ext", Until(done, progress));
 			var answer = await Answer(done);
 			Assert.Equal(APIResult.Success, answer.lResult);
 			Assert.Equal("ext", answer.lpData);
 			Assert.Equal(b.Length, answer.lTotalBytesTransferred);
 			Assert.Equal(new long[] { 1 << 20, 2 << 20 }, progress);
-			Assert.Equal(b, File.ReadAllBytes(nas.Local("/Public/up/b.bin")));
+			Assert.Equal(b, File.ReadAllBytes(nas.Local("/Public/up/wanted b.bin")));
+			// stored under the NAS file path given, not under the local file's name
+			Assert.Equal(new[] { "wanted a.bin", "wanted b.bin" }, Directory.GetFiles(nas.Local("/Public/up")).Select(Path.GetFileName).OrderBy(n => n));
 		}
 
 		[Fact]

@@ -126,7 +126,7 @@ namespace QtsHttp.FileStation.Request
                 string responseValue = string.Empty;
 
                 long fileStreamSize = UploadStream.Length;
-                await QtsWebSocket.SendHttpRequestForUploadAsync("POST", strURL, UploadStream, srcFilePath, 0, async delegate (object sender, Stream returenResponse)
+                await QtsWebSocket.SendHttpRequestForUploadAsync("POST", strURL, UploadStream, destinationFileName, 0, async delegate (object sender, Stream returenResponse)
                 {
                     OperationResult = QtsWebSocket.RequestOperation;
                     if ((OperationResult == APIResult.FailureNetworkTimeout) || (OperationResult == APIResult.SuccessAbort) || (OperationResult == APIResult.Failure))
@@ -216,7 +216,7 @@ namespace QtsHttp.FileStation.Request
                 strURL = string.Format(strURL, strHostName, scwPostData.FS_REQUEST_CGI, strAuth, destinationPath, ow);
             }
 
-            Stream returenResponse = await QtsWebSocket.SendHttpRequestForUploadAsync("POST", strURL, UploadStream, srcFilePath, 0);
+            Stream returenResponse = await QtsWebSocket.SendHttpRequestForUploadAsync("POST", strURL, UploadStream, destinationFileName, 0);
 
             OperationResult = QtsWebSocket.RequestOperation;
             if ((OperationResult == APIResult.FailureNetworkTimeout) || (OperationResult == APIResult.SuccessAbort) || (OperationResult == APIResult.Failure))
