@@ -98,6 +98,13 @@ namespace BackEnd.Tests
 			Assert.Equal(APIResult.FailureFileNotExist, answer.lResult);
 			await Assert.ThrowsAsync<ArgumentException>(() => fs.CompressFilesAsync("", "/Public", 1, new List<FileEntry> { new FileEntry { FileName = "x" } },
 				CompressFormatType.Type_Zip, "", CompressLevel.Normal, CompressEncryptType.AES256, CompressUpdateMode.AddReplace, null, ctx => { }));
+
+			// the session has timed out on the NAS: its "not logged in" answer carries no list, and both flavours fail
+			string zip = PutZip("/Public/lc/expired.zip");
+			nas.Nas.Sessions.Clear();
+			var expired = await Assert.ThrowsAnyAsync<Exception>(() => fs.ListContentsOfExtractedFile(zip, 0, 50));
+			Assert.Equal("QNAPIResultFailException", expired.GetType().Name);
+			Assert.Equal(APIResult.Failure, (await Done(cb => fs.ListContentsOfExtractedFileAsync(zip, 0, 50, null, cb))).lResult);
 		}
 	}
 }

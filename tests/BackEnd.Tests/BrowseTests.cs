@@ -76,6 +76,12 @@ namespace BackEnd.Tests
 			var answer = await Answer(cb => fs.GetFileStatusAsync("/Public/stat", null, cb));
 			Assert.True(answer.fsRequest.ResponseFileStatus().IsDir);
 			await Assert.ThrowsAsync<ArgumentException>(() => fs.GetFileStatusAsync("", null, ctx => { }));
+
+			// the session has timed out on the NAS: its "not logged in" answer is reported to the callback as a failure
+			nas.Nas.Sessions.Clear();
+			var expired = new TaskCompletionSource<ResponseCTX>();
+			await fs.GetFileStatusAsync("/Public/stat/status.zip", null, ctx => expired.TrySetResult(ctx));
+			Assert.Equal(APIResult.Failure, (await expired.Task.WaitAsync(Wait)).lResult);
 		}
 
 		[Fact]

@@ -138,6 +138,8 @@ namespace QtsHttp.FileStation.Request
                     return;
                 }
 
+                try
+                {
                 using (var reader = new StreamReader(returenResponse, Encoding.UTF8))
                 {
                     responseValue = await reader.ReadToEndAsync();
@@ -177,6 +179,11 @@ namespace QtsHttp.FileStation.Request
                         this.vFileStatusList.Add(fileItem);
                     }
                     this.OperationResult = APIResult.Success;
+                }
+                }
+                catch (Exception)
+                {
+                    this.OperationResult = APIResult.Failure;
                 }
                 responseCTX.lResult = this.OperationResult;
                 responseCTX.eAPIType = APIType.GetFileStatus;

@@ -144,6 +144,8 @@ namespace QtsHttp.FileStation.Request
                         return;
                     }
 
+                    try
+                    {
                     using (StreamReader reader = new StreamReader(returenResponse, Encoding.UTF8))
                     {
                         responseValue = await reader.ReadToEndAsync();
@@ -167,6 +169,10 @@ namespace QtsHttp.FileStation.Request
                         else if (jResponse.status == 4)
                         {
                             OperationResult = APIResult.FailureFilePermissionDenied;
+                        }
+                        else if (jResponse.datas == null)
+                        {
+                            OperationResult = APIResult.Failure;
                         }
                         else
                         {
@@ -196,6 +202,11 @@ namespace QtsHttp.FileStation.Request
 
                             OperationResult = APIResult.Success;
                         }
+                    }
+                    }
+                    catch (Exception)
+                    {
+                        OperationResult = APIResult.Failure;
                     }
 
                     responseCTX.lResult = OperationResult;
@@ -307,6 +318,10 @@ namespace QtsHttp.FileStation.Request
             else if (jResponse.status == 4)
             {
                 throw new QNfilePermissionDeniedException();
+            }
+            else if (jResponse.datas == null)
+            {
+                throw new QNAPIResultFailException();
             }
 
             ExtractFileCount = jResponse.total;
