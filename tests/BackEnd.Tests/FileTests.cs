@@ -69,6 +69,13 @@ namespace BackEnd.Tests
 			Assert.Equal(APIResult.FailureFileExist, (await Answer(cb => fs.CopyFileAsync(Entry("/Public/cp", "two.txt"), "/Public/cpTo", 0, null, cb))).lResult);
 			Assert.Equal(new byte[] { 2 }, File.ReadAllBytes(nas.Local("/Public/cpTo/two.txt")));
 
+			// without a callback the copy is still made, and its end is not reported to anyone
+			Directory.CreateDirectory(nas.Local("/Public/cpQuiet"));
+			Assert.NotNull(await fs.CopyFileAsync(Entry("/Public/cp", "one.txt"), "/Public/cpQuiet", 0, null, null));
+			for (int i = 0; i < 100 && !File.Exists(nas.Local("/Public/cpQuiet/one.txt")); i++)
+				await Task.Delay(50);
+			Assert.Equal(new byte[] { 1 }, File.ReadAllBytes(nas.Local("/Public/cpQuiet/one.txt")));
+
 			var answer = await Answer(cb => fs.CopyFileByPathAsync("/Public/cp/two.txt", "/Public/cpTo", 1, null, cb));
 			Assert.Equal(APIResult.Success, answer.lResult);
 			Assert.Equal(100, answer.nProgress);

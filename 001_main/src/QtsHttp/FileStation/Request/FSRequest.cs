@@ -248,7 +248,7 @@ namespace QtsHttp.FileStation.Request
                     responseCTX.lpData = ExtData;
                     responseCTX.fsRequest = this;
 
-                    HttpFSResponseCallback(responseCTX);
+                    HttpFSResponseCallback?.Invoke(responseCTX);
                 });
         }
 
