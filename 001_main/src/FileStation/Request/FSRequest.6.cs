@@ -68,6 +68,7 @@ namespace QtsHttp.FileStation.Request
         {
             // the request reads the answer itself, the callback is called here
             QtsWebSocket.IsAsync = false;
+            bool bReached = true;
             try
             {
                 switch (lOperation)
@@ -123,6 +124,7 @@ namespace QtsHttp.FileStation.Request
             catch (Exception) when (IsAsync)
             {
                 OperationResult = FSCancellation.IsCancellationRequested ? APIResult.SuccessAbort : APIResult.Failure;
+                bReached = false;
             }
             finally
             {
@@ -130,7 +132,7 @@ namespace QtsHttp.FileStation.Request
             }
 
             m_ResultCode = OperationResult == APIResult.FailureNetworkTimeout ? ResultCode.Result_Timeout
-                         : OperationResult == APIResult.SuccessAbort ? ResultCode.Result_Failure
+                         : OperationResult == APIResult.SuccessAbort || false == bReached ? ResultCode.Result_Failure
                          : ResultCode.Result_Success;
             response_code = ResultCode.FromAPIResult(OperationResult);
 
@@ -202,8 +204,11 @@ namespace QtsHttp.FileStation.Request
                 return;
 
             XmlSerializer serializer = new XmlSerializer(typeof(GetFirmewareVerionResponse));
-            GetFirmewareVerionResponse firmwareResponse = (GetFirmewareVerionResponse)serializer.Deserialize(response);
-            response.Dispose();
+            GetFirmewareVerionResponse firmwareResponse;
+            using (response)
+            {
+                firmwareResponse = (GetFirmewareVerionResponse)serializer.Deserialize(response);
+            }
             if (firmwareResponse.firmware == null || string.IsNullOrEmpty(firmwareResponse.firmware.version))
             {
                 this.OperationResult = APIResult.Failure;
