@@ -9,8 +9,8 @@ namespace QtsHttp.FileStation.WebFileManCGI
 		public string POST_GET_WEBFILEMANLOGOUT = "{0}/cgi-bin/filemanager/wfm2Logout.cgi?sid={1}&logout=1";
 		public string POST_WEBFILEMANLOGIN = "{0}/cgi-bin/filemanager/wfm2Login.cgi";
 		public string WEB_FILE_AUTH_DATA = "user={0}&pwd={1}";
-		public string FS_HEADER = "Content-Type: application/x-www-form-urlencoded; charset=UTF-8\r\n" + "\\Content-Length: {0}\r\n" + "\\Connection: Keep-Alive\r\n\r\n";
-		public string FS_HEADER1 = "Cache-Control: no-cache\r\n" + "\\Pragma: no-cache\r\n" + "\\Connection: Keep-Alive\r\n\r\n";
+		public string FS_HEADER = "Content-Type: application/x-www-form-urlencoded; charset=UTF-8\r\n" + "Content-Length: {0}\r\n" + "Connection: Keep-Alive\r\n\r\n";
+		public string FS_HEADER1 = "Cache-Control: no-cache\r\n" + "Pragma: no-cache\r\n" + "Connection: Keep-Alive\r\n\r\n";
         public string FS_REQUEST_CGI = "cgi-bin/filemanager/utilRequest.cgi?";
         public string FS_REQUEST_CGI2 = "cgi-bin/filemanager/utilRequest.cgi";
         public string GET_FIRMWARE_VERSION = "{0}/cgi-bin/authLogin.cgi";
@@ -23,7 +23,7 @@ namespace QtsHttp.FileStation.WebFileManCGI
         public string DELETE_DATA = "file_name={0}&file_total=1&path={1}";
         public string POST_COPY_PATH = "{0}/{1}func=copy&sid={2}";
         public string COPY_DATA = "source_file={0}&source_total=1&source_path={1}&dest_path={2}&mode={3}";
-        public string GET_QUERY_PROGRESS = "{0}/{1}func=qbox_get_progress&sid={0}&pid={1}";
+        public string GET_QUERY_PROGRESS = "{0}/{1}func=qbox_get_progress&sid={2}&pid={3}";
 		public string GET_QSYNC_GET_MOVE_STATUS = "{0}/{1}func=get_move_status&sid={2}&pid={3}";
 		public string GET_QSYNC_GET_COPY_STATUS = "{0}/{1}func=get_copy_status&sid={2}&pid={3}";
 		public string POST_MOVE_PATH = "{0}/{1}func=move&sid={2}";
