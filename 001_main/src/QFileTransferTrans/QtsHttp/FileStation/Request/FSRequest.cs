@@ -69,7 +69,7 @@ namespace QtsHttp.FileStation.Request
                 {
                     //網路斷線，或User取消
                     responseCTX.lResult = this.OperationResult;
-                    responseCTX.eAPIType = APIType.GetFileList;
+                    responseCTX.eAPIType = APIType.Unknow;
                     responseCTX.lpData = this.ExtData;
                     responseCTX.fsRequest = this;
                     this.HttpFSResponseCallback(responseCTX);
@@ -253,7 +253,7 @@ namespace QtsHttp.FileStation.Request
                 {
                     //網路斷線，或User取消
                     responseCTX.lResult = this.OperationResult;
-                    responseCTX.eAPIType = APIType.GetFileList;
+                    responseCTX.eAPIType = APIType.Unknow;
                     responseCTX.lpData = this.ExtData;
                     responseCTX.fsRequest = this;
                     this.HttpFSResponseCallback(responseCTX);
