@@ -405,7 +405,7 @@ namespace QtsHttp.FileStation.Request
                 }
 
                 string sid = ResultCode.ParserSIDError(response);
-                if (string.IsNullOrEmpty(sid))
+                if (false == string.IsNullOrEmpty(sid))
                 {
                     bRet = false;
                     foreach (var item in Actions)
@@ -477,7 +477,7 @@ namespace QtsHttp.FileStation.Request
                 }
 
                 string sid = ResultCode.ParserSIDError(response);
-                if (string.IsNullOrEmpty(sid))
+                if (false == string.IsNullOrEmpty(sid))
                 {
                     bRet = false;
                     foreach (var item in Actions)
@@ -557,7 +557,7 @@ namespace QtsHttp.FileStation.Request
                 }
 
                 string sid = ResultCode.ParserSIDError(response);
-                if (string.IsNullOrEmpty(sid))
+                if (false == string.IsNullOrEmpty(sid))
                 {
                     bRet = false;
                     foreach (var item in Actions)
@@ -646,7 +646,7 @@ namespace QtsHttp.FileStation.Request
                 }
 
                 string sid = ResultCode.ParserSIDError(response);
-                if (string.IsNullOrEmpty(sid))
+                if (false == string.IsNullOrEmpty(sid))
                 {
                     bRet = false;
                     foreach (var item in Actions)
@@ -731,7 +731,7 @@ namespace QtsHttp.FileStation.Request
                 }
 
                 string sid = ResultCode.ParserSIDError(response);
-                if (string.IsNullOrEmpty(sid))
+                if (false == string.IsNullOrEmpty(sid))
                 {
                     bRet = false;
                     foreach (var item in Actions)
@@ -859,7 +859,7 @@ namespace QtsHttp.FileStation.Request
                 }
 
                 string sid = ResultCode.ParserSIDError(response);
-                if (string.IsNullOrEmpty(sid))
+                if (false == string.IsNullOrEmpty(sid))
                 {
                     bRet = false;
                     foreach (var item in Actions)
@@ -977,7 +977,7 @@ namespace QtsHttp.FileStation.Request
                 }
 
                 string sid = ResultCode.ParserSIDError(response);
-                if (string.IsNullOrEmpty(sid))
+                if (false == string.IsNullOrEmpty(sid))
                 {
                     bRet = false;
                     foreach (var item in Actions)
@@ -1110,7 +1110,7 @@ namespace QtsHttp.FileStation.Request
                 }
 
                 string sid = ResultCode.ParserSIDError(response);
-                if (string.IsNullOrEmpty(sid))
+                if (false == string.IsNullOrEmpty(sid))
                 {
                     bRet = false;
                     foreach (var item in Actions)
@@ -1199,7 +1199,7 @@ namespace QtsHttp.FileStation.Request
                 }
 
                 string sid = ResultCode.ParserSIDError(response);
-                if (string.IsNullOrEmpty(sid))
+                if (false == string.IsNullOrEmpty(sid))
                 {
                     bRet = false;
                     foreach (var item in Actions)
@@ -1276,7 +1276,7 @@ namespace QtsHttp.FileStation.Request
                 }
 
                 string sid = ResultCode.ParserSIDError(response);
-                if (string.IsNullOrEmpty(sid))
+                if (false == string.IsNullOrEmpty(sid))
                 {
                     bRet = false;
                     foreach (var item in Actions)
@@ -1353,7 +1353,7 @@ namespace QtsHttp.FileStation.Request
                 }
 
                 string sid = ResultCode.ParserSIDError(response);
-                if (string.IsNullOrEmpty(sid))
+                if (false == string.IsNullOrEmpty(sid))
                 {
                     bRet = false;
                     foreach (var item in Actions)
@@ -1426,7 +1426,7 @@ namespace QtsHttp.FileStation.Request
                 }
 
                 string sid = ResultCode.ParserSIDError(response);
-                if (string.IsNullOrEmpty(sid))
+                if (false == string.IsNullOrEmpty(sid))
                 {
                     bRet = false;
                     foreach (var item in Actions)
@@ -1568,7 +1568,7 @@ namespace QtsHttp.FileStation.Request
                 }
 
                 string sid = ResultCode.ParserSIDError(response);
-                if (string.IsNullOrEmpty(sid))
+                if (false == string.IsNullOrEmpty(sid))
                 {
                     bRet = false;
                     foreach (var item in Actions)
@@ -1669,7 +1669,7 @@ namespace QtsHttp.FileStation.Request
                 }
 
                 string sid = ResultCode.ParserSIDError(response);
-                if (string.IsNullOrEmpty(sid))
+                if (false == string.IsNullOrEmpty(sid))
                 {
                     bRet = false;
                     foreach (var item in Actions)
