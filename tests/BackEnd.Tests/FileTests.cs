@@ -75,6 +75,20 @@ namespace BackEnd.Tests
 			for (int i = 0; i < 100 && !File.Exists(nas.Local("/Public/cpQuiet/one.txt")); i++)
 				await Task.Delay(50);
 			Assert.Equal(new byte[] { 1 }, File.ReadAllBytes(nas.Local("/Public/cpQuiet/one.txt")));
+			var arrived = new System.Threading.SemaphoreSlim(0);
+			var held = new System.Threading.SemaphoreSlim(0);
+			nas.Nas.Answering = call => { if (call["func"] == "copy") { arrived.Release(); held.Wait(TimeSpan.FromSeconds(10)); } };
+			try
+			{
+				var quiet = await fs.CopyFileAsync(Entry("/Public/cp", "two.txt"), "/Public/cpQuiet", 0, null, null);
+				Assert.True(await arrived.WaitAsync(TimeSpan.FromSeconds(10)));
+				Assert.True(quiet.Abort());
+			}
+			finally
+			{
+				nas.Nas.Answering = null;
+				held.Release();
+			}
 
 			var answer = await Answer(cb => fs.CopyFileByPathAsync("/Public/cp/two.txt", "/Public/cpTo", 1, null, cb));
 			Assert.Equal(APIResult.Success, answer.lResult);

@@ -118,7 +118,7 @@ namespace QtsHttp.FileStation.Request
                         responseCTX.eAPIType = APIType.CopyFile;
                         responseCTX.lpData = ExtData;
                         responseCTX.fsRequest = this;
-                        HttpFSResponseCallback(responseCTX);
+                        HttpFSResponseCallback?.Invoke(responseCTX);
                         return;
                     }
 
