@@ -136,16 +136,6 @@ namespace QtsHttp
         {
             if (nTimeOutMilliseconds != 0)
             {
-                if (_fsObj == null)
-                {
-                    _timeOutMillSec = nTimeOutMilliseconds;
-                    return true;
-                }
-                if (_sysObj == null)
-                {
-                    _timeOutMillSec = nTimeOutMilliseconds;
-                    return true;
-                }
                 if (_qtsHttpfsObj != null)
                 {
                     _qtsHttpfsObj.TimeOutMillSec = nTimeOutMilliseconds;
@@ -154,6 +144,16 @@ namespace QtsHttp
                 if (_qtsHttpSystemObj != null)
                 {
                     _qtsHttpSystemObj.TimeOutMillSec = nTimeOutMilliseconds;
+                    return true;
+                }
+                if (_fsObj == null)
+                {
+                    _timeOutMillSec = nTimeOutMilliseconds;
+                    return true;
+                }
+                if (_sysObj == null)
+                {
+                    _timeOutMillSec = nTimeOutMilliseconds;
                     return true;
                 }
             }

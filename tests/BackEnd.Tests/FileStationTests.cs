@@ -32,6 +32,12 @@ namespace BackEnd.Tests
 			Assert.Equal(APIResult.Success, answer.lResult);
 			Assert.Equal(2, answer.fsRequest.ResponseFileList().Count);
 
+			// a timeout set once signed in reaches the File Station in use
+			Assert.True(server.SetTimeouts(300));
+			nas.Nas.Answering = call => { if (call["func"] == "get_list") System.Threading.Thread.Sleep(2000); };
+			try { await Assert.ThrowsAsync<System.TimeoutException>(() => fs.GetFileList("/Public", 0, 10, null)); }
+			finally { nas.Nas.Answering = null; }
+
 			await server.CloseFileStation(fs);
 			Assert.Empty(nas.Nas.Sessions);
 		}

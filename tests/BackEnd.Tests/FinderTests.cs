@@ -75,6 +75,8 @@ namespace BackEnd.Tests
 					other.Send(request, request.Length, NasAddress, NasServer.FinderPort);
 					UdpReceiveResult answer = await other.ReceiveAsync().WaitAsync(TimeSpan.FromSeconds(10));
 					var finder = new IPEndPoint(IPAddress.Loopback, ProtocolDefine.DEVICE_BCCLIENT_PORT);
+					// a datagram shorter than the 8-byte header is dropped, not read past its end
+					other.Send(new byte[3], 3, finder);
 					other.Send(request, request.Length, finder);
 					other.Send(answer.Buffer, answer.Buffer.Length, finder);
 				}

@@ -38,6 +38,9 @@ namespace BackEnd.Tests
 
 			await server.CloseSystem(sys);
 			Assert.Empty(nas.Nas.Sessions);
+			// once signed out, an …Async call is not sent
+			Assert.Null(await sys.GetSystemSettingAsync(null, ctx => { }));
+			Assert.Null(await sys.EnableFileStationAsync(null, ctx => { }));
 		}
 
 		[Fact]

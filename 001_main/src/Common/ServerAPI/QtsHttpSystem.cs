@@ -216,6 +216,10 @@ namespace QtsHttp.ServerAPI
                 {
                     settingInfo = request.ResponseSystemSetting();
                 }
+                else
+                {
+                    throw new QnException.QNAPIResultFailException();
+                }
             }
             catch (Exception exception)
             {
@@ -256,6 +260,7 @@ namespace QtsHttp.ServerAPI
             if (HasLogin == false)
             {
                 loginresult = APIResult.FailureNotAuthorization;
+                return null;
             }
 
             SysRequestCTX reqCtx = new SysRequestCTX();
@@ -329,6 +334,8 @@ namespace QtsHttp.ServerAPI
             try
             {
                 resultReq = await request.Send();
+                if (resultReq != APIResult.Success)
+                    throw new QnException.QNAPIResultFailException();
             }
             catch (Exception exception)
             {
@@ -369,6 +376,7 @@ namespace QtsHttp.ServerAPI
             if (HasLogin == false)
             {
                 loginresult = APIResult.FailureNotAuthorization;
+                return null;
             }
 
             SysRequestCTX reqCtx = new SysRequestCTX();

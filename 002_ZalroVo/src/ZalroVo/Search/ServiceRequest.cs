@@ -219,6 +219,8 @@ namespace ZalroVo.Search
             byte[] testData = new byte[ProtocolDefine.MAX_PACKET_BUFFER_SIZE];
 
             byte[] dataBuf = new byte[8];
+            if (UdpRawData.Length < dataBuf.Length)
+                return;
             Array.Copy(UdpRawData, 0, dataBuf, 0, dataBuf.Length);
             String checkMAC = System.Text.Encoding.UTF8.GetString(dataBuf, 0, dataBuf.Length);
             ctx.RemoteNASInfo.ActiveMACValue = checkMAC;
