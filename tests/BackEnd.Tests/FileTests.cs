@@ -95,6 +95,7 @@ namespace BackEnd.Tests
 			nas.Put("/Public/mv/m1", new byte[] { 5 });
 			await Fails("QNfileExistException", () => fs.MoveFileByPath("/Public/mv/m1", "/Public/mvTo", 0, null, (data, n) => { }));
 			Assert.True(File.Exists(nas.Local("/Public/mv/m1")));
+			await Fails("QNAPIResultFailException", () => fs.MoveFileByPath("/Public/mv/none", "/Public/mvTo", 0, null, (data, n) => { }));
 		}
 
 		[Fact]

@@ -100,6 +100,7 @@ namespace QtsHttp.FileStation.Request
                     throw new QNfileExistException();
                 if (startMoveFileResponse.status == 4)
                     throw new QNfilePermissionDeniedException();
+                throw new QNAPIResultFailException();
             }
 
             //check the move progress if the delegate having been assigned
@@ -120,6 +121,13 @@ namespace QtsHttp.FileStation.Request
                     Stream progressResponse = await this.QtsWebSocket.SendHttpRequestAsync("GET", strApiPath, "");
 
                     this.OperationResult = this.QtsWebSocket.RequestOperation;
+                    if (this.OperationResult == APIResult.FailureNetworkTimeout ||
+                       this.OperationResult == APIResult.SuccessAbort || this.OperationResult == APIResult.Failure
+                      )
+                    {
+                        return;
+                    }
+
                     using (StreamReader streamReader = new StreamReader(progressResponse, Encoding.UTF8))
                     {
                         strResponse = await streamReader.ReadToEndAsync();   //Success = Async
