@@ -56,6 +56,12 @@ namespace BackEnd.Tests
 			Assert.Equal(3, count.fsRequest.ResponseFileListCount());
 			var list = await Answer(cb => fs.GetFileListAsync("/Public/list", 0, 10, null, cb));
 			Assert.Equal(new[] { "a.txt", "b.txt", "sub" }, list.fsRequest.ResponseFileList().Select(e => e.FileName));
+
+			// a folder name with query-reserved characters
+			nas.Put("/Public/r&d=1 #2+/x.txt", new byte[2]);
+			var reserved = await Answer(cb => fs.GetFileListAsync("/Public/r&d=1 #2+", 0, 10, null, cb));
+			Assert.Equal(new[] { "x.txt" }, reserved.fsRequest.ResponseFileList().Select(e => e.FileName));
+			Assert.All(reserved.fsRequest.ResponseFileList(), e => Assert.Equal("/Public/r&d=1 #2+", e.FilePath));
 		}
 
 		[Fact]

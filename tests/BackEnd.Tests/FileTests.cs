@@ -44,7 +44,8 @@ namespace BackEnd.Tests
 			Assert.Equal(APIResult.Success, (await Answer(cb => fs.CreateFolderAsync(mk, "a", null, cb))).lResult);
 			await fs.CreateFolderByPath("/Public/mk", "b", null);
 			Assert.Equal(APIResult.Success, (await Answer(cb => fs.CreateFolderByPathAsync("/Public/mk", "c", null, cb))).lResult);
-			foreach (string name in new[] { "a", "b", "c" })
+			await fs.CreateFolderByPath("/Public/mk", "r&d=1 #2+", null);
+			foreach (string name in new[] { "a", "b", "c", "r&d=1 #2+" })
 				Assert.True(Directory.Exists(nas.Local("/Public/mk/" + name)), name);
 
 			await Fails("QNparameterInvalidException", () => fs.CreateFolderByPath("/Public/mk", "a", null));
@@ -124,6 +125,11 @@ namespace BackEnd.Tests
 			Assert.Equal(new[] { "r1new", "r2new" }, Array.ConvertAll(Directory.GetFiles(nas.Local("/Public/ren")), Path.GetFileName).OrderBy(n => n));
 
 			await Fails("QNparameterInvalidException", () => fs.RenameFile("/Public/ren/r1new", "", null));
+
+			// names with form-reserved characters, in both flavours
+			await fs.RenameFile("/Public/ren/r1new", "r&d=1 #1+", null);
+			Assert.Equal(APIResult.Success, (await Answer(cb => fs.RenameFileAsync("/Public/ren/r2new", "r&d=2 #2+", null, cb))).lResult);
+			Assert.Equal(new[] { "r&d=1 #1+", "r&d=2 #2+" }, Array.ConvertAll(Directory.GetFiles(nas.Local("/Public/ren")), Path.GetFileName).OrderBy(n => n));
 		}
 
 		[Fact]

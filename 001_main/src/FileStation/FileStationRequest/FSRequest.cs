@@ -129,6 +129,10 @@ namespace QtsHttp.FileStation.Request
             await this.QtsWebSocket.SendHttpRequestAsync("POST", strURI, strLinkDatatParam, async delegate (object sender, Stream streamResult)
             {
                 string strResponse = string.Empty;
+                this.OperationResult = this.QtsWebSocket.RequestOperation;
+                if (this.OperationResult == APIResult.FailureNetworkTimeout || this.OperationResult == APIResult.SuccessAbort || this.OperationResult == APIResult.Failure)
+                    return;
+
                 using (StreamReader sReader = new StreamReader(streamResult, Encoding.UTF8))
                 {
                     strResponse = await sReader.ReadToEndAsync();

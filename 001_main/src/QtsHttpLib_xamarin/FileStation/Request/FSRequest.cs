@@ -89,7 +89,7 @@ namespace QtsHttp.FileStation.Request
                         urlHostNamePort,
                         httpReqData.FS_REQUEST_CGI,
                         sidValue,
-                        folderPath,
+                        Uri.EscapeDataString(folderPath),
                         SortDir,
                         limit,
                         SortField,
@@ -106,7 +106,7 @@ namespace QtsHttp.FileStation.Request
                         urlHostNamePort,
                         httpReqData.FS_REQUEST_CGI,
                         sidValue,
-                        folderPath,
+                        Uri.EscapeDataString(folderPath),
                         SortDir,
                         limit,
                         SortField,
@@ -367,6 +367,7 @@ namespace QtsHttp.FileStation.Request
                 strComputerName = this.RequestParam["computername"];
             }
             strComputerName = Uri.EscapeDataString(strComputerName);
+            strShareFolderPath = Uri.EscapeDataString(strShareFolderPath);
 
             // Request GetShareFolderList
             {

@@ -78,6 +78,9 @@ namespace QtsHttp.FileStation.Request
 					sid
 				});
 			}
+			text = Uri.EscapeDataString(text);
+			empty4 = Uri.EscapeDataString(empty4);
+			headerString1 = Uri.EscapeDataString(headerString1);
 			empty3 = httpRequestWebFileManCGI.RENAME_DATA;
 			empty3 = string.Format(empty3, new object[]
 			{
@@ -85,7 +88,6 @@ namespace QtsHttp.FileStation.Request
 				empty4,
 				headerString1
 			});
-			empty3 = Uri.EscapeUriString(empty3);
 			empty = empty + "&" + Guid.NewGuid().ToString("N");
 
 			await base.QtsWebSocket.SendHttpRequestAsync("POST", empty, empty3, async delegate(object sender, Stream returenResponse)
@@ -193,6 +195,9 @@ namespace QtsHttp.FileStation.Request
 					sid
 				});
 			}
+			text2 = Uri.EscapeDataString(text2);
+			empty3 = Uri.EscapeDataString(empty3);
+			headerString1 = Uri.EscapeDataString(headerString1);
 			text = httpRequestWebFileManCGI.RENAME_DATA;
 			text = string.Format(text, new object[]
 			{
@@ -200,7 +205,6 @@ namespace QtsHttp.FileStation.Request
 				empty3,
 				headerString1
 			});
-			text = Uri.EscapeUriString(text);
 			empty = empty + "&" + Guid.NewGuid().ToString("N");
 			Stream returenResponse = await base.QtsWebSocket.SendHttpRequestAsync("POST", empty, text, null);
 

@@ -275,6 +275,9 @@ namespace QtsHttp.FileStation.Request
                 }
             }
 
+            srcFilePath = Uri.EscapeDataString(srcFilePath);
+            srcFileName = Uri.EscapeDataString(srcFileName);
+
             HttpRequestWebFileManCGI scwPostData = new HttpRequestWebFileManCGI();
             if (IsSecureConn)
             {

@@ -39,6 +39,9 @@ namespace QtsHttp.FileStation.Request
             if (RequestParam.ContainsKey("computername"))
                 computername = RequestParam["computername"];
 
+            parentfolderpath = Uri.EscapeDataString(parentfolderpath);
+            createfoldername = Uri.EscapeDataString(createfoldername);
+
             HttpRequestWebFileManCGI webFileCgi = new HttpRequestWebFileManCGI();
 
             string hostnamePort = string.Empty;
