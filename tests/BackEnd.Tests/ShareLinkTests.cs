@@ -56,6 +56,19 @@ namespace BackEnd.Tests
 				Assert.Contains(nas.Nas.ShareLinks.Values, l => l.Url == link.URL && l.AccessCode == "c0de");
 				Assert.Contains(nas.Nas.ShareLinks.Values, l => l.Url == made.URL && l.ExpireTime == expire);
 			}
+
+			// names and access codes with form-reserved characters, in both flavours
+			nas.Put("/Public/r&d=1 #1+.txt", Encoding.UTF8.GetBytes("c"));
+			nas.Put("/Public/r&d=2 #2+.txt", Encoding.UTF8.GetBytes("d"));
+			var reserved = await fs.CreateShareLink(new ShareLinkInfo("/Public/r&d=1 #1+.txt", "p&q=1 #+", "0", false), null);
+			Assert.Equal("r&d=1 #1+.txt", reserved.FileName);
+			answer = await Answer(cb => fs.CreateShareLinkAsync(new ShareLinkInfo("/Public/r&d=2 #2+.txt", "p&q=2 #+", "0", false), null, cb));
+			Assert.Equal(APIResult.Success, answer.lResult);
+			lock (nas.Nas.ShareLinks)
+			{
+				Assert.Contains(nas.Nas.ShareLinks.Values, l => l.Url == reserved.URL && l.FileName == "r&d=1 #1+.txt" && l.AccessCode == "p&q=1 #+");
+				Assert.Contains(nas.Nas.ShareLinks.Values, l => l.FileName == "r&d=2 #2+.txt" && l.AccessCode == "p&q=2 #+");
+			}
 		}
 
 		[Fact]

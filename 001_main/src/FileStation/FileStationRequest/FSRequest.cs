@@ -79,6 +79,15 @@ namespace QtsHttp.FileStation.Request
 
             strHasPwd = (password != null && password.Length > 0) ? "true" : "false";
 
+            dateTime = Uri.EscapeDataString(dateTime);
+            password = Uri.EscapeDataString(password ?? string.Empty);
+            hostName = Uri.EscapeDataString(hostName);
+            filePath = Uri.EscapeDataString(filePath);
+            fileName = Uri.EscapeDataString(fileName);
+            emailAddress = Uri.EscapeDataString(emailAddress);
+            emailSubject = Uri.EscapeDataString(emailSubject);
+            emailContent = Uri.EscapeDataString(emailContent);
+
             strsecure = String.Empty;
             if (useSSL == 1)
             strsecure = "true";
@@ -216,6 +225,15 @@ namespace QtsHttp.FileStation.Request
 
             strPassword = (strPwd != null && strPwd.Length > 0) ? "true" : "false";
 
+            strDateTime = Uri.EscapeDataString(strDateTime);
+            strPwd = Uri.EscapeDataString(strPwd ?? string.Empty);
+            strHostName = Uri.EscapeDataString(strHostName);
+            strFilePath = Uri.EscapeDataString(strFilePath);
+            strFileName = Uri.EscapeDataString(strFileName);
+            strEmailAddress = Uri.EscapeDataString(strEmailAddress);
+            strEmailSubject = Uri.EscapeDataString(strEmailSubject);
+            strEmailContent = Uri.EscapeDataString(strEmailContent);
+
             string strTextSecure = String.Empty;
             if (useSSL == 1)
             strTextSecure = "true";
@@ -290,6 +308,7 @@ namespace QtsHttp.FileStation.Request
                 {
                     this.ShareLinkURL = linkInfo.link_url;
                     strFileName = linkInfo.filename;
+                    strFileName = Uri.EscapeDataString(strFileName);
                 }
                 this.OperationResult = APIResult.Success;
 
@@ -335,7 +354,6 @@ namespace QtsHttp.FileStation.Request
                         strURI = String.Format(strURI, strport, webFileCgi.FS_REQUEST_CGI, sid);
                     }
 
-                    strLinkDataParam = Uri.EscapeUriString(strLinkDataParam);
 
                     Stream createResponse = await this.QtsWebSocket.SendHttpRequestAsync("POST", strURI, strLinkDataParam, null);
                     this.OperationResult = this.QtsWebSocket.RequestOperation;

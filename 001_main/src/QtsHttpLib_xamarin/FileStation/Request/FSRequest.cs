@@ -238,6 +238,7 @@ namespace QtsHttp.FileStation.Request
                 strComputerName = this.RequestParam["computername"];
             }
             strComputerName = Uri.EscapeDataString(strComputerName);
+            strShareFolderPath = Uri.EscapeDataString(strShareFolderPath);
 
             // Request GetShareFolderList
             {

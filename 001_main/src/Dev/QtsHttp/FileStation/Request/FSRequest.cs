@@ -188,7 +188,7 @@ namespace QtsHttp.FileStation.Request
 
             webFileCgi = new HttpRequestWebFileManCGI();
 
-            strDateTime = validDurationType == DsGetShareLink.WFM_VALID_DURATION_SPECIFIED_TIME_TYPE ? String.Format(webFileCgi.GET_LINK_DATA_WITH_DATETIME, this.RequestParam["datetime"]) : String.Empty;
+            strDateTime = validDurationType == DsGetShareLink.WFM_VALID_DURATION_SPECIFIED_TIME_TYPE ? String.Format(webFileCgi.GET_LINK_DATA_WITH_DATETIME, Uri.EscapeDataString(this.RequestParam["datetime"])) : String.Empty;
 
             if (this.RequestParam != null && this.RequestParam.ContainsKey("password"))
                 password = this.RequestParam["password"];                                                       //Password Maybe Is Null
@@ -214,6 +214,14 @@ namespace QtsHttp.FileStation.Request
 
             strHasPwd           = (password == null || password == string.Empty) ? "false" : "true";
             strSSL              = useSSL == 0 && this.IsSecureConn == true ? "&_sc_hdr_x-forwarded_proto=https" : "";  //Forward HTTPS Connection
+
+            password            = Uri.EscapeDataString(password ?? string.Empty);
+            hostName            = Uri.EscapeDataString(hostName);
+            filePath            = Uri.EscapeDataString(filePath);
+            fileName            = Uri.EscapeDataString(fileName);
+            emailAddress        = Uri.EscapeDataString(emailAddress);
+            emailSubject        = Uri.EscapeDataString(emailSubject);
+            emailContent        = Uri.EscapeDataString(emailContent);
             
             if (validDurationType == DsGetShareLink.WFM_VALID_DURATION_SPECIFIED_TIME_TYPE )
             {         
@@ -280,7 +288,6 @@ namespace QtsHttp.FileStation.Request
                 urlParams = String.Format(urlParams, hostnamePort, webFileCgi.FS_REQUEST_CGI, sid);
             }
 
-            linkDataParams = Uri.EscapeUriString(linkDataParams);
 
             responseCTX = new ResponseCTX();
 
@@ -322,6 +329,7 @@ namespace QtsHttp.FileStation.Request
                     {
                         this.ShareLinkURL = shareLink.link_url;
                         fileName = shareLink.filename;
+                        fileName = Uri.EscapeDataString(fileName);
                     }
 
                     this.OperationResult = APIResult.Success;
@@ -388,7 +396,6 @@ namespace QtsHttp.FileStation.Request
                         urlParams = String.Format(urlParams, hostnamePort, webFileCgi.FS_REQUEST_CGI, sid);
                     }
 
-                    linkDataParams = Uri.EscapeUriString(linkDataParams);
 
                     if (activeCallback == null)
                     {
