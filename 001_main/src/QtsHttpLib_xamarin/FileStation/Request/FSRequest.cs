@@ -89,7 +89,7 @@ namespace QtsHttp.FileStation.Request
                         urlHostNamePort,
                         httpReqData.FS_REQUEST_CGI,
                         sidValue,
-                        folderPath,
+                        Uri.EscapeDataString(folderPath),
                         SortDir,
                         limit,
                         SortField,
@@ -106,7 +106,7 @@ namespace QtsHttp.FileStation.Request
                         urlHostNamePort,
                         httpReqData.FS_REQUEST_CGI,
                         sidValue,
-                        folderPath,
+                        Uri.EscapeDataString(folderPath),
                         SortDir,
                         limit,
                         SortField,
@@ -238,6 +238,7 @@ namespace QtsHttp.FileStation.Request
                 strComputerName = this.RequestParam["computername"];
             }
             strComputerName = Uri.EscapeDataString(strComputerName);
+            strShareFolderPath = Uri.EscapeDataString(strShareFolderPath);
 
             // Request GetShareFolderList
             {
@@ -367,6 +368,7 @@ namespace QtsHttp.FileStation.Request
                 strComputerName = this.RequestParam["computername"];
             }
             strComputerName = Uri.EscapeDataString(strComputerName);
+            strShareFolderPath = Uri.EscapeDataString(strShareFolderPath);
 
             // Request GetShareFolderList
             {

@@ -100,6 +100,7 @@ namespace QtsHttp.FileStation.Request
                     throw new QNfileExistException();
                 if (startMoveFileResponse.status == 4)
                     throw new QNfilePermissionDeniedException();
+                throw new QNAPIResultFailException();
             }
 
             //check the move progress if the delegate having been assigned
@@ -120,6 +121,13 @@ namespace QtsHttp.FileStation.Request
                     Stream progressResponse = await this.QtsWebSocket.SendHttpRequestAsync("GET", strApiPath, "");
 
                     this.OperationResult = this.QtsWebSocket.RequestOperation;
+                    if (this.OperationResult == APIResult.FailureNetworkTimeout ||
+                       this.OperationResult == APIResult.SuccessAbort || this.OperationResult == APIResult.Failure
+                      )
+                    {
+                        return;
+                    }
+
                     using (StreamReader streamReader = new StreamReader(progressResponse, Encoding.UTF8))
                     {
                         strResponse = await streamReader.ReadToEndAsync();   //Success = Async
@@ -180,7 +188,7 @@ namespace QtsHttp.FileStation.Request
 
             webFileCgi = new HttpRequestWebFileManCGI();
 
-            strDateTime = validDurationType == DsGetShareLink.WFM_VALID_DURATION_SPECIFIED_TIME_TYPE ? String.Format(webFileCgi.GET_LINK_DATA_WITH_DATETIME, this.RequestParam["datetime"]) : String.Empty;
+            strDateTime = validDurationType == DsGetShareLink.WFM_VALID_DURATION_SPECIFIED_TIME_TYPE ? String.Format(webFileCgi.GET_LINK_DATA_WITH_DATETIME, Uri.EscapeDataString(this.RequestParam["datetime"])) : String.Empty;
 
             if (this.RequestParam != null && this.RequestParam.ContainsKey("password"))
                 password = this.RequestParam["password"];                                                       //Password Maybe Is Null
@@ -206,6 +214,14 @@ namespace QtsHttp.FileStation.Request
 
             strHasPwd           = (password == null || password == string.Empty) ? "false" : "true";
             strSSL              = useSSL == 0 && this.IsSecureConn == true ? "&_sc_hdr_x-forwarded_proto=https" : "";  //Forward HTTPS Connection
+
+            password            = Uri.EscapeDataString(password ?? string.Empty);
+            hostName            = Uri.EscapeDataString(hostName);
+            filePath            = Uri.EscapeDataString(filePath);
+            fileName            = Uri.EscapeDataString(fileName);
+            emailAddress        = Uri.EscapeDataString(emailAddress);
+            emailSubject        = Uri.EscapeDataString(emailSubject);
+            emailContent        = Uri.EscapeDataString(emailContent);
             
             if (validDurationType == DsGetShareLink.WFM_VALID_DURATION_SPECIFIED_TIME_TYPE )
             {         
@@ -272,7 +288,6 @@ namespace QtsHttp.FileStation.Request
                 urlParams = String.Format(urlParams, hostnamePort, webFileCgi.FS_REQUEST_CGI, sid);
             }
 
-            linkDataParams = Uri.EscapeUriString(linkDataParams);
 
             responseCTX = new ResponseCTX();
 
@@ -314,6 +329,7 @@ namespace QtsHttp.FileStation.Request
                     {
                         this.ShareLinkURL = shareLink.link_url;
                         fileName = shareLink.filename;
+                        fileName = Uri.EscapeDataString(fileName);
                     }
 
                     this.OperationResult = APIResult.Success;
@@ -380,7 +396,6 @@ namespace QtsHttp.FileStation.Request
                         urlParams = String.Format(urlParams, hostnamePort, webFileCgi.FS_REQUEST_CGI, sid);
                     }
 
-                    linkDataParams = Uri.EscapeUriString(linkDataParams);
 
                     if (activeCallback == null)
                     {
