@@ -1,4 +1,7 @@
+using System;
+using System.Diagnostics;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using QtsHttp.Comm;
 using QtsHttp.FileStaion;
@@ -42,6 +45,46 @@ namespace BackEnd.Tests
 			var server = nas.NewServer("wrong");
 			await Assert.ThrowsAnyAsync<System.Exception>(() => server.Login(StationType.FileStation));
 			Assert.Null(server.OpenFileStation());
+		}
+
+		[Fact]
+		public async Task UnreachableOrSlowNasFailsWithinTheTimeout()
+		{
+			// nothing listens on the port: the connection error comes back at once, not as a timeout
+			var server = nas.NewServer();
+			server.SetFileStationPortNum(NasStandIn.NasServer.FreePort());
+			Assert.True(server.SetTimeouts(20000));
+			var clock = Stopwatch.StartNew();
+			var ex = await Assert.ThrowsAnyAsync<Exception>(() => server.Login(StationType.FileStation));
+			Assert.IsNotType<TimeoutException>(ex);
+			Assert.True(clock.Elapsed < TimeSpan.FromSeconds(10), clock.Elapsed.ToString());
+
+			// the NAS holds its answer past the 1 s timeout: both flavours report the timeout once it is over
+			server = nas.NewServer();
+			Assert.True(server.SetTimeouts(1000));
+			await server.Login(StationType.FileStation);
+			var fs = server.OpenFileStation();
+			var release = new SemaphoreSlim(0);
+			nas.Nas.Answering = call => { if (call["func"] == "get_tree") release.Wait(TimeSpan.FromSeconds(10)); };
+			try
+			{
+				var plain = fs.GetShareFolderList(null);
+				await Task.WhenAny(plain, Task.Delay(5000));
+				Assert.True(plain.IsCompleted, "the plain call still waits for the held answer");
+				await Assert.ThrowsAsync<TimeoutException>(() => plain);
+
+				var done = new TaskCompletionSource<ResponseCTX>();
+				await fs.GetShareFolderListAsync(null, ctx => done.TrySetResult(ctx));
+				await Task.WhenAny(done.Task, Task.Delay(5000));
+				Assert.True(done.Task.IsCompleted, "the async call still waits for the held answer");
+				Assert.Equal(APIResult.FailureNetworkTimeout, done.Task.Result.lResult);
+			}
+			finally
+			{
+				nas.Nas.Answering = null;
+				release.Release(2);
+			}
+			await server.CloseFileStation(fs);
 		}
 	}
 }

@@ -88,17 +88,20 @@ namespace QtsHttp.TransBridge
                     {
                         HttpWebResponse httpResponse = (HttpWebResponse)webEx.Response;
                         exception = webEx;
+                        timeoutEvent.Set();
                         taskRequestStream.TrySetResult(null);
                     }
                     catch (Exception ex)
                     {
                         exception = ex;
+                        timeoutEvent.Set();
                         taskRequestStream.TrySetResult(null);
                     }
                     
     
                 }, _request);
                 Boolean isInTime = timeoutEvent.WaitOne(this.SendTimeoutMillSec);
+                if (isInTime == false) _request.Abort();
 
                 Stream requestStream = null;
                 try
@@ -183,17 +186,20 @@ namespace QtsHttp.TransBridge
                     {
                         HttpWebResponse httpResponse = (HttpWebResponse)webEx.Response;
                         exception = webEx;
+                        timeoutEvent.Set();
                         taskGetResponse.TrySetResult(httpResponse);
                     }
                     catch (Exception ex)
                     {
                         exception = ex;
+                        timeoutEvent.Set();
                         taskGetResponse.TrySetResult(null);
                     }
 
                 }, _request);
                 timeoutEvent.Reset();
                 isInTime = timeoutEvent.WaitOne(this.SendTimeoutMillSec);        
+                if (isInTime == false) _request.Abort();
 
                
                 try
@@ -209,6 +215,7 @@ namespace QtsHttp.TransBridge
                 {
                     if (isInTime == false)
                     {
+                        if (response != null) response.Dispose();
                         throw new TimeoutException();
                     }
 
@@ -226,6 +233,7 @@ namespace QtsHttp.TransBridge
 
                     if (exception != null)
                     {
+                        response.Dispose();
                         throw exception;
                     }
 
@@ -237,6 +245,7 @@ namespace QtsHttp.TransBridge
                     }
                     else
                     {
+                        response.Dispose();
                         this.RequestOperation = APIResult.Failure;
                         throw new Comm.QnException.QNAPIResultFailException();
                     }
@@ -259,6 +268,7 @@ namespace QtsHttp.TransBridge
 
                     if (isInTime == false)
                     {
+                        if (response != null) response.Dispose();
                         this.RequestOperation = APIResult.FailureNetworkTimeout;
                         responseCallback(this, responseStream);
                         return null;
@@ -266,6 +276,7 @@ namespace QtsHttp.TransBridge
 
                     if (exception != null)
                     {
+                        response.Dispose();
                         this.RequestOperation = APIResult.Failure;
                         responseCallback(this, responseStream);
                         return null;
@@ -280,6 +291,7 @@ namespace QtsHttp.TransBridge
                     }
                     else
                     {
+                        response.Dispose();
                         this.RequestOperation = APIResult.Failure;
                     }
 
@@ -317,11 +329,13 @@ namespace QtsHttp.TransBridge
                     {
                         HttpWebResponse httpResponse = (HttpWebResponse)webEx.Response;
                         exception = webEx;
+                        timeoutEvent.Set();
                         taskGetResponse.TrySetResult(httpResponse);
                     }
                     catch (Exception ex)
                     {
                         exception = ex;
+                        timeoutEvent.Set();
                         taskGetResponse.TrySetResult(null);
                     }
 
@@ -329,6 +343,7 @@ namespace QtsHttp.TransBridge
                 }, _request);
 
                 Boolean isInTime = timeoutEvent.WaitOne(this.SendTimeoutMillSec);
+                if (isInTime == false) _request.Abort();
 
                 try
                 {
@@ -346,6 +361,7 @@ namespace QtsHttp.TransBridge
                 {
                     if (isInTime == false)
                     {
+                        if (response != null) response.Dispose();
                         throw new TimeoutException();
                     }
 
@@ -363,6 +379,7 @@ namespace QtsHttp.TransBridge
 
                     if (exception != null)
                     {
+                        response.Dispose();
                         throw exception;
                     }
 
@@ -374,6 +391,7 @@ namespace QtsHttp.TransBridge
                     }
                     else
                     {
+                        response.Dispose();
                         this.RequestOperation = APIResult.Failure;
                         throw new Comm.QnException.QNAPIResultFailException();
                     }
@@ -382,6 +400,7 @@ namespace QtsHttp.TransBridge
                 {
 					if (isInTime == false)
 					{
+                        if (response != null) response.Dispose();
                         this.RequestOperation = APIResult.FailureNetworkTimeout;
                         responseCallback(this, responseStream);
                         return null;
@@ -403,6 +422,7 @@ namespace QtsHttp.TransBridge
 
 					if (exception != null)
 					{
+                        response.Dispose();
                         this.RequestOperation = APIResult.Failure;
                         responseCallback(this, responseStream);
                         return null;
@@ -417,6 +437,7 @@ namespace QtsHttp.TransBridge
 					}
 					else
 					{
+                        response.Dispose();
                         this.RequestOperation = APIResult.Failure;
 					}
                     await Task.Delay(50);
@@ -479,17 +500,20 @@ namespace QtsHttp.TransBridge
                     {
                         HttpWebResponse httpResponse = (HttpWebResponse)webEx.Response;
                         exception = webEx;
+                        timeoutEvent.Set();
                         taskRequestStream.TrySetResult(null);
                     }
                     catch (Exception ex)
                     {
                         exception = ex;
+                        timeoutEvent.Set();
                         taskRequestStream.TrySetResult(null);
                     }
                     
     
                 }, _request);
                 Boolean isInTime = timeoutEvent.WaitOne(this.SendTimeoutMillSec);
+                if (isInTime == false) _request.Abort();
 
                 Stream requestStream = null;
                 try
@@ -574,17 +598,20 @@ namespace QtsHttp.TransBridge
                     {
                         HttpWebResponse httpResponse = (HttpWebResponse)webEx.Response;
                         exception = webEx;
+                        timeoutEvent.Set();
                         taskGetResponse.TrySetResult(httpResponse);
                     }
                     catch (Exception ex)
                     {
                         exception = ex;
+                        timeoutEvent.Set();
                         taskGetResponse.TrySetResult(null);
                     }
 
                 }, _request);
                 timeoutEvent.Reset();
                 isInTime = timeoutEvent.WaitOne(this.SendTimeoutMillSec);        
+                if (isInTime == false) _request.Abort();
 
                
                 try
@@ -600,6 +627,7 @@ namespace QtsHttp.TransBridge
                 {
                     if (isInTime == false)
                     {
+                        if (response != null) response.Dispose();
                         throw new TimeoutException();
                     }
 
@@ -617,6 +645,7 @@ namespace QtsHttp.TransBridge
 
                     if (exception != null)
                     {
+                        response.Dispose();
                         throw exception;
                     }
 
@@ -628,6 +657,7 @@ namespace QtsHttp.TransBridge
                     }
                     else
                     {
+                        response.Dispose();
                         this.RequestOperation = APIResult.Failure;
                         throw new Comm.QnException.QNAPIResultFailException();
                     }
@@ -650,6 +680,7 @@ namespace QtsHttp.TransBridge
 
                     if (isInTime == false)
                     {
+                        if (response != null) response.Dispose();
                         this.RequestOperation = APIResult.FailureNetworkTimeout;
                         responseCallback(this, responseStream);
                         return null;
@@ -657,6 +688,7 @@ namespace QtsHttp.TransBridge
 
                     if (exception != null)
                     {
+                        response.Dispose();
                         this.RequestOperation = APIResult.Failure;
                         responseCallback(this, responseStream);
                         return null;
@@ -671,6 +703,7 @@ namespace QtsHttp.TransBridge
                     }
                     else
                     {
+                        response.Dispose();
                         this.RequestOperation = APIResult.Failure;
                     }
 
@@ -708,11 +741,13 @@ namespace QtsHttp.TransBridge
                     {
                         HttpWebResponse httpResponse = (HttpWebResponse)webEx.Response;
                         exception = webEx;
+                        timeoutEvent.Set();
                         taskGetResponse.TrySetResult(httpResponse);
                     }
                     catch (Exception ex)
                     {
                         exception = ex;
+                        timeoutEvent.Set();
                         taskGetResponse.TrySetResult(null);
                     }
 
@@ -720,6 +755,7 @@ namespace QtsHttp.TransBridge
                 }, _request);
 
                 Boolean isInTime = timeoutEvent.WaitOne(this.SendTimeoutMillSec);
+                if (isInTime == false) _request.Abort();
 
                 try
                 {
@@ -737,6 +773,7 @@ namespace QtsHttp.TransBridge
                 {
                     if (isInTime == false)
                     {
+                        if (response != null) response.Dispose();
                         throw new TimeoutException();
                     }
 
@@ -754,6 +791,7 @@ namespace QtsHttp.TransBridge
 
                     if (exception != null)
                     {
+                        response.Dispose();
                         throw exception;
                     }
 
@@ -765,6 +803,7 @@ namespace QtsHttp.TransBridge
                     }
                     else
                     {
+                        response.Dispose();
                         this.RequestOperation = APIResult.Failure;
                         throw new Comm.QnException.QNAPIResultFailException();
                     }
@@ -773,6 +812,7 @@ namespace QtsHttp.TransBridge
                 {
 					if (isInTime == false)
 					{
+                        if (response != null) response.Dispose();
                         this.RequestOperation = APIResult.FailureNetworkTimeout;
                         responseCallback(this, responseStream);
                         return null;
@@ -794,6 +834,7 @@ namespace QtsHttp.TransBridge
 
 					if (exception != null)
 					{
+                        response.Dispose();
                         this.RequestOperation = APIResult.Failure;
                         responseCallback(this, responseStream);
                         return null;
@@ -808,6 +849,7 @@ namespace QtsHttp.TransBridge
 					}
 					else
 					{
+                        response.Dispose();
                         this.RequestOperation = APIResult.Failure;
 					}
                     await Task.Delay(50);
@@ -915,17 +957,20 @@ namespace QtsHttp.TransBridge
                     {
                         HttpWebResponse httpResponse = (HttpWebResponse)webEx.Response;
                         exception = webEx;
+                        timeoutEvent.Set();
                         taskRequestStream.TrySetResult(null);
                     }
                     catch (Exception ex)
                     {
                         exception = ex;
+                        timeoutEvent.Set();
                         taskRequestStream.TrySetResult(null);
                     }
                     
     
                 }, _request);
                 Boolean isInTime = timeoutEvent.WaitOne(this.SendTimeoutMillSec);
+                if (isInTime == false) _request.Abort();
                 Stream requestStream = null;
     
                 try
@@ -1123,11 +1168,13 @@ namespace QtsHttp.TransBridge
 					{
 						HttpWebResponse httpResponse = (HttpWebResponse)webEx.Response;
 						exception = webEx;
+						timeoutEvent.Set();
 						taskGetResponse.TrySetResult(httpResponse);
 					}
 					catch (Exception ex)
 					{
 						exception = ex;
+						timeoutEvent.Set();
 						taskGetResponse.TrySetResult(null);
 					}
 
@@ -1135,6 +1182,7 @@ namespace QtsHttp.TransBridge
 				if (!taskGetResponse.Task.IsCanceled)
 				timeoutEvent.Reset();
 				isInTime = timeoutEvent.WaitOne(this.SendTimeoutMillSec);        
+				if (isInTime == false) _request.Abort();
 
 
 				try
@@ -1156,6 +1204,7 @@ namespace QtsHttp.TransBridge
 
                     if (isInTime == false)
                     {
+                        if (response != null) response.Dispose();
                         this.RequestOperation = APIResult.FailureNetworkTimeout;
                         throw new TimeoutException();
                     }
@@ -1169,6 +1218,7 @@ namespace QtsHttp.TransBridge
 
 					if (exception != null)
 					{
+						response.Dispose();
 						throw exception;
 					}
 
@@ -1180,6 +1230,7 @@ namespace QtsHttp.TransBridge
 					}
 					else
 					{
+                        response.Dispose();
                         this.RequestOperation = APIResult.Failure;
 						throw new Comm.QnException.QNAPIResultFailException();
 					}
@@ -1208,6 +1259,7 @@ namespace QtsHttp.TransBridge
 
 					if (isInTime == false)
 					{
+                        if (response != null) response.Dispose();
                         this.RequestOperation = APIResult.FailureNetworkTimeout;
                         responseCTX.lResult = APIResult.FailureNetworkTimeout;
                         responseCTX.eAPIType = APIType.UploadFile;
@@ -1218,6 +1270,7 @@ namespace QtsHttp.TransBridge
 
 					if (exception != null)
 					{
+                        response.Dispose();
                         this.RequestOperation = APIResult.Failure;
                         responseCTX.lResult = APIResult.Failure;
                         responseCTX.eAPIType = APIType.UploadFile;
@@ -1235,6 +1288,7 @@ namespace QtsHttp.TransBridge
 					}
 					else
 					{
+                        response.Dispose();
                         this.RequestOperation = APIResult.Failure;
 					}
 
