@@ -121,6 +121,26 @@ namespace BackEnd.Tests
 		}
 
 		[Fact]
+		public async Task ChunkedUploadKeepsNamesWithQueryCharacters()
+		{
+			var fs = await nas.OpenFileStation();
+			Directory.CreateDirectory(nas.Local("/Public/q&a=1"));
+			byte[] g = Bytes(3000, 10), h = Bytes(2000, 11);
+
+			// sync: a destination path with & + =; async: the same path again, stored under the conflict name given
+			string id = await fs.CreateChunkedUploadID("/Public/q&a=1");
+			await fs.ChunkedUploadFileByPath("g.bin", "/Public/q&a=1/g+1&x=2.bin", null, id, "/Public/q&a=1", "2024-01-02T03:04:05", new MemoryStream(g), null, (o, n) => { });
+			Assert.Equal(g, File.ReadAllBytes(nas.Local("/Public/q&a=1/g+1&x=2.bin")));
+			var done = new TaskCompletionSource<ResponseCTX>();
+			await fs.CreateChunkedUploadIDAsync("/Public/q&a=1", null, Until(done));
+			string id2 = (await Answer(done)).fsRequest.ResponseChunkUploadID();
+			done = new TaskCompletionSource<ResponseCTX>();
+			await fs.ChunkedUploadFileByPathAsync("h.bin", "/Public/q&a=1/g+1&x=2.bin", "h&y=3.bin", id2, "/Public/q&a=1", "2024-01-02T03:04:05", new MemoryStream(h), null, Until(done));
+			Assert.Equal(APIResult.Success, (await Answer(done)).lResult);
+			Assert.Equal(h, File.ReadAllBytes(nas.Local("/Public/q&a=1/h&y=3.bin")));
+		}
+
+		[Fact]
 		public async Task TransferMistakesFail()
 		{
 			var server = nas.NewServer();
@@ -145,6 +165,17 @@ namespace BackEnd.Tests
 			await fs.DeleteChunkedUploadFileAsync("nosuchid", "/Public", null, Until(done));
 			Assert.Equal(APIResult.FailureFileNotExist, (await Answer(done)).lResult);
 			Assert.False(File.Exists(nas.Local("/Public/missing/x.bin")) || File.Exists(nas.Local("/Public/y.bin")));
+
+			// the NAS holds more of an upload than the local file has: both flavours fail, not read on at its end forever
+			string id = await fs.CreateChunkedUploadID("/Public");
+			nas.Put("/Public/.upload_" + id + "/data", Bytes(5000, 9));
+			ex = await Assert.ThrowsAnyAsync<Exception>(() => Task.Run(() => fs.ChunkedUploadFileByPath("z.bin", "/Public/z.bin", null, id, "/Public", "2024-01-02", new MemoryStream(Bytes(1000, 9)), null, (o, n) => { })).WaitAsync(TimeSpan.FromSeconds(10)));
+			Assert.Equal("QNAPIResultFailException", ex.GetType().Name);
+			done = new TaskCompletionSource<ResponseCTX>();
+			var resume = Task.Run(() => fs.ChunkedUploadFileByPathAsync("z.bin", "/Public/z.bin", null, id, "/Public", "2024-01-02", new MemoryStream(Bytes(1000, 9)), null, Until(done)));
+			Assert.Equal(APIResult.Failure, (await Answer(done)).lResult);
+			await resume;
+			Assert.False(File.Exists(nas.Local("/Public/z.bin")));
 
 			// a download once signed out
 			await server.CloseFileStation(fs);

@@ -50,7 +50,8 @@ namespace QtsHttp.FileStation.Request
             Stream fileStream = UploadStream;
             long fileStreamSize = UploadStream.Length;
 
-            destPath = Uri.EscapeUriString(destPath);
+            destPath = Uri.EscapeDataString(destPath);
+            uploadTempPath = Uri.EscapeDataString(uploadTempPath ?? "");
 
             HttpRequestWebFileManCGI webFileCgi = new HttpRequestWebFileManCGI();
 
@@ -123,6 +124,7 @@ namespace QtsHttp.FileStation.Request
 
                         if (!string.IsNullOrEmpty(renameDestFileName) && renameDestFileName.Length > 0)
                         {
+                            renameDestFileName = Uri.EscapeDataString(renameDestFileName);
                             if (IsSecureConn)
                             {
                                 hostnamePort = webFileCgi.HOSTNAME_PORT;
@@ -164,7 +166,7 @@ namespace QtsHttp.FileStation.Request
                         int nRead = 0;
                         byte[] buffer = new byte[4096];
 
-                        nReadBytes += (int)offset;
+                        nReadBytes += (long)offset;
 
                         if (fileStream == null)
                         {
@@ -184,6 +186,17 @@ namespace QtsHttp.FileStation.Request
                                         nBytes = (int)offset;
 
                                     nRead = await fileStream.ReadAsync(buffer, 0, nBytes);
+                                    if (nRead == 0)
+                                    {
+                                        // the NAS holds more than the local file has
+                                        OperationResult = APIResult.Failure;
+                                        responseCTX.lResult = OperationResult;
+                                        responseCTX.eAPIType = APIType.ChunkedUpload;
+                                        responseCTX.lpData = ExtData;
+                                        responseCTX.fsRequest = this;
+                                        HttpFSResponseCallback(responseCTX);
+                                        return;
+                                    }
                                     offset -= (ulong)nRead;
 
                                     if (offset == 0)

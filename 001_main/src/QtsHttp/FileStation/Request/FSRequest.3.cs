@@ -31,7 +31,8 @@ namespace QtsHttp.FileStation.Request
 			global::System.DateTime fileDateTime = global::System.Convert.ToDateTime(fileTime);
 			System.IO.Stream uploadStream = this.UploadStream;
 			System.Int64 totalLength = this.UploadStream.Length;
-			uploadDestFilePath = global::System.Uri.EscapeUriString(uploadDestFilePath);
+			uploadDestFilePath = global::System.Uri.EscapeDataString(uploadDestFilePath);
+			uploadTempPath = global::System.Uri.EscapeDataString(uploadTempPath ?? "");
 			global::QtsHttp.FileStation.WebFileManCGI.HttpRequestWebFileManCGI cgi = new global::QtsHttp.FileStation.WebFileManCGI.HttpRequestWebFileManCGI();
 			global::System.Object[] dg;
 			if (this.IsSecureConn)
@@ -78,6 +79,7 @@ namespace QtsHttp.FileStation.Request
 			System.Double unixFileTime = this.ConvertToUnixTimestamp(fileDateTime);
 			if (!global::System.String.IsNullOrEmpty(renameDestFileName) && renameDestFileName.Length > 0)
 			{
+				renameDestFileName = global::System.Uri.EscapeDataString(renameDestFileName);
 				if (this.IsSecureConn)
 				{
 					hostUrl = cgi.HOSTNAME_PORT;
@@ -133,6 +135,7 @@ namespace QtsHttp.FileStation.Request
 				{
 					if (uploadedSize > (System.UInt64)skipBuffer.Length) readSize = skipBuffer.Length; else readSize = (System.Int32)uploadedSize;
 					readBytes = await uploadStream.ReadAsync(buffer, 0, readSize);
+					if (readBytes == 0) throw new global::QtsHttp.Comm.QnException.QNAPIResultFailException();
 					uploadedSize -= (System.UInt64)readBytes;
 				}
 				while (uploadedSize != (System.UInt64)0);
