@@ -207,12 +207,12 @@ namespace QtsHttp.FileStation.Request
             /// Uploads content as the multipart file destDir/tempName. The XML parameters and the sid go in the
             /// query string, as the multipart body only has room for the file.
             /// </summary>
-            public async Task<string> PerformMultipartUploadRequest(string url, string destDir, string origName, string tempName, string content, ulong offset, string parameters)
+            public async Task<string> PerformMultipartUploadRequest(string url, string destDir, string origName, string tempName, byte[] content, ulong offset, string parameters)
             {
                 string sid = getSidFromArpcResponse(await getSid());
                 string uploadUrl = url + (url.IndexOf('?') < 0 ? "?" : "&") + "sid=" + Uri.EscapeDataString(sid)
                     + "&parameters=" + Uri.EscapeDataString(parameters);
-                Stream upload = new MemoryStream(Encoding.UTF8.GetBytes(content));
+                Stream upload = new MemoryStream(content);
                 Stream answer = await owner.QtsWebSocket.SendHttpRequestForUploadAsync("POST", uploadUrl, upload, destDir + "/" + tempName, offset);
                 return await ReadAnswer(answer);
             }

@@ -78,7 +78,7 @@ namespace QtsHttp.FileStation.Request
             strParameters += "&is_folder=" + (theFSCmdStorage.getWebFileIsFolder() as bool? == true ? "1" : "0");
             strParameters += "&compress_type=" + (theFSCmdStorage.getWebFileCompressType() as string);
             strParameters += "&compress_level=" + ((theFSCmdStorage.getWebFileCompressLevel() as uint?).ToString());
-            strParameters += "&password=" + (theFSCmdStorage.getWebFilePassword() as string);
+            strParameters += "&password=" + (Uri.EscapeDataString(theFSCmdStorage.getWebFilePassword() as string));
             strParameters += "&split=" + ((theFSCmdStorage.getWebFileSplitSize() as uint?).ToString());
             string strResult = await theArpcHttp.RequestPOST(strApiUrl, strParameters, "application/x-www-form-urlencoded; charset=UTF-8") as string;
             ResultWebFileManCommonResponse result = GetWebFmCommonResponse(strResult) as ResultWebFileManCommonResponse;
@@ -196,10 +196,10 @@ namespace QtsHttp.FileStation.Request
             string strApiUrl = strBaseUrl + "/cgi-bin/filemanager/utilRequest.cgi";
 
             string strParameters = "func=extract&sid=" + strSid;
-            strParameters += "&source_path=" + (theFSCmdStorage.getWebFileSrcDir() as string);
-            strParameters += "&source_file=" + (theFSCmdStorage.getWebFileSrcName() as string);
-            strParameters += "&dest_path=" + (theFSCmdStorage.getWebFileDstDir() as string);
-            strParameters += "&dest_file=" + (theFSCmdStorage.getWebFileDstName() as string);
+            strParameters += "&source_path=" + (Uri.EscapeDataString(theFSCmdStorage.getWebFileSrcDir() as string));
+            strParameters += "&source_file=" + (Uri.EscapeDataString(theFSCmdStorage.getWebFileSrcName() as string));
+            strParameters += "&dest_path=" + (Uri.EscapeDataString(theFSCmdStorage.getWebFileDstDir() as string));
+            strParameters += "&dest_file=" + (Uri.EscapeDataString(theFSCmdStorage.getWebFileDstName() as string));
             strParameters += "&overwrite=" + (theFSCmdStorage.getWebFileOverwrite() as bool? == true ? "1" : "0");
             string strDecodeType = "";
             bool strIsNameEncodeBig5 = false;
@@ -342,12 +342,12 @@ namespace QtsHttp.FileStation.Request
             string strApiUrl = strBaseUrl + "/cgi-bin/management/chartReq.cgi?sid=" + strSid;
 
             string strParameters = "sid=" + strSid + "&subfunc=transcode_add";
-            strParameters += "&vid_path=" + (theFSCmdStorage.getWebFileSrcDir() as string);
-            strParameters += "&vid_file=" + (theFSCmdStorage.getWebFileSrcName() as string);
+            strParameters += "&vid_path=" + (Uri.EscapeDataString(theFSCmdStorage.getWebFileSrcDir() as string));
+            strParameters += "&vid_file=" + (Uri.EscapeDataString(theFSCmdStorage.getWebFileSrcName() as string));
             strParameters += "&multimedia_menu=standard";
             strParameters += "&profile=" + (strBaseUrl as string);
-            strParameters += "&folder=" + (theFSCmdStorage.getWebFileDstDir() as string);
-            strParameters += "&fname=" + (theFSCmdStorage.getWebFileDstName() as string);
+            strParameters += "&folder=" + (Uri.EscapeDataString(theFSCmdStorage.getWebFileDstDir() as string));
+            strParameters += "&fname=" + (Uri.EscapeDataString(theFSCmdStorage.getWebFileDstName() as string));
 
             string strResult = await theArpcHttp.RequestPOST(strApiUrl, strParameters, "application/x-www-form-urlencoded; charset=UTF-8") as string;
             ResultWebFileManCommonResponse result = GetWebFmCommonResponse(strResult) as ResultWebFileManCommonResponse;
@@ -380,8 +380,8 @@ namespace QtsHttp.FileStation.Request
 
             string strParameters = "sid=" + strSid + "&subfunc=transcode_cancel";
             strParameters += "&give_up_access=1";
-            strParameters += "&folder=" + (theFSCmdStorage.getWebFileDstDir() as string);
-            strParameters += "&fname=" + (theFSCmdStorage.getWebFileDstName() as string);
+            strParameters += "&folder=" + (Uri.EscapeDataString(theFSCmdStorage.getWebFileDstDir() as string));
+            strParameters += "&fname=" + (Uri.EscapeDataString(theFSCmdStorage.getWebFileDstName() as string));
 
             string strResult = await theArpcHttp.RequestPOST(strApiUrl, strParameters, "application/x-www-form-urlencoded; charset=UTF-8") as string;
             ResultWebFileManCommonResponse result = GetWebFmCommonResponse(strResult) as ResultWebFileManCommonResponse;
@@ -450,16 +450,16 @@ namespace QtsHttp.FileStation.Request
                 strApiUrl = strBaseUrl + "/cgi-bin/filemanager/utilRequest.cgi";
             }
 
-            string strFileByte = "";
-            using (StreamReader reader = new StreamReader(theFSCmdStorage.getWebFileSrcDir() as string + "/" + theFSCmdStorage.getWebFileSrcName() as string))
+            byte[] strFileByte = new byte[0];
+            using (BinaryReader reader = new BinaryReader(File.OpenRead(theFSCmdStorage.getWebFileSrcDir() as string + "/" + theFSCmdStorage.getWebFileSrcName() as string)))
             {
-                strFileByte = reader.ReadToEnd();
+                strFileByte = reader.ReadBytes((int)reader.BaseStream.Length);
             }
             ulong offset = (ulong)0;
             uint? uSrcDirLen = (uint)((theFSCmdStorage.getWebFileSrcDir() as string).Length);
             uint? uSrcFileLen = (uint)((theFSCmdStorage.getWebFileSrcName() as string).Length);
 
-            uint? uFileSize = (uint)((theFSCmdStorage.getWebFileSrcDir() as string + (theFSCmdStorage.getWebFileSrcName() as string)).Length);
+            uint? uFileSize = (uint)strFileByte.Length;
 
             uSrcDirLen = 0;
             uint? uPartLen = (uint)strFileByte.Length;
@@ -516,8 +516,8 @@ namespace QtsHttp.FileStation.Request
             }
             string strApiUrl = strBaseUrl + "/cgi-bin/filemanager/utilRequest.cgi";
             string strParameters = "func=delete_chunked_upload_file&sid=" + strSid;
-            strParameters += "&dest_path=" + (theFSCmdStorage.getWebFileDstDir() as string);
-            strParameters += "&filename=" + (theFSCmdStorage.getWebFileSrcName() as string);
+            strParameters += "&dest_path=" + (Uri.EscapeDataString(theFSCmdStorage.getWebFileDstDir() as string));
+            strParameters += "&filename=" + (Uri.EscapeDataString(theFSCmdStorage.getWebFileSrcName() as string));
             strParameters += "&upload_id=" + theFSCmdStorage.getWebFileUploadID() as string;
 
             string strResult = await theArpcHttp.RequestPOST(strApiUrl, strParameters, "application/x-www-form-urlencoded; charset=UTF-8") as string;
