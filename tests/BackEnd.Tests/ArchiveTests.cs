@@ -98,6 +98,21 @@ namespace BackEnd.Tests
 			Assert.Equal(APIResult.FailureFileNotExist, answer.lResult);
 			await Assert.ThrowsAsync<ArgumentException>(() => fs.CompressFilesAsync("", "/Public", 1, new List<FileEntry> { new FileEntry { FileName = "x" } },
 				CompressFormatType.Type_Zip, "", CompressLevel.Normal, CompressEncryptType.AES256, CompressUpdateMode.AddReplace, null, ctx => { }));
+
+			// a file or an archive that is not there: the NAS answers with a failure status, in both flavours
+			var none = new List<FileEntry> { new FileEntry { FileName = "none.txt" } };
+			var notCompressed = await Assert.ThrowsAnyAsync<Exception>(() => fs.CompressFiles("n.zip", "/Public", 1, none, CompressFormatType.Type_Zip, "",
+				CompressLevel.Normal, CompressEncryptType.AES256, CompressUpdateMode.AddReplace, null, (o, p) => { }));
+			Assert.Equal("QNAPIResultFailException", notCompressed.GetType().Name);
+			answer = await Done(cb => fs.CompressFilesAsync("n.zip", "/Public", 1, none, CompressFormatType.Type_Zip, "",
+				CompressLevel.Normal, CompressEncryptType.AES256, CompressUpdateMode.AddReplace, null, cb));
+			Assert.Equal(APIResult.Failure, answer.lResult);
+			var notExtracted = await Assert.ThrowsAnyAsync<Exception>(() => fs.ExtractFiles("/Public/none.zip", "/Public/nx", "", ExtractMode.ALL, 0, null,
+				OverWrite.OverWrite, ExtractPathMode.Full, null, (o, p) => { }));
+			Assert.Equal("QNAPIResultFailException", notExtracted.GetType().Name);
+			answer = await Done(cb => fs.ExtractFilesAsync("/Public/none.zip", "/Public/nx", "", ExtractMode.ALL, 0, null,
+				OverWrite.OverWrite, ExtractPathMode.Full, null, cb));
+			Assert.Equal(APIResult.Failure, answer.lResult);
 		}
 	}
 }

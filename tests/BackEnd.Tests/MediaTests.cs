@@ -62,6 +62,14 @@ namespace BackEnd.Tests
 			var again = await Answer(cb => fs.AddVideoTranscodeAsync("/Multimedia/twice.mp4", null, cb));
 			Assert.Equal(APIResult.FailureFileExist, again.lResult);
 
+			// a file that is not there, or is not queued: the NAS's failure status, in both flavours
+			var notAdded = await Assert.ThrowsAnyAsync<Exception>(() => fs.AddVideoTranscode("/Multimedia/none.mp4", null));
+			Assert.Equal("QNAPIResultFailException", notAdded.GetType().Name);
+			Assert.Equal(APIResult.Failure, (await Answer(cb => fs.AddVideoTranscodeAsync("/Multimedia/none.mp4", null, cb))).lResult);
+			var notDeleted = await Assert.ThrowsAnyAsync<Exception>(() => fs.DeleteVideoTranscode("/Multimedia/none.mp4", null));
+			Assert.Equal("QNAPIResultFailException", notDeleted.GetType().Name);
+			Assert.Equal(APIResult.Failure, (await Answer(cb => fs.DeleteVideoTranscodeAsync("/Multimedia/none.mp4", null, cb))).lResult);
+
 			var missing = new List<FileEntry> { new FileEntry { FileName = "none.mp4" } };
 			var none = await Assert.ThrowsAnyAsync<Exception>(() => ((QtsHttpFileStation)fs).TranscodeList("/Multimedia", 1, missing, null));
 			Assert.Equal("QNfileNotExistException", none.GetType().Name);

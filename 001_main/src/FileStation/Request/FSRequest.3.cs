@@ -125,6 +125,8 @@ namespace QtsHttp.FileStation.Request
                     OperationResult = APIResult.FailureFileExist;
                 else if (JsonResponse.status == 4)
                     OperationResult = APIResult.FailureFilePermissionDenied;
+                else
+                    OperationResult = APIResult.Failure;
 
                 if (HttpFSResponseCallback != null && OperationResult == APIResult.Success && !string.IsNullOrEmpty(FSProcessid))
                 {
@@ -310,6 +312,8 @@ namespace QtsHttp.FileStation.Request
                 throw new QNfileExistException();
             else if (JsonResponse.status == 4)
                 throw new QNfilePermissionDeniedException();
+            else
+                throw new QNAPIResultFailException();
 
             if (HttpFSSyncProgressCallback != null && OperationResult == APIResult.Success && !string.IsNullOrEmpty(FSProcessid))
             {

@@ -126,6 +126,10 @@ namespace QtsHttp.FileStation.Request
                     {
                         this.OperationResult = APIResult.FailureFilePermissionDenied;
                     }
+                    else
+                    {
+                        this.OperationResult = APIResult.Failure;
+                    }
                 }
 
                 if (this.HttpFSResponseCallback != null &&

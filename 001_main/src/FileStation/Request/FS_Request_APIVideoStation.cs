@@ -113,6 +113,8 @@ namespace QtsHttp.FileStation.Request
                         OperationResult = APIResult.FailureFileExist;
                     else if (JsonResponse.status == 4)
                         OperationResult = APIResult.FailureFilePermissionDenied;
+                    else
+                        OperationResult = APIResult.Failure;
 
                 }
 
@@ -208,6 +210,8 @@ namespace QtsHttp.FileStation.Request
                 throw new QNfileExistException();
             else if (JsonResponse.status == 4)
                 throw new QNfilePermissionDeniedException();
+            else
+                throw new QNAPIResultFailException();
         }
 
         //Use video station delete trandcode file API request to delete the existed video file.
@@ -298,6 +302,8 @@ namespace QtsHttp.FileStation.Request
                         OperationResult = APIResult.FailureFileExist;
                     else if (JsonResponse.status == 4)
                         OperationResult = APIResult.FailureFilePermissionDenied;
+                    else
+                        OperationResult = APIResult.Failure;
                 }
 
                 responseCTX.lResult = OperationResult;
@@ -354,9 +360,41 @@ namespace QtsHttp.FileStation.Request
 
             RequestUrl = RequestUrl + "&" + System.Guid.NewGuid().ToString("N");
 
-            await QtsWebSocket.SendHttpRequestAsync("GET", RequestUrl, "", null);
+            Stream returenResponse = await QtsWebSocket.SendHttpRequestAsync("GET", RequestUrl, "", null);
             OperationResult = QtsWebSocket.RequestOperation;
+            if (OperationResult == APIResult.FailureNetworkTimeout ||
+                     OperationResult == APIResult.SuccessAbort ||
+                     OperationResult == APIResult.Failure)
+            {
 
+                return;
+            }
+
+            using (StreamReader streamReader = new StreamReader(returenResponse, Encoding.UTF8))
+            {
+                string content = await streamReader.ReadToEndAsync();
+                ResponseValue = content;
+            }
+
+            returenResponse.Dispose();
+
+            QtsHttp.FileStation.JsonResponse.VideoTransCodeResponse JsonResponse =
+                          JasonParser.Deserialize<QtsHttp.FileStation.JsonResponse.VideoTransCodeResponse>(ResponseValue);
+
+            if (JsonResponse == null)
+                throw new QNAPIResultFailException();
+
+            if (JsonResponse.status == 1)
+            {
+                FSProcessid = JsonResponse.pid.ToString();
+                OperationResult = APIResult.Success;
+            }
+            else if (JsonResponse.status == 2)
+                throw new QNfileExistException();
+            else if (JsonResponse.status == 4)
+                throw new QNfilePermissionDeniedException();
+            else
+                throw new QNAPIResultFailException();
         }
     }
 }

@@ -98,6 +98,10 @@ namespace QtsHttp.FileStation.Request
             {
                 throw (new QNfilePermissionDeniedException());
             }
+            else
+            {
+                throw (new QNAPIResultFailException());
+            }
         }
 
         public async void SendGetRetrunValueRequest()

@@ -103,6 +103,8 @@ namespace QtsHttp.FileStation.Request
                 throw new QNfileExistException();
             else if (respCGI.status == 4)
                 throw new QNfilePermissionDeniedException();
+            else
+                throw new QNAPIResultFailException();
 
             if (this.HttpFSSyncProgressCallback != null && this.OperationResult == APIResult.Success && !string.IsNullOrEmpty(this.FSProcessid))
             {
