@@ -114,5 +114,28 @@ namespace BackEnd.Tests
 				OverWrite.OverWrite, ExtractPathMode.Full, null, cb));
 			Assert.Equal(APIResult.Failure, answer.lResult);
 		}
+
+		[Fact]
+		public async Task NamesAndPasswordWithFormCharacters()
+		{
+			nas.Put("/Public/p&w/a.txt", Encoding.UTF8.GetBytes("alpha"));
+			var files = new List<FileEntry> { new FileEntry { FileName = "a.txt" } };
+			var fs = await nas.OpenFileStation();
+
+			await fs.CompressFiles("s&1 +.zip", "/Public/p&w", 1, files, CompressFormatType.Type_Zip, "p&w+d=1", CompressLevel.Normal,
+				CompressEncryptType.AES256, CompressUpdateMode.AddReplace, null, (o, p) => { });
+			Assert.True(File.Exists(nas.Local("/Public/p&w/s&1 +.zip")));
+
+			// only the whole password opens the archive
+			await Assert.ThrowsAnyAsync<Exception>(() => fs.ExtractFiles("/Public/p&w/s&1 +.zip", "/Public/p&w/x&1", "p", ExtractMode.ALL, 0, null,
+				OverWrite.OverWrite, ExtractPathMode.Full, null, (o, p) => { }));
+			var answer = await Done(cb => fs.ExtractFilesAsync("/Public/p&w/s&1 +.zip", "/Public/p&w/x&1", "p&w+d=1", ExtractMode.ALL, 0, null,
+				OverWrite.OverWrite, ExtractPathMode.Full, null, cb));
+			Assert.Equal(APIResult.Success, answer.lResult);
+			Assert.Equal("alpha", File.ReadAllText(nas.Local("/Public/p&w/x&1/a.txt")));
+			await fs.ExtractFiles("/Public/p&w/s&1 +.zip", "/Public/p&w/y&1", "p&w+d=1", ExtractMode.ALL, 0, null,
+				OverWrite.OverWrite, ExtractPathMode.Full, null, (o, p) => { });
+			Assert.Equal("alpha", File.ReadAllText(nas.Local("/Public/p&w/y&1/a.txt")));
+		}
 	}
 }

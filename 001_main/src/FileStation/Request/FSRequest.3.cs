@@ -90,7 +90,9 @@ namespace QtsHttp.FileStation.Request
                 urlParams = string.Format(urlParams, hostnamePort, webFileCgi.FS_REQUEST_CGI, strSid);
             }
             strCompressFileNameList = Uri.EscapeUriString(strCompressFileNameList);
-            strCompressFilePath = Uri.EscapeUriString(strCompressFilePath);
+            strCompressFilePath = Uri.EscapeDataString(strCompressFilePath);
+            strCompressName = Uri.EscapeDataString(strCompressName);
+            strPassword = Uri.EscapeDataString(strPassword);
             strPostData = webFileCgi.COMPRESS_FILES_DATA;
             strPostData = string.Format(strPostData, strCompressName, strCompressFormat, strCompressLevel, strPassword, strCompressEncrypt, strCompressFilePath, ulTotalFileNum, strCompressUpdateMode, strCompressFileNameList);
             urlParams = urlParams + "&" + Guid.NewGuid().ToString("N");
@@ -279,7 +281,9 @@ namespace QtsHttp.FileStation.Request
 
             }
             strCompressFileNameList = Uri.EscapeUriString(strCompressFileNameList);
-            strCompressFilePath = Uri.EscapeUriString(strCompressFilePath);
+            strCompressFilePath = Uri.EscapeDataString(strCompressFilePath);
+            strCompressName = Uri.EscapeDataString(strCompressName);
+            strPassword = Uri.EscapeDataString(strPassword);
             strPostData = webFileCgi.COMPRESS_FILES_DATA;
             strPostData = string.Format(strPostData, strCompressName, strCompressFormat, strCompressLevel, strPassword, strCompressEncrypt, strCompressFilePath, ulTotalFileNum, strCompressUpdateMode, strCompressFileNameList);
             urlParams = urlParams + "&" + Guid.NewGuid().ToString("N");

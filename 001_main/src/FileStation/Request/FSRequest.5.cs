@@ -56,9 +56,10 @@ namespace QtsHttp.FileStation.Request
             if (this.RequestParam1.ContainsKey("overWrite"))
                 FSOverwrite = this.RequestParam1["overWrite"];
 
-            FSExtractedFile = Uri.EscapeUriString(FSExtractedFile);
-            FSDestPath = Uri.EscapeUriString(FSDestPath);
+            FSExtractedFile = Uri.EscapeDataString(FSExtractedFile);
+            FSDestPath = Uri.EscapeDataString(FSDestPath);
             FSExtractFileNameList = Uri.EscapeUriString(FSExtractFileNameList);
+            FSPassword = Uri.EscapeDataString(FSPassword);
 
             webFileCgi = new HttpRequestWebFileManCGI();
 

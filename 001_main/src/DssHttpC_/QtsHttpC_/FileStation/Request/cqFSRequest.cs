@@ -54,9 +54,10 @@ namespace QtsHttp.FileStation.Request
                 partTotalfileNum = this.RequestParam1["partTotalFileNum"];
             if (this.RequestParam1.ContainsKey("overWrite"))
                 strOverWrite = this.RequestParam1["overWrite"];
-            strExtractFile = Uri.EscapeUriString(strExtractFile);
-            ExtractDestPath = Uri.EscapeUriString(ExtractDestPath);
+            strExtractFile = Uri.EscapeDataString(strExtractFile);
+            ExtractDestPath = Uri.EscapeDataString(ExtractDestPath);
             strExtractList = Uri.EscapeUriString(strExtractList);
+            strPassword = Uri.EscapeDataString(strPassword);
             var webFileManCGI = new HttpRequestWebFileManCGI();
             if (this.IsSecureConn)
             {
