@@ -4,6 +4,7 @@ using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 using QtsHttp.Comm;
 using QtsHttp.FileStaion;
@@ -136,6 +137,36 @@ namespace BackEnd.Tests
 			await fs.ExtractFiles("/Public/p&w/s&1 +.zip", "/Public/p&w/y&1", "p&w+d=1", ExtractMode.ALL, 0, null,
 				OverWrite.OverWrite, ExtractPathMode.Full, null, (o, p) => { });
 			Assert.Equal("alpha", File.ReadAllText(nas.Local("/Public/p&w/y&1/a.txt")));
+		}
+
+		[Fact]
+		public async Task AbortCompressWhileItRuns()
+		{
+			nas.Put("/Public/ab/a.txt", Encoding.UTF8.GetBytes("alpha"));
+			var files = new List<FileEntry> { new FileEntry { FileName = "a.txt" } };
+			var fs = await nas.OpenFileStation();
+			var arrived = new SemaphoreSlim(0);
+			var release = new SemaphoreSlim(0);
+			nas.Nas.Answering = call =>
+			{
+				if (call["func"] != "get_compress_status") return;
+				arrived.Release();
+				release.Wait(TimeSpan.FromSeconds(10));
+			};
+			try
+			{
+				var done = new TaskCompletionSource<ResponseCTX>();
+				var request = await fs.CompressFilesAsync("ab.zip", "/Public/ab", 1, files, CompressFormatType.Type_Zip, "", CompressLevel.Normal,
+					CompressEncryptType.AES256, CompressUpdateMode.AddReplace, null, ctx => { if (ctx.lResult != APIResult.SuccessInprogress) done.TrySetResult(ctx); });
+				Assert.True(await arrived.WaitAsync(TimeSpan.FromSeconds(10)));
+				Assert.True(request.Abort());
+				Assert.Equal(APIResult.SuccessAbort, (await done.Task.WaitAsync(TimeSpan.FromSeconds(10))).lResult);
+			}
+			finally
+			{
+				nas.Nas.Answering = null;
+				release.Release();
+			}
 		}
 	}
 }

@@ -194,6 +194,12 @@ namespace QtsHttp.FileStation.Request
                                                                         requestUri,
                                                                         "", sendBase64Data);
             OperationResult = this.QtsWebSocket.RequestOperation;
+
+            responseCTX.lResult     = OperationResult;
+            responseCTX.eAPIType    = APIType.AddVideoTranscodeFile;
+            responseCTX.lpData      = this.ExtData;
+            responseCTX.fsRequest   = this;
+            HttpFSResponseCallback(responseCTX);
         }    
         #endregion
 

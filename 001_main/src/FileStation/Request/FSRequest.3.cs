@@ -98,6 +98,8 @@ namespace QtsHttp.FileStation.Request
             urlParams = urlParams + "&" + Guid.NewGuid().ToString("N");
             await this.QtsWebSocket.SendHttpRequestAsync("POST", urlParams, strPostData, async (sender, returenResponse) =>
             {
+              try
+              {
                 this.OperationResult = this.QtsWebSocket.RequestOperation;
                 if (this.OperationResult == APIResult.FailureNetworkTimeout || this.OperationResult == APIResult.SuccessAbort || this.OperationResult == APIResult.Failure)
                 {
@@ -156,7 +158,7 @@ namespace QtsHttp.FileStation.Request
                             progressResponse.Dispose();
                             CompressExtractProgress progress = JasonParser.Deserialize<CompressExtractProgress>(progressValue);
                             if (progress == null)
-                                return;
+                                throw new QNAPIResultFailException();
                             nStatus = progress.status;
                             if (nStatus == 1)
                             {
@@ -203,6 +205,17 @@ namespace QtsHttp.FileStation.Request
                     if (HttpFSResponseCallback != null)
                         HttpFSResponseCallback(responseCTX);
                 }
+              }
+              catch (Exception)
+              {
+                // a failed or cancelled request, or an answer that is no progress reply
+                OperationResult = FSCancellation.IsCancellationRequested ? APIResult.SuccessAbort : APIResult.Failure;
+                responseCTX.lResult = OperationResult;
+                responseCTX.eAPIType = APIType.CompressFile;
+                responseCTX.lpData = ExtData;
+                responseCTX.fsRequest = this;
+                HttpFSResponseCallback(responseCTX);
+              }
             });
         }
 
