@@ -400,6 +400,13 @@ namespace QtsHttp.FileStation.Request
                     }
                 } while (ress < 100 && !FSCancellation.IsCancellationRequested);
 
+                //cancelled while the NAS is still compressing: cancel it there too
+                if (ress < 100)
+                {
+                    await RequestExtractFileCancel(strSid);
+                    throw new QNSuccessAbortException();
+                }
+
                 //after finish compressing send out a callback
                 if (ress == 100)
                 {

@@ -168,6 +168,13 @@ namespace QtsHttp.FileStation.Request
                 }
                 while (ExtractedProgress < 100 && !this.FSCancellation.IsCancellationRequested);
 
+                // Cancelled while the NAS is still extracting: cancel it there too
+                if (ExtractedProgress < 100)
+                {
+                    await this.cancelExtract(strSid);
+                    throw new QNSuccessAbortException();
+                }
+
                 // Finish RealTime Progress Update
                 if (ExtractedProgress == 100 && !this.FSCancellation.IsCancellationRequested)
                 {
