@@ -48,6 +48,15 @@ namespace BackEnd.Tests
 			var entries = listed.fsRequest.ResponseFileList();
 			Assert.Equal(new[] { "clip1.mp4", "clip2.mp4" }, entries.Select(e => e.FileName));
 			Assert.All(entries, e => Assert.Equal(0, e.Mp4_240 + e.Mp4_360 + e.Mp4_720));
+
+			// a name with & + and a space, in both flavours
+			nas.Put("/Multimedia/c&1 +.mp4", new byte[] { 4 });
+			await fs.AddVideoTranscode("/Multimedia/c&1 +.mp4", null);
+			Assert.True(nas.Nas.TranscodeQueue.ContainsKey("/Multimedia/c&1 +.mp4"));
+			Assert.Equal(APIResult.Success, (await Answer(cb => fs.DeleteVideoTranscodeAsync("/Multimedia/c&1 +.mp4", null, cb))).lResult);
+			Assert.Equal(APIResult.Success, (await Answer(cb => fs.AddVideoTranscodeAsync("/Multimedia/c&1 +.mp4", null, cb))).lResult);
+			await fs.DeleteVideoTranscode("/Multimedia/c&1 +.mp4", null);
+			Assert.Empty(nas.Nas.TranscodeQueue.Keys.Where(k => k.Contains("c&1")));
 		}
 
 		[Fact]

@@ -47,6 +47,8 @@ namespace QtsHttp.FileStation.Request
                 VideoTranscodeFilePath = RequestParam["VideoTranscodeFilePath"];
             if (RequestParam.ContainsKey("VideoTranscodeFileName"))
                 VideoTranscodeFileName = RequestParam["VideoTranscodeFileName"];
+            VideoTranscodeFilePath = Uri.EscapeDataString(VideoTranscodeFilePath);
+            VideoTranscodeFileName = Uri.EscapeDataString(VideoTranscodeFileName);
 
             HttpRequestWebFileManCGI RequestWebFileManCGI = new HttpRequestWebFileManCGI();
 
@@ -150,6 +152,8 @@ namespace QtsHttp.FileStation.Request
                 VideoTranscodeFilePath = RequestParam["VideoTranscodeFilePath"];
             if (RequestParam.ContainsKey("VideoTranscodeFileName"))
                 VideoTranscodeFileName = RequestParam["VideoTranscodeFileName"];
+            VideoTranscodeFilePath = Uri.EscapeDataString(VideoTranscodeFilePath);
+            VideoTranscodeFileName = Uri.EscapeDataString(VideoTranscodeFileName);
 
             HttpRequestWebFileManCGI RequestWebFileManCGI = new HttpRequestWebFileManCGI();
 
@@ -236,6 +240,8 @@ namespace QtsHttp.FileStation.Request
                 DeleteVideoTranscodeFilePath = RequestParam["DeleteVideoTranscodeFilePath"];
             if (RequestParam.ContainsKey("DeleteVideoTranscodeFileName"))
                 DeleteVideoTranscodeFileName = RequestParam["DeleteVideoTranscodeFileName"];
+            DeleteVideoTranscodeFilePath = Uri.EscapeDataString(DeleteVideoTranscodeFilePath);
+            DeleteVideoTranscodeFileName = Uri.EscapeDataString(DeleteVideoTranscodeFileName);
 
             HttpRequestWebFileManCGI RequestWebFileManCGI = new HttpRequestWebFileManCGI();
 
@@ -335,6 +341,8 @@ namespace QtsHttp.FileStation.Request
                 DeleteVideoTranscodeFilePath = RequestParam["DeleteVideoTranscodeFilePath"];
             if (RequestParam.ContainsKey("DeleteVideoTranscodeFileName"))
                 DeleteVideoTranscodeFileName = RequestParam["DeleteVideoTranscodeFileName"];
+            DeleteVideoTranscodeFilePath = Uri.EscapeDataString(DeleteVideoTranscodeFilePath);
+            DeleteVideoTranscodeFileName = Uri.EscapeDataString(DeleteVideoTranscodeFileName);
 
             HttpRequestWebFileManCGI RequestWebFileManCGI = new HttpRequestWebFileManCGI();
 

@@ -32,6 +32,8 @@ namespace QtsHttp.FileStation.Request
 
             if (RequestParam.ContainsKey("DeleteVideoTranscodeFilePath")) DeleteVideoTranscodeFilePath = RequestParam["DeleteVideoTranscodeFilePath"];
             if (RequestParam.ContainsKey("DeleteVideoTranscodeFileName")) DeleteVideoTranscodeFileName = RequestParam["DeleteVideoTranscodeFileName"];
+            DeleteVideoTranscodeFilePath = Uri.EscapeDataString(DeleteVideoTranscodeFilePath);
+            DeleteVideoTranscodeFileName = Uri.EscapeDataString(DeleteVideoTranscodeFileName);
 
             HttpRequestWebFileManCGI webFileCgi = new HttpRequestWebFileManCGI();
 
