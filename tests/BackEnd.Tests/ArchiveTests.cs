@@ -4,6 +4,7 @@ using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 using QtsHttp.Comm;
 using QtsHttp.FileStaion;
@@ -99,12 +100,79 @@ namespace BackEnd.Tests
 			await Assert.ThrowsAsync<ArgumentException>(() => fs.CompressFilesAsync("", "/Public", 1, new List<FileEntry> { new FileEntry { FileName = "x" } },
 				CompressFormatType.Type_Zip, "", CompressLevel.Normal, CompressEncryptType.AES256, CompressUpdateMode.AddReplace, null, ctx => { }));
 
+			// a file or an archive that is not there: the NAS answers with a failure status, in both flavours
+			var none = new List<FileEntry> { new FileEntry { FileName = "none.txt" } };
+			var notCompressed = await Assert.ThrowsAnyAsync<Exception>(() => fs.CompressFiles("n.zip", "/Public", 1, none, CompressFormatType.Type_Zip, "",
+				CompressLevel.Normal, CompressEncryptType.AES256, CompressUpdateMode.AddReplace, null, (o, p) => { }));
+			Assert.Equal("QNAPIResultFailException", notCompressed.GetType().Name);
+			answer = await Done(cb => fs.CompressFilesAsync("n.zip", "/Public", 1, none, CompressFormatType.Type_Zip, "",
+				CompressLevel.Normal, CompressEncryptType.AES256, CompressUpdateMode.AddReplace, null, cb));
+			Assert.Equal(APIResult.Failure, answer.lResult);
+			var notExtracted = await Assert.ThrowsAnyAsync<Exception>(() => fs.ExtractFiles("/Public/none.zip", "/Public/nx", "", ExtractMode.ALL, 0, null,
+				OverWrite.OverWrite, ExtractPathMode.Full, null, (o, p) => { }));
+			Assert.Equal("QNAPIResultFailException", notExtracted.GetType().Name);
+			answer = await Done(cb => fs.ExtractFilesAsync("/Public/none.zip", "/Public/nx", "", ExtractMode.ALL, 0, null,
+				OverWrite.OverWrite, ExtractPathMode.Full, null, cb));
+			Assert.Equal(APIResult.Failure, answer.lResult);
 			// the session has timed out on the NAS: its "not logged in" answer carries no list, and both flavours fail
 			string zip = PutZip("/Public/lc/expired.zip");
 			nas.Nas.Sessions.Clear();
 			var expired = await Assert.ThrowsAnyAsync<Exception>(() => fs.ListContentsOfExtractedFile(zip, 0, 50));
 			Assert.Equal("QNAPIResultFailException", expired.GetType().Name);
 			Assert.Equal(APIResult.Failure, (await Done(cb => fs.ListContentsOfExtractedFileAsync(zip, 0, 50, null, cb))).lResult);
+		}
+
+		[Fact]
+		public async Task NamesAndPasswordWithFormCharacters()
+		{
+			nas.Put("/Public/p&w/a.txt", Encoding.UTF8.GetBytes("alpha"));
+			var files = new List<FileEntry> { new FileEntry { FileName = "a.txt" } };
+			var fs = await nas.OpenFileStation();
+
+			await fs.CompressFiles("s&1 +.zip", "/Public/p&w", 1, files, CompressFormatType.Type_Zip, "p&w+d=1", CompressLevel.Normal,
+				CompressEncryptType.AES256, CompressUpdateMode.AddReplace, null, (o, p) => { });
+			Assert.True(File.Exists(nas.Local("/Public/p&w/s&1 +.zip")));
+
+			// only the whole password opens the archive
+			await Assert.ThrowsAnyAsync<Exception>(() => fs.ExtractFiles("/Public/p&w/s&1 +.zip", "/Public/p&w/x&1", "p", ExtractMode.ALL, 0, null,
+				OverWrite.OverWrite, ExtractPathMode.Full, null, (o, p) => { }));
+			var answer = await Done(cb => fs.ExtractFilesAsync("/Public/p&w/s&1 +.zip", "/Public/p&w/x&1", "p&w+d=1", ExtractMode.ALL, 0, null,
+				OverWrite.OverWrite, ExtractPathMode.Full, null, cb));
+			Assert.Equal(APIResult.Success, answer.lResult);
+			Assert.Equal("alpha", File.ReadAllText(nas.Local("/Public/p&w/x&1/a.txt")));
+			await fs.ExtractFiles("/Public/p&w/s&1 +.zip", "/Public/p&w/y&1", "p&w+d=1", ExtractMode.ALL, 0, null,
+				OverWrite.OverWrite, ExtractPathMode.Full, null, (o, p) => { });
+			Assert.Equal("alpha", File.ReadAllText(nas.Local("/Public/p&w/y&1/a.txt")));
+		}
+
+		[Fact]
+		public async Task AbortCompressWhileItRuns()
+		{
+			nas.Put("/Public/ab/a.txt", Encoding.UTF8.GetBytes("alpha"));
+			var files = new List<FileEntry> { new FileEntry { FileName = "a.txt" } };
+			var fs = await nas.OpenFileStation();
+			var arrived = new SemaphoreSlim(0);
+			var release = new SemaphoreSlim(0);
+			nas.Nas.Answering = call =>
+			{
+				if (call["func"] != "get_compress_status") return;
+				arrived.Release();
+				release.Wait(TimeSpan.FromSeconds(10));
+			};
+			try
+			{
+				var done = new TaskCompletionSource<ResponseCTX>();
+				var request = await fs.CompressFilesAsync("ab.zip", "/Public/ab", 1, files, CompressFormatType.Type_Zip, "", CompressLevel.Normal,
+					CompressEncryptType.AES256, CompressUpdateMode.AddReplace, null, ctx => { if (ctx.lResult != APIResult.SuccessInprogress) done.TrySetResult(ctx); });
+				Assert.True(await arrived.WaitAsync(TimeSpan.FromSeconds(10)));
+				Assert.True(request.Abort());
+				Assert.Equal(APIResult.SuccessAbort, (await done.Task.WaitAsync(TimeSpan.FromSeconds(10))).lResult);
+			}
+			finally
+			{
+				nas.Nas.Answering = null;
+				release.Release();
+			}
 		}
 	}
 }

@@ -90,12 +90,16 @@ namespace QtsHttp.FileStation.Request
                 urlParams = string.Format(urlParams, hostnamePort, webFileCgi.FS_REQUEST_CGI, strSid);
             }
             strCompressFileNameList = Uri.EscapeUriString(strCompressFileNameList);
-            strCompressFilePath = Uri.EscapeUriString(strCompressFilePath);
+            strCompressFilePath = Uri.EscapeDataString(strCompressFilePath);
+            strCompressName = Uri.EscapeDataString(strCompressName);
+            strPassword = Uri.EscapeDataString(strPassword);
             strPostData = webFileCgi.COMPRESS_FILES_DATA;
             strPostData = string.Format(strPostData, strCompressName, strCompressFormat, strCompressLevel, strPassword, strCompressEncrypt, strCompressFilePath, ulTotalFileNum, strCompressUpdateMode, strCompressFileNameList);
             urlParams = urlParams + "&" + Guid.NewGuid().ToString("N");
             await this.QtsWebSocket.SendHttpRequestAsync("POST", urlParams, strPostData, async (sender, returenResponse) =>
             {
+              try
+              {
                 this.OperationResult = this.QtsWebSocket.RequestOperation;
                 if (this.OperationResult == APIResult.FailureNetworkTimeout || this.OperationResult == APIResult.SuccessAbort || this.OperationResult == APIResult.Failure)
                 {
@@ -125,6 +129,8 @@ namespace QtsHttp.FileStation.Request
                     OperationResult = APIResult.FailureFileExist;
                 else if (JsonResponse.status == 4)
                     OperationResult = APIResult.FailureFilePermissionDenied;
+                else
+                    OperationResult = APIResult.Failure;
 
                 if (HttpFSResponseCallback != null && OperationResult == APIResult.Success && !string.IsNullOrEmpty(FSProcessid))
                 {
@@ -152,7 +158,7 @@ namespace QtsHttp.FileStation.Request
                             progressResponse.Dispose();
                             CompressExtractProgress progress = JasonParser.Deserialize<CompressExtractProgress>(progressValue);
                             if (progress == null)
-                                return;
+                                throw new QNAPIResultFailException();
                             nStatus = progress.status;
                             if (nStatus == 1)
                             {
@@ -199,6 +205,17 @@ namespace QtsHttp.FileStation.Request
                     if (HttpFSResponseCallback != null)
                         HttpFSResponseCallback(responseCTX);
                 }
+              }
+              catch (Exception)
+              {
+                // a failed or cancelled request, or an answer that is no progress reply
+                OperationResult = FSCancellation.IsCancellationRequested ? APIResult.SuccessAbort : APIResult.Failure;
+                responseCTX.lResult = OperationResult;
+                responseCTX.eAPIType = APIType.CompressFile;
+                responseCTX.lpData = ExtData;
+                responseCTX.fsRequest = this;
+                HttpFSResponseCallback(responseCTX);
+              }
             });
         }
 
@@ -277,7 +294,9 @@ namespace QtsHttp.FileStation.Request
 
             }
             strCompressFileNameList = Uri.EscapeUriString(strCompressFileNameList);
-            strCompressFilePath = Uri.EscapeUriString(strCompressFilePath);
+            strCompressFilePath = Uri.EscapeDataString(strCompressFilePath);
+            strCompressName = Uri.EscapeDataString(strCompressName);
+            strPassword = Uri.EscapeDataString(strPassword);
             strPostData = webFileCgi.COMPRESS_FILES_DATA;
             strPostData = string.Format(strPostData, strCompressName, strCompressFormat, strCompressLevel, strPassword, strCompressEncrypt, strCompressFilePath, ulTotalFileNum, strCompressUpdateMode, strCompressFileNameList);
             urlParams = urlParams + "&" + Guid.NewGuid().ToString("N");
@@ -310,6 +329,8 @@ namespace QtsHttp.FileStation.Request
                 throw new QNfileExistException();
             else if (JsonResponse.status == 4)
                 throw new QNfilePermissionDeniedException();
+            else
+                throw new QNAPIResultFailException();
 
             if (HttpFSSyncProgressCallback != null && OperationResult == APIResult.Success && !string.IsNullOrEmpty(FSProcessid))
             {
@@ -378,6 +399,13 @@ namespace QtsHttp.FileStation.Request
                         throw ex;
                     }
                 } while (ress < 100 && !FSCancellation.IsCancellationRequested);
+
+                //cancelled while the NAS is still compressing: cancel it there too
+                if (ress < 100)
+                {
+                    await RequestExtractFileCancel(strSid);
+                    throw new QNSuccessAbortException();
+                }
 
                 //after finish compressing send out a callback
                 if (ress == 100)

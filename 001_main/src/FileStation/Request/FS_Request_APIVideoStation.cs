@@ -47,6 +47,8 @@ namespace QtsHttp.FileStation.Request
                 VideoTranscodeFilePath = RequestParam["VideoTranscodeFilePath"];
             if (RequestParam.ContainsKey("VideoTranscodeFileName"))
                 VideoTranscodeFileName = RequestParam["VideoTranscodeFileName"];
+            VideoTranscodeFilePath = Uri.EscapeDataString(VideoTranscodeFilePath);
+            VideoTranscodeFileName = Uri.EscapeDataString(VideoTranscodeFileName);
 
             HttpRequestWebFileManCGI RequestWebFileManCGI = new HttpRequestWebFileManCGI();
 
@@ -113,6 +115,8 @@ namespace QtsHttp.FileStation.Request
                         OperationResult = APIResult.FailureFileExist;
                     else if (JsonResponse.status == 4)
                         OperationResult = APIResult.FailureFilePermissionDenied;
+                    else
+                        OperationResult = APIResult.Failure;
 
                 }
 
@@ -148,6 +152,8 @@ namespace QtsHttp.FileStation.Request
                 VideoTranscodeFilePath = RequestParam["VideoTranscodeFilePath"];
             if (RequestParam.ContainsKey("VideoTranscodeFileName"))
                 VideoTranscodeFileName = RequestParam["VideoTranscodeFileName"];
+            VideoTranscodeFilePath = Uri.EscapeDataString(VideoTranscodeFilePath);
+            VideoTranscodeFileName = Uri.EscapeDataString(VideoTranscodeFileName);
 
             HttpRequestWebFileManCGI RequestWebFileManCGI = new HttpRequestWebFileManCGI();
 
@@ -208,6 +214,8 @@ namespace QtsHttp.FileStation.Request
                 throw new QNfileExistException();
             else if (JsonResponse.status == 4)
                 throw new QNfilePermissionDeniedException();
+            else
+                throw new QNAPIResultFailException();
         }
 
         //Use video station delete trandcode file API request to delete the existed video file.
@@ -232,6 +240,8 @@ namespace QtsHttp.FileStation.Request
                 DeleteVideoTranscodeFilePath = RequestParam["DeleteVideoTranscodeFilePath"];
             if (RequestParam.ContainsKey("DeleteVideoTranscodeFileName"))
                 DeleteVideoTranscodeFileName = RequestParam["DeleteVideoTranscodeFileName"];
+            DeleteVideoTranscodeFilePath = Uri.EscapeDataString(DeleteVideoTranscodeFilePath);
+            DeleteVideoTranscodeFileName = Uri.EscapeDataString(DeleteVideoTranscodeFileName);
 
             HttpRequestWebFileManCGI RequestWebFileManCGI = new HttpRequestWebFileManCGI();
 
@@ -298,6 +308,8 @@ namespace QtsHttp.FileStation.Request
                         OperationResult = APIResult.FailureFileExist;
                     else if (JsonResponse.status == 4)
                         OperationResult = APIResult.FailureFilePermissionDenied;
+                    else
+                        OperationResult = APIResult.Failure;
                 }
 
                 responseCTX.lResult = OperationResult;
@@ -329,6 +341,8 @@ namespace QtsHttp.FileStation.Request
                 DeleteVideoTranscodeFilePath = RequestParam["DeleteVideoTranscodeFilePath"];
             if (RequestParam.ContainsKey("DeleteVideoTranscodeFileName"))
                 DeleteVideoTranscodeFileName = RequestParam["DeleteVideoTranscodeFileName"];
+            DeleteVideoTranscodeFilePath = Uri.EscapeDataString(DeleteVideoTranscodeFilePath);
+            DeleteVideoTranscodeFileName = Uri.EscapeDataString(DeleteVideoTranscodeFileName);
 
             HttpRequestWebFileManCGI RequestWebFileManCGI = new HttpRequestWebFileManCGI();
 
@@ -354,9 +368,41 @@ namespace QtsHttp.FileStation.Request
 
             RequestUrl = RequestUrl + "&" + System.Guid.NewGuid().ToString("N");
 
-            await QtsWebSocket.SendHttpRequestAsync("GET", RequestUrl, "", null);
+            Stream returenResponse = await QtsWebSocket.SendHttpRequestAsync("GET", RequestUrl, "", null);
             OperationResult = QtsWebSocket.RequestOperation;
+            if (OperationResult == APIResult.FailureNetworkTimeout ||
+                     OperationResult == APIResult.SuccessAbort ||
+                     OperationResult == APIResult.Failure)
+            {
 
+                return;
+            }
+
+            using (StreamReader streamReader = new StreamReader(returenResponse, Encoding.UTF8))
+            {
+                string content = await streamReader.ReadToEndAsync();
+                ResponseValue = content;
+            }
+
+            returenResponse.Dispose();
+
+            QtsHttp.FileStation.JsonResponse.VideoTransCodeResponse JsonResponse =
+                          JasonParser.Deserialize<QtsHttp.FileStation.JsonResponse.VideoTransCodeResponse>(ResponseValue);
+
+            if (JsonResponse == null)
+                throw new QNAPIResultFailException();
+
+            if (JsonResponse.status == 1)
+            {
+                FSProcessid = JsonResponse.pid.ToString();
+                OperationResult = APIResult.Success;
+            }
+            else if (JsonResponse.status == 2)
+                throw new QNfileExistException();
+            else if (JsonResponse.status == 4)
+                throw new QNfilePermissionDeniedException();
+            else
+                throw new QNAPIResultFailException();
         }
     }
 }

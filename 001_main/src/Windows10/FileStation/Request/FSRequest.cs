@@ -32,6 +32,8 @@ namespace QtsHttp.FileStation.Request
 
             if (RequestParam.ContainsKey("DeleteVideoTranscodeFilePath")) DeleteVideoTranscodeFilePath = RequestParam["DeleteVideoTranscodeFilePath"];
             if (RequestParam.ContainsKey("DeleteVideoTranscodeFileName")) DeleteVideoTranscodeFileName = RequestParam["DeleteVideoTranscodeFileName"];
+            DeleteVideoTranscodeFilePath = Uri.EscapeDataString(DeleteVideoTranscodeFilePath);
+            DeleteVideoTranscodeFileName = Uri.EscapeDataString(DeleteVideoTranscodeFileName);
 
             HttpRequestWebFileManCGI webFileCgi = new HttpRequestWebFileManCGI();
 
@@ -97,6 +99,10 @@ namespace QtsHttp.FileStation.Request
             else if (videoTransCodeResponse.status == 4)  // 4 = Permission denied
             {
                 throw (new QNfilePermissionDeniedException());
+            }
+            else
+            {
+                throw (new QNAPIResultFailException());
             }
         }
 

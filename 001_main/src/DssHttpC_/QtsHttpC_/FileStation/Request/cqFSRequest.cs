@@ -54,9 +54,10 @@ namespace QtsHttp.FileStation.Request
                 partTotalfileNum = this.RequestParam1["partTotalFileNum"];
             if (this.RequestParam1.ContainsKey("overWrite"))
                 strOverWrite = this.RequestParam1["overWrite"];
-            strExtractFile = Uri.EscapeUriString(strExtractFile);
-            ExtractDestPath = Uri.EscapeUriString(ExtractDestPath);
+            strExtractFile = Uri.EscapeDataString(strExtractFile);
+            ExtractDestPath = Uri.EscapeDataString(ExtractDestPath);
             strExtractList = Uri.EscapeUriString(strExtractList);
+            strPassword = Uri.EscapeDataString(strPassword);
             var webFileManCGI = new HttpRequestWebFileManCGI();
             if (this.IsSecureConn)
             {
@@ -103,6 +104,8 @@ namespace QtsHttp.FileStation.Request
                 throw new QNfileExistException();
             else if (respCGI.status == 4)
                 throw new QNfilePermissionDeniedException();
+            else
+                throw new QNAPIResultFailException();
 
             if (this.HttpFSSyncProgressCallback != null && this.OperationResult == APIResult.Success && !string.IsNullOrEmpty(this.FSProcessid))
             {
@@ -164,6 +167,13 @@ namespace QtsHttp.FileStation.Request
 
                 }
                 while (ExtractedProgress < 100 && !this.FSCancellation.IsCancellationRequested);
+
+                // Cancelled while the NAS is still extracting: cancel it there too
+                if (ExtractedProgress < 100)
+                {
+                    await this.cancelExtract(strSid);
+                    throw new QNSuccessAbortException();
+                }
 
                 // Finish RealTime Progress Update
                 if (ExtractedProgress == 100 && !this.FSCancellation.IsCancellationRequested)
