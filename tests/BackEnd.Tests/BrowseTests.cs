@@ -107,6 +107,10 @@ namespace BackEnd.Tests
 			Assert.Equal(photo, await http.GetByteArrayAsync(fs.GetFileURL("/Multimedia/pics/my photo.jpg")));
 			Assert.Equal(note, await http.GetByteArrayAsync(fs.GetFileURL("/Multimedia/pics/note.txt")));
 			Assert.Equal(photo, await http.GetByteArrayAsync(fs.GetImgThumbURL("/Multimedia/pics/my photo.jpg")));
+			// reserved characters in the folder and the file name
+			nas.Put("/Multimedia/a&b #1/c&d=e.jpg", note);
+			Assert.Equal(note, await http.GetByteArrayAsync(fs.GetFileURL("/Multimedia/a&b #1/c&d=e.jpg")));
+			Assert.Equal(note, await http.GetByteArrayAsync(fs.GetImgThumbURL("/Multimedia/a&b #1/c&d=e.jpg")));
 
 			// signed out, there is no URL to hand out
 			await server.CloseFileStation(fs);

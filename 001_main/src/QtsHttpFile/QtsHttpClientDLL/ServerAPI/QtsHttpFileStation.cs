@@ -159,6 +159,7 @@ namespace QtsHttp.ServerAPI
             string path = strFileFullPath.Substring(0, index);
             string file = strFileFullPath.Substring(index + 1, strFileFullPath.Length - path.Length - 1);
             string path_encode = Uri.EscapeDataString(path); /* C# code */
+            file = Uri.EscapeDataString(file);
 
 
             if (this.HasLogin == false)
@@ -183,6 +184,8 @@ namespace QtsHttp.ServerAPI
             int index = strFileFullPath.LastIndexOf("/");
             string path = strFileFullPath.Substring(0, index);
             string file = strFileFullPath.Substring(index + 1, strFileFullPath.Length - path.Length - 1);
+            path = Uri.EscapeDataString(path);
+            file = Uri.EscapeDataString(file);
 
             if (this.HasLogin == false)
                 return strURL;
