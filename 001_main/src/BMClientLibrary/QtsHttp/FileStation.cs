@@ -245,7 +245,7 @@ namespace QtsHttp.FileStaion
         {
         }
 
-        public FileStatus(bool bDir, bool bCommpressed, uint llSize, string strFolderPermission, string strPath, string strName, string strGroup, string strOwner, string strMT)
+        public FileStatus(bool bDir, bool bCommpressed, long llSize, string strFolderPermission, string strPath, string strName, string strGroup, string strOwner, string strMT)
         {
             this.IsDir = bDir;
             this.IsCompressed = bCommpressed;
