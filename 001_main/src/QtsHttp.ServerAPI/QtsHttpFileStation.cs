@@ -144,6 +144,10 @@ namespace QtsHttp.ServerAPI
                 {
                     strProcessid = fsDirRenameReq.FSProcessid;
                 }
+                else
+                {
+                    throw new QNAPIResultFailException();
+                }
             }
             catch (Exception ex)
             {
@@ -296,6 +300,10 @@ namespace QtsHttp.ServerAPI
             try
             {
                 eAPIResult = await fsDirRenameReq.Send();
+                if (eAPIResult != APIResult.Success)
+                {
+                    throw new QNAPIResultFailException();
+                }
             }
             catch (Exception ex)
             {
@@ -459,6 +467,10 @@ namespace QtsHttp.ServerAPI
                     {
                         throw new QNAPIResultFailException();
                     }
+                }
+                else
+                {
+                    throw new QNAPIResultFailException();
                 }
             }
             catch (Exception ex)

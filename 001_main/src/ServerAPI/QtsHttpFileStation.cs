@@ -74,6 +74,8 @@ namespace QtsHttp.ServerAPI
             try
             {
                 status = await req.Send();
+                if (status != APIResult.Success)
+                    throw new QNAPIResultFailException();
             }
             catch (Exception ex)
             {

@@ -150,6 +150,10 @@ namespace QtsHttp.ServerAPI
                 {
                     resultObj = request.ResponseFileStatus();
                 }
+                else
+                {
+                    throw new QNAPIResultFailException();
+                }
             }
             catch (Exception e)
             {
@@ -294,6 +298,8 @@ namespace QtsHttp.ServerAPI
             try
             {
                 ret = await request.Send();
+                if (ret != APIResult.Success)
+                    throw new QNAPIResultFailException();
             }
             catch (Exception e)
             {
@@ -445,6 +451,8 @@ namespace QtsHttp.ServerAPI
             try
             {
                 ret = await request.Send();
+                if (ret != APIResult.Success)
+                    throw new QNAPIResultFailException();
             }
             catch (Exception e)
             {

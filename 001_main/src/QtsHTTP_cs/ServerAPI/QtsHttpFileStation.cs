@@ -367,6 +367,10 @@ namespace QtsHttp.ServerAPI
                 if (response == APIResult.Success)
                 {
                 }
+                else
+                {
+                    throw new QNAPIResultFailException();
+                }
             }
             catch (Exception e)
             {

@@ -57,6 +57,7 @@ namespace QtsHttp.ServerAPI
             try
             {
                 result = await fsReq.Send();
+                if (result != APIResult.Success) throw new QnException.QNAPIResultFailException();
             }
             catch (System.Exception e)
             {
@@ -174,6 +175,10 @@ namespace QtsHttp.ServerAPI
                 if (result == APIResult.Success)
                 {
                     strPid = fsReq.FSProcessid;
+                }
+                else
+                {
+                    throw new QnException.QNAPIResultFailException();
                 }
             }
             catch (System.Exception e)

@@ -122,6 +122,10 @@ namespace QtsHttp.ServerAPI
 				if (res == APIResult.Success)
 				{
 				}
+				else
+				{
+					throw new QnException.QNAPIResultFailException();
+				}
 			}
 			catch (Exception ex)
 			{

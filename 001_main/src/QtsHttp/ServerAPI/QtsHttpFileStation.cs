@@ -132,6 +132,8 @@ namespace QtsHttp.ServerAPI
                 #region send request
 
                 retCode = await request.Send();
+                if (retCode != APIResult.Success)
+                    throw new QNAPIResultFailException();
                 
 
                 #endregion // send request
@@ -528,6 +530,8 @@ namespace QtsHttp.ServerAPI
                 #region send request
 
                 retCode = await request.Send();
+                if (retCode != APIResult.Success)
+                    throw new QNAPIResultFailException();
 
                 #endregion // send request
 
@@ -701,6 +705,8 @@ namespace QtsHttp.ServerAPI
                 #region send request
 
                 retCode = await request.Send();
+                if (retCode != APIResult.Success)
+                    throw new QNAPIResultFailException();
 
                 #endregion // send request
 
@@ -1065,6 +1071,8 @@ namespace QtsHttp.ServerAPI
                 #region send request
 
                 retCode = await request.Send();
+                if (retCode != APIResult.Success)
+                    throw new QNAPIResultFailException();
                 
 
                 #endregion // send request
@@ -1259,6 +1267,8 @@ namespace QtsHttp.ServerAPI
                 #region send request
 
                 retCode = await request.Send();
+                if (retCode != APIResult.Success)
+                    throw new QNAPIResultFailException();
                 
 
                 #endregion // send request

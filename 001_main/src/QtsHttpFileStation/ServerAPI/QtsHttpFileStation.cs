@@ -258,6 +258,10 @@ namespace QtsHttp.ServerAPI
                 {
                     ;
                 }
+                else
+                {
+                    throw new QNAPIResultFailException();
+                }
             }
             catch(Exception e)
             {
