@@ -60,6 +60,10 @@ namespace BackEnd.Tests
 			// a folder name with query-reserved characters
 			nas.Put("/Public/r&d=1 #2+/x.txt", new byte[2]);
 			var reserved = await Answer(cb => fs.GetFileListAsync("/Public/r&d=1 #2+", 0, 10, null, cb));
+			Assert.Equal(new[] { "x.txt" }, (await fs.GetFileList("/Public/r&d=1 #2+", 0, 10, null)).Select(e => e.FileName));
+			Assert.Equal(1, await fs.GetFileListCount("/Public/r&d=1 #2+", null));
+			Assert.Equal(2L, (await fs.GetFileStatus("/Public/r&d=1 #2+/x.txt", null)).FileSize);
+			Assert.Equal(2L, (await Answer(cb => fs.GetFileStatusAsync("/Public/r&d=1 #2+/x.txt", null, cb))).fsRequest.ResponseFileStatus().FileSize);
 			Assert.Equal(new[] { "x.txt" }, reserved.fsRequest.ResponseFileList().Select(e => e.FileName));
 			Assert.All(reserved.fsRequest.ResponseFileList(), e => Assert.Equal("/Public/r&d=1 #2+", e.FilePath));
 		}

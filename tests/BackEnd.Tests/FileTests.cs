@@ -70,6 +70,10 @@ namespace BackEnd.Tests
 			Assert.Equal(APIResult.FailureFileExist, (await Answer(cb => fs.CopyFileAsync(Entry("/Public/cp", "two.txt"), "/Public/cpTo", 0, null, cb))).lResult);
 			Assert.Equal(new byte[] { 2 }, File.ReadAllBytes(nas.Local("/Public/cpTo/two.txt")));
 
+			// a source that is not there: the NAS answers with a failure status, in both flavours
+			await Fails("QNAPIResultFailException", () => fs.CopyFileByPath("/Public/cp/none.txt", "/Public/cpTo", 0, null, (data, n) => { }));
+			Assert.Equal(APIResult.Failure, (await Answer(cb => fs.CopyFileAsync(Entry("/Public/cp", "none.txt"), "/Public/cpTo", 0, null, cb))).lResult);
+
 			// without a callback the copy is still made, and its end is not reported to anyone
 			Directory.CreateDirectory(nas.Local("/Public/cpQuiet"));
 			Assert.NotNull(await fs.CopyFileAsync(Entry("/Public/cp", "one.txt"), "/Public/cpQuiet", 0, null, null));

@@ -46,14 +46,14 @@ namespace QtsHttp.FileStation.Request
                 filelisthttpURL = fsWebFileManCGI.HOSTNAME_PORT;
                 filelisthttpURL = string.Format(filelisthttpURL, "https://", HostName, PortNum);
                 FilelIstURL = fsWebFileManCGI.POST_GET_FILE_LIST;
-                FilelIstURL = string.Format(FilelIstURL, filelisthttpURL, fsWebFileManCGI.FS_REQUEST_CGI, sid, folderpath, sortDir, limit, sortField, start);
+                FilelIstURL = string.Format(FilelIstURL, filelisthttpURL, fsWebFileManCGI.FS_REQUEST_CGI, sid, Uri.EscapeDataString(folderpath), sortDir, limit, sortField, start);
             }
             else
             {
                 filelisthttpURL = fsWebFileManCGI.HOSTNAME_PORT;
                 filelisthttpURL = string.Format(filelisthttpURL, "http://", HostName, PortNum);
                 FilelIstURL = fsWebFileManCGI.POST_GET_FILE_LIST;
-                FilelIstURL = string.Format(FilelIstURL, filelisthttpURL, fsWebFileManCGI.FS_REQUEST_CGI, sid, folderpath, sortDir, limit, sortField, start);
+                FilelIstURL = string.Format(FilelIstURL, filelisthttpURL, fsWebFileManCGI.FS_REQUEST_CGI, sid, Uri.EscapeDataString(folderpath), sortDir, limit, sortField, start);
             };
 
             Stream returenResponse = null;
@@ -114,14 +114,14 @@ namespace QtsHttp.FileStation.Request
                 filestatushttpURL = fsWebFileManCGI.HOSTNAME_PORT;
                 filestatushttpURL = string.Format(filestatushttpURL, "https://", HostName, PortNum);
                 FileStatusURL = fsWebFileManCGI.POST_GET_FILE_STATE;
-                FileStatusURL = string.Format(FileStatusURL, filestatushttpURL, fsWebFileManCGI.FS_REQUEST_CGI, sid, folderPath, filename);
+                FileStatusURL = string.Format(FileStatusURL, filestatushttpURL, fsWebFileManCGI.FS_REQUEST_CGI, sid, Uri.EscapeDataString(folderPath), Uri.EscapeDataString(filename));
             }
             else
             {
                 filestatushttpURL = fsWebFileManCGI.HOSTNAME_PORT;
                 filestatushttpURL = string.Format(filestatushttpURL, "http://", HostName, PortNum);
                 FileStatusURL = fsWebFileManCGI.POST_GET_FILE_STATE;
-                FileStatusURL = string.Format(FileStatusURL, filestatushttpURL, fsWebFileManCGI.FS_REQUEST_CGI, sid, folderPath, filename);
+                FileStatusURL = string.Format(FileStatusURL, filestatushttpURL, fsWebFileManCGI.FS_REQUEST_CGI, sid, Uri.EscapeDataString(folderPath), Uri.EscapeDataString(filename));
             };
 
             FileStatusURL = FileStatusURL + '&' + Guid.NewGuid().ToString("N");
@@ -212,14 +212,14 @@ namespace QtsHttp.FileStation.Request
                 filestatushttpURL = fsWebFileManCGI.HOSTNAME_PORT;
                 filestatushttpURL = string.Format(filestatushttpURL, "https://", HostName, PortNum);
                 FileStatusURL = fsWebFileManCGI.POST_GET_FILE_STATE;
-                FileStatusURL = string.Format(FileStatusURL, filestatushttpURL, fsWebFileManCGI.FS_REQUEST_CGI, sid, folderpath, filename);
+                FileStatusURL = string.Format(FileStatusURL, filestatushttpURL, fsWebFileManCGI.FS_REQUEST_CGI, sid, Uri.EscapeDataString(folderpath), Uri.EscapeDataString(filename));
             }
             else
             {
                 filestatushttpURL = fsWebFileManCGI.HOSTNAME_PORT;
                 filestatushttpURL = string.Format(filestatushttpURL, "http://", HostName, PortNum);
                 FileStatusURL = fsWebFileManCGI.POST_GET_FILE_STATE;
-                FileStatusURL = string.Format(FileStatusURL, filestatushttpURL, fsWebFileManCGI.FS_REQUEST_CGI, sid, folderpath, filename);
+                FileStatusURL = string.Format(FileStatusURL, filestatushttpURL, fsWebFileManCGI.FS_REQUEST_CGI, sid, Uri.EscapeDataString(folderpath), Uri.EscapeDataString(filename));
             };
 
             Stream returenResponse = null;

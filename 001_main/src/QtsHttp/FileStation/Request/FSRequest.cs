@@ -145,6 +145,10 @@ namespace QtsHttp.FileStation.Request
                     {
                         OperationResult = APIResult.FailureFilePermissionDenied;
                     }
+                    else
+                    {
+                        OperationResult = APIResult.Failure;
+                    }
 
                     if (HttpFSResponseCallback != null &&
                              OperationResult == APIResult.Success &&
@@ -346,6 +350,10 @@ namespace QtsHttp.FileStation.Request
             else if (jsonResp.status == 4)
             {
                 throw new Comm.QnException.QNfilePermissionDeniedException();
+            }
+            else
+            {
+                throw new Comm.QnException.QNAPIResultFailException();
             }
 
             /*
