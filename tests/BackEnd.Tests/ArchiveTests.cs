@@ -143,6 +143,26 @@ namespace BackEnd.Tests
 			await fs.ExtractFiles("/Public/p&w/s&1 +.zip", "/Public/p&w/y&1", "p&w+d=1", ExtractMode.ALL, 0, null,
 				OverWrite.OverWrite, ExtractPathMode.Full, null, (o, p) => { });
 			Assert.Equal("alpha", File.ReadAllText(nas.Local("/Public/p&w/y&1/a.txt")));
+
+			// file names with & + =: each name reaches the NAS whole, in both flavours of compress and of a partial extract
+			nas.Put("/Public/p&w/b&c+d=e.txt", Encoding.UTF8.GetBytes("bravo"));
+			files.Add(new FileEntry { FileName = "b&c+d=e.txt" });
+			await fs.CompressFiles("t=1.zip", "/Public/p&w", 2, files, CompressFormatType.Type_Zip, "", CompressLevel.Normal,
+				CompressEncryptType.AES256, CompressUpdateMode.AddReplace, null, (o, p) => { });
+			using (var zip = ZipFile.OpenRead(nas.Local("/Public/p&w/t=1.zip")))
+				Assert.Equal(new[] { "a.txt", "b&c+d=e.txt" }, zip.Entries.Select(e => e.FullName).OrderBy(n => n));
+			answer = await Done(cb => fs.CompressFilesAsync("u+1.7z", "/Public/p&w", 2, files, CompressFormatType.Type_7Z, "", CompressLevel.Normal,
+				CompressEncryptType.AES256, CompressUpdateMode.AddReplace, null, cb));
+			Assert.Equal(APIResult.Success, answer.lResult);
+			var part = new List<string> { "b&c+d=e.txt" };
+			await fs.ExtractFiles("/Public/p&w/t=1.zip", "/Public/p&w/t&x", "", ExtractMode.Part, 1, part,
+				OverWrite.OverWrite, ExtractPathMode.Full, null, (o, p) => { });
+			Assert.Equal(new[] { "b&c+d=e.txt" }, Directory.GetFileSystemEntries(nas.Local("/Public/p&w/t&x")).Select(Path.GetFileName));
+			answer = await Done(cb => fs.ExtractFilesAsync("/Public/p&w/u+1.7z", "/Public/p&w/u&x", "", ExtractMode.Part, 1, part,
+				OverWrite.OverWrite, ExtractPathMode.Full, null, cb));
+			Assert.Equal(APIResult.Success, answer.lResult);
+			Assert.Equal("bravo", File.ReadAllText(nas.Local("/Public/p&w/u&x/b&c+d=e.txt")));
+			Assert.Single(Directory.GetFileSystemEntries(nas.Local("/Public/p&w/u&x")));
 		}
 
 		[Fact]

@@ -89,7 +89,7 @@ namespace QtsHttp.FileStation.Request
                 urlParams = webFileCgi.POST_COMPRESS_FILES;
                 urlParams = string.Format(urlParams, hostnamePort, webFileCgi.FS_REQUEST_CGI, strSid);
             }
-            strCompressFileNameList = Uri.EscapeUriString(strCompressFileNameList);
+            // each name in the list is escaped where the list is built
             strCompressFilePath = Uri.EscapeDataString(strCompressFilePath);
             strCompressName = Uri.EscapeDataString(strCompressName);
             strPassword = Uri.EscapeDataString(strPassword);
@@ -293,7 +293,7 @@ namespace QtsHttp.FileStation.Request
 
 
             }
-            strCompressFileNameList = Uri.EscapeUriString(strCompressFileNameList);
+            // each name in the list is escaped where the list is built
             strCompressFilePath = Uri.EscapeDataString(strCompressFilePath);
             strCompressName = Uri.EscapeDataString(strCompressName);
             strPassword = Uri.EscapeDataString(strPassword);

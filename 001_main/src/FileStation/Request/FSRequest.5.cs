@@ -58,7 +58,7 @@ namespace QtsHttp.FileStation.Request
 
             FSExtractedFile = Uri.EscapeDataString(FSExtractedFile);
             FSDestPath = Uri.EscapeDataString(FSDestPath);
-            FSExtractFileNameList = Uri.EscapeUriString(FSExtractFileNameList);
+            // each name in the list is escaped where the list is built
             FSPassword = Uri.EscapeDataString(FSPassword);
 
             webFileCgi = new HttpRequestWebFileManCGI();

@@ -87,6 +87,7 @@ namespace QtsHttp.ServerAPI
 
             if (partExtractfileList != null)
             {
+                partExtractfileList = partExtractfileList.ConvertAll(strFileName => Uri.EscapeDataString(strFileName));
                 pPartExtractFileSet = string.Empty;
                 int nLen = partExtractfileList.Count;
                 for (int i=0; i < nLen; i++)
@@ -225,6 +226,7 @@ namespace QtsHttp.ServerAPI
 
             if (partExtractfileList != null)
             {
+                partExtractfileList = partExtractfileList.ConvertAll(strFileName => Uri.EscapeDataString(strFileName));
                 pPartExtractFileSet = string.Empty;
                 int nLen = partExtractfileList.Count;
                 for (int i=0; i < nLen; i++)

@@ -89,9 +89,9 @@ namespace QtsHttp.ServerAPI
             {
                 fileIndex++;
                 if (fileIndex == fileList.Count)
-                    strParam = strParam + "compress_file=" + file.FileName;
+                    strParam = strParam + "compress_file=" + Uri.EscapeDataString(file.FileName);
                 else
-                    strParam = strParam + "compress_file=" + file.FileName + "&";
+                    strParam = strParam + "compress_file=" + Uri.EscapeDataString(file.FileName) + "&";
             }
             reqCTX.RequestParam.Add("compressFileNameList", strParam);
 
@@ -211,9 +211,9 @@ namespace QtsHttp.ServerAPI
             {
                 fileIndex++;
                 if (fileIndex == fileList.Count)
-                    strParam = strParam + "compress_file=" + file.FileName;
+                    strParam = strParam + "compress_file=" + Uri.EscapeDataString(file.FileName);
                 else
-                    strParam = strParam + "compress_file=" + file.FileName + "&";
+                    strParam = strParam + "compress_file=" + Uri.EscapeDataString(file.FileName) + "&";
             }
             reqCTX.RequestParam.Add("compressFileNameList", strParam);
 
@@ -396,6 +396,7 @@ namespace QtsHttp.ServerAPI
                         extractFileString = extractFileString + "\r\n";
                 }
                 extractFileString = extractFileString + "]";
+                partExtractfileList = partExtractfileList.ConvertAll(strFileName => Uri.EscapeDataString(strFileName));
                 reqCTX.RequestParam.Add("extractFileNameList", "part_file=" + string.Join("&part_file=", partExtractfileList));
                 #endregion
             }
@@ -587,6 +588,7 @@ namespace QtsHttp.ServerAPI
                         extractFileString = extractFileString + "\r\n";
                 }
                 extractFileString = extractFileString + "]";
+                partExtractfileList = partExtractfileList.ConvertAll(strFileName => Uri.EscapeDataString(strFileName));
                 reqCTX.RequestParam.Add("extractFileNameList", "part_file=" + string.Join("&part_file=", partExtractfileList));
                 #endregion
             }

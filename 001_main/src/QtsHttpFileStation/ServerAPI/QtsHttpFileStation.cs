@@ -226,6 +226,7 @@ namespace QtsHttp.ServerAPI
                 fsReqCTX.RequestParam.Add("extractMode", "extract_part");
                 fsReqCTX.RequestParam1.Add("partTotalFileNum", (UInt64)partTotalFileSize);
                 String strPartfileList = String.Empty;
+                partExtractfileList = partExtractfileList.ConvertAll(strFileName => Uri.EscapeDataString(strFileName));
                 foreach (string part in partExtractfileList)
                 {
                     strPartfileList = strPartfileList + "part_file=" + part + "&";
@@ -324,6 +325,7 @@ namespace QtsHttp.ServerAPI
                 fsReqCTX.RequestParam.Add("extractMode", "extract_part");
                 fsReqCTX.RequestParam1.Add("partTotalFileNum", (UInt64)partTotalFileSize);
                 String strPartfileList = String.Empty;
+                partExtractfileList = partExtractfileList.ConvertAll(strFileName => Uri.EscapeDataString(strFileName));
                 foreach (string part in partExtractfileList)
                 {
                     strPartfileList = strPartfileList + "part_file=" + part + "&";

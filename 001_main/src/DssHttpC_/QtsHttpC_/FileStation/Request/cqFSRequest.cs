@@ -56,7 +56,7 @@ namespace QtsHttp.FileStation.Request
                 strOverWrite = this.RequestParam1["overWrite"];
             strExtractFile = Uri.EscapeDataString(strExtractFile);
             ExtractDestPath = Uri.EscapeDataString(ExtractDestPath);
-            strExtractList = Uri.EscapeUriString(strExtractList);
+            // each name in the list is escaped where the list is built
             strPassword = Uri.EscapeDataString(strPassword);
             var webFileManCGI = new HttpRequestWebFileManCGI();
             if (this.IsSecureConn)
