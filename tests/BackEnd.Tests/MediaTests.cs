@@ -53,6 +53,9 @@ namespace BackEnd.Tests
 			nas.Put("/Multimedia/c&1 +.mp4", new byte[] { 4 });
 			await fs.AddVideoTranscode("/Multimedia/c&1 +.mp4", null);
 			Assert.True(nas.Nas.TranscodeQueue.ContainsKey("/Multimedia/c&1 +.mp4"));
+			var special = new List<FileEntry> { new FileEntry { FileName = "c&1 +.mp4" } };
+			Assert.Equal(1, (await ((QtsHttpFileStation)fs).TranscodeList("/Multimedia", 1, special, null)).Single().Mp4_720);
+			Assert.Equal(1, (await Answer(cb => ((QtsHttpFileStation)fs).GetTranscodeListAsync("/Multimedia", 1, special, cb))).fsRequest.ResponseFileList().Single().Mp4_720);
 			Assert.Equal(APIResult.Success, (await Answer(cb => fs.DeleteVideoTranscodeAsync("/Multimedia/c&1 +.mp4", null, cb))).lResult);
 			Assert.Equal(APIResult.Success, (await Answer(cb => fs.AddVideoTranscodeAsync("/Multimedia/c&1 +.mp4", null, cb))).lResult);
 			await fs.DeleteVideoTranscode("/Multimedia/c&1 +.mp4", null);

@@ -222,6 +222,7 @@ namespace QtsHttp.FileStation.Request
             
             if (this.RequestParam.ContainsKey("TranscodeFilePath"))
                 transCodeFolderPath = this.RequestParam["TranscodeFilePath"];
+            transCodeFolderPath = Uri.EscapeDataString(transCodeFolderPath);
 
             if (this.RequestParam.ContainsKey("TranscodeFileNameList"))
                 transCodeFileNameList = this.RequestParam["TranscodeFileNameList"];
@@ -328,6 +329,7 @@ namespace QtsHttp.FileStation.Request
             
             if (this.RequestParam.ContainsKey("TranscodeFilePath"))
                 transCodeFolderPath = this.RequestParam["TranscodeFilePath"];
+            transCodeFolderPath = Uri.EscapeDataString(transCodeFolderPath);
 
             if (this.RequestParam.ContainsKey("TranscodeFileNameList"))
                 transCodeFileNameList = this.RequestParam["TranscodeFileNameList"];

@@ -418,7 +418,7 @@ namespace QtsHttp.ServerAPI
             myReqCTX.RequestParam = new Dictionary<string, string>();
             for (int i = 0; i < totalFileNum; i++)
             {
-                myReqCTX.RequestParam["compressFileNameList"] = (i == 0 ? "" : myReqCTX.RequestParam["compressFileNameList"] + "&") + "compress_file=" + fileList[i].FileName;
+                myReqCTX.RequestParam["compressFileNameList"] = (i == 0 ? "" : myReqCTX.RequestParam["compressFileNameList"] + "&") + "compress_file=" + Uri.EscapeDataString(fileList[i].FileName);
             }
             myReqCTX.RequestParam.Add("sid", Sid);
             myReqCTX.RequestParam.Add("compressName", strCompressName);

@@ -41,9 +41,9 @@ namespace QtsHttp.ServerAPI
 				{
 					intIndex++;
 					if (intIndex == fileList.Count)
-						strFileNameList = strFileNameList + "filename=" + entry.FileName;
+						strFileNameList = strFileNameList + "filename=" + Uri.EscapeDataString(entry.FileName);
 					else
-						strFileNameList = strFileNameList + "filename=" + entry.FileName + "&";
+						strFileNameList = strFileNameList + "filename=" + Uri.EscapeDataString(entry.FileName) + "&";
 				}
 				ctx.RequestParam.Add("TranscodeFileNameList", strFileNameList);
 

@@ -40,9 +40,9 @@ namespace QtsHttp.ServerAPI
             {
                 cnum++;
                 if(!(cnum == fileList.Count))
-                    strTranscodeFileNameList = strTranscodeFileNameList + "filename=" + m.FileName + "&";
+                    strTranscodeFileNameList = strTranscodeFileNameList + "filename=" + Uri.EscapeDataString(m.FileName) + "&";
                 else
-                    strTranscodeFileNameList = strTranscodeFileNameList + "filename=" + m.FileName;
+                    strTranscodeFileNameList = strTranscodeFileNameList + "filename=" + Uri.EscapeDataString(m.FileName);
             }
             fsReqCTX.RequestParam.Add("TranscodeFileNameList", strTranscodeFileNameList);
             fsReqCTX.RequestParam1 = new Dictionary<String, UInt64>();

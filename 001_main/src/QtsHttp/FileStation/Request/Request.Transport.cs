@@ -407,6 +407,7 @@ namespace QtsHttp.FileStation.Request
                 return Param("compressFileNameList").Split('&')
                     .Select(entry => entry.StartsWith(CompressFileTag) ? entry.Substring(CompressFileTag.Length) : entry)
                     .Where(name => name.Length > 0)
+                    .Select(name => Uri.UnescapeDataString(name))
                     .ToArray();
             }
 
