@@ -167,6 +167,8 @@ namespace BackEnd.Tests
 			Assert.Equal(Mt(t2), (await fs.GetFileStatus("/Public/time/t1", null)).MT);
 
 			await Fails("ArgumentException", () => fs.UpdateFileModifyDateAsync("", t1, null, ctx => { }));
+			await Fails("QNAPIResultFailException", () => fs.UpdateFileModifyDate("/Public/time/none", t1, null));
+			Assert.Equal(APIResult.Failure, (await Answer(cb => fs.UpdateFileModifyDateAsync("/Public/time/none", t1, null, cb))).lResult);
 		}
 
 		static string Mt(long seconds) => DateTimeOffset.FromUnixTimeSeconds(seconds).LocalDateTime.ToString("yyyy/MM/dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);

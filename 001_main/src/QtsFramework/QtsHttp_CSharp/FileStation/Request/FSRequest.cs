@@ -84,6 +84,8 @@ namespace QtsHttp.FileStation.Request
                 throw new QNAPIResultFailException();
             if (jsonDeserializeGetFileStatusResponse.status == 4)
                 throw new QNfilePermissionDeniedException();
+            if (jsonDeserializeGetFileStatusResponse.status != 1)
+                throw new QNAPIResultFailException();
 
             foreach (DataItems dataItem in jsonDeserializeGetFileStatusResponse.datas)
             {
@@ -188,6 +190,8 @@ namespace QtsHttp.FileStation.Request
                     {
                         if (jsonDeserializeGetFileStatusResponse.status == 4)
                             OperationResult = APIResult.FailureFilePermissionDenied;
+                        else if (jsonDeserializeGetFileStatusResponse.status != 1)
+                            OperationResult = APIResult.Failure;
                         else
                         {
                             foreach (DataItems dataItem in jsonDeserializeGetFileStatusResponse.datas)
