@@ -133,6 +133,13 @@ namespace BackEnd.Tests
 			Assert.Empty(Directory.GetFileSystemEntries(nas.Local("/Public/del")));
 
 			await Fails("QNfilePermissionDeniedException", () => fs.DeleteFileByPath("/Public", null));
+
+			// a folder and file names with form-reserved characters, in both flavours
+			nas.Put("/Public/del/r&d=1+/a&b+c=d.txt", new byte[] { 6 });
+			nas.Put("/Public/del/r&d=1+/e&f+g=h.txt", new byte[] { 6 });
+			await fs.DeleteFileByPath("/Public/del/r&d=1+/a&b+c=d.txt", null);
+			Assert.Equal(APIResult.Success, (await Answer(cb => fs.DeleteFileAsync(Entry("/Public/del/r&d=1+", "e&f+g=h.txt"), null, cb))).lResult);
+			Assert.Empty(Directory.GetFileSystemEntries(nas.Local("/Public/del/r&d=1+")));
 		}
 
 		[Fact]

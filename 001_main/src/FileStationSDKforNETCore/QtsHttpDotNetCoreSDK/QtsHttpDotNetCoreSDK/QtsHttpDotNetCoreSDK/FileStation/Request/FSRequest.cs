@@ -124,9 +124,10 @@ namespace QtsHttp.FileStation.Request
                 urlParams = string.Format(urlParams, hostnamePort, webFileCgi.FS_REQUEST_CGI, sid);
             }
 
+            deletename = Uri.EscapeDataString(deletename);
+            deletepath = Uri.EscapeDataString(deletepath);
             postData = webFileCgi.DELETE_DATA;
             postData = string.Format(postData, deletename, deletepath);
-            postData = Uri.EscapeUriString(postData);
 
             urlParams = urlParams + "&" + Guid.NewGuid().ToString("N");
 
@@ -211,9 +212,10 @@ namespace QtsHttp.FileStation.Request
                 urlParams = string.Format(urlParams, hostnamePort, webFileCgi.FS_REQUEST_CGI, sid);
             }
 
+            deletename = Uri.EscapeDataString(deletename);
+            deletepath = Uri.EscapeDataString(deletepath);
             postData = webFileCgi.DELETE_DATA;
             postData = string.Format(postData, deletename, deletepath);
-            postData = Uri.EscapeUriString(postData);
 
             urlParams = urlParams + "&" + Guid.NewGuid().ToString("N");
 
