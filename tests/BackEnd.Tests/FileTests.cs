@@ -176,6 +176,12 @@ namespace BackEnd.Tests
 			await Fails("ArgumentException", () => fs.UpdateFileModifyDateAsync("", t1, null, ctx => { }));
 			await Fails("QNAPIResultFailException", () => fs.UpdateFileModifyDate("/Public/time/none", t1, null));
 			Assert.Equal(APIResult.Failure, (await Answer(cb => fs.UpdateFileModifyDateAsync("/Public/time/none", t1, null, cb))).lResult);
+
+			// a folder and file name with form-reserved characters, in both flavours
+			nas.Put("/Public/time/r&d=1+/a&b #1+", new byte[] { 8 });
+			Assert.Equal(Mt(t1), (await fs.UpdateFileModifyDate("/Public/time/r&d=1+/a&b #1+", t1, null)).MT);
+			Assert.Equal(APIResult.Success, (await Answer(cb => fs.UpdateFileModifyDateAsync("/Public/time/r&d=1+/a&b #1+", t2, null, cb))).lResult);
+			Assert.Equal(DateTimeOffset.FromUnixTimeSeconds(t2).UtcDateTime, File.GetLastWriteTimeUtc(nas.Local("/Public/time/r&d=1+/a&b #1+")));
 		}
 
 		static string Mt(long seconds) => DateTimeOffset.FromUnixTimeSeconds(seconds).LocalDateTime.ToString("yyyy/MM/dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);

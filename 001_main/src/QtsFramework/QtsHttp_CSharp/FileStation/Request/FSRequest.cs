@@ -51,7 +51,7 @@ namespace QtsHttp.FileStation.Request
                 hostnamePort = String.Format(hostnamePort, "https://", HostName, this.PortNum);
                 setModifyTimeMet = webFileCgi.POST_SET_FILE_MODIFY_TIME;
                 setModifyTimeMet = String.Format(setModifyTimeMet, hostnamePort,
-                    webFileCgi.FS_REQUEST_CGI, sid, modifyTime, path, filename);
+                    webFileCgi.FS_REQUEST_CGI, sid, modifyTime, Uri.EscapeDataString(path), Uri.EscapeDataString(filename));
             }
             else
             {
@@ -59,7 +59,7 @@ namespace QtsHttp.FileStation.Request
                 hostnamePort = String.Format(hostnamePort, "http://", HostName, this.PortNum);
                 setModifyTimeMet = webFileCgi.POST_SET_FILE_MODIFY_TIME;
                 setModifyTimeMet = String.Format(setModifyTimeMet, hostnamePort,
-                        webFileCgi.FS_REQUEST_CGI, sid, modifyTime, path, filename);
+                        webFileCgi.FS_REQUEST_CGI, sid, modifyTime, Uri.EscapeDataString(path), Uri.EscapeDataString(filename));
             }
 
             httpGetCmd = setModifyTimeMet + "&" + Guid.NewGuid().ToString("N");
@@ -148,7 +148,7 @@ namespace QtsHttp.FileStation.Request
                 hostnamePort = String.Format(hostnamePort, "https://", HostName, this.PortNum);
                 setModifyTimeMet = webFileCgi.POST_SET_FILE_MODIFY_TIME;
                 setModifyTimeMet = String.Format(setModifyTimeMet, hostnamePort,
-                    webFileCgi.FS_REQUEST_CGI, sid, modifyTime, filePath, filename);
+                    webFileCgi.FS_REQUEST_CGI, sid, modifyTime, Uri.EscapeDataString(filePath), Uri.EscapeDataString(filename));
             }
             else
             {
@@ -156,7 +156,7 @@ namespace QtsHttp.FileStation.Request
                 hostnamePort = String.Format(hostnamePort, "http://", HostName, this.PortNum);
                 setModifyTimeMet = webFileCgi.POST_SET_FILE_MODIFY_TIME;
                 setModifyTimeMet = String.Format(setModifyTimeMet, hostnamePort,
-                        webFileCgi.FS_REQUEST_CGI, sid, modifyTime, filePath, filename);
+                        webFileCgi.FS_REQUEST_CGI, sid, modifyTime, Uri.EscapeDataString(filePath), Uri.EscapeDataString(filename));
             }
 
             httpGetCmd = setModifyTimeMet + "&" + Guid.NewGuid().ToString("N");
