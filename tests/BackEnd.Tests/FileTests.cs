@@ -137,6 +137,13 @@ namespace BackEnd.Tests
 			Assert.Empty(Directory.GetFileSystemEntries(nas.Local("/Public/del")));
 
 			await Fails("QNfilePermissionDeniedException", () => fs.DeleteFileByPath("/Public", null));
+
+			// a folder and file names with form-reserved characters, in both flavours
+			nas.Put("/Public/del/r&d=1+/a&b+c=d.txt", new byte[] { 6 });
+			nas.Put("/Public/del/r&d=1+/e&f+g=h.txt", new byte[] { 6 });
+			await fs.DeleteFileByPath("/Public/del/r&d=1+/a&b+c=d.txt", null);
+			Assert.Equal(APIResult.Success, (await Answer(cb => fs.DeleteFileAsync(Entry("/Public/del/r&d=1+", "e&f+g=h.txt"), null, cb))).lResult);
+			Assert.Empty(Directory.GetFileSystemEntries(nas.Local("/Public/del/r&d=1+")));
 		}
 
 		[Fact]
@@ -171,6 +178,14 @@ namespace BackEnd.Tests
 			Assert.Equal(Mt(t2), (await fs.GetFileStatus("/Public/time/t1", null)).MT);
 
 			await Fails("ArgumentException", () => fs.UpdateFileModifyDateAsync("", t1, null, ctx => { }));
+			await Fails("QNAPIResultFailException", () => fs.UpdateFileModifyDate("/Public/time/none", t1, null));
+			Assert.Equal(APIResult.Failure, (await Answer(cb => fs.UpdateFileModifyDateAsync("/Public/time/none", t1, null, cb))).lResult);
+
+			// a folder and file name with form-reserved characters, in both flavours
+			nas.Put("/Public/time/r&d=1+/a&b #1+", new byte[] { 8 });
+			Assert.Equal(Mt(t1), (await fs.UpdateFileModifyDate("/Public/time/r&d=1+/a&b #1+", t1, null)).MT);
+			Assert.Equal(APIResult.Success, (await Answer(cb => fs.UpdateFileModifyDateAsync("/Public/time/r&d=1+/a&b #1+", t2, null, cb))).lResult);
+			Assert.Equal(DateTimeOffset.FromUnixTimeSeconds(t2).UtcDateTime, File.GetLastWriteTimeUtc(nas.Local("/Public/time/r&d=1+/a&b #1+")));
 		}
 
 		static string Mt(long seconds) => DateTimeOffset.FromUnixTimeSeconds(seconds).LocalDateTime.ToString("yyyy/MM/dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);

@@ -51,7 +51,7 @@ namespace QtsHttp.FileStation.Request
                 hostnamePort = String.Format(hostnamePort, "https://", HostName, this.PortNum);
                 setModifyTimeMet = webFileCgi.POST_SET_FILE_MODIFY_TIME;
                 setModifyTimeMet = String.Format(setModifyTimeMet, hostnamePort,
-                    webFileCgi.FS_REQUEST_CGI, sid, modifyTime, path, filename);
+                    webFileCgi.FS_REQUEST_CGI, sid, modifyTime, Uri.EscapeDataString(path), Uri.EscapeDataString(filename));
             }
             else
             {
@@ -59,7 +59,7 @@ namespace QtsHttp.FileStation.Request
                 hostnamePort = String.Format(hostnamePort, "http://", HostName, this.PortNum);
                 setModifyTimeMet = webFileCgi.POST_SET_FILE_MODIFY_TIME;
                 setModifyTimeMet = String.Format(setModifyTimeMet, hostnamePort,
-                        webFileCgi.FS_REQUEST_CGI, sid, modifyTime, path, filename);
+                        webFileCgi.FS_REQUEST_CGI, sid, modifyTime, Uri.EscapeDataString(path), Uri.EscapeDataString(filename));
             }
 
             httpGetCmd = setModifyTimeMet + "&" + Guid.NewGuid().ToString("N");
@@ -84,6 +84,8 @@ namespace QtsHttp.FileStation.Request
                 throw new QNAPIResultFailException();
             if (jsonDeserializeGetFileStatusResponse.status == 4)
                 throw new QNfilePermissionDeniedException();
+            if (jsonDeserializeGetFileStatusResponse.status != 1)
+                throw new QNAPIResultFailException();
 
             foreach (DataItems dataItem in jsonDeserializeGetFileStatusResponse.datas)
             {
@@ -146,7 +148,7 @@ namespace QtsHttp.FileStation.Request
                 hostnamePort = String.Format(hostnamePort, "https://", HostName, this.PortNum);
                 setModifyTimeMet = webFileCgi.POST_SET_FILE_MODIFY_TIME;
                 setModifyTimeMet = String.Format(setModifyTimeMet, hostnamePort,
-                    webFileCgi.FS_REQUEST_CGI, sid, modifyTime, filePath, filename);
+                    webFileCgi.FS_REQUEST_CGI, sid, modifyTime, Uri.EscapeDataString(filePath), Uri.EscapeDataString(filename));
             }
             else
             {
@@ -154,7 +156,7 @@ namespace QtsHttp.FileStation.Request
                 hostnamePort = String.Format(hostnamePort, "http://", HostName, this.PortNum);
                 setModifyTimeMet = webFileCgi.POST_SET_FILE_MODIFY_TIME;
                 setModifyTimeMet = String.Format(setModifyTimeMet, hostnamePort,
-                        webFileCgi.FS_REQUEST_CGI, sid, modifyTime, filePath, filename);
+                        webFileCgi.FS_REQUEST_CGI, sid, modifyTime, Uri.EscapeDataString(filePath), Uri.EscapeDataString(filename));
             }
 
             httpGetCmd = setModifyTimeMet + "&" + Guid.NewGuid().ToString("N");
@@ -188,6 +190,8 @@ namespace QtsHttp.FileStation.Request
                     {
                         if (jsonDeserializeGetFileStatusResponse.status == 4)
                             OperationResult = APIResult.FailureFilePermissionDenied;
+                        else if (jsonDeserializeGetFileStatusResponse.status != 1)
+                            OperationResult = APIResult.Failure;
                         else
                         {
                             foreach (DataItems dataItem in jsonDeserializeGetFileStatusResponse.datas)
