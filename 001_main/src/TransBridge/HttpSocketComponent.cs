@@ -173,6 +173,7 @@ namespace QtsHttp.TransBridge
 
                 //BeginGetResponse
                 taskGetResponse = new TaskCompletionSource<HttpWebResponse>();
+                timeoutEvent.Reset();
                 _request.BeginGetResponse(asyncResult =>
                 {
                     try
@@ -197,7 +198,6 @@ namespace QtsHttp.TransBridge
                     }
 
                 }, _request);
-                timeoutEvent.Reset();
                 isInTime = timeoutEvent.WaitOne(this.SendTimeoutMillSec);        
                 if (isInTime == false) _request.Abort();
 
@@ -585,6 +585,7 @@ namespace QtsHttp.TransBridge
 
                 //BeginGetResponse
                 taskGetResponse = new TaskCompletionSource<HttpWebResponse>();
+                timeoutEvent.Reset();
                 _request.BeginGetResponse(asyncResult =>
                 {
                     try
@@ -609,7 +610,6 @@ namespace QtsHttp.TransBridge
                     }
 
                 }, _request);
-                timeoutEvent.Reset();
                 isInTime = timeoutEvent.WaitOne(this.SendTimeoutMillSec);        
                 if (isInTime == false) _request.Abort();
 
@@ -1154,6 +1154,7 @@ namespace QtsHttp.TransBridge
 				//BeginGetResponse
 				taskGetResponse = new TaskCompletionSource<HttpWebResponse>();
 				if (this.RequestCancel.IsCancellationRequested) taskGetResponse.TrySetCanceled();
+				if (!taskGetResponse.Task.IsCanceled) timeoutEvent.Reset();
 				if (!taskGetResponse.Task.IsCanceled) //a cancelled upload is not sent
 				_request.BeginGetResponse(asyncResult =>
 				{
@@ -1179,8 +1180,6 @@ namespace QtsHttp.TransBridge
 					}
 
 				}, _request);
-				if (!taskGetResponse.Task.IsCanceled)
-				timeoutEvent.Reset();
 				isInTime = timeoutEvent.WaitOne(this.SendTimeoutMillSec);        
 				if (isInTime == false) _request.Abort();
 
