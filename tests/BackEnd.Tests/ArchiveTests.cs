@@ -44,7 +44,8 @@ namespace BackEnd.Tests
 			var fs = await nas.OpenFileStation();
 			var progress = new List<int>();
 
-			await fs.CompressFiles("both.zip", "/Public/cz", 2, files, CompressFormatType.Type_Zip, "", CompressLevel.Fast,
+			// no password: null, as a caller without one gives it
+			await fs.CompressFiles("both.zip", "/Public/cz", 2, files, CompressFormatType.Type_Zip, null, CompressLevel.Fast,
 				CompressEncryptType.ZipCrypto, CompressUpdateMode.AddReplace, null, (o, p) => progress.Add(p));
 			Assert.Equal(100, progress.Last());
 			using (var zip = ZipFile.OpenRead(nas.Local("/Public/cz/both.zip")))
@@ -78,12 +79,12 @@ namespace BackEnd.Tests
 			var fs = await nas.OpenFileStation();
 
 			var progress = new List<int>();
-			await fs.ExtractFiles(zip, "/Public/ex/all", "", ExtractMode.ALL, 0, null, OverWrite.OverWrite, ExtractPathMode.Full, null, (o, p) => progress.Add(p));
+			await fs.ExtractFiles(zip, "/Public/ex/all", null, ExtractMode.ALL, 0, null, OverWrite.OverWrite, ExtractPathMode.Full, null, (o, p) => progress.Add(p));
 			Assert.Equal(100, progress.Last());
 			Assert.Equal("alpha", File.ReadAllText(nas.Local("/Public/ex/all/a.txt")));
 			Assert.Equal("bravo", File.ReadAllText(nas.Local("/Public/ex/all/d/b.txt")));
 
-			var answer = await Done(cb => fs.ExtractFilesAsync(zip, "/Public/ex/part", "", ExtractMode.Part, 2, new List<string> { "d/b.txt", "d/c.txt" },
+			var answer = await Done(cb => fs.ExtractFilesAsync(zip, "/Public/ex/part", null, ExtractMode.Part, 2, new List<string> { "d/b.txt", "d/c.txt" },
 				OverWrite.Skip, ExtractPathMode.None, null, cb));
 			Assert.Equal(APIResult.Success, answer.lResult);
 			Assert.Equal(new[] { "b.txt", "c.txt" }, Directory.GetFileSystemEntries(nas.Local("/Public/ex/part")).Select(Path.GetFileName).OrderBy(n => n));

@@ -92,7 +92,7 @@ namespace QtsHttp.FileStation.Request
             // each name in the list is escaped where the list is built
             strCompressFilePath = Uri.EscapeDataString(strCompressFilePath);
             strCompressName = Uri.EscapeDataString(strCompressName);
-            strPassword = Uri.EscapeDataString(strPassword);
+            strPassword = Uri.EscapeDataString(strPassword ?? string.Empty);
             strPostData = webFileCgi.COMPRESS_FILES_DATA;
             strPostData = string.Format(strPostData, strCompressName, strCompressFormat, strCompressLevel, strPassword, strCompressEncrypt, strCompressFilePath, ulTotalFileNum, strCompressUpdateMode, strCompressFileNameList);
             urlParams = urlParams + "&" + Guid.NewGuid().ToString("N");
@@ -214,7 +214,7 @@ namespace QtsHttp.FileStation.Request
                 responseCTX.eAPIType = APIType.CompressFile;
                 responseCTX.lpData = ExtData;
                 responseCTX.fsRequest = this;
-                HttpFSResponseCallback(responseCTX);
+                HttpFSResponseCallback?.Invoke(responseCTX);
               }
             });
         }
@@ -296,7 +296,7 @@ namespace QtsHttp.FileStation.Request
             // each name in the list is escaped where the list is built
             strCompressFilePath = Uri.EscapeDataString(strCompressFilePath);
             strCompressName = Uri.EscapeDataString(strCompressName);
-            strPassword = Uri.EscapeDataString(strPassword);
+            strPassword = Uri.EscapeDataString(strPassword ?? string.Empty);
             strPostData = webFileCgi.COMPRESS_FILES_DATA;
             strPostData = string.Format(strPostData, strCompressName, strCompressFormat, strCompressLevel, strPassword, strCompressEncrypt, strCompressFilePath, ulTotalFileNum, strCompressUpdateMode, strCompressFileNameList);
             urlParams = urlParams + "&" + Guid.NewGuid().ToString("N");

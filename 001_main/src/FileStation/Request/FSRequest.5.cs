@@ -59,7 +59,7 @@ namespace QtsHttp.FileStation.Request
             FSExtractedFile = Uri.EscapeDataString(FSExtractedFile);
             FSDestPath = Uri.EscapeDataString(FSDestPath);
             // each name in the list is escaped where the list is built
-            FSPassword = Uri.EscapeDataString(FSPassword);
+            FSPassword = Uri.EscapeDataString(FSPassword ?? string.Empty);
 
             webFileCgi = new HttpRequestWebFileManCGI();
 

@@ -57,7 +57,7 @@ namespace QtsHttp.FileStation.Request
             strExtractFile = Uri.EscapeDataString(strExtractFile);
             ExtractDestPath = Uri.EscapeDataString(ExtractDestPath);
             // each name in the list is escaped where the list is built
-            strPassword = Uri.EscapeDataString(strPassword);
+            strPassword = Uri.EscapeDataString(strPassword ?? string.Empty);
             var webFileManCGI = new HttpRequestWebFileManCGI();
             if (this.IsSecureConn)
             {
