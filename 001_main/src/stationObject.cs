@@ -136,6 +136,7 @@ namespace QtsHttp
         {
             if (nTimeOutMilliseconds != 0)
             {
+                _timeOutMillSec = nTimeOutMilliseconds;
                 if (_qtsHttpfsObj != null)
                 {
                     _qtsHttpfsObj.TimeOutMillSec = nTimeOutMilliseconds;

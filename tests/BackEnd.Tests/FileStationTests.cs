@@ -35,11 +35,23 @@ namespace BackEnd.Tests
 			Assert.Equal(APIResult.Success, answer.lResult);
 			Assert.Equal(2, answer.fsRequest.ResponseFileList().Count);
 
-			// a timeout set once signed in reaches the File Station in use
+			// a timeout set once signed in reaches the File Station in use, and one set while only NAS System
+			// is signed in reaches the File Station signed in after it
 			Assert.True(server.SetTimeouts(300));
+			var later = nas.NewServer();
+			later.ServerInfo.PortNumber = nas.Nas.Port;
+			await later.Login(StationType.NasSystem);
+			Assert.True(later.SetTimeouts(300));
+			await later.Login(StationType.FileStation);
 			nas.Nas.Answering = call => { if (call["func"] == "get_list") System.Threading.Thread.Sleep(2000); };
-			try { await Assert.ThrowsAsync<System.TimeoutException>(() => fs.GetFileList("/Public", 0, 10, null)); }
+			try
+			{
+				await Assert.ThrowsAsync<System.TimeoutException>(() => fs.GetFileList("/Public", 0, 10, null));
+				await Assert.ThrowsAsync<System.TimeoutException>(() => later.OpenFileStation().GetFileList("/Public", 0, 10, null));
+			}
 			finally { nas.Nas.Answering = null; }
+			await later.CloseFileStation(later.OpenFileStation());
+			await later.CloseSystem(later.OpenSystem());
 
 			await server.CloseFileStation(fs);
 			Assert.Empty(nas.Nas.Sessions);

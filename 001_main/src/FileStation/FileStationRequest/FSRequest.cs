@@ -308,7 +308,7 @@ namespace QtsHttp.FileStation.Request
                 {
                     this.ShareLinkURL = linkInfo.link_url;
                     strFileName = linkInfo.filename;
-                    strFileName = Uri.EscapeDataString(strFileName);
+                    strFileName = Uri.EscapeDataString(strFileName ?? string.Empty);
                 }
                 this.OperationResult = APIResult.Success;
 

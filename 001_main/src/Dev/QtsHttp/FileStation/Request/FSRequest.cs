@@ -329,7 +329,7 @@ namespace QtsHttp.FileStation.Request
                     {
                         this.ShareLinkURL = shareLink.link_url;
                         fileName = shareLink.filename;
-                        fileName = Uri.EscapeDataString(fileName);
+                        fileName = Uri.EscapeDataString(fileName ?? string.Empty);
                     }
 
                     this.OperationResult = APIResult.Success;
