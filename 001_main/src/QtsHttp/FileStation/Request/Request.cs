@@ -450,11 +450,7 @@ namespace QtsHttp.FileStation.Request
                 strApiUrl = strBaseUrl + "/cgi-bin/filemanager/utilRequest.cgi";
             }
 
-            byte[] strFileByte = new byte[0];
-            using (BinaryReader reader = new BinaryReader(File.OpenRead(theFSCmdStorage.getWebFileSrcDir() as string + "/" + theFSCmdStorage.getWebFileSrcName() as string)))
-            {
-                strFileByte = reader.ReadBytes((int)reader.BaseStream.Length);
-            }
+            byte[] strFileByte = File.ReadAllBytes(theFSCmdStorage.getWebFileSrcDir() as string + "/" + theFSCmdStorage.getWebFileSrcName() as string);
             ulong offset = (ulong)0;
             uint? uSrcDirLen = (uint)((theFSCmdStorage.getWebFileSrcDir() as string).Length);
             uint? uSrcFileLen = (uint)((theFSCmdStorage.getWebFileSrcName() as string).Length);
