@@ -37,13 +37,13 @@ namespace BackEnd.Tests
 
 			// a timeout set once signed in reaches the File Station in use, and one set while only NAS System
 			// is signed in reaches the File Station signed in after it
-			Assert.True(server.SetTimeouts(300));
+			Assert.True(server.SetTimeouts(1000));
 			var later = nas.NewServer();
 			later.ServerInfo.PortNumber = nas.Nas.Port;
 			await later.Login(StationType.NasSystem);
-			Assert.True(later.SetTimeouts(300));
+			Assert.True(later.SetTimeouts(1000));
 			await later.Login(StationType.FileStation);
-			nas.Nas.Answering = call => { if (call["func"] == "get_list") System.Threading.Thread.Sleep(2000); };
+			nas.Nas.Answering = call => { if (call["func"] == "get_list") System.Threading.Thread.Sleep(3000); };
 			try
 			{
 				await Assert.ThrowsAsync<System.TimeoutException>(() => fs.GetFileList("/Public", 0, 10, null));
