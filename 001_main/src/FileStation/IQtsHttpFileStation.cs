@@ -13,7 +13,6 @@ using QtsHttp.FileStation.WebFileManDataStructure;
 using QtsHttp.FileStation.XmlResponse;
 using QtsHttp.FileStationNasSystem.RequestCTX;
 using QtsHttp.FileStaion;
-using SolteNia = QtsHttp;
 
 namespace QtsHttp.FileStaion
 {
@@ -537,7 +536,7 @@ namespace QtsHttp.FileStaion
 		/// <returns>IRequestBase</returns>
 		Task<IRequestBase> GetShareFolderListAsync(
 									object lpData,
-									SolteNia.FileStaion.AsyncResponseCallback pfHttpFSCallback);	
+									AsyncResponseCallback pfHttpFSCallback);	
 
 		/// <summary>
 		/// ASynchronize GetFileListCount
@@ -549,7 +548,7 @@ namespace QtsHttp.FileStaion
 		Task<IRequestBase> GetFileListCountAsync(
 									string strPath, 
 									object lpData,
-									SolteNia.FileStaion.AsyncResponseCallback pfHttpFSCallback);	
+									AsyncResponseCallback pfHttpFSCallback);	
 		
 		/// <summary>
 		/// ASynchronize GetFileList
@@ -564,7 +563,7 @@ namespace QtsHttp.FileStaion
 											int nStartIdx, 
 											int nFileLimit, 
 											object lpData,
-											SolteNia.FileStaion.AsyncResponseCallback pfHttpFSCallback);	
+											AsyncResponseCallback pfHttpFSCallback);	
 
 
 		/// <summary>
@@ -576,7 +575,7 @@ namespace QtsHttp.FileStaion
 		/// <returns>ChunkedUploadID string</returns>
 		Task<IRequestBase> CreateChunkedUploadIDAsync(string strUploadTempPath,
 									object lpData,
-									SolteNia.FileStaion.AsyncResponseCallback pfHttpFSCallback);	
+									AsyncResponseCallback pfHttpFSCallback);	
 		/// <summary>
 		///  ChunkedUploadFileByPath
 		/// </summary>
@@ -598,7 +597,7 @@ namespace QtsHttp.FileStaion
 											string strMT, 
 											Stream streamUpload,
 											object lpData,
-											SolteNia.FileStaion.AsyncResponseCallback pfHttpFSCallback);	
+											AsyncResponseCallback pfHttpFSCallback);	
 
 		/// <summary>
 		///  DeleteChunkedUploadFile
@@ -611,7 +610,7 @@ namespace QtsHttp.FileStaion
 		Task<IRequestBase> DeleteChunkedUploadFileAsync(string strUploadID, 
 											string strUploadTempPath,
 											object lpData,
-											SolteNia.FileStaion.AsyncResponseCallback pfHttpFSCallback);	
+											AsyncResponseCallback pfHttpFSCallback);	
 
 
 		/// <summary>
@@ -623,7 +622,7 @@ namespace QtsHttp.FileStaion
 		/// <returns>IRequestBase</returns>
 		Task<IRequestBase> CreateShareLinkAsync(ShareLinkInfo ShareLinkInfo,
 											object lpData,
-											SolteNia.FileStaion.AsyncResponseCallback pfHttpFSCallback);	
+											AsyncResponseCallback pfHttpFSCallback);	
 
 		/// <summary>
 		/// ASynchronize GetShareLinkList
@@ -634,7 +633,7 @@ namespace QtsHttp.FileStaion
 		/// <returns>IRequestBase</returns>
 		Task<IRequestBase> GetShareLinkListAsync(int nFileLimit,
 											object lpData,
-											SolteNia.FileStaion.AsyncResponseCallback pfHttpFSCallback);	
+											AsyncResponseCallback pfHttpFSCallback);	
 		/// <summary>
 		/// ASynchronize DeleteShareLink
 		/// </summary>
@@ -644,7 +643,7 @@ namespace QtsHttp.FileStaion
 		/// <returns>IRequestBase</returns>
 		Task<IRequestBase> DeleteShareLinkAsync(ShareLink ShareLink,
 											object lpData,
-											SolteNia.FileStaion.AsyncResponseCallback pfHttpFSCallback);	
+											AsyncResponseCallback pfHttpFSCallback);	
 
 		/// <summary>
 		///  ASynchronize CreateFolder
@@ -657,7 +656,7 @@ namespace QtsHttp.FileStaion
 		Task<IRequestBase> CreateFolderAsync(FileEntry parentFolderEntry,
 							string strCreateFolderName,
 							object lpData,
-							SolteNia.FileStaion.AsyncResponseCallback pfHttpFSCallback);	
+							AsyncResponseCallback pfHttpFSCallback);	
 
 		/// <summary>
 		/// ASynchronize CopyFile
@@ -672,7 +671,7 @@ namespace QtsHttp.FileStaion
 						string strToPath,
 						int nMode, 
 						object lpData, 
-						SolteNia.FileStaion.AsyncResponseCallback pfHttpFSCallback);	
+						AsyncResponseCallback pfHttpFSCallback);	
 
 		/// <summary>
 		/// ASynchronize MoveFile
@@ -687,7 +686,7 @@ namespace QtsHttp.FileStaion
 						string strToPath,
 						int nMode,
 						object lpData,
-						SolteNia.FileStaion.AsyncResponseCallback pfHttpFSCallback);
+						AsyncResponseCallback pfHttpFSCallback);
 
 		/// <summary>
 		/// ASynchronize DeleteFile
@@ -698,7 +697,7 @@ namespace QtsHttp.FileStaion
 		/// <returns>IRequestBase</returns>
 		Task<IRequestBase> DeleteFileAsync(FileEntry deleteFileEntry,
 											object lpData,
-											SolteNia.FileStaion.AsyncResponseCallback pfHttpFSCallback);	
+											AsyncResponseCallback pfHttpFSCallback);	
 
 		/// <summary>
 		///  Synchronize CreateFolderByPath
@@ -712,7 +711,7 @@ namespace QtsHttp.FileStaion
 											string strCreateFolderPath,
 											string strCreateFolderName,
 											object lpData,
-											SolteNia.FileStaion.AsyncResponseCallback pfHttpFSCallback);
+											AsyncResponseCallback pfHttpFSCallback);
 
 		/// <summary>
 		/// ASynchronize CopyFileByPath
@@ -727,7 +726,7 @@ namespace QtsHttp.FileStaion
 						string strToPath,
 						int nMode,
 						object lpData,
-						SolteNia.FileStaion.AsyncResponseCallback pfHttpFSCallback);
+						AsyncResponseCallback pfHttpFSCallback);
 
 		/// <summary>
 		/// ASynchronize MoveFileByPath
@@ -742,7 +741,7 @@ namespace QtsHttp.FileStaion
 						string strToPath,
 						int nMode,
 						object lpData,
-						SolteNia.FileStaion.AsyncResponseCallback pfHttpFSCallback);
+						AsyncResponseCallback pfHttpFSCallback);
 
 		/// <summary>
 		/// ASynchronize DeleteFileByPath
@@ -753,7 +752,7 @@ namespace QtsHttp.FileStaion
 		/// <returns>IRequestBase</returns>
 		Task<IRequestBase> DeleteFileByPathAsync(string strDeletePath,
 											object lpData,
-											SolteNia.FileStaion.AsyncResponseCallback pfHttpFSCallback);	
+											AsyncResponseCallback pfHttpFSCallback);	
 
 		/// <summary>
 		/// ASynchronize SearchFile
@@ -768,7 +767,7 @@ namespace QtsHttp.FileStaion
 											string strQuery, 
 											int nFileLimit, 
 											object lpData,
-											SolteNia.FileStaion.AsyncResponseCallback pfHttpFSCallback);
+											AsyncResponseCallback pfHttpFSCallback);
 
 		/// <summary>
 		/// ASynchronize GetFileStatus
@@ -779,7 +778,7 @@ namespace QtsHttp.FileStaion
 		/// <returns>IRequestBase</returns>
 		Task<IRequestBase> GetFileStatusAsync(string strPath,
 												object lpData,
-												SolteNia.FileStaion.AsyncResponseCallback pfHttpFSCallback);		
+												AsyncResponseCallback pfHttpFSCallback);		
 
 		/// <summary>
 		/// ASynchronize RenameFile
@@ -792,7 +791,7 @@ namespace QtsHttp.FileStaion
 		Task<IRequestBase> RenameFileAsync(string strRenamePath,
 											string strNewName,
 											object lpData,
-											SolteNia.FileStaion.AsyncResponseCallback pfHttpFSCallback);		
+											AsyncResponseCallback pfHttpFSCallback);		
 
 		/// <summary>
 		/// ASynchronize UpdateFileModifyDate
@@ -805,7 +804,7 @@ namespace QtsHttp.FileStaion
 		Task<IRequestBase> UpdateFileModifyDateAsync(string strUpdateFilePath,
 												long modifyTime,
 												object lpData,
-												SolteNia.FileStaion.AsyncResponseCallback pfHttpFSCallback);		
+												AsyncResponseCallback pfHttpFSCallback);		
 
 		/// <summary>
 		/// ASynchronize CompressFiles
@@ -832,7 +831,7 @@ namespace QtsHttp.FileStaion
 							CompressEncryptType encryptType,
 							CompressUpdateMode updateMode,
 							object lpData,
-							SolteNia.FileStaion.AsyncResponseCallback pfHttpFSCallback);		
+							AsyncResponseCallback pfHttpFSCallback);		
 
 		/// <summary>
 		/// Synchronize ListContentsExtractedFile
@@ -848,7 +847,7 @@ namespace QtsHttp.FileStaion
 											int nStartIdx,
 											int nFileLimit,
 											object lpData,
-											SolteNia.FileStaion.AsyncResponseCallback pfHttpFSCallback);		
+											AsyncResponseCallback pfHttpFSCallback);		
 
 		/// <summary>
 		/// ASynchronize ExtractFiles
@@ -873,7 +872,7 @@ namespace QtsHttp.FileStaion
 							OverWrite overWrite,
 							ExtractPathMode extractPathMode,
 							object lpData,
-							SolteNia.FileStaion.AsyncResponseCallback pfHttpFSCallback);		
+							AsyncResponseCallback pfHttpFSCallback);		
 
 		/// <summary>
 		/// ASynchronize GetDomainIPList
@@ -881,7 +880,7 @@ namespace QtsHttp.FileStaion
 		/// <param name="lpData">Data will pass to callback function as param</param>
 		/// <param name="pfHttpFSCallback">Callback when proceed is finished</param>
 		/// <returns>IRequestBase</returns>
-		Task<IRequestBase> GetDomainIPListAsync(object lpData, SolteNia.FileStaion.AsyncResponseCallback pfHttpFSCallback);		
+		Task<IRequestBase> GetDomainIPListAsync(object lpData, AsyncResponseCallback pfHttpFSCallback);		
 
 		/// <summary>
 		///  ASynchronize AddVideoTranscode
@@ -890,7 +889,7 @@ namespace QtsHttp.FileStaion
 		/// <param name="lpData">Data will pass to callback function as param</param>
 		/// <param name="pfHttpFSCallback">Callback when proceed is finished</param>
 		/// <returns>IRequestBase</returns>
-		Task<IRequestBase> AddVideoTranscodeAsync(string strVideoFileFullPath,object lpData, SolteNia.FileStaion.AsyncResponseCallback pfHttpFSCallback);		
+		Task<IRequestBase> AddVideoTranscodeAsync(string strVideoFileFullPath,object lpData, AsyncResponseCallback pfHttpFSCallback);		
 
 		/// <summary>
 		/// ASynchronize DeleteVideoTranscode
@@ -899,7 +898,7 @@ namespace QtsHttp.FileStaion
 		/// <param name="lpData">Data will pass to callback function as param</param>
 		/// <param name="pfHttpFSCallback">Callback when proceed is finished</param>
 		/// <returns>IRequestBase</returns>
-		Task<IRequestBase> DeleteVideoTranscodeAsync(string strVideoFileFullPath,object lpData, SolteNia.FileStaion.AsyncResponseCallback pfHttpFSCallback);		
+		Task<IRequestBase> DeleteVideoTranscodeAsync(string strVideoFileFullPath,object lpData, AsyncResponseCallback pfHttpFSCallback);		
 
 		/// <summary>
 		/// ASynchronize DownloadFile
@@ -914,7 +913,7 @@ namespace QtsHttp.FileStaion
 									string strToFilePath,
 									long lOffset,
 									object lpData,
-									SolteNia.FileStaion.AsyncResponseCallback pfHttpFSCallback);		
+									AsyncResponseCallback pfHttpFSCallback);		
 
 		/// <summary>
 		/// ASynchronize DownloadFileByPath
@@ -929,7 +928,7 @@ namespace QtsHttp.FileStaion
 								string strToFilePath,
 								long lOffset,
 								object lpData,
-								SolteNia.FileStaion.AsyncResponseCallback pfHttpFSCallback);		
+								AsyncResponseCallback pfHttpFSCallback);		
 
 		/// <summary>
 		/// ASynchronize UploadFileByPath
@@ -944,7 +943,7 @@ namespace QtsHttp.FileStaion
 								string strToFilePath,
 								Stream streamUpload,
 								object lpData,
-								SolteNia.FileStaion.AsyncResponseCallback pfHttpFSCallback);		
+								AsyncResponseCallback pfHttpFSCallback);		
 	}
 
 }
