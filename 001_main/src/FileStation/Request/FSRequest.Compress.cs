@@ -392,7 +392,7 @@ namespace QtsHttp.FileStation.Request
                         //When application is cancelling let me be success abort
                         if (FSCancellation.IsCancellationRequested)
                         {
-                            RequestExtractFileCancel(strSid);
+                            RequestCompressFileCancel(strSid);
                             throw new QNSuccessAbortException();
 
                         }
@@ -403,7 +403,7 @@ namespace QtsHttp.FileStation.Request
                 //cancelled while the NAS is still compressing: cancel it there too
                 if (ress < 100)
                 {
-                    await RequestExtractFileCancel(strSid);
+                    await RequestCompressFileCancel(strSid);
                     throw new QNSuccessAbortException();
                 }
 

@@ -100,7 +100,7 @@ namespace QtsHttp.FileStation.Request
         /// 函數 GetFileList  功能 獲取当前文件列表
         /// </summary>
         /// <returns></returns>
-        public async Task GetFileListAsync()
+        public async Task RequestSearchFile()
         {
             OperationResult = APIResult.Success;
             //請求的HTTP 請求體和頭部信息
@@ -170,9 +170,9 @@ namespace QtsHttp.FileStation.Request
 
 
         /// <summary>
-        /// GetFileListCalbackSync  異步操作接近201509 新增資料夾模式。減少callback層次
+        /// SearchFileByCallback  異步操作接近201509 新增資料夾模式。減少callback層次
         /// </summary>
-        public async void GetFileListCalbackSync()
+        public async void SearchFileByCallback()
         {
             OperationResult = APIResult.Success;
             //請求的HTTP 請求體和頭部信息

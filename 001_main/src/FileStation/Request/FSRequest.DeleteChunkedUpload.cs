@@ -14,7 +14,7 @@ namespace QtsHttp.FileStation.Request
 {
 	public partial class FSRequest : FSRequestBase
 	{
-		public async Task GetUploadID()
+		public async Task RequestDeleteChunkedUploadFile()
 		{
 			this.OperationResult = APIResult.Success;
 			string pstrSendMsg = string.Empty;

@@ -15,7 +15,7 @@ namespace QtsHttp.FileStation.Request
 {
 	public partial class FSRequest : FSRequestBase
     {
-        public async void ExactFile()
+        public async void ExtractFileByCallback()
         {
             this.OperationResult = APIResult.Success;
             string urlParams = string.Empty;

@@ -19,7 +19,7 @@ namespace QtsHttp.FileStation.Request
 {
     public partial class FSRequest : FSRequestBase
     {
-        public async Task RequestExtractFileCancel(string strSid)
+        public async Task RequestCompressFileCancel(string strSid)
         {
 
             QtsWebSocket.RequestCancel = new CancellationTokenSource();

@@ -84,7 +84,7 @@ namespace QtsHttp.FileStation.Request
                         await RequestGetFileStatusHttps();
                         break;
                     case QTSHTTPOperationFS.Search:
-                        await GetFileListAsync();
+                        await RequestSearchFile();
                         break;
                     case QTSHTTPOperationFS.CreateFolder:
                         await CreateFolderAsync();

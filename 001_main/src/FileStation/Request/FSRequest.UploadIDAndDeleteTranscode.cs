@@ -15,7 +15,7 @@ namespace QtsHttp.FileStation.Request
 {
     public partial class FSRequest : FSRequestBase
     {
-        public async Task SendVideoTransInfoRequestAsync()
+        public async Task SendDeleteVideoTransRequestAsync()
         {
             OperationResult = APIResult.Success;
 

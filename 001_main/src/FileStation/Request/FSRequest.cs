@@ -186,7 +186,7 @@ namespace QtsHttp.FileStation.Request
                     RequestGetFileStatus();
                     break;
                 case QTSHTTPOperationFS.Search:
-                    GetFileListCalbackSync();
+                    SearchFileByCallback();
                     break;
                 case QTSHTTPOperationFS.CreateFolder:
                     CreateFolder();
@@ -228,7 +228,7 @@ namespace QtsHttp.FileStation.Request
                     RequestListExtractDirectoryFiles();
                     break;
                 case QTSHTTPOperationFS.ExtractedFile:
-                    ExactFile();
+                    ExtractFileByCallback();
                     break;
                 case QTSHTTPOperationFS.GetDomainIPList:
                     GetDomainList();
@@ -342,7 +342,7 @@ namespace QtsHttp.FileStation.Request
                     await AddVideoTranscodeFileApi();
                     break;
                 case QTSHTTPOperationFS.DeleteVideoTransCode:
-                    await SendVideoTransInfoRequestAsync();
+                    await SendDeleteVideoTransRequestAsync();
                     break;
                 case QTSHTTPOperationFS.CreateChunkedUploadID:
                     await SendGetUploadIdRequestAsync();
@@ -351,7 +351,7 @@ namespace QtsHttp.FileStation.Request
                     await UploadChunkedFileAsync();
                     break;
                 case QTSHTTPOperationFS.DeleteChunkedUploadFile:
-                    await GetUploadID();
+                    await RequestDeleteChunkedUploadFile();
                     break;
                 case QTSHTTPOperationFS.GetFirmwareVersion:
                     await WebFileManGetFirmwareVersion();
