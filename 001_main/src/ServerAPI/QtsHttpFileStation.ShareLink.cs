@@ -131,7 +131,7 @@ namespace QtsHttp.ServerAPI
             ctx.RequestParam.Add("hostname", this.ServerInfo.HostName);
             ctx.RequestParam.Add("filepath", path);
             ctx.RequestParam.Add("filename", name);
-            // the async fragment (HttpFSCreateShareLinkAsyncRequest) reads these keys in camel case
+            // the callback share link request (HttpFSCreateShareLinkAsyncRequest) reads these keys in camel case
             ctx.RequestParam.Add("hostName", this.ServerInfo.HostName);
             ctx.RequestParam.Add("filePath", path);
             ctx.RequestParam.Add("fileName", name);

@@ -16,7 +16,7 @@ namespace QtsHttp.FileStation.Request
 {
     /// <summary>
     /// The request engine of the WebFileMan* requests: it performs the current operation through the
-    /// fragment that sends its CGI request, and keeps the result codes the WebFileMan* requests read
+    /// method that sends its CGI request, and keeps the result codes the WebFileMan* requests read
     /// </summary>
     public partial class FSRequest : FSRequestBase
     {
