@@ -199,24 +199,24 @@ namespace ZalroVo.Search
             DatagramSocketMessageReceivedEventArgs args)
         {
             IInputStream inputStream = args.GetDataStream();
-            System.IO.Stream inStream = System.IO.WindowsRuntimeStreamExtensions.AsStreamForRead(inputStream, 1024);
+            System.IO.Stream inStream = System.IO.WindowsRuntimeStreamExtensions.AsStreamForRead(inputStream, ProtocolDefine.MAX_PACKET_BUFFER_SIZE);
 
-            String base64 = String.Empty;
+            String packetText = String.Empty;
             int bufLen = 0;
             int len = 0;
             byte zero = 0;
 
             using (var reader = new System.IO.StreamReader(inStream, Encoding.Latin1, false))
             {
-                base64 = await reader.ReadToEndAsync();
+                packetText = await reader.ReadToEndAsync();
             }
 
-            byte[] UdpRawData = Encoding.Latin1.GetBytes(base64);
+            byte[] UdpRawData = Encoding.Latin1.GetBytes(packetText);
 
             ResponseCTX ctx = new ResponseCTX();
             ctx.RemoteNASInfo = new RemoteNAS();
 
-            byte[] testData = new byte[ProtocolDefine.MAX_PACKET_BUFFER_SIZE];
+            byte[] tagBuffer = new byte[ProtocolDefine.MAX_PACKET_BUFFER_SIZE];
 
             byte[] dataBuf = new byte[8];
             if (UdpRawData.Length < dataBuf.Length)
@@ -226,71 +226,71 @@ namespace ZalroVo.Search
             ctx.RemoteNASInfo.ActiveMACValue = checkMAC;
             ctx.RemoteNASInfo.IPAddress = args.RemoteAddress.CanonicalName;
 
-            int adminLanPort = this.getTagDataInt(UdpRawData, UdpRawData.Length, 53);
+            int adminLanPort = this.getTagDataInt(UdpRawData, UdpRawData.Length, (int)TagBaseProtocol.TAG_PORT_NUMBER);
             ctx.RemoteNASInfo.AdminWebPort = adminLanPort;
 
-            int LanPort = this.getTagDataInt(UdpRawData, UdpRawData.Length, 261);
+            int LanPort = this.getTagDataInt(UdpRawData, UdpRawData.Length, (int)TagBaseProtocol.TAG_EXT_WEBPORT_NUMBER);
             ctx.RemoteNASInfo.WebServerPort = LanPort;
 
-            Array.Clear(testData, 0, testData.Length);
-            this.getTagData(UdpRawData, UdpRawData.Length, 1, testData, testData.Length);
-            bufLen = Array.IndexOf(testData, zero);
-            string ServerName = Encoding.UTF8.GetString(testData, 0, bufLen);
+            Array.Clear(tagBuffer, 0, tagBuffer.Length);
+            this.getTagData(UdpRawData, UdpRawData.Length, (int)TagBaseProtocol.TAG_SERVER_NAME, tagBuffer, tagBuffer.Length);
+            bufLen = Array.IndexOf(tagBuffer, zero);
+            string ServerName = Encoding.UTF8.GetString(tagBuffer, 0, bufLen);
             ctx.RemoteNASInfo.ServerName = ServerName;
 
             if (ServerName != String.Empty)
             {
-                int isConfigures = this.getTagDataInt(UdpRawData, UdpRawData.Length, 32);
+                int isConfigures = this.getTagDataInt(UdpRawData, UdpRawData.Length, (int)TagBaseProtocol.TAG_IS_CONFIGURED);
                 if (isConfigures != 0)
                     ctx.RemoteNASInfo.IsConfigures = true;
                 else
                     ctx.RemoteNASInfo.IsConfigures = false;
 
-                Array.Clear(testData, 0, testData.Length);
-                this.getTagData(UdpRawData, UdpRawData.Length, 554, testData, testData.Length);
-                bufLen = Array.IndexOf(testData, zero);
-                string DDNS = Encoding.UTF8.GetString(testData, 0, bufLen);
+                Array.Clear(tagBuffer, 0, tagBuffer.Length);
+                this.getTagData(UdpRawData, UdpRawData.Length, (int)TagBaseProtocol.TAG_EXT_DDNS_HOST, tagBuffer, tagBuffer.Length);
+                bufLen = Array.IndexOf(tagBuffer, zero);
+                string DDNS = Encoding.UTF8.GetString(tagBuffer, 0, bufLen);
                 ctx.RemoteNASInfo.DDNS = DDNS;
 
-                Array.Clear(testData, 0, testData.Length);
-                this.getTagData(UdpRawData, UdpRawData.Length, 73, testData, testData.Length);
-                bufLen = Array.IndexOf(testData, zero);
-                string DisplayModelName = Encoding.UTF8.GetString(testData, 0, bufLen);
+                Array.Clear(tagBuffer, 0, tagBuffer.Length);
+                this.getTagData(UdpRawData, UdpRawData.Length, (int)TagBaseProtocol.TAG_NAS_DISPLAY_MODEL_NAME, tagBuffer, tagBuffer.Length);
+                bufLen = Array.IndexOf(tagBuffer, zero);
+                string DisplayModelName = Encoding.UTF8.GetString(tagBuffer, 0, bufLen);
                 ctx.RemoteNASInfo.DisplayModelName = DisplayModelName;
 
-                Array.Clear(testData, 0, testData.Length);
+                Array.Clear(tagBuffer, 0, tagBuffer.Length);
                 string nasFwVersion = String.Empty;
-                len = this.getTagData(UdpRawData, UdpRawData.Length, 2, testData, testData.Length);
-                nasFwVersion = len > 0 ? this.ComposeFwVersion(len, testData) : String.Empty;
+                len = this.getTagData(UdpRawData, UdpRawData.Length, (int)TagBaseProtocol.TAG_VERSION, tagBuffer, tagBuffer.Length);
+                nasFwVersion = len > 0 ? this.ComposeFwVersion(len, tagBuffer) : String.Empty;
                 ctx.RemoteNASInfo.Version = nasFwVersion;
 
-                Array.Clear(testData, 0, testData.Length);
-                this.getTagData(UdpRawData, UdpRawData.Length, 9, testData, testData.Length);
-                bufLen = Array.IndexOf(testData, zero);
-                string Group = Encoding.UTF8.GetString(testData, 0, bufLen);
+                Array.Clear(tagBuffer, 0, tagBuffer.Length);
+                this.getTagData(UdpRawData, UdpRawData.Length, (int)TagBaseProtocol.TAG_WORKGROUP, tagBuffer, tagBuffer.Length);
+                bufLen = Array.IndexOf(tagBuffer, zero);
+                string Group = Encoding.UTF8.GetString(tagBuffer, 0, bufLen);
                 ctx.RemoteNASInfo.Group = Group;
 
                 string MACAddress = this.getMacAddress(UdpRawData);
                 ctx.RemoteNASInfo.MACAddress = MACAddress;
 
-                int securePortNum = this.getTagDataInt(UdpRawData, UdpRawData.Length, 262);
+                int securePortNum = this.getTagDataInt(UdpRawData, UdpRawData.Length, (int)TagBaseProtocol.TAG_EXT_SECURE_WEBPORT_NUMBER);
                 ctx.RemoteNASInfo.SecureWebServerPort = securePortNum;
 
-                int adminSecurePort = this.getTagDataInt(UdpRawData, UdpRawData.Length, 263);
+                int adminSecurePort = this.getTagDataInt(UdpRawData, UdpRawData.Length, (int)TagBaseProtocol.TAG_EXT_SECURE_ADMINPORT_NUMBER);
                 ctx.RemoteNASInfo.SecureAdminWebPort = adminSecurePort;
 
-                Array.Clear(testData, 0, testData.Length);
-                this.getTagData(UdpRawData, UdpRawData.Length, 552, testData, testData.Length);
-                bufLen = Array.IndexOf(testData, zero);
-                string MyCloudNAS = Encoding.UTF8.GetString(testData, 0, bufLen);
+                Array.Clear(tagBuffer, 0, tagBuffer.Length);
+                this.getTagData(UdpRawData, UdpRawData.Length, (int)TagBaseProtocol.TAG_EXT_MYCLOUDNAS_NAME, tagBuffer, tagBuffer.Length);
+                bufLen = Array.IndexOf(tagBuffer, zero);
+                string MyCloudNAS = Encoding.UTF8.GetString(tagBuffer, 0, bufLen);
                 ctx.RemoteNASInfo.MyCloudNas = MyCloudNAS;
 
-                Array.Clear(testData, 0, testData.Length);
+                Array.Clear(tagBuffer, 0, tagBuffer.Length);
                 string externalIPAddress = String.Empty;
-                this.getTagData(UdpRawData, UdpRawData.Length, 553, testData, testData.Length);
-                if ((testData[0] != 0x00 || testData[1] != 0x00 || testData[2] != 0x00) || (testData[3] != 0x00))
+                this.getTagData(UdpRawData, UdpRawData.Length, (int)TagBaseProtocol.TAG_EXT_EXTERNAL_IP_ADDRESS, tagBuffer, tagBuffer.Length);
+                if ((tagBuffer[0] != 0x00 || tagBuffer[1] != 0x00 || tagBuffer[2] != 0x00) || (tagBuffer[3] != 0x00))
                 {
-                    externalIPAddress = String.Format("{0}.{1}.{2}.{3}", testData[0], testData[1], testData[2], testData[3]);
+                    externalIPAddress = String.Format("{0}.{1}.{2}.{3}", tagBuffer[0], tagBuffer[1], tagBuffer[2], tagBuffer[3]);
                 }
                 ctx.RemoteNASInfo.ExternalAddress = externalIPAddress;
 
@@ -346,11 +346,11 @@ namespace ZalroVo.Search
         /// <returns></returns>
         private int getTagDataInt(byte[] buf, int bufLen, int tag_id)
         {
-            var testData = new byte[bufLen];
-            int retLen = this.getTagData(buf, bufLen, tag_id, testData, testData.Length);
+            var tagBuffer = new byte[bufLen];
+            int retLen = this.getTagData(buf, bufLen, tag_id, tagBuffer, tagBuffer.Length);
             if (retLen > 0)
             {
-                int tagDataInt = ServiceRequest.byteArrayToInt(testData, 0);
+                int tagDataInt = ServiceRequest.byteArrayToInt(tagBuffer, 0);
                 return tagDataInt;
             }
             else
@@ -398,14 +398,14 @@ namespace ZalroVo.Search
 
         private string getMacAddress(byte[] buf)
         {
-            byte[] testData = new byte[ProtocolDefine.MAX_PACKET_BUFFER_SIZE];
+            byte[] tagBuffer = new byte[ProtocolDefine.MAX_PACKET_BUFFER_SIZE];
             System.Text.StringBuilder MACAddress = new System.Text.StringBuilder();
-            int retLen = this.getTagData(buf, buf.Length, 12, testData, testData.Length);
+            int retLen = this.getTagData(buf, buf.Length, (int)TagBaseProtocol.TAG_MAC_ADDRESS, tagBuffer, tagBuffer.Length);
             if (retLen > 0)
             {
                 for (int i = 0; i < 6; i++)
                 {
-                    MACAddress.Append(String.Format("{0:x2}", testData[i]));
+                    MACAddress.Append(String.Format("{0:x2}", tagBuffer[i]));
                 }
             }
             return MACAddress.ToString();
