@@ -56,13 +56,13 @@ namespace QtsHttp.ServerAPI
             {
                 this.FSRequestList.Add(fsRequest);
             }
-            List<FileEntry> filterFileList = new List<FileEntry>();
+            List<FileEntry> transcodeFileList = new List<FileEntry>();
             try
             {
                 rvt = await fsRequest.Send();
                 if (rvt == APIResult.Success)
                 {
-                    filterFileList = fsRequest.ResponseFileList();
+                    transcodeFileList = fsRequest.ResponseFileList();
                 }
             }
             catch (Exception e)
@@ -87,7 +87,7 @@ namespace QtsHttp.ServerAPI
                     }
                 }
             } //finally
-            return filterFileList;
+            return transcodeFileList;
         }
 
         public async Task<NASInfo> NasDomainIPList(CancellationTokenSource reqCancellation)

@@ -183,8 +183,8 @@ namespace QtsHttp.ServerAPI
             int nLastIndex = strDownloadFileFullPath.LastIndexOf("/");
             // fodler path
             String strDownloadFolderPath = strDownloadFileFullPath.Substring(0, nLastIndex);
-            // folder name
-            String strDownloadFolderName = strDownloadFileFullPath.Substring(nLastIndex + 1, strDownloadFileFullPath.Length - strDownloadFolderPath.Length - 1);
+            // file name
+            String strDownloadFileName = strDownloadFileFullPath.Substring(nLastIndex + 1, strDownloadFileFullPath.Length - strDownloadFolderPath.Length - 1);
 
             // prepare RequestCTX and FSRequest
             RequestCTX requestCTX = new RequestCTX();
@@ -202,7 +202,7 @@ namespace QtsHttp.ServerAPI
             requestCTX.RequestParam = new Dictionary<String, String>();
             requestCTX.RequestParam.Add("sid", Sid);
             requestCTX.RequestParam.Add("downloadfilepath", strDownloadFolderPath);
-            requestCTX.RequestParam.Add("downloadfilename", strDownloadFolderName);
+            requestCTX.RequestParam.Add("downloadfilename", strDownloadFileName);
             requestCTX.RequestParam.Add("destfilepathplusname", strToFilePath);
 
             requestCTX.RequestParam1 = new Dictionary<String, UInt64>();
@@ -239,8 +239,8 @@ namespace QtsHttp.ServerAPI
             int nLastIndex = strDownloadFileFullPath.LastIndexOf("/");
             // folder path
             String strDownloadFolderPath = strDownloadFileFullPath.Substring(0, nLastIndex);
-            // folder name
-            String strDownloadFolderName = strDownloadFileFullPath.Substring(nLastIndex + 1, strDownloadFileFullPath.Length - strDownloadFolderPath.Length - 1);
+            // file name
+            String strDownloadFileName = strDownloadFileFullPath.Substring(nLastIndex + 1, strDownloadFileFullPath.Length - strDownloadFolderPath.Length - 1);
             Stream response = null;
 
             // prepare RequestCTX and FSRequest
@@ -259,7 +259,7 @@ namespace QtsHttp.ServerAPI
             requestCTX.RequestParam = new Dictionary<String, String>();
             requestCTX.RequestParam.Add("sid", Sid);
             requestCTX.RequestParam.Add("downloadfilepath", strDownloadFolderPath);
-            requestCTX.RequestParam.Add("downloadfilename", strDownloadFolderName);
+            requestCTX.RequestParam.Add("downloadfilename", strDownloadFileName);
             requestCTX.RequestParam.Add("destfilepathplusname", strToFilePath);
 
             requestCTX.RequestParam1 = new Dictionary<String, UInt64>();

@@ -61,7 +61,7 @@ namespace QtsHttp.ServerAPI
         {
             if(pfHttpFSCallback == null) throw new ArgumentNullException("pfHttpFSCallback");
 
-            await FileStationMove_Copy(fromEntry, 
+            await FileStationMove(fromEntry, 
                                                               strToPath, 
                                                               nMode, 
                                                               objExtData, 
@@ -77,7 +77,7 @@ namespace QtsHttp.ServerAPI
             if(String.IsNullOrEmpty(strToPath)) throw new ArgumentException("strToPath");
             if(String.IsNullOrEmpty(fromEntry.FileName)) throw new ArgumentException("fromEntry.FileName");
             
-            return await FileStationMove_CopyQCL_File(fromEntry, 
+            return await FileStationMoveAsync(fromEntry, 
                                 strToPath,
                                 nMode,
                                 objExtData,

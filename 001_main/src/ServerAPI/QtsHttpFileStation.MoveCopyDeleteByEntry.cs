@@ -18,7 +18,7 @@ namespace QtsHttp.ServerAPI
     public partial class QtsHttpFileStation : IQtsHttpFileStation
     {
         //--------------------------------------------------------------------------------------------
-        private async Task FileStationMove_Copy(FileEntry fromEntry, string strToPath, int nMode, object objExtData, SyncProgressCallback pfHttpFSCallback, CancellationTokenSource reqCancellation)
+        private async Task FileStationMove(FileEntry fromEntry, string strToPath, int nMode, object objExtData, SyncProgressCallback pfHttpFSCallback, CancellationTokenSource reqCancellation)
         {
             APIResult apiResult = APIResult.Failure;
 
@@ -84,7 +84,7 @@ namespace QtsHttp.ServerAPI
             }
         }
         //-------------------------------------------------------------------------------------------
-        private async Task<IRequestBase> FileStationMove_CopyQCL_File(FileEntry fromEntry, string strToPath, int nMode, object objExtData, AsyncResponseCallback pfHttpFSCallback)
+        private async Task<IRequestBase> FileStationMoveAsync(FileEntry fromEntry, string strToPath, int nMode, object objExtData, AsyncResponseCallback pfHttpFSCallback)
         {
             APIResult apiResult = APIResult.Failure;
             FSRequest fsRequest;

@@ -81,7 +81,7 @@ namespace QtsHttp.ServerAPI
             reqCTX.RequestParam.Add(RequestCTX.KEYWORD_FILE_EXTRACT_DEST_PATH, strToPath);
             reqCTX.RequestParam.Add(RequestCTX.KEYWORD_FILE_EXTRACT_PASSWORD, strPWD);
             reqCTX.RequestParam.Add(RequestCTX.KEYWORD_FILE_EXTRACT_MODE, extractMode == ExtractMode.ALL ? "extract_all" : "extract_part");
-            reqCTX.RequestParam1.Add(RequestCTX.KEYWORD_FILE_PART_EXTRACT_TOTAL_SIZE, (ulong)partTotalFileSize);
+            reqCTX.RequestParam1.Add(RequestCTX.KEYWORD_FILE_PART_EXTRACT_TOTAL_COUNT, (ulong)partTotalFileSize);
 
             string pPartExtractFileSet;
 
@@ -220,7 +220,7 @@ namespace QtsHttp.ServerAPI
             reqCTX.RequestParam.Add(RequestCTX.KEYWORD_FILE_EXTRACT_DEST_PATH, strToPath);
             reqCTX.RequestParam.Add(RequestCTX.KEYWORD_FILE_EXTRACT_PASSWORD, strPWD);
             reqCTX.RequestParam.Add(RequestCTX.KEYWORD_FILE_EXTRACT_MODE, extractMode == ExtractMode.ALL ? "extract_all" : "extract_part");
-            reqCTX.RequestParam1.Add(RequestCTX.KEYWORD_FILE_PART_EXTRACT_TOTAL_SIZE, (ulong)partTotalFileSize);
+            reqCTX.RequestParam1.Add(RequestCTX.KEYWORD_FILE_PART_EXTRACT_TOTAL_COUNT, (ulong)partTotalFileSize);
 
             string pPartExtractFileSet;
 
@@ -872,7 +872,7 @@ namespace QtsHttp.ServerAPI
                 FSRequestList.Add(request);
             }
 
-            string sRespFirmwareVersion = string.Empty;
+            string chunkUploadId = string.Empty;
             try
             {
                 #region response connection parameters
@@ -885,7 +885,7 @@ namespace QtsHttp.ServerAPI
 
                 if (retCode == APIResult.Success)
                 {
-                    sRespFirmwareVersion = request.ResponseChunkUploadID();
+                    chunkUploadId = request.ResponseChunkUploadID();
                 }
 
                 #endregion // send request
@@ -915,7 +915,7 @@ namespace QtsHttp.ServerAPI
                 }
             }
 
-            return sRespFirmwareVersion;
+            return chunkUploadId;
 
             #endregion // make request
         }
@@ -1043,7 +1043,7 @@ namespace QtsHttp.ServerAPI
             reqCTX.RequestParam.Add(RequestCTX.KEYWORD_UPLOAD_ORI_DEST_PATH, strRenameOriDestFileName);
             reqCTX.RequestParam.Add(RequestCTX.KEYWORD_UPLOAD_UPLOAD_ID, strUploadID);
             reqCTX.RequestParam.Add(RequestCTX.KEYWORD_UPLOAD_UPLOAD_TEMP_PATH, strUploadTempPath);
-            reqCTX.RequestParam.Add(RequestCTX.KEYWORD_UPLOAD_MIME_TYPE, strMT);
+            reqCTX.RequestParam.Add(RequestCTX.KEYWORD_UPLOAD_FILE_TIME, strMT);
             reqCTX.UploadStream = streamUpload;
             
             #endregion // operation control parameters
@@ -1158,7 +1158,7 @@ namespace QtsHttp.ServerAPI
             reqCTX.RequestParam.Add(RequestCTX.KEYWORD_UPLOAD_ORI_DEST_PATH, strRenameOriDestFileName);
             reqCTX.RequestParam.Add(RequestCTX.KEYWORD_UPLOAD_UPLOAD_ID, strUploadID);
             reqCTX.RequestParam.Add(RequestCTX.KEYWORD_UPLOAD_UPLOAD_TEMP_PATH, strUploadTempPath);
-            reqCTX.RequestParam.Add(RequestCTX.KEYWORD_UPLOAD_MIME_TYPE, strMT);
+            reqCTX.RequestParam.Add(RequestCTX.KEYWORD_UPLOAD_FILE_TIME, strMT);
             reqCTX.UploadStream = streamUpload;
             #endregion // operation control parameters
 

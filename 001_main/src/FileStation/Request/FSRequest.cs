@@ -404,7 +404,7 @@ namespace QtsHttp.FileStation.Request
                     return;
                 }
 
-                string sid = ResultCode.ParserSIDError(response);
+                string sid = ResultCode.ParseLoginSid(response);
                 if (false == string.IsNullOrEmpty(sid))
                 {
                     bRet = false;
@@ -476,7 +476,7 @@ namespace QtsHttp.FileStation.Request
                     return;
                 }
 
-                string sid = ResultCode.ParserSIDError(response);
+                string sid = ResultCode.ParseLoginSid(response);
                 if (false == string.IsNullOrEmpty(sid))
                 {
                     bRet = false;
@@ -556,7 +556,7 @@ namespace QtsHttp.FileStation.Request
                     return;
                 }
 
-                string sid = ResultCode.ParserSIDError(response);
+                string sid = ResultCode.ParseLoginSid(response);
                 if (false == string.IsNullOrEmpty(sid))
                 {
                     bRet = false;
@@ -645,7 +645,7 @@ namespace QtsHttp.FileStation.Request
                     return;
                 }
 
-                string sid = ResultCode.ParserSIDError(response);
+                string sid = ResultCode.ParseLoginSid(response);
                 if (false == string.IsNullOrEmpty(sid))
                 {
                     bRet = false;
@@ -730,7 +730,7 @@ namespace QtsHttp.FileStation.Request
                     return;
                 }
 
-                string sid = ResultCode.ParserSIDError(response);
+                string sid = ResultCode.ParseLoginSid(response);
                 if (false == string.IsNullOrEmpty(sid))
                 {
                     bRet = false;
@@ -858,7 +858,7 @@ namespace QtsHttp.FileStation.Request
                     return;
                 }
 
-                string sid = ResultCode.ParserSIDError(response);
+                string sid = ResultCode.ParseLoginSid(response);
                 if (false == string.IsNullOrEmpty(sid))
                 {
                     bRet = false;
@@ -976,7 +976,7 @@ namespace QtsHttp.FileStation.Request
                     return;
                 }
 
-                string sid = ResultCode.ParserSIDError(response);
+                string sid = ResultCode.ParseLoginSid(response);
                 if (false == string.IsNullOrEmpty(sid))
                 {
                     bRet = false;
@@ -1109,7 +1109,7 @@ namespace QtsHttp.FileStation.Request
                     return;
                 }
 
-                string sid = ResultCode.ParserSIDError(response);
+                string sid = ResultCode.ParseLoginSid(response);
                 if (false == string.IsNullOrEmpty(sid))
                 {
                     bRet = false;
@@ -1198,7 +1198,7 @@ namespace QtsHttp.FileStation.Request
                     return;
                 }
 
-                string sid = ResultCode.ParserSIDError(response);
+                string sid = ResultCode.ParseLoginSid(response);
                 if (false == string.IsNullOrEmpty(sid))
                 {
                     bRet = false;
@@ -1275,7 +1275,7 @@ namespace QtsHttp.FileStation.Request
                     return;
                 }
 
-                string sid = ResultCode.ParserSIDError(response);
+                string sid = ResultCode.ParseLoginSid(response);
                 if (false == string.IsNullOrEmpty(sid))
                 {
                     bRet = false;
@@ -1352,7 +1352,7 @@ namespace QtsHttp.FileStation.Request
                     return;
                 }
 
-                string sid = ResultCode.ParserSIDError(response);
+                string sid = ResultCode.ParseLoginSid(response);
                 if (false == string.IsNullOrEmpty(sid))
                 {
                     bRet = false;
@@ -1425,7 +1425,7 @@ namespace QtsHttp.FileStation.Request
                     return;
                 }
 
-                string sid = ResultCode.ParserSIDError(response);
+                string sid = ResultCode.ParseLoginSid(response);
                 if (false == string.IsNullOrEmpty(sid))
                 {
                     bRet = false;
@@ -1546,7 +1546,7 @@ namespace QtsHttp.FileStation.Request
             }
             else
             {
-                foreach (var sharefolder in FileStationNasSystem.RequestCTX.FSConstant.FSShareFolderAbbr)
+                foreach (var sharefolder in FileStationNasSystem.RequestCTX.FSConstant.FSDefaultShareFolders)
                 {
                     if (IsThisFileUnderThisFolder(VirtualPath, "/" + sharefolder))
                     {
@@ -1567,7 +1567,7 @@ namespace QtsHttp.FileStation.Request
                     return;
                 }
 
-                string sid = ResultCode.ParserSIDError(response);
+                string sid = ResultCode.ParseLoginSid(response);
                 if (false == string.IsNullOrEmpty(sid))
                 {
                     bRet = false;
@@ -1668,7 +1668,7 @@ namespace QtsHttp.FileStation.Request
                     return;
                 }
 
-                string sid = ResultCode.ParserSIDError(response);
+                string sid = ResultCode.ParseLoginSid(response);
                 if (false == string.IsNullOrEmpty(sid))
                 {
                     bRet = false;

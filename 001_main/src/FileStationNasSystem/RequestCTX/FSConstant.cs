@@ -7,6 +7,6 @@ namespace QtsHttp.FileStationNasSystem.RequestCTX
         /// <summary>
         /// The share folders a NAS has by default
         /// </summary>
-        public static readonly IEnumerable<string> FSShareFolderAbbr = new List<string> { "Public", "Multimedia", "Download", "Web", "homes", "Recordings" };
+        public static readonly IEnumerable<string> FSDefaultShareFolders = new List<string> { "Public", "Multimedia", "Download", "Web", "homes", "Recordings" };
     }
 }

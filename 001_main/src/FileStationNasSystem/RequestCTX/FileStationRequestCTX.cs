@@ -18,7 +18,7 @@ namespace QtsHttp.FileStationNasSystem.RequestCTX
 		public const String KEYWORD_FILE_EXTRACT_DEST_PATH = "destPath";
 		public const String KEYWORD_FILE_EXTRACT_PASSWORD = "password";
 		public const String KEYWORD_FILE_EXTRACT_MODE = "extractMode";
-		public const String KEYWORD_FILE_PART_EXTRACT_TOTAL_SIZE = "partTotalFileNum";
+		public const String KEYWORD_FILE_PART_EXTRACT_TOTAL_COUNT = "partTotalFileNum";
 		public const String KEYWORD_FILE_PART_EXTRACT_FILE_NAME = "extractFileNameList";
 		public const String KEYWORD_FILE_OVERWRITE = "overWrite";
 		public const String KEYWORD_FILE_PATH_MODE = "extractPathMode";
@@ -27,7 +27,7 @@ namespace QtsHttp.FileStationNasSystem.RequestCTX
 		public const String KEYWORD_UPLOAD_ORI_DEST_PATH = "RenameDestFileName";
 		public const String KEYWORD_UPLOAD_UPLOAD_ID = "UploadID";
 		public const String KEYWORD_UPLOAD_UPLOAD_TEMP_PATH = "UploadTempPath";
-		public const String KEYWORD_UPLOAD_MIME_TYPE = "FileTime";
+		public const String KEYWORD_UPLOAD_FILE_TIME = "FileTime";
 
 		private QTSHTTPOperationFS lOperation_;
 

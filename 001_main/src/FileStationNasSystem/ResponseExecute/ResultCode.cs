@@ -77,7 +77,7 @@ namespace QtsHttp.FileStationNasSystem.ResponseExecute
         /// <summary>
         /// The session id of a File Station login answer, or an empty string when the login failed
         /// </summary>
-        public static string ParserSIDError(string strResponse)
+        public static string ParseLoginSid(string strResponse)
         {
             LoginResponse response = JasonParser.Deserialize<LoginResponse>(strResponse);
             if (response == null || response.status != 1 || string.IsNullOrEmpty(response.sid))
