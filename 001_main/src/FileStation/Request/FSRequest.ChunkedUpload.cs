@@ -15,7 +15,7 @@ namespace QtsHttp.FileStation.Request
 {
     public partial class FSRequest : FSRequestBase
     {
-        private async void HandleUpload()
+        private async void ChunkedUploadFileByCallback()
         {
             OperationResult = APIResult.Success;
 

@@ -15,7 +15,7 @@ namespace QtsHttp.FileStation.Request
 {
     public partial class FSRequest : FSRequestBase
     {
-        private async void HandleParamAsyncImpl()
+        private async void CopyFileByCallback()
         {
             string sid;
             string sourcepath, sourcefilename, destpath;
@@ -256,7 +256,7 @@ namespace QtsHttp.FileStation.Request
                 });
         }
 
-        private async Task HandleParamAsync()
+        private async Task RequestCopyFile()
         {
             string sid;
             string sourcepath, sourcefilename, destpath;

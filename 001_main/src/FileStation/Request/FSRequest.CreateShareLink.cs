@@ -166,7 +166,7 @@ namespace QtsHttp.FileStation.Request
             });
         }
 
-        public async Task GetShareLinkNetWorker(CMDStrct cmd)
+        public async Task RequestCreateShareLink(CMDStrct cmd)
         {
             this.OperationResult = APIResult.Success;
 

@@ -18,7 +18,7 @@ namespace QtsHttp.FileStation.Request
 		{
 			this.OperationResult = APIResult.Success;
 			string pstrSendMsg = string.Empty;
-			string blz = string.Empty;
+			string strHostPort = string.Empty;
 			string stringResult = string.Empty;
 			string strSesion = string.Empty;
 			string uploadid = string.Empty;
@@ -37,19 +37,19 @@ namespace QtsHttp.FileStation.Request
 
 			if (IsSecureConn)
 			{
-				blz = request.HOSTNAME_PORT;
-				blz = String.Format(blz, "https://", HostName, PortNum);
+				strHostPort = request.HOSTNAME_PORT;
+				strHostPort = String.Format(strHostPort, "https://", HostName, PortNum);
 				pstrSendMsg = request.GET_DELETE_CHUNK_FILE;
 
-				pstrSendMsg = String.Format(pstrSendMsg, blz, request.FS_REQUEST_CGI, strSesion, uploadid, tmp_server);
+				pstrSendMsg = String.Format(pstrSendMsg, strHostPort, request.FS_REQUEST_CGI, strSesion, uploadid, tmp_server);
 			}
 			else
 			{
-				blz = request.HOSTNAME_PORT;
-				blz = String.Format(blz, "http://", HostName, PortNum);
+				strHostPort = request.HOSTNAME_PORT;
+				strHostPort = String.Format(strHostPort, "http://", HostName, PortNum);
 				pstrSendMsg = request.GET_DELETE_CHUNK_FILE;
 
-				pstrSendMsg = String.Format(pstrSendMsg, blz, request.FS_REQUEST_CGI, strSesion, uploadid, tmp_server);
+				pstrSendMsg = String.Format(pstrSendMsg, strHostPort, request.FS_REQUEST_CGI, strSesion, uploadid, tmp_server);
 			}
 
 			pstrSendMsg = pstrSendMsg + "&" + Guid.NewGuid().ToString("N");

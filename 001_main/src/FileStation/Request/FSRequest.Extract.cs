@@ -136,7 +136,7 @@ namespace QtsHttp.FileStation.Request
                 if (this.HttpFSResponseCallback != null &&
                     this.OperationResult == APIResult.Success && string.IsNullOrEmpty(this.FSProcessid) == false)
                 {
-                     HttpSocketComponent.SendRequestCallBack localcb1 = null;  
+                     HttpSocketComponent.SendRequestCallBack extractStatusCallback = null;  
                      int nPercent = 0, nStatus = 0;
 
                     urlParams = webFileCgi.GET_EXTRACT_STATUS;
@@ -154,7 +154,7 @@ namespace QtsHttp.FileStation.Request
                         
                         // Send to get extract status. if status is equal 6, should be send request periodically.
                         await this.QtsWebSocket.SendHttpRequestAsync("GET", urlParams, string.Empty, 
-                            localcb1 ?? (localcb1 = async (object psender, Stream extractResponse) => 
+                            extractStatusCallback ?? (extractStatusCallback = async (object psender, Stream extractResponse) => 
                         {
                             this.OperationResult = this.QtsWebSocket.RequestOperation;
                             if (this.OperationResult == APIResult.SuccessAbort)

@@ -18,7 +18,7 @@ namespace QtsHttp.FileStation.Request
 {
     public partial class FSRequest : FSRequestBase
     {
-        public async Task CompressExtractfileSync()
+        public async Task RequestExtractFile()
         {
             // Starting Extract File                
             this.OperationResult = APIResult.Success;
@@ -248,7 +248,7 @@ namespace QtsHttp.FileStation.Request
             }
             strUri = strUri + "&" + Guid.NewGuid().ToString("N");
 
-            async void GetDomainIPList(object sender, Stream returenResponse)
+            async void OnDomainIPListResponse(object sender, Stream returenResponse)
             {
                 this.OperationResult = this.QtsWebSocket.RequestOperation;
                 if (this.OperationResult == APIResult.FailureNetworkTimeout || this.OperationResult == APIResult.SuccessAbort || this.OperationResult == APIResult.Failure)
@@ -291,7 +291,7 @@ namespace QtsHttp.FileStation.Request
 
             }
 
-            await this.QtsWebSocket.SendHttpRequestAsync("GET", strUri, "", GetDomainIPList);
+            await this.QtsWebSocket.SendHttpRequestAsync("GET", strUri, "", OnDomainIPListResponse);
         }
     }
 }

@@ -19,12 +19,12 @@ namespace QtsHttp.FileStation.Request
 		{
 			this.OperationResult = APIResult.Success;
 			string empty = string.Empty;
-			string empty2 = string.Empty;
+			string strHostAndPort = string.Empty;
 			string empty3 = string.Empty;
 			string sid = string.Empty;
 			string text = string.Empty;
 			string empty4 = string.Empty;
-			string headerString1 = string.Empty;
+			string strNewFileName = string.Empty;
 			string responseValue = string.Empty;
 			ResponseCTX responseCTX = new ResponseCTX();
 			if (base.RequestParam.ContainsKey("sid"))
@@ -41,13 +41,13 @@ namespace QtsHttp.FileStation.Request
 			}
 			if (base.RequestParam.ContainsKey("newfilename"))
 			{
-				headerString1 = base.RequestParam["newfilename"].ToString();
+				strNewFileName = base.RequestParam["newfilename"].ToString();
 			}
 			HttpRequestWebFileManCGI httpRequestWebFileManCGI = new HttpRequestWebFileManCGI();
 			if (base.IsSecureConn)
 			{
-				empty2 = httpRequestWebFileManCGI.HOSTNAME_PORT;
-				empty2 = string.Format(empty2, new object[]
+				strHostAndPort = httpRequestWebFileManCGI.HOSTNAME_PORT;
+				strHostAndPort = string.Format(strHostAndPort, new object[]
 				{
 					"https://",
 					base.HostName,
@@ -56,15 +56,15 @@ namespace QtsHttp.FileStation.Request
 				empty = httpRequestWebFileManCGI.POST_RENAME_PATH;
 				empty = string.Format(empty, new object[]
 				{
-					empty2,
+					strHostAndPort,
 					httpRequestWebFileManCGI.FS_REQUEST_CGI,
 					sid
 				});
 			}
 			else
 			{
-				empty2 = httpRequestWebFileManCGI.HOSTNAME_PORT;
-				empty2 = string.Format(empty2, new object[]
+				strHostAndPort = httpRequestWebFileManCGI.HOSTNAME_PORT;
+				strHostAndPort = string.Format(strHostAndPort, new object[]
 				{
 					"http://",
 					base.HostName,
@@ -73,20 +73,20 @@ namespace QtsHttp.FileStation.Request
 				empty = httpRequestWebFileManCGI.POST_RENAME_PATH;
 				empty = string.Format(empty, new object[]
 				{
-					empty2,
+					strHostAndPort,
 					httpRequestWebFileManCGI.FS_REQUEST_CGI,
 					sid
 				});
 			}
 			text = Uri.EscapeDataString(text);
 			empty4 = Uri.EscapeDataString(empty4);
-			headerString1 = Uri.EscapeDataString(headerString1);
+			strNewFileName = Uri.EscapeDataString(strNewFileName);
 			empty3 = httpRequestWebFileManCGI.RENAME_DATA;
 			empty3 = string.Format(empty3, new object[]
 			{
 				text,
 				empty4,
-				headerString1
+				strNewFileName
 			});
 			empty = empty + "&" + Guid.NewGuid().ToString("N");
 
@@ -137,12 +137,12 @@ namespace QtsHttp.FileStation.Request
 		{
 			this.OperationResult = APIResult.Success;
 			string empty = string.Empty;
-			string empty2 = string.Empty;
+			string strHostAndPort = string.Empty;
 			string text = string.Empty;
 			string sid = string.Empty;
 			string text2 = string.Empty;
 			string empty3 = string.Empty;
-			string headerString1 = string.Empty;
+			string strNewFileName = string.Empty;
 			string responseValue = string.Empty;
 			if (base.RequestParam.ContainsKey("sid"))
 			{
@@ -158,13 +158,13 @@ namespace QtsHttp.FileStation.Request
 			}
 			if (base.RequestParam.ContainsKey("newfilename"))
 			{
-				headerString1 = base.RequestParam["newfilename"].ToString();
+				strNewFileName = base.RequestParam["newfilename"].ToString();
 			}
 			HttpRequestWebFileManCGI httpRequestWebFileManCGI = new HttpRequestWebFileManCGI();
 			if (base.IsSecureConn)
 			{
-				empty2 = httpRequestWebFileManCGI.HOSTNAME_PORT;
-				empty2 = string.Format(empty2, new object[]
+				strHostAndPort = httpRequestWebFileManCGI.HOSTNAME_PORT;
+				strHostAndPort = string.Format(strHostAndPort, new object[]
 				{
 					"https://",
 					base.HostName,
@@ -173,15 +173,15 @@ namespace QtsHttp.FileStation.Request
 				empty = httpRequestWebFileManCGI.POST_RENAME_PATH;
 				empty = string.Format(empty, new object[]
 				{
-					empty2,
+					strHostAndPort,
 					httpRequestWebFileManCGI.FS_REQUEST_CGI,
 					sid
 				});
 			}
 			else
 			{
-				empty2 = httpRequestWebFileManCGI.HOSTNAME_PORT;
-				empty2 = string.Format(empty2, new object[]
+				strHostAndPort = httpRequestWebFileManCGI.HOSTNAME_PORT;
+				strHostAndPort = string.Format(strHostAndPort, new object[]
 				{
 					"http://",
 					base.HostName,
@@ -190,20 +190,20 @@ namespace QtsHttp.FileStation.Request
 				empty = httpRequestWebFileManCGI.POST_RENAME_PATH;
 				empty = string.Format(empty, new object[]
 				{
-					empty2,
+					strHostAndPort,
 					httpRequestWebFileManCGI.FS_REQUEST_CGI,
 					sid
 				});
 			}
 			text2 = Uri.EscapeDataString(text2);
 			empty3 = Uri.EscapeDataString(empty3);
-			headerString1 = Uri.EscapeDataString(headerString1);
+			strNewFileName = Uri.EscapeDataString(strNewFileName);
 			text = httpRequestWebFileManCGI.RENAME_DATA;
 			text = string.Format(text, new object[]
 			{
 				text2,
 				empty3,
-				headerString1
+				strNewFileName
 			});
 			empty = empty + "&" + Guid.NewGuid().ToString("N");
 			Stream returenResponse = await base.QtsWebSocket.SendHttpRequestAsync("POST", empty, text, null);
@@ -241,7 +241,7 @@ namespace QtsHttp.FileStation.Request
 		{
 			this.OperationResult = APIResult.Success;
 			string empty = string.Empty;
-			string empty2 = string.Empty;
+			string strHostAndPort = string.Empty;
 			string empty3 = string.Empty;
 			string sid = string.Empty;
 			string destfilepath = string.Empty;
@@ -282,8 +282,8 @@ namespace QtsHttp.FileStation.Request
 			}
 			if (base.IsSecureConn)
 			{
-				empty2 = httpRequestWebFileManCGI.HOSTNAME_PORT;
-				empty2 = string.Format(empty2, new object[]
+				strHostAndPort = httpRequestWebFileManCGI.HOSTNAME_PORT;
+				strHostAndPort = string.Format(strHostAndPort, new object[]
 				{
 					"https://",
 					base.HostName,
@@ -292,7 +292,7 @@ namespace QtsHttp.FileStation.Request
 				empty = httpRequestWebFileManCGI.POST_DOWNLOAD_FILE1;
 				empty = string.Format(empty, new object[]
 				{
-					empty2,
+					strHostAndPort,
 					httpRequestWebFileManCGI.FS_REQUEST_CGI,
 					sid
 				});
@@ -300,8 +300,8 @@ namespace QtsHttp.FileStation.Request
 			}
 			else
 			{
-				empty2 = httpRequestWebFileManCGI.HOSTNAME_PORT;
-				empty2 = string.Format(empty2, new object[]
+				strHostAndPort = httpRequestWebFileManCGI.HOSTNAME_PORT;
+				strHostAndPort = string.Format(strHostAndPort, new object[]
 				{
 					"http://",
 					base.HostName,
@@ -311,7 +311,7 @@ namespace QtsHttp.FileStation.Request
 				string path = string.Format(httpRequestWebFileManCGI.FS_REQUEST_CGI, new object[0]);
 				empty = string.Format(empty, new object[]
 				{
-					empty2,
+					strHostAndPort,
 					path,
 					sid
 				});
@@ -357,7 +357,7 @@ namespace QtsHttp.FileStation.Request
 		{
 			this.OperationResult = APIResult.Success;
 			string empty = string.Empty;
-			string empty2 = string.Empty;
+			string strHostAndPort = string.Empty;
 			string empty3 = string.Empty;
 			string sid = string.Empty;
 			string destfilepath = string.Empty;
@@ -397,25 +397,25 @@ namespace QtsHttp.FileStation.Request
 			}
 			if (base.IsSecureConn)
 			{
-				empty2 = httpRequestWebFileManCGI.HOSTNAME_PORT;
-				empty2 = string.Format(empty2, new object[]
+				strHostAndPort = httpRequestWebFileManCGI.HOSTNAME_PORT;
+				strHostAndPort = string.Format(strHostAndPort, new object[]
 				{
 					"https://",
 					base.HostName,
 					base.PortNum
 				});
-				empty = string.Concat(empty2, "/", httpRequestWebFileManCGI.FS_REQUEST_CGI, downloadData);
+				empty = string.Concat(strHostAndPort, "/", httpRequestWebFileManCGI.FS_REQUEST_CGI, downloadData);
 			}
 			else
 			{
-				empty2 = httpRequestWebFileManCGI.HOSTNAME_PORT;
-				empty2 = string.Format(empty2, new object[]
+				strHostAndPort = httpRequestWebFileManCGI.HOSTNAME_PORT;
+				strHostAndPort = string.Format(strHostAndPort, new object[]
 				{
 					"http://",
 					base.HostName,
 					base.PortNum
 				});
-				empty = string.Concat(empty2, "/", httpRequestWebFileManCGI.FS_REQUEST_CGI, downloadData);
+				empty = string.Concat(strHostAndPort, "/", httpRequestWebFileManCGI.FS_REQUEST_CGI, downloadData);
 			}
 			empty = empty + "&" + Guid.NewGuid().ToString("N");
 

@@ -93,13 +93,13 @@ namespace QtsHttp.FileStation.Request
                         await DeleteFileAsync();
                         break;
                     case QTSHTTPOperationFS.Copy:
-                        await HandleParamAsync();
+                        await RequestCopyFile();
                         break;
                     case QTSHTTPOperationFS.Move:
                         await HttpFSMoveAsyncRequest();
                         break;
                     case QTSHTTPOperationFS.CreateShareLink:
-                        await GetShareLinkNetWorker(null);
+                        await RequestCreateShareLink(null);
                         break;
                     case QTSHTTPOperationFS.GetShareLinkList:
                         await getShareLinkListAsync();

@@ -74,8 +74,8 @@ namespace QtsHttp.FileStation.Request
                 strResponse = await strReader.ReadToEndAsync();
             }
 
-            DelShareLinkResponse cgiUploadStructure = Json.Parser.JasonParser.Deserialize<DelShareLinkResponse>(strResponse);
-            if (cgiUploadStructure == null || cgiUploadStructure.status != QTypeDef.Q_OK)
+            DelShareLinkResponse deleteLinkResponse = Json.Parser.JasonParser.Deserialize<DelShareLinkResponse>(strResponse);
+            if (deleteLinkResponse == null || deleteLinkResponse.status != QTypeDef.Q_OK)
             {
                 throw new QnException.QNAPIResultFailException();
             }

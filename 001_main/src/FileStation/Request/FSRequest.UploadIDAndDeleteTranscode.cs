@@ -106,7 +106,7 @@ namespace QtsHttp.FileStation.Request
             }
         }
 
-        public async void SendGetRetrunValueRequest()
+        public async void GetChunkedUploadIdByCallback()
         {
             String responseValue = String.Empty;
             String urlParams = String.Empty;

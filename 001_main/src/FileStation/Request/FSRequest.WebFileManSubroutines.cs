@@ -88,9 +88,9 @@ namespace QtsHttp.FileStation.Request
             }
             else
             {
-                string strSid1 = result.theResultWebFmCompress.sid as string;
+                string strTaskId = result.theResultWebFmCompress.sid as string;
                 string statUrl = strBaseUrl + "/cgi-bin/filemanager/utilRequest.cgi?func=compress&sid=" + strSid;
-                string bstrParameter = "&act=stat&sid=" + strSid1;
+                string bstrParameter = "&act=stat&sid=" + strTaskId;
                 int? result1 = gcFALSE;
                 do
                 {
@@ -105,11 +105,11 @@ namespace QtsHttp.FileStation.Request
                     fsWriteToStdout(this, "Trying to compress to " + strDstDir + "/" + theFSCmdStorage.getWebFileDstName() as string + ".zip.");
 
                     // The loop control, contents of a string data member
-                    string strAttr67 = result.theResultWebFmCompress.status as string;
+                    string strCompressStatus = result.theResultWebFmCompress.status as string;
                     string sTATSFIN = "FIN";
 
 
-                    if (strAttr67 == sTATSFIN)
+                    if (strCompressStatus == sTATSFIN)
                     {
                         result1 = gcTRUE;
                     }
@@ -218,9 +218,9 @@ namespace QtsHttp.FileStation.Request
             }
             else
             {
-                string strSid1 = result.theResultWebFmExtract.sid as string;
+                string strTaskId = result.theResultWebFmExtract.sid as string;
                 string statUrl = strBaseUrl + "/cgi-bin/filemanager/utilRequest.cgi?func=extract&sid=" + strSid;
-                string bstrParameter = "&act=stat&sid=" + strSid1;
+                string bstrParameter = "&act=stat&sid=" + strTaskId;
                 int? result1 = gcFALSE;
                 do
                 {
@@ -235,11 +235,11 @@ namespace QtsHttp.FileStation.Request
                     fsWriteToStdout(this, "Trying to extract " + theFSCmdStorage.getWebFileSrcName() as string);
 
                     // The loop control, contents of a string data member
-                    string strAttr77 = result.theResultWebFmExtract.status as string;
+                    string strExtractStatus = result.theResultWebFmExtract.status as string;
                     string sTATSFIN = "FIN";
 
 
-                    if (strAttr77 == sTATSFIN)
+                    if (strExtractStatus == sTATSFIN)
                     {
                         result1 = gcTRUE;
                     }
@@ -471,8 +471,7 @@ namespace QtsHttp.FileStation.Request
             strParameters += "<type>" + theFSCmdStorage.getWebFileChunkUploadType() as string + "</type>";
             strParameters += "<dest_file_total>" + (theFSCmdStorage.getWebFileDstTotal() as uint?).ToString() + "</dest_file_total>";
 
-            string strTotalSra = theFSCmdStorage.getWebFileSrcName() as string;
-            strParameters += "<filename enc=\"UTF" + "-8" + "\">" + strTotalSra + "</filename>";
+            strParameters += "<filename enc=\"UTF" + "-8" + "\">" + theFSCmdStorage.getWebFileSrcName() + "</filename>";
             strParameters += "<overwrite>" + (theFSCmdStorage.getWebFileOverwrite() as bool? == true ? "1" : "0") + "</overwrite>";
             strParameters += "<total_size>" + uFileSize.ToString() + "</total_size>";
             strParameters += "<offset>" + offset.ToString() + "</offset>";

@@ -195,7 +195,7 @@ namespace QtsHttp.FileStation.Request
                     DeleteFile();
                     break;
                 case QTSHTTPOperationFS.Copy:
-                    HandleParamAsyncImpl();
+                    CopyFileByCallback();
                     break;
                 case QTSHTTPOperationFS.Move:
                     WebFileManMoveFileAsync();
@@ -243,10 +243,10 @@ namespace QtsHttp.FileStation.Request
                     DeleteVideoTranscodeFileAsync();
                     break;
                 case QTSHTTPOperationFS.CreateChunkedUploadID:
-                    SendGetRetrunValueRequest();
+                    GetChunkedUploadIdByCallback();
                     break;
                 case QTSHTTPOperationFS.ChunkedUpload:
-                    HandleUpload();
+                    ChunkedUploadFileByCallback();
                     break;
                 case QTSHTTPOperationFS.DeleteChunkedUploadFile:
                     DeleteChunkedUploadFile();
@@ -330,7 +330,7 @@ namespace QtsHttp.FileStation.Request
                     await RequestListExtractDirectoryFilesAsync();
                     break;
                 case QTSHTTPOperationFS.ExtractedFile:
-                    await CompressExtractfileSync();
+                    await RequestExtractFile();
                     break;
                 case QTSHTTPOperationFS.GetDomainIPList:
                     await GetDomainIPList();

@@ -254,8 +254,7 @@ namespace QtsHttp.FileStation.RequestBase
         }
         public virtual Stream ResponseDownloadStream()
         {
-            Stream downloadStream = null;
-            return downloadStream;
+            return null;
         }
         public virtual string ResponseFirmwareVersion()
         {
