@@ -239,7 +239,7 @@ namespace QtsHttp.FileStation.Request
                                 UploadFileResponse uploadFileResponse = null;
                                 uploadFileResponse = JasonParser.Deserialize<UploadFileResponse>(responseValue);
 
-                                if (uploadFileResponse == null || uploadFileResponse.status != (int)QTypeDef.Q_OK)
+                                if (uploadFileResponse == null || uploadFileResponse.status != QTypeDef.Q_OK)
                                 {
                                     if (uploadFileResponse != null && uploadFileResponse.status == 4)
                                         OperationResult = APIResult.FailureFilePermissionDenied;

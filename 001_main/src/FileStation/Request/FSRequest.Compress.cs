@@ -120,7 +120,7 @@ namespace QtsHttp.FileStation.Request
                 {
                     OperationResult = APIResult.Failure;
                 }
-                else if (JsonResponse.status == 1)
+                else if (JsonResponse.status == QTypeDef.Q_OK)
                 {
                     FSProcessid = JsonResponse.pid.ToString();
                     OperationResult = APIResult.Success;
@@ -160,7 +160,7 @@ namespace QtsHttp.FileStation.Request
                             if (progress == null)
                                 throw new QNAPIResultFailException();
                             nStatus = progress.status;
-                            if (nStatus == 1)
+                            if (nStatus == QTypeDef.Q_OK)
                             {
                                 nPercent = 100;
                                 OperationResult = APIResult.Success;
@@ -320,7 +320,7 @@ namespace QtsHttp.FileStation.Request
                 throw new QNAPIResultFailException();
             }
 
-            if (JsonResponse.status == 1)
+            if (JsonResponse.status == QTypeDef.Q_OK)
             {
                 FSProcessid = JsonResponse.pid.ToString();
                 OperationResult = APIResult.Success;
@@ -366,7 +366,7 @@ namespace QtsHttp.FileStation.Request
                             throw new QNAPIResultFailException();
                         }
                         status = ProgressResponse.status;
-                        if (status == 1)
+                        if (status == QTypeDef.Q_OK)
                         {
                             //已解壓縮或壓縮完成
                             ress = 100;

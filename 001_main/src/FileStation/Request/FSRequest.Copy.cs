@@ -132,7 +132,7 @@ namespace QtsHttp.FileStation.Request
                     {
                         OperationResult = APIResult.Failure;
                     }
-                    else if (jsonResp.status == 1)
+                    else if (jsonResp.status == WebFileManDataStructure.QTypeDef.Q_OK)
                     {
                         FSProcessid = jsonResp.pid.ToString();
                         OperationResult = APIResult.Success;
@@ -338,7 +338,7 @@ namespace QtsHttp.FileStation.Request
             {
                 throw new Comm.QnException.QNAPIResultFailException();
             }
-            else if (jsonResp.status == 1)
+            else if (jsonResp.status == WebFileManDataStructure.QTypeDef.Q_OK)
             {
                 FSProcessid = jsonResp.pid.ToString();
                 OperationResult = APIResult.Success;

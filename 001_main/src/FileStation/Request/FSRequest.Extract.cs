@@ -114,7 +114,7 @@ namespace QtsHttp.FileStation.Request
                 }
                 else
                 {
-                    if (cmpExtractResp.status == 1)
+                    if (cmpExtractResp.status == QTypeDef.Q_OK)
                     {
                         this.FSProcessid = cmpExtractResp.pid.ToString();
                         this.OperationResult = APIResult.Success;
@@ -198,7 +198,7 @@ namespace QtsHttp.FileStation.Request
 
                             nStatus = excProgress.status;
 
-                            if (nStatus == 1)
+                            if (nStatus == QTypeDef.Q_OK)
                             {
                                 nPercent = 100;
                                 this.OperationResult = APIResult.Success;

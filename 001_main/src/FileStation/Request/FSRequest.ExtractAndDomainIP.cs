@@ -95,7 +95,7 @@ namespace QtsHttp.FileStation.Request
             {
                 throw new QNAPIResultFailException();
             }
-            if (respCGI.status == 1)
+            if (respCGI.status == QTypeDef.Q_OK)
             {
                 this.FSProcessid = respCGI.pid.ToString();
                 this.OperationResult = APIResult.Success;

@@ -93,7 +93,7 @@ namespace QtsHttp.FileStation.Request
 
                 LoginResponse respon = null;
                 respon = JasonParser.Deserialize<LoginResponse>(responseValue);
-                if (respon == null || respon.status != (int)QTypeDef.Q_OK)
+                if (respon == null || respon.status != QTypeDef.Q_OK)
                 {
                     base.OperationResult = APIResult.Failure;
                     responseCTX.lResult = APIResult.Failure;
@@ -194,7 +194,7 @@ namespace QtsHttp.FileStation.Request
 
             LoginResponse respon = null;
             respon = JasonParser.Deserialize<LoginResponse>(responseValue);
-            if (respon == null || respon.status != (int)QTypeDef.Q_OK)
+            if (respon == null || respon.status != QTypeDef.Q_OK)
             {
                 throw new QNauthorizationFailedException();
             }
@@ -275,7 +275,7 @@ namespace QtsHttp.FileStation.Request
 
                 LogoutResponse respon = null;
                 respon = JasonParser.Deserialize<LogoutResponse>(responseValue);
-                if (respon == null || respon.status != (int)QTypeDef.Q_OK)
+                if (respon == null || respon.status != QTypeDef.Q_OK)
                 {
                     this.OperationResult = APIResult.Failure;
                 }
@@ -347,7 +347,7 @@ namespace QtsHttp.FileStation.Request
 
             LogoutResponse respon = null;
             respon = JasonParser.Deserialize<LogoutResponse>(responseValue);
-            if (respon == null || respon.status != (int)QTypeDef.Q_OK)
+            if (respon == null || respon.status != QTypeDef.Q_OK)
             {
                 throw new QNAPIResultFailException();
             }

@@ -89,7 +89,7 @@ namespace QtsHttp.FileStation.Request
             if (startMoveFileResponse == null)
                 throw new QNAPIResultFailException();
 
-            if (startMoveFileResponse.status == 1)
+            if (startMoveFileResponse.status == QTypeDef.Q_OK)
             {
                 this.FSProcessid = startMoveFileResponse.pid.ToString();
                 this.OperationResult = APIResult.Success;

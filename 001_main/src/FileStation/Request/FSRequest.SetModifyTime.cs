@@ -84,7 +84,7 @@ namespace QtsHttp.FileStation.Request
                 throw new QNAPIResultFailException();
             if (jsonDeserializeGetFileStatusResponse.status == 4)
                 throw new QNfilePermissionDeniedException();
-            if (jsonDeserializeGetFileStatusResponse.status != 1)
+            if (jsonDeserializeGetFileStatusResponse.status != QTypeDef.Q_OK)
                 throw new QNAPIResultFailException();
 
             foreach (DataItems dataItem in jsonDeserializeGetFileStatusResponse.datas)
@@ -190,7 +190,7 @@ namespace QtsHttp.FileStation.Request
                     {
                         if (jsonDeserializeGetFileStatusResponse.status == 4)
                             OperationResult = APIResult.FailureFilePermissionDenied;
-                        else if (jsonDeserializeGetFileStatusResponse.status != 1)
+                        else if (jsonDeserializeGetFileStatusResponse.status != QTypeDef.Q_OK)
                             OperationResult = APIResult.Failure;
                         else
                         {

@@ -87,7 +87,7 @@ namespace QtsHttp.FileStation.Request
                 throw (new QNAPIResultFailException());
             }
 
-            if (videoTransCodeResponse.status == 1)  // 1 = success
+            if (videoTransCodeResponse.status == WebFileManDataStructure.QTypeDef.Q_OK)
             {
                 FSProcessid = videoTransCodeResponse.pid.ToString();
                 OperationResult = APIResult.Success;

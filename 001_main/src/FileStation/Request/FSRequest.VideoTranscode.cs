@@ -106,7 +106,7 @@ namespace QtsHttp.FileStation.Request
                 }
                 else
                 {
-                    if (JsonResponse.status == 1)
+                    if (JsonResponse.status == WebFileManDataStructure.QTypeDef.Q_OK)
                     {
                         FSProcessid = JsonResponse.pid.ToString();
                         OperationResult = APIResult.Success;
@@ -205,7 +205,7 @@ namespace QtsHttp.FileStation.Request
             if (JsonResponse == null)
                 throw new QNAPIResultFailException();
 
-            if (JsonResponse.status == 1)
+            if (JsonResponse.status == WebFileManDataStructure.QTypeDef.Q_OK)
             {
                 FSProcessid = JsonResponse.pid.ToString();
                 OperationResult = APIResult.Success;
@@ -299,7 +299,7 @@ namespace QtsHttp.FileStation.Request
                 }
                 else
                 {
-                    if (JsonResponse.status == 1)
+                    if (JsonResponse.status == WebFileManDataStructure.QTypeDef.Q_OK)
                     {
                         FSProcessid = JsonResponse.pid.ToString();
                         OperationResult = APIResult.Success;
@@ -392,7 +392,7 @@ namespace QtsHttp.FileStation.Request
             if (JsonResponse == null)
                 throw new QNAPIResultFailException();
 
-            if (JsonResponse.status == 1)
+            if (JsonResponse.status == WebFileManDataStructure.QTypeDef.Q_OK)
             {
                 FSProcessid = JsonResponse.pid.ToString();
                 OperationResult = APIResult.Success;

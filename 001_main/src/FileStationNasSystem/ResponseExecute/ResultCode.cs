@@ -1,5 +1,6 @@
 using QtsHttp.Comm;
 using QtsHttp.FileStation.JsonResponse;
+using QtsHttp.FileStation.WebFileManDataStructure;
 using QtsHttp.Json.Parser;
 
 namespace QtsHttp.FileStationNasSystem.ResponseExecute
@@ -80,7 +81,7 @@ namespace QtsHttp.FileStationNasSystem.ResponseExecute
         public static string ParseLoginSid(string strResponse)
         {
             LoginResponse response = JasonParser.Deserialize<LoginResponse>(strResponse);
-            if (response == null || response.status != 1 || string.IsNullOrEmpty(response.sid))
+            if (response == null || response.status != QTypeDef.Q_OK || string.IsNullOrEmpty(response.sid))
                 return string.Empty;
             return response.sid;
         }
