@@ -227,13 +227,13 @@ namespace QtsHttp.ServerAPI
                 FSRequestList.Add(req);
             }
 
-			List<FileEntry> sss = new List<FileEntry>() {};
+			List<FileEntry> foundFiles = new List<FileEntry>() {};
             try
             {
                 status = await req.Send();
 
                 if (status == APIResult.Success) {
-                    sss = req.ResponseFileList();
+                    foundFiles = req.ResponseFileList();
 				}
             }
             catch (Exception ex)
@@ -259,7 +259,7 @@ namespace QtsHttp.ServerAPI
                 }
             }
 			
-			return sss;
+			return foundFiles;
         }
 
         public async Task<IRequestBase> SearchAsync(string strPath, string strQuery, int nFileLimit, object objExtData, AsyncResponseCallback pfHttpFSCallback)
@@ -388,13 +388,13 @@ namespace QtsHttp.ServerAPI
                 FSRequestList.Add(req);
             }
 
-			FileStatus sss = new FileStatus();
+			FileStatus foundFileStatus = new FileStatus();
             try
             {
                 status = await req.Send();
 
                 if (status == APIResult.Success) {
-                    sss = req.ResponseFileStatus();
+                    foundFileStatus = req.ResponseFileStatus();
 				}
             }
             catch (Exception ex)
@@ -420,7 +420,7 @@ namespace QtsHttp.ServerAPI
                 }
             }
 			
-			return sss;
+			return foundFileStatus;
         }
     }
 }

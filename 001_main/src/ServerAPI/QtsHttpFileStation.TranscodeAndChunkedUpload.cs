@@ -108,7 +108,7 @@ namespace QtsHttp.ServerAPI
             #endregion // operation control parameters
 
             #region asynchrous control parameters
-            reqCTX.objExtData = (object)objExtData;
+            reqCTX.objExtData = objExtData;
             reqCTX.HttpFSSyncProgressCallback = pfHttpFSCallback;
             reqCTX.HttpFSResponseCallback = null;
             #endregion // asynchrous control parameters
@@ -248,7 +248,7 @@ namespace QtsHttp.ServerAPI
             #endregion // operation control parameters
 
             #region asynchrous control parameters
-            reqCTX.objExtData = (object)objExtData;
+            reqCTX.objExtData = objExtData;
             reqCTX.HttpFSSyncProgressCallback = null;
             reqCTX.HttpFSResponseCallback = pfHttpFSCallback;
             #endregion // asynchrous control parameters
@@ -270,7 +270,7 @@ namespace QtsHttp.ServerAPI
 
             if (retCode == APIResult.Success)
             {
-                return (FSRequest)request;
+                return request;
             }
 
             return null;
@@ -432,7 +432,7 @@ namespace QtsHttp.ServerAPI
             #endregion // operation control parameters
 
             #region asynchrous control parameters
-            reqCTX.objExtData = (object)objExtData;
+            reqCTX.objExtData = objExtData;
             reqCTX.HttpFSSyncProgressCallback = null;
             reqCTX.HttpFSResponseCallback = pfHttpFSCallback;
             #endregion // asynchrous control parameters
@@ -454,7 +454,7 @@ namespace QtsHttp.ServerAPI
 
             if (retCode == APIResult.Success)
             {
-                return (FSRequest)request;
+                return request;
             }
 
             return null;
@@ -607,7 +607,7 @@ namespace QtsHttp.ServerAPI
             #endregion // operation control parameters
 
             #region asynchrous control parameters
-            reqCTX.objExtData = (object)objExtData;
+            reqCTX.objExtData = objExtData;
             reqCTX.HttpFSSyncProgressCallback = null;
             reqCTX.HttpFSResponseCallback = pfHttpFSCallback;
             #endregion // asynchrous control parameters
@@ -629,7 +629,7 @@ namespace QtsHttp.ServerAPI
 
             if (retCode == APIResult.Success)
             {
-                return (FSRequest)request;
+                return request;
             }
 
             return null;
@@ -783,7 +783,7 @@ namespace QtsHttp.ServerAPI
             #endregion // operation control parameters
 
             #region asynchrous control parameters
-            reqCTX.objExtData = (object)objExtData;
+            reqCTX.objExtData = objExtData;
             reqCTX.HttpFSSyncProgressCallback = null;
             reqCTX.HttpFSResponseCallback = pfHttpFSCallback;
             #endregion // asynchrous control parameters
@@ -805,7 +805,7 @@ namespace QtsHttp.ServerAPI
 
             if (retCode == APIResult.Success)
             {
-                return (FSRequest)request;
+                return request;
             }
 
             return null;
@@ -961,7 +961,7 @@ namespace QtsHttp.ServerAPI
             #endregion // operation control parameters
 
             #region asynchrous control parameters
-            reqCTX.objExtData = (object)objExtData;
+            reqCTX.objExtData = objExtData;
             reqCTX.HttpFSSyncProgressCallback = null;
             reqCTX.HttpFSResponseCallback = pfHttpFSCallback;
             #endregion // asynchrous control parameters
@@ -983,7 +983,7 @@ namespace QtsHttp.ServerAPI
 
             if (retCode == APIResult.Success)
             {
-                return (FSRequest)request;
+                return request;
             }
 
             return null;
@@ -1187,7 +1187,7 @@ namespace QtsHttp.ServerAPI
 
             if (retCode == APIResult.Success)
             {
-                return (FSRequest)request;
+                return request;
             }
 
             return null;
@@ -1377,7 +1377,7 @@ namespace QtsHttp.ServerAPI
 
             if (retCode == APIResult.Success)
             {
-                return (FSRequest)request;
+                return request;
             }
             return null;
 
@@ -1563,7 +1563,7 @@ namespace QtsHttp.ServerAPI
             #endregion // operation control parameters
 
             #region asynchrous control parameters
-            reqCTX.objExtData = (object)objExtData;
+            reqCTX.objExtData = objExtData;
             reqCTX.HttpFSSyncProgressCallback = null;
             reqCTX.HttpFSResponseCallback = pfHttpFSCallback;
             #endregion // asynchrous control parameters
@@ -1587,7 +1587,7 @@ namespace QtsHttp.ServerAPI
 
             if (retCode == APIResult.Success)
             {
-                return (FSRequest)request;
+                return request;
             }
 
             return null;

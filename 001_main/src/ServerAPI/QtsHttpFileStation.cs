@@ -40,14 +40,14 @@ namespace QtsHttp.ServerAPI
 
             this.ServerInfo = new ServerInfo();
             this.ServerInfo.HostName = string.Empty;
-            this.ServerInfo.PortNumber = (long)0;
+            this.ServerInfo.PortNumber = 0;
             this.ServerInfo.UserName = string.Empty;
             this.ServerInfo.Password = string.Empty;
             this.ServerInfo.IsSecureMode = false;
             this.ServerInfo.ComputerName = string.Empty;
 
             this.AgentName = "ZENRATECQtsHttpC#SDKforWindowsStore1.0.0";//Default value
-            this.TimeOutMillSec = (Int32)30000;//Default value
+            this.TimeOutMillSec = 30000;//Default value
             this.FSRequestList = new List<FSRequest>();
 
         }

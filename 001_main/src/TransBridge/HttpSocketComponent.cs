@@ -1069,9 +1069,9 @@ namespace QtsHttp.TransBridge
                 //Multipart Files handle
                 requestStream.Write(boundarybytes, 0, boundarybytes.Length);
                 string fileFormdataTmp = "Content-Disposition: form-data; name=\"{0}\"; filename=\"{1}\"\r\nContent-Type: {2}\r\n\r\n";
-                string filename = "Filedata";
-                string fileFormdata = "application/octet-stream";
-                string header = string.Format(fileFormdataTmp, filename, requestUploadPath, fileFormdata);
+                string fileFieldName = "Filedata";
+                string fileContentType = "application/octet-stream";
+                string header = string.Format(fileFormdataTmp, fileFieldName, requestUploadPath, fileContentType);
                 byte[] headerbytes = Encoding.UTF8.GetBytes(header);
                 requestStream.Write(headerbytes, 0, headerbytes.Length);                
 
