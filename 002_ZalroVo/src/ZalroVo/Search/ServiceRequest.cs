@@ -151,33 +151,33 @@ namespace ZalroVo.Search
             ckCmdPacket[6] = 'C';
             ckCmdPacket[7] = 'l';
 
-            Byte[] x = new Byte[16];
+            Byte[] packetBytes = new Byte[16];
             int buf_num = 0;
             int num = 0;
-            string zero = string.Empty;
+            string hexText = string.Empty;
 
             foreach (char b in ckCmdPacket)
             {
                 if (b == '\0')
-                    x[buf_num++] = 0;
+                    packetBytes[buf_num++] = 0;
                 else
                 {
                     num = Convert.ToInt32(b);
-                    zero = string.Format("{0:X}", num);
-                    x[buf_num++] = (byte)Convert.ToInt32(zero, 16);
+                    hexText = string.Format("{0:X}", num);
+                    packetBytes[buf_num++] = (byte)Convert.ToInt32(hexText, 16);
                 }
             } // foreach()
 
             FinderCmdHeader buf;
-            buf.SeqNum = Convert.ToUInt16(0);
-            buf.Cmd = Convert.ToUInt16(1);
-            buf.Result = Convert.ToUInt16(0);
-            buf.pad = Convert.ToUInt16(0);
+            buf.SeqNum = 0;
+            buf.Cmd = 1;
+            buf.Result = 0;
+            buf.pad = 0;
 
-            this.ConvertUshortToByteHex(ref x, ref buf_num, buf.SeqNum);
-            this.ConvertUshortToByteHex(ref x, ref buf_num, buf.Cmd);
-            this.ConvertUshortToByteHex(ref x, ref buf_num, buf.Result);
-            this.ConvertUshortToByteHex(ref x, ref buf_num, buf.pad);
+            this.ConvertUshortToByteHex(ref packetBytes, ref buf_num, buf.SeqNum);
+            this.ConvertUshortToByteHex(ref packetBytes, ref buf_num, buf.Cmd);
+            this.ConvertUshortToByteHex(ref packetBytes, ref buf_num, buf.Result);
+            this.ConvertUshortToByteHex(ref packetBytes, ref buf_num, buf.pad);
 
             this.socket.MessageReceived += this.SocketOnMessageReceived;
 
@@ -189,7 +189,7 @@ namespace ZalroVo.Search
             {
                 using (var writer = new DataWriter(stream))
                 {
-                    writer.WriteBytes(x);
+                    writer.WriteBytes(packetBytes);
                     await writer.StoreAsync();
                 }
             }
@@ -421,10 +421,10 @@ namespace ZalroVo.Search
             {
                 // 3 bytes form the release version, and 1 byte for beta version
                 if (buf[1] == BETA_PROTOCOL_VERSION_MARK)
-                    nasFwVersion = String.Format("{0}.{1}.{2}", (int)(buf[0] >> 4), (int)(buf[0] & 0x0F),
+                    nasFwVersion = String.Format("{0}.{1}.{2}", buf[0] >> 4, buf[0] & 0x0F,
                         System.Text.Encoding.UTF8.GetString(buf,2,1));
                 else
-                    nasFwVersion = String.Format("{0}.{1}{2}{3}", (int)(buf[0] >> 4), (int)(buf[0] & 0x0F),
+                    nasFwVersion = String.Format("{0}.{1}{2}{3}", buf[0] >> 4, buf[0] & 0x0F,
                         System.Text.Encoding.UTF8.GetString(buf,1,1), System.Text.Encoding.UTF8.GetString(buf,2,1));
             }
             else
@@ -433,11 +433,11 @@ namespace ZalroVo.Search
                 if (buf[1] == BETA_PROTOCOL_VERSION_MARK)
                 {
                     nasFwVersion = String.Format("{0}.{1}",
-                        (int)(buf[0] >> 4), (int)(buf[0] & 0x0F));
+                        buf[0] >> 4, buf[0] & 0x0F);
                 }
                 else {
                     nasFwVersion = String.Format("{0}.{1}{2}",
-                        (int)(buf[0] >> 4), (int)(buf[0] & 0x0F), System.Text.Encoding.UTF8.GetString(buf,1,1));
+                        buf[0] >> 4, buf[0] & 0x0F, System.Text.Encoding.UTF8.GetString(buf,1,1));
                 }
             }
             return nasFwVersion;
