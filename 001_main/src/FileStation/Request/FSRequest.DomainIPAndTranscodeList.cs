@@ -25,10 +25,10 @@ namespace QtsHttp.FileStation.Request
             string requestUri    = string.Empty;
             string hostPortVersion = string.Empty;
             string responseValue = string.Empty;
-            string myCloudID      = string.Empty;
+            string strSessionId      = string.Empty;
             
             if (this.RequestParam.ContainsKey("sid"))
-                myCloudID = this.RequestParam["sid"];
+                strSessionId = this.RequestParam["sid"];
 
             HttpRequestWebFileManCGI httpRequest = new HttpRequestWebFileManCGI();
             
@@ -38,7 +38,7 @@ namespace QtsHttp.FileStation.Request
                 hostPortVersion  = string.Format(hostPortVersion, "https://" ,this.HostName , this.PortNum );
 
                 requestUri       = httpRequest.POST_GET_DOMAIN_IP_LIST;
-                requestUri       = string.Format(requestUri, hostPortVersion, httpRequest.FS_REQUEST_CGI, myCloudID);
+                requestUri       = string.Format(requestUri, hostPortVersion, httpRequest.FS_REQUEST_CGI, strSessionId);
             }
             else
             {
@@ -46,7 +46,7 @@ namespace QtsHttp.FileStation.Request
                 hostPortVersion  = string.Format(hostPortVersion, "http://" ,this.HostName , this.PortNum );
 
                 requestUri       = httpRequest.POST_GET_DOMAIN_IP_LIST;
-                requestUri       = string.Format(requestUri, hostPortVersion, httpRequest.FS_REQUEST_CGI, myCloudID);
+                requestUri       = string.Format(requestUri, hostPortVersion, httpRequest.FS_REQUEST_CGI, strSessionId);
             }
 
             requestUri += "&" + Guid.NewGuid().ToString("N");

@@ -34,7 +34,7 @@ namespace QtsHttp.FileStation.Request
             String strExtractList = "";
             String strExtractPathMode = "";
             UInt64 partTotalfileNum = 0;
-            UInt64 strOverWrite = 0;
+            UInt64 nOverWrite = 0;
 
             if (this.RequestParam.ContainsKey("sid"))
                 strSid = this.RequestParam["sid"];
@@ -53,7 +53,7 @@ namespace QtsHttp.FileStation.Request
             if (this.RequestParam1.ContainsKey("partTotalFileNum"))
                 partTotalfileNum = this.RequestParam1["partTotalFileNum"];
             if (this.RequestParam1.ContainsKey("overWrite"))
-                strOverWrite = this.RequestParam1["overWrite"];
+                nOverWrite = this.RequestParam1["overWrite"];
             strExtractFile = Uri.EscapeDataString(strExtractFile);
             ExtractDestPath = Uri.EscapeDataString(ExtractDestPath);
             // each name in the list is escaped where the list is built
@@ -75,7 +75,7 @@ namespace QtsHttp.FileStation.Request
             }
 
             string strPostData = webFileManCGI.EXTRACT_FILE_DATA;
-            strPostData = string.Format(strPostData, strExtractFile, ExtractDestPath, strPassword, strExtractMode, strOverWrite, strExtractPathMode, partTotalfileNum, strExtractList);
+            strPostData = string.Format(strPostData, strExtractFile, ExtractDestPath, strPassword, strExtractMode, nOverWrite, strExtractPathMode, partTotalfileNum, strExtractList);
 
             strUri = strUri + "&" + Guid.NewGuid().ToString("N");
             var reciveData = await this.QtsWebSocket.SendHttpRequestAsync("POST", strUri, strPostData);

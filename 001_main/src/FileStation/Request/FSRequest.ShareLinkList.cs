@@ -106,12 +106,12 @@ namespace QtsHttp.FileStation.Request
                     else
                     {
 
-                        foreach (ShareLinkInfoDatas sstr in responseDatas.datas)
+                        foreach (ShareLinkInfoDatas shareLinkData in responseDatas.datas)
                         {
                             ShareLink shareLinkStruct = new ShareLink();
-                            shareLinkStruct.URL = sstr.download_link;
-                            shareLinkStruct.ExpireTime = sstr.expire_time.ToString(); ;
-                            shareLinkStruct.FileName = sstr.filename;
+                            shareLinkStruct.URL = shareLinkData.download_link;
+                            shareLinkStruct.ExpireTime = shareLinkData.expire_time.ToString(); ;
+                            shareLinkStruct.FileName = shareLinkData.filename;
                             this.vShareLinksList.Add(shareLinkStruct);
                         }
 
@@ -214,12 +214,12 @@ namespace QtsHttp.FileStation.Request
                 throw new Comm.QnException.QNAPIResultFailException();
             }
 
-            foreach (ShareLinkInfoDatas sstr in responseDatas.datas)
+            foreach (ShareLinkInfoDatas shareLinkData in responseDatas.datas)
             {
                 ShareLink shareLinkStruct = new ShareLink();
-                shareLinkStruct.URL = sstr.download_link;
-                shareLinkStruct.ExpireTime = sstr.expire_time.ToString(); ;
-                shareLinkStruct.FileName = sstr.filename;
+                shareLinkStruct.URL = shareLinkData.download_link;
+                shareLinkStruct.ExpireTime = shareLinkData.expire_time.ToString(); ;
+                shareLinkStruct.FileName = shareLinkData.filename;
                 this.vShareLinksList.Add(shareLinkStruct);
             }
 
