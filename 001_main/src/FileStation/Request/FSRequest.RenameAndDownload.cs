@@ -23,7 +23,7 @@ namespace QtsHttp.FileStation.Request
 			string empty3 = string.Empty;
 			string sid = string.Empty;
 			string text = string.Empty;
-			string empty4 = string.Empty;
+			string renameFileName = string.Empty;
 			string strNewFileName = string.Empty;
 			string responseValue = string.Empty;
 			ResponseCTX responseCTX = new ResponseCTX();
@@ -37,7 +37,7 @@ namespace QtsHttp.FileStation.Request
 			}
 			if (base.RequestParam.ContainsKey("filename"))
 			{
-				empty4 = base.RequestParam["filename"].ToString();
+				renameFileName = base.RequestParam["filename"].ToString();
 			}
 			if (base.RequestParam.ContainsKey("newfilename"))
 			{
@@ -79,13 +79,13 @@ namespace QtsHttp.FileStation.Request
 				});
 			}
 			text = Uri.EscapeDataString(text);
-			empty4 = Uri.EscapeDataString(empty4);
+			renameFileName = Uri.EscapeDataString(renameFileName);
 			strNewFileName = Uri.EscapeDataString(strNewFileName);
 			empty3 = httpRequestWebFileManCGI.RENAME_DATA;
 			empty3 = string.Format(empty3, new object[]
 			{
 				text,
-				empty4,
+				renameFileName,
 				strNewFileName
 			});
 			empty = empty + "&" + Guid.NewGuid().ToString("N");
@@ -140,7 +140,7 @@ namespace QtsHttp.FileStation.Request
 			string strHostAndPort = string.Empty;
 			string text = string.Empty;
 			string sid = string.Empty;
-			string text2 = string.Empty;
+			string renameFolderPath = string.Empty;
 			string empty3 = string.Empty;
 			string strNewFileName = string.Empty;
 			string responseValue = string.Empty;
@@ -150,7 +150,7 @@ namespace QtsHttp.FileStation.Request
 			}
 			if (base.RequestParam.ContainsKey("folderpath"))
 			{
-				text2 = base.RequestParam["folderpath"].ToString();
+				renameFolderPath = base.RequestParam["folderpath"].ToString();
 			}
 			if (base.RequestParam.ContainsKey("filename"))
 			{
@@ -195,13 +195,13 @@ namespace QtsHttp.FileStation.Request
 					sid
 				});
 			}
-			text2 = Uri.EscapeDataString(text2);
+			renameFolderPath = Uri.EscapeDataString(renameFolderPath);
 			empty3 = Uri.EscapeDataString(empty3);
 			strNewFileName = Uri.EscapeDataString(strNewFileName);
 			text = httpRequestWebFileManCGI.RENAME_DATA;
 			text = string.Format(text, new object[]
 			{
-				text2,
+				renameFolderPath,
 				empty3,
 				strNewFileName
 			});

@@ -91,7 +91,7 @@ namespace QtsHttp.FileStation.Request
                 string strTaskId = result.theResultWebFmCompress.sid as string;
                 string statUrl = strBaseUrl + "/cgi-bin/filemanager/utilRequest.cgi?func=compress&sid=" + strSid;
                 string bstrParameter = "&act=stat&sid=" + strTaskId;
-                int? result1 = gcFALSE;
+                int? nFinished = gcFALSE;
                 do
                 {
                     strResult = await theArpcHttp.RequestPOST(statUrl, bstrParameter, "application/x-www-form-urlencoded; charset=UTF-8") as string;
@@ -111,12 +111,12 @@ namespace QtsHttp.FileStation.Request
 
                     if (strCompressStatus == sTATSFIN)
                     {
-                        result1 = gcTRUE;
+                        nFinished = gcTRUE;
                     }
 
                     Thread.Sleep(10);
 
-                } while (result1 == gcFALSE);
+                } while (nFinished == gcFALSE);
                 if (fsGetSuccStatus(this, result) == (int?)gcTRUE)
                 {
                     fsWriteToStdout(this, "Compress finishes.");
@@ -221,7 +221,7 @@ namespace QtsHttp.FileStation.Request
                 string strTaskId = result.theResultWebFmExtract.sid as string;
                 string statUrl = strBaseUrl + "/cgi-bin/filemanager/utilRequest.cgi?func=extract&sid=" + strSid;
                 string bstrParameter = "&act=stat&sid=" + strTaskId;
-                int? result1 = gcFALSE;
+                int? nFinished = gcFALSE;
                 do
                 {
                     strResult = await theArpcHttp.RequestPOST(statUrl, bstrParameter, "application/x-www-form-urlencoded; charset=UTF-8") as string;
@@ -241,12 +241,12 @@ namespace QtsHttp.FileStation.Request
 
                     if (strExtractStatus == sTATSFIN)
                     {
-                        result1 = gcTRUE;
+                        nFinished = gcTRUE;
                     }
 
                     Thread.Sleep(10);
 
-                } while (result1 == gcFALSE);
+                } while (nFinished == gcFALSE);
                 if (fsGetSuccStatus(this, result) == (int?)gcTRUE)
                 {
                     fsWriteToStdout(this, "Extract finishes.");

@@ -219,8 +219,8 @@ namespace QtsHttp.System.Request
 
             try
             {
-                byte[] temp22 = Encoding.UTF8.GetBytes(_returenRsponseValue);
-                var tempStream = new MemoryStream(temp22);
+                byte[] responseBytes = Encoding.UTF8.GetBytes(_returenRsponseValue);
+                var tempStream = new MemoryStream(responseBytes);
 
                 XmlSerializer serializer = new XmlSerializer(typeof(LoginResponse));
                 LoginResponse tempLoginResponse = (LoginResponse)serializer.Deserialize(tempStream);
@@ -320,9 +320,9 @@ namespace QtsHttp.System.Request
 
                 try
                 {
-                    byte[] temp22 = Encoding.UTF8.GetBytes(_returenRsponseValue);
+                    byte[] responseBytes = Encoding.UTF8.GetBytes(_returenRsponseValue);
 
-                    var tempStream = new MemoryStream(temp22);
+                    var tempStream = new MemoryStream(responseBytes);
                     XmlSerializer serializer = new XmlSerializer(typeof(LoginResponse));
                     LoginResponse tempLoginResponse = (LoginResponse)serializer.Deserialize(tempStream);
 
@@ -521,8 +521,8 @@ namespace QtsHttp.System.Request
 
             try
             {
-                byte[] temp22 = Encoding.UTF8.GetBytes(_returenRsponseValue);
-                var tempStream = new MemoryStream(temp22);
+                byte[] responseBytes = Encoding.UTF8.GetBytes(_returenRsponseValue);
+                var tempStream = new MemoryStream(responseBytes);
 
                 XmlSerializer serializer = new XmlSerializer(typeof(GetSYSSettingResponse));
                 GetSYSSettingResponse tempLoginResponse = (GetSYSSettingResponse)serializer.Deserialize(tempStream);
@@ -620,8 +620,8 @@ namespace QtsHttp.System.Request
 
                 try
                 {
-                    byte[] temp22 = Encoding.UTF8.GetBytes(_returenRsponseValue);
-                    var tempStream = new MemoryStream(temp22);
+                    byte[] responseBytes = Encoding.UTF8.GetBytes(_returenRsponseValue);
+                    var tempStream = new MemoryStream(responseBytes);
 
                     XmlSerializer serializer = new XmlSerializer(typeof(GetSYSSettingResponse));
                     GetSYSSettingResponse tempLoginResponse = (GetSYSSettingResponse)serializer.Deserialize(tempStream);
