@@ -99,7 +99,7 @@ namespace QtsHttp.FileStation.Request
                     }
 
                     ChunkUploadFileSizeResponse chunkUploadFileSizeResponse = null;
-                    chunkUploadFileSizeResponse = JasonParser.Deserialize<ChunkUploadFileSizeResponse>(responseValue);
+                    chunkUploadFileSizeResponse = JsonParser.Deserialize<ChunkUploadFileSizeResponse>(responseValue);
 
                     if (chunkUploadFileSizeResponse == null)
                     {
@@ -237,7 +237,7 @@ namespace QtsHttp.FileStation.Request
                                 uploadReturenResponse.Dispose();
 
                                 UploadFileResponse uploadFileResponse = null;
-                                uploadFileResponse = JasonParser.Deserialize<UploadFileResponse>(responseValue);
+                                uploadFileResponse = JsonParser.Deserialize<UploadFileResponse>(responseValue);
 
                                 if (uploadFileResponse == null || uploadFileResponse.status != QTypeDef.Q_OK)
                                 {

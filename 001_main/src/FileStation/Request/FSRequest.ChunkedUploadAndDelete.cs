@@ -64,7 +64,7 @@ namespace QtsHttp.FileStation.Request
 			{
 				responseValue = await sizeReader.ReadToEndAsync();
 			}
-			global::QtsHttp.FileStation.JsonResponse.ChunkUploadFileSizeResponse sizeInfo = global::QtsHttp.Json.Parser.JasonParser.Deserialize<global::QtsHttp.FileStation.JsonResponse.ChunkUploadFileSizeResponse>(responseValue);
+			global::QtsHttp.FileStation.JsonResponse.ChunkUploadFileSizeResponse sizeInfo = global::QtsHttp.Json.Parser.JsonParser.Deserialize<global::QtsHttp.FileStation.JsonResponse.ChunkUploadFileSizeResponse>(responseValue);
 			if (sizeInfo == null) throw new global::QtsHttp.Comm.QnException.QNAPIResultFailException();
 			if (sizeInfo.status == 0)
 			{
@@ -152,7 +152,7 @@ namespace QtsHttp.FileStation.Request
 				responseValue = await uploadReader.ReadToEndAsync();
 			}
 			uploadResponse.Dispose();
-			global::QtsHttp.FileStation.JsonResponse.UploadFileResponse uploadResult = global::QtsHttp.Json.Parser.JasonParser.Deserialize<global::QtsHttp.FileStation.JsonResponse.UploadFileResponse>(responseValue);
+			global::QtsHttp.FileStation.JsonResponse.UploadFileResponse uploadResult = global::QtsHttp.Json.Parser.JsonParser.Deserialize<global::QtsHttp.FileStation.JsonResponse.UploadFileResponse>(responseValue);
 			if (uploadResult == null || uploadResult.status != global::QtsHttp.FileStation.WebFileManDataStructure.QTypeDef.Q_OK)
 			{
 				if (uploadResult != null && uploadResult.status == 4) throw new global::QtsHttp.Comm.QnException.QNfilePermissionDeniedException();
@@ -212,7 +212,7 @@ namespace QtsHttp.FileStation.Request
 					responseValue = await reader.ReadToEndAsync();
 				}
 				returenResponse.Dispose();
-				global::QtsHttp.FileStation.JsonResponse.GetUploadIDResponse result = global::QtsHttp.Json.Parser.JasonParser.Deserialize<global::QtsHttp.FileStation.JsonResponse.GetUploadIDResponse>(responseValue);
+				global::QtsHttp.FileStation.JsonResponse.GetUploadIDResponse result = global::QtsHttp.Json.Parser.JsonParser.Deserialize<global::QtsHttp.FileStation.JsonResponse.GetUploadIDResponse>(responseValue);
 				if (result == null)
 				{
 					this.OperationResult = global::QtsHttp.Comm.APIResult.Failure;

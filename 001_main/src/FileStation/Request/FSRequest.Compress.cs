@@ -115,7 +115,7 @@ namespace QtsHttp.FileStation.Request
                     responseValue = await sr.ReadToEndAsync();
                 }
                 returenResponse.Dispose();
-                CompressExtractResponse JsonResponse = JasonParser.Deserialize<CompressExtractResponse>(responseValue);
+                CompressExtractResponse JsonResponse = JsonParser.Deserialize<CompressExtractResponse>(responseValue);
                 if (JsonResponse == null)
                 {
                     OperationResult = APIResult.Failure;
@@ -156,7 +156,7 @@ namespace QtsHttp.FileStation.Request
                                 progressValue = sr.ReadToEnd();
                             }
                             progressResponse.Dispose();
-                            CompressExtractProgress progress = JasonParser.Deserialize<CompressExtractProgress>(progressValue);
+                            CompressExtractProgress progress = JsonParser.Deserialize<CompressExtractProgress>(progressValue);
                             if (progress == null)
                                 throw new QNAPIResultFailException();
                             nStatus = progress.status;
@@ -314,7 +314,7 @@ namespace QtsHttp.FileStation.Request
                 responseValue = await sr.ReadToEndAsync();
             }
             returenResponse.Dispose();
-            CompressExtractResponse JsonResponse = JasonParser.Deserialize<CompressExtractResponse>(responseValue);
+            CompressExtractResponse JsonResponse = JsonParser.Deserialize<CompressExtractResponse>(responseValue);
             if (JsonResponse == null)
             {
                 throw new QNAPIResultFailException();
@@ -360,7 +360,7 @@ namespace QtsHttp.FileStation.Request
                             responseValue = await sr.ReadToEndAsync();
                             progressResponse.Dispose();
                         }
-                        CompressExtractProgress ProgressResponse = JasonParser.Deserialize<CompressExtractProgress>(responseValue);
+                        CompressExtractProgress ProgressResponse = JsonParser.Deserialize<CompressExtractProgress>(responseValue);
                         if (ProgressResponse == null)
                         {
                             throw new QNAPIResultFailException();

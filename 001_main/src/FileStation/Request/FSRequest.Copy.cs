@@ -127,7 +127,7 @@ namespace QtsHttp.FileStation.Request
                         responseValue = await reader.ReadToEndAsync();
                     }
 
-                    CopyFileResponse jsonResp = JasonParser.Deserialize<CopyFileResponse>(responseValue);
+                    CopyFileResponse jsonResp = JsonParser.Deserialize<CopyFileResponse>(responseValue);
                     if (jsonResp == null)
                     {
                         OperationResult = APIResult.Failure;
@@ -197,7 +197,7 @@ namespace QtsHttp.FileStation.Request
                                     copyResponse.Dispose();
                                 }
 
-                                MoveCopyProgressInfo progressResp = JasonParser.Deserialize<MoveCopyProgressInfo>(responseValue);
+                                MoveCopyProgressInfo progressResp = JsonParser.Deserialize<MoveCopyProgressInfo>(responseValue);
                                 if (progressResp == null || progressResp.status != WebFileManDataStructure.QTypeDef.Q_OK)
                                 {
                                     OperationResult = APIResult.Failure;
@@ -333,7 +333,7 @@ namespace QtsHttp.FileStation.Request
             }
 
             /* parse result */
-            CopyFileResponse jsonResp = JasonParser.Deserialize<CopyFileResponse>(responseValue);
+            CopyFileResponse jsonResp = JsonParser.Deserialize<CopyFileResponse>(responseValue);
             if (jsonResp == null)
             {
                 throw new Comm.QnException.QNAPIResultFailException();
@@ -391,7 +391,7 @@ namespace QtsHttp.FileStation.Request
                         copyResponse.Dispose();
                     }
                     MoveCopyProgressInfo jsonResp2 =
-                        JasonParser.Deserialize<MoveCopyProgressInfo>(responseValue);
+                        JsonParser.Deserialize<MoveCopyProgressInfo>(responseValue);
                     if (jsonResp2 == null || jsonResp2.status != WebFileManDataStructure.QTypeDef.Q_OK)
                     {
                         throw new QnException.QNAPIResultFailException();

@@ -73,7 +73,7 @@ namespace QtsHttp.FileStation.Request
             }
             returenResponse.Dispose();
 
-            CreateFolderResponse createResponseInfo = JasonParser.Deserialize<CreateFolderResponse>(responseValue);
+            CreateFolderResponse createResponseInfo = JsonParser.Deserialize<CreateFolderResponse>(responseValue);
             if (createResponseInfo == null || (createResponseInfo.status != QTypeDef.Q_OK))
             {
                 if (createResponseInfo != null && createResponseInfo.status == 2)
@@ -149,7 +149,7 @@ namespace QtsHttp.FileStation.Request
                     responseValue = await sr.ReadToEndAsync();
                 }
                 returenResponse.Dispose();
-                DeleteResponse deleteResponseInfo = JasonParser.Deserialize<DeleteResponse>(responseValue);
+                DeleteResponse deleteResponseInfo = JsonParser.Deserialize<DeleteResponse>(responseValue);
 
                 if (deleteResponseInfo == null || (deleteResponseInfo.status != QTypeDef.Q_OK))
                 {
@@ -230,7 +230,7 @@ namespace QtsHttp.FileStation.Request
             }
             copyResponse.Dispose();
 
-            DeleteResponse deleteResponseInfo=JasonParser.Deserialize<DeleteResponse>(responseValue);
+            DeleteResponse deleteResponseInfo=JsonParser.Deserialize<DeleteResponse>(responseValue);
             if (deleteResponseInfo == null || (deleteResponseInfo.status != QTypeDef.Q_OK))
             {
                 if (deleteResponseInfo != null && deleteResponseInfo.status == 4)

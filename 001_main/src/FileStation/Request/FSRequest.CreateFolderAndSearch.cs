@@ -74,7 +74,7 @@ namespace QtsHttp.FileStation.Request
                     responseValue = await read.ReadToEndAsync();
                 }
                 returenResponse.Dispose();
-                var createFolderResult = JasonParser.Deserialize<CreateFolderResponse>(responseValue);
+                var createFolderResult = JsonParser.Deserialize<CreateFolderResponse>(responseValue);
                 if (createFolderResult == null || createFolderResult.status != QTypeDef.Q_OK)
                 {
                     if (createFolderResult != null && createFolderResult.status == 2)
@@ -151,7 +151,7 @@ namespace QtsHttp.FileStation.Request
                 responseValue = await read.ReadToEndAsync();
             }
             returnValue.Dispose();
-            var getFileListResult = JasonParser.Deserialize<GetFileListResponse>(responseValue);
+            var getFileListResult = JsonParser.Deserialize<GetFileListResponse>(responseValue);
             if (getFileListResult == null)
                 throw new QNAPIResultFailException();
 
@@ -232,7 +232,7 @@ namespace QtsHttp.FileStation.Request
                     responseValue = await read.ReadToEndAsync();
                 }
                 returenResponse.Dispose();
-                var getFileListResult = JasonParser.Deserialize<GetFileListResponse>(responseValue);
+                var getFileListResult = JsonParser.Deserialize<GetFileListResponse>(responseValue);
                 if (getFileListResult == null)
                     OperationResult = APIResult.Failure;
                 else

@@ -149,7 +149,7 @@ namespace QtsHttp.FileStation.Request
 
                 streamResult.Dispose();
 
-                QtsHttp.FileStation.JsonResponse.CreShareLinkResponse response = JasonParser.Deserialize<QtsHttp.FileStation.JsonResponse.CreShareLinkResponse>(strResponse);
+                QtsHttp.FileStation.JsonResponse.CreShareLinkResponse response = JsonParser.Deserialize<QtsHttp.FileStation.JsonResponse.CreShareLinkResponse>(strResponse);
 
                 if (response == null || response.status != QTypeDef.Q_OK)
                 {
@@ -295,7 +295,7 @@ namespace QtsHttp.FileStation.Request
 
                 returenResponse.Dispose();
 
-                CreShareLinkResponse responseValue = JasonParser.Deserialize<CreShareLinkResponse>(strReponse);
+                CreShareLinkResponse responseValue = JsonParser.Deserialize<CreShareLinkResponse>(strReponse);
 
                 if (responseValue == null || responseValue.status != QTypeDef.Q_OK)
                 {
@@ -366,7 +366,7 @@ namespace QtsHttp.FileStation.Request
 
                         createResponse.Dispose();
 
-                        CreShareLinkResponse createValue = JasonParser.Deserialize<CreShareLinkResponse>(strReponse);
+                        CreShareLinkResponse createValue = JsonParser.Deserialize<CreShareLinkResponse>(strReponse);
 
                         if (createValue == null || createValue.status != QTypeDef.Q_OK)
                         {

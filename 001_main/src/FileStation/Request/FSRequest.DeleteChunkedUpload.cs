@@ -69,7 +69,7 @@ namespace QtsHttp.FileStation.Request
 				stringResult = await reader.ReadToEndAsync();
 			}
 
-			GetUploadIDResponse responseJson = JasonParser.Deserialize<GetUploadIDResponse>(stringResult);
+			GetUploadIDResponse responseJson = JsonParser.Deserialize<GetUploadIDResponse>(stringResult);
 
 			if (responseJson == null)
 			{

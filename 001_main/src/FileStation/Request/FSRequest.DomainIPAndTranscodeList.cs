@@ -65,7 +65,7 @@ namespace QtsHttp.FileStation.Request
 
             response.Dispose();
 
-            GetDomainIPResponse getDomainIPResponse = JasonParser.Deserialize<GetDomainIPResponse>(responseValue);
+            GetDomainIPResponse getDomainIPResponse = JsonParser.Deserialize<GetDomainIPResponse>(responseValue);
             if (getDomainIPResponse == null)
                 throw new QNAPIResultFailException();
             
@@ -276,7 +276,7 @@ namespace QtsHttp.FileStation.Request
 
                 returenResponse.Dispose();
 
-                GetTranscodeListResponse getTranscodeListResponse = JasonParser.Deserialize<GetTranscodeListResponse>(responseValue);
+                GetTranscodeListResponse getTranscodeListResponse = JsonParser.Deserialize<GetTranscodeListResponse>(responseValue);
                 if (getTranscodeListResponse == null)
                 {
                     OperationResult = APIResult.Failure;
@@ -372,7 +372,7 @@ namespace QtsHttp.FileStation.Request
 
             response.Dispose();
 
-            GetTranscodeListResponse getTranscodeListResponse = JasonParser.Deserialize<GetTranscodeListResponse>(responseValue);
+            GetTranscodeListResponse getTranscodeListResponse = JsonParser.Deserialize<GetTranscodeListResponse>(responseValue);
             if (getTranscodeListResponse == null)
                 throw new QNAPIResultFailException();
 

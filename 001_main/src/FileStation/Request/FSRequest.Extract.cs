@@ -106,7 +106,7 @@ namespace QtsHttp.FileStation.Request
                 returenResponse.Dispose();
                 }
 
-                cmpExtractResp = JasonParser.Deserialize<CompressExtractResponse>(responseValue);
+                cmpExtractResp = JsonParser.Deserialize<CompressExtractResponse>(responseValue);
 
                 if (cmpExtractResp == null)
                 {
@@ -183,7 +183,7 @@ namespace QtsHttp.FileStation.Request
                                 extractResponse.Dispose();
                             }
 
-                            var excProgress = JasonParser.Deserialize<CompressExtractProgress>(responseValue);
+                            var excProgress = JsonParser.Deserialize<CompressExtractProgress>(responseValue);
                             if(excProgress == null || (excProgress.status != QTypeDef.Q_OK && excProgress.status != 6))
                             {
                                 // Failure get extract status.

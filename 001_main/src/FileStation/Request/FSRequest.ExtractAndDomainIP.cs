@@ -90,7 +90,7 @@ namespace QtsHttp.FileStation.Request
             }
             reciveData.Dispose();
 
-            var respCGI = JasonParser.Deserialize<CompressExtractResponse>(response);
+            var respCGI = JsonParser.Deserialize<CompressExtractResponse>(response);
             if (respCGI == null)
             {
                 throw new QNAPIResultFailException();
@@ -128,7 +128,7 @@ namespace QtsHttp.FileStation.Request
                             response = await reader.ReadToEndAsync();
                             reciveData1.Dispose();
                         }
-                        CompressExtractProgress respCGI1 = JasonParser.Deserialize<CompressExtractProgress>(response);
+                        CompressExtractProgress respCGI1 = JsonParser.Deserialize<CompressExtractProgress>(response);
                         if (respCGI1 == null)
                         {
                             throw new QNAPIResultFailException();
@@ -269,7 +269,7 @@ namespace QtsHttp.FileStation.Request
                 returenResponse.Dispose();
 
                 // Convert Json String To C# Object
-                var domainInfo = JasonParser.Deserialize<GetDomainIPResponse>(responseValue);
+                var domainInfo = JsonParser.Deserialize<GetDomainIPResponse>(responseValue);
                 if (domainInfo == null)
                 {
                     this.OperationResult = APIResult.Failure;

@@ -153,7 +153,7 @@ namespace QtsHttp.FileStation.Request
                     }
                     returenResponse.Dispose();
 
-                    QtsHttp.FileStation.JsonResponse.ListExtractFileResponse jResponse = JasonParser.Deserialize<QtsHttp.FileStation.JsonResponse.ListExtractFileResponse>(responseValue);
+                    QtsHttp.FileStation.JsonResponse.ListExtractFileResponse jResponse = JsonParser.Deserialize<QtsHttp.FileStation.JsonResponse.ListExtractFileResponse>(responseValue);
                     
                     if (jResponse == null)
                     {
@@ -304,7 +304,7 @@ namespace QtsHttp.FileStation.Request
             }
             extData.Dispose();
 
-            QtsHttp.FileStation.JsonResponse.ListExtractFileResponse jResponse = JasonParser.Deserialize<QtsHttp.FileStation.JsonResponse.ListExtractFileResponse>(responseValue);
+            QtsHttp.FileStation.JsonResponse.ListExtractFileResponse jResponse = JsonParser.Deserialize<QtsHttp.FileStation.JsonResponse.ListExtractFileResponse>(responseValue);
                     
             if (jResponse == null)
             {

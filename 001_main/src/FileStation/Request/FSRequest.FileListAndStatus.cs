@@ -72,7 +72,7 @@ namespace QtsHttp.FileStation.Request
             }
             returenResponse.Dispose();
 
-            GetFileListResponse GetFileListJsonResp = JasonParser.Deserialize<GetFileListResponse>(responseValue);
+            GetFileListResponse GetFileListJsonResp = JsonParser.Deserialize<GetFileListResponse>(responseValue);
             if (GetFileListJsonResp == null)
             {
                 throw new QNAPIResultFailException();
@@ -146,7 +146,7 @@ namespace QtsHttp.FileStation.Request
                 }
                 returenResponse.Dispose();
 
-                GetFileStatusResponse GetFileStatusJsonResp = JasonParser.Deserialize<GetFileStatusResponse>(responseValue);
+                GetFileStatusResponse GetFileStatusJsonResp = JsonParser.Deserialize<GetFileStatusResponse>(responseValue);
                 if (GetFileStatusJsonResp == null)
                 {
                     this.OperationResult = APIResult.Failure;
@@ -238,7 +238,7 @@ namespace QtsHttp.FileStation.Request
             }
             returenResponse.Dispose();
 
-            GetFileStatusResponse GetFileStatusJsonResp = JasonParser.Deserialize<GetFileStatusResponse>(responseValue);
+            GetFileStatusResponse GetFileStatusJsonResp = JsonParser.Deserialize<GetFileStatusResponse>(responseValue);
             if (GetFileStatusJsonResp == null)
             {
                 throw new QNAPIResultFailException();

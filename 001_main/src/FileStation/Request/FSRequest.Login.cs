@@ -92,7 +92,7 @@ namespace QtsHttp.FileStation.Request
                 returenResponse.Dispose();
 
                 LoginResponse respon = null;
-                respon = JasonParser.Deserialize<LoginResponse>(responseValue);
+                respon = JsonParser.Deserialize<LoginResponse>(responseValue);
                 if (respon == null || respon.status != QTypeDef.Q_OK)
                 {
                     base.OperationResult = APIResult.Failure;
@@ -193,7 +193,7 @@ namespace QtsHttp.FileStation.Request
             returenResponse.Dispose();
 
             LoginResponse respon = null;
-            respon = JasonParser.Deserialize<LoginResponse>(responseValue);
+            respon = JsonParser.Deserialize<LoginResponse>(responseValue);
             if (respon == null || respon.status != QTypeDef.Q_OK)
             {
                 throw new QNauthorizationFailedException();
@@ -274,7 +274,7 @@ namespace QtsHttp.FileStation.Request
                 }
 
                 LogoutResponse respon = null;
-                respon = JasonParser.Deserialize<LogoutResponse>(responseValue);
+                respon = JsonParser.Deserialize<LogoutResponse>(responseValue);
                 if (respon == null || respon.status != QTypeDef.Q_OK)
                 {
                     this.OperationResult = APIResult.Failure;
@@ -346,7 +346,7 @@ namespace QtsHttp.FileStation.Request
             }
 
             LogoutResponse respon = null;
-            respon = JasonParser.Deserialize<LogoutResponse>(responseValue);
+            respon = JsonParser.Deserialize<LogoutResponse>(responseValue);
             if (respon == null || respon.status != QTypeDef.Q_OK)
             {
                 throw new QNAPIResultFailException();

@@ -84,7 +84,7 @@ namespace QtsHttp.FileStation.Request
                 strResponse = await streamReader.ReadToEndAsync();   //Success = Async
             }
 
-            MoveFileResponse startMoveFileResponse = JasonParser.Deserialize<MoveFileResponse>(strResponse);
+            MoveFileResponse startMoveFileResponse = JsonParser.Deserialize<MoveFileResponse>(strResponse);
 
             if (startMoveFileResponse == null)
                 throw new QNAPIResultFailException();
@@ -134,7 +134,7 @@ namespace QtsHttp.FileStation.Request
                         progressResponse.Dispose();
                     }
 
-                    MoveCopyProgressInfo progressInfo = JasonParser.Deserialize<MoveCopyProgressInfo>(strResponse);
+                    MoveCopyProgressInfo progressInfo = JsonParser.Deserialize<MoveCopyProgressInfo>(strResponse);
 
                     if (progressInfo == null || progressInfo.status != QTypeDef.Q_OK)
                         throw new QNAPIResultFailException();
@@ -317,7 +317,7 @@ namespace QtsHttp.FileStation.Request
 
                 returenResponse.Dispose();
 
-                var shareLinkResponse = JasonParser.Deserialize<CreShareLinkResponse>(responseValue);
+                var shareLinkResponse = JsonParser.Deserialize<CreShareLinkResponse>(responseValue);
                 if (shareLinkResponse == null || shareLinkResponse.status != QTypeDef.Q_OK)
                 {
                     this.OperationResult = APIResult.Failure;
@@ -423,7 +423,7 @@ namespace QtsHttp.FileStation.Request
                             activeReturenResponse.Dispose();
 
                             CreShareLinkResponse activeShareLinkResponse =
-                                        JasonParser.Deserialize<CreShareLinkResponse>(responseValue);
+                                        JsonParser.Deserialize<CreShareLinkResponse>(responseValue);
                             if (activeShareLinkResponse == null || activeShareLinkResponse.status != QTypeDef.Q_OK)
                             {
                                 this.OperationResult = APIResult.Failure;

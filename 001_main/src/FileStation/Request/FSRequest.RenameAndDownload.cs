@@ -116,7 +116,7 @@ namespace QtsHttp.FileStation.Request
 						}
 					}
 
-					RenameFileResponse renameFileResponse = JasonParser.Deserialize<RenameFileResponse>(responseValue);
+					RenameFileResponse renameFileResponse = JsonParser.Deserialize<RenameFileResponse>(responseValue);
 					if (renameFileResponse == null || renameFileResponse.status != QTypeDef.Q_OK)
 					{
 						if (renameFileResponse != null && renameFileResponse.status == 2) this.OperationResult = APIResult.FailureParameterInvalid;
@@ -227,7 +227,7 @@ namespace QtsHttp.FileStation.Request
 				}
 			}
 
-			RenameFileResponse renameFileResponse = JasonParser.Deserialize<RenameFileResponse>(responseValue);
+			RenameFileResponse renameFileResponse = JsonParser.Deserialize<RenameFileResponse>(responseValue);
 			if (renameFileResponse == null || renameFileResponse.status != QTypeDef.Q_OK)
 			{
 				if (renameFileResponse != null && renameFileResponse.status == 2) throw new QNparameterInvalidException();

@@ -79,7 +79,7 @@ namespace QtsHttp.FileStation.Request
             returenResponse.Dispose();
 
             jsonDeserializeGetFileStatusResponse =
-                JasonParser.Deserialize<GetFileStatusResponse>(responseValue);
+                JsonParser.Deserialize<GetFileStatusResponse>(responseValue);
             if (jsonDeserializeGetFileStatusResponse == null)
                 throw new QNAPIResultFailException();
             if (jsonDeserializeGetFileStatusResponse.status == 4)
@@ -181,7 +181,7 @@ namespace QtsHttp.FileStation.Request
                     returenResponse.Dispose();
 
                     GetFileStatusResponse jsonDeserializeGetFileStatusResponse =
-                        JasonParser.Deserialize<GetFileStatusResponse>(responseValue);
+                        JsonParser.Deserialize<GetFileStatusResponse>(responseValue);
                     if (jsonDeserializeGetFileStatusResponse == null)
                     {
                         OperationResult = APIResult.Failure;

@@ -150,7 +150,7 @@ namespace QtsHttp.FileStation.Request
                         responseValue = await myStreamReader.ReadToEndAsync();
                     }
 
-                    GetFileListResponse jsonObject = JasonParser.Deserialize<GetFileListResponse>(responseValue);
+                    GetFileListResponse jsonObject = JsonParser.Deserialize<GetFileListResponse>(responseValue);
 
                     if (jsonObject == null)
                     {
@@ -298,7 +298,7 @@ namespace QtsHttp.FileStation.Request
                     }
 
                     responseValue = "{\"datas\":" + responseValue + "}";
-                    ShareFolderResponse getShareFolderJsonObj = JasonParser.Deserialize<ShareFolderResponse>(responseValue);
+                    ShareFolderResponse getShareFolderJsonObj = JsonParser.Deserialize<ShareFolderResponse>(responseValue);
                     if (getShareFolderJsonObj == null)
                     {
                         this.OperationResult = APIResult.Failure;
@@ -422,7 +422,7 @@ namespace QtsHttp.FileStation.Request
                 }
 
                 MSG_JSONTYPE = "{\"datas\":" + responseValue + "}";
-                ShareFolderResponse getShareFolderJsonObj = JasonParser.Deserialize<ShareFolderResponse>(MSG_JSONTYPE);
+                ShareFolderResponse getShareFolderJsonObj = JsonParser.Deserialize<ShareFolderResponse>(MSG_JSONTYPE);
 
                 if (getShareFolderJsonObj == null)
                 {

@@ -97,7 +97,7 @@ namespace QtsHttp.FileStation.Request
 
                     returenResponse.Dispose();
 
-                    GetShareLinkResponse responseDatas = JasonParser.Deserialize<GetShareLinkResponse>(responseValue);
+                    GetShareLinkResponse responseDatas = JsonParser.Deserialize<GetShareLinkResponse>(responseValue);
                     if (responseDatas == null)
                     {
 
@@ -208,7 +208,7 @@ namespace QtsHttp.FileStation.Request
 
             returenResponse.Dispose();
 
-            GetShareLinkResponse responseDatas = JasonParser.Deserialize<GetShareLinkResponse>(responseValue);
+            GetShareLinkResponse responseDatas = JsonParser.Deserialize<GetShareLinkResponse>(responseValue);
             if (responseDatas == null)
             {
                 throw new Comm.QnException.QNAPIResultFailException();
@@ -306,7 +306,7 @@ namespace QtsHttp.FileStation.Request
 
                     returenResponse.Dispose();
 
-                    DelShareLinkResponse responseDatas = JasonParser.Deserialize<DelShareLinkResponse>(responseValue);
+                    DelShareLinkResponse responseDatas = JsonParser.Deserialize<DelShareLinkResponse>(responseValue);
                     if ((responseDatas == null) || (responseDatas.status != QTypeDef.Q_OK))
                     {
 

@@ -42,7 +42,7 @@ namespace QtsHttp.FileStation.Request
 
             #region Result
             //Login Request
-            LoginResponse loginResultResponse = JasonParser.Deserialize<LoginResponse>(responseValue);
+            LoginResponse loginResultResponse = JsonParser.Deserialize<LoginResponse>(responseValue);
             if (loginResultResponse == null || loginResultResponse.status != QTypeDef.Q_OK)
             {
                 this.OperationResult = APIResult.FailureAuthorizationFailed;

@@ -74,7 +74,7 @@ namespace QtsHttp.FileStation.Request
                 strResponse = await strReader.ReadToEndAsync();
             }
 
-            DelShareLinkResponse deleteLinkResponse = Json.Parser.JasonParser.Deserialize<DelShareLinkResponse>(strResponse);
+            DelShareLinkResponse deleteLinkResponse = Json.Parser.JsonParser.Deserialize<DelShareLinkResponse>(strResponse);
             if (deleteLinkResponse == null || deleteLinkResponse.status != QTypeDef.Q_OK)
             {
                 throw new QnException.QNAPIResultFailException();
@@ -145,7 +145,7 @@ namespace QtsHttp.FileStation.Request
                         }
                         returenResponse.Dispose();
 
-                        UploadFileResponse cgiUploadStructure = Json.Parser.JasonParser.Deserialize<UploadFileResponse>(responseValue);
+                        UploadFileResponse cgiUploadStructure = Json.Parser.JsonParser.Deserialize<UploadFileResponse>(responseValue);
                         if (cgiUploadStructure == null || cgiUploadStructure.status != QTypeDef.Q_OK)
                         {
                             if (cgiUploadStructure != null && cgiUploadStructure.status == 4) OperationResult = APIResult.FailureFilePermissionDenied;
@@ -231,7 +231,7 @@ namespace QtsHttp.FileStation.Request
             }
             returenResponse.Dispose();
 
-            UploadFileResponse cgiUploadStructure = Json.Parser.JasonParser.Deserialize<UploadFileResponse>(responseValue);
+            UploadFileResponse cgiUploadStructure = Json.Parser.JsonParser.Deserialize<UploadFileResponse>(responseValue);
             if (cgiUploadStructure == null || cgiUploadStructure.status != QTypeDef.Q_OK)
             {
                 if (cgiUploadStructure != null && cgiUploadStructure.status == 4) throw new QnException.QNfilePermissionDeniedException();

@@ -80,7 +80,7 @@ namespace QtsHttp.FileStation.Request
             }
             returenResponse.Dispose();
 
-            VideoTransCodeResponse videoTransCodeResponse = JasonParser.Deserialize<VideoTransCodeResponse>(responseValue);
+            VideoTransCodeResponse videoTransCodeResponse = JsonParser.Deserialize<VideoTransCodeResponse>(responseValue);
 
             if (videoTransCodeResponse == null)
             {
@@ -168,7 +168,7 @@ namespace QtsHttp.FileStation.Request
                 }
                 returenResponse.Dispose();
 
-                GetUploadIDResponse getUploadIDResponse = JasonParser.Deserialize<GetUploadIDResponse>(responseValue);
+                GetUploadIDResponse getUploadIDResponse = JsonParser.Deserialize<GetUploadIDResponse>(responseValue);
 
                 if (getUploadIDResponse == null)
                 {
@@ -258,7 +258,7 @@ namespace QtsHttp.FileStation.Request
             }
             returenResponse.Dispose();
 
-            GetUploadIDResponse getUploadIDResponse = JasonParser.Deserialize<GetUploadIDResponse>(responseValue);
+            GetUploadIDResponse getUploadIDResponse = JsonParser.Deserialize<GetUploadIDResponse>(responseValue);
 
             if (getUploadIDResponse == null)
             {

@@ -98,7 +98,7 @@ namespace QtsHttp.FileStation.Request
                 returenResponse.Dispose();
 
                 QtsHttp.FileStation.JsonResponse.VideoTransCodeResponse JsonResponse =
-                              JasonParser.Deserialize<QtsHttp.FileStation.JsonResponse.VideoTransCodeResponse>(ResponseValue);
+                              JsonParser.Deserialize<QtsHttp.FileStation.JsonResponse.VideoTransCodeResponse>(ResponseValue);
 
                 if (JsonResponse == null)
                 {
@@ -200,7 +200,7 @@ namespace QtsHttp.FileStation.Request
             returenResponse.Dispose();
 
             QtsHttp.FileStation.JsonResponse.VideoTransCodeResponse JsonResponse =
-                          JasonParser.Deserialize<QtsHttp.FileStation.JsonResponse.VideoTransCodeResponse>(ResponseValue);
+                          JsonParser.Deserialize<QtsHttp.FileStation.JsonResponse.VideoTransCodeResponse>(ResponseValue);
 
             if (JsonResponse == null)
                 throw new QNAPIResultFailException();
@@ -291,7 +291,7 @@ namespace QtsHttp.FileStation.Request
                 returenResponse.Dispose();
 
                 QtsHttp.FileStation.JsonResponse.VideoTransCodeResponse JsonResponse =
-                              JasonParser.Deserialize<QtsHttp.FileStation.JsonResponse.VideoTransCodeResponse>(ResponseValue);
+                              JsonParser.Deserialize<QtsHttp.FileStation.JsonResponse.VideoTransCodeResponse>(ResponseValue);
 
                 if (JsonResponse == null)
                 {
@@ -387,7 +387,7 @@ namespace QtsHttp.FileStation.Request
             returenResponse.Dispose();
 
             QtsHttp.FileStation.JsonResponse.VideoTransCodeResponse JsonResponse =
-                          JasonParser.Deserialize<QtsHttp.FileStation.JsonResponse.VideoTransCodeResponse>(ResponseValue);
+                          JsonParser.Deserialize<QtsHttp.FileStation.JsonResponse.VideoTransCodeResponse>(ResponseValue);
 
             if (JsonResponse == null)
                 throw new QNAPIResultFailException();

@@ -59,7 +59,7 @@ namespace QtsHttp.FileStation.Request
             }
             try
             {
-                return JasonParser.Deserialize<ResultWebFileManCommonResponse>(answer);
+                return JsonParser.Deserialize<ResultWebFileManCommonResponse>(answer);
             }
             catch (SerializationException)
             {

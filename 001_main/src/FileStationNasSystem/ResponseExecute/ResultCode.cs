@@ -80,7 +80,7 @@ namespace QtsHttp.FileStationNasSystem.ResponseExecute
         /// </summary>
         public static string ParseLoginSid(string strResponse)
         {
-            LoginResponse response = JasonParser.Deserialize<LoginResponse>(strResponse);
+            LoginResponse response = JsonParser.Deserialize<LoginResponse>(strResponse);
             if (response == null || response.status != QTypeDef.Q_OK || string.IsNullOrEmpty(response.sid))
                 return string.Empty;
             return response.sid;

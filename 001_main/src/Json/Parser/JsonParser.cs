@@ -4,7 +4,7 @@ using System.Text;
 
 namespace QtsHttp.Json.Parser
 {
-    class JasonParser
+    class JsonParser
     {
         public static string Serialize<T>(T obj)
         {
