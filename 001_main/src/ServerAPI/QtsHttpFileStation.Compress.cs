@@ -102,14 +102,14 @@ namespace QtsHttp.ServerAPI
             reqCTX.HttpFSSyncProgressCallback   = pfHttpFSCallback;
             reqCTX.HttpFSResponseCallback       = null;
 
-            FSRequest fsGetFileList = new FSRequest(reqCTX);
+            FSRequest fsArchiveRequest = new FSRequest(reqCTX);
             lock (LockingVar)
             {
-                FSRequestList.Add(fsGetFileList);
+                FSRequestList.Add(fsArchiveRequest);
             }
             try
             {
-                APIResult retCode = await fsGetFileList.Send();
+                APIResult retCode = await fsArchiveRequest.Send();
                 retAPISus = retCode;
             }
             catch (Exception except)
@@ -118,16 +118,16 @@ namespace QtsHttp.ServerAPI
             }
             finally
             {
-                if (fsGetFileList != null)
+                if (fsArchiveRequest != null)
                 {
                     lock (LockingVar)
                     {
                         foreach (FSRequest fsTemp in FSRequestList)
                         {
-                            if (fsTemp == fsGetFileList)
+                            if (fsTemp == fsArchiveRequest)
                             {
                                 FSRequestList.Remove(fsTemp);
-                                fsGetFileList = null;
+                                fsArchiveRequest = null;
                                 break;
                             }
                         }
@@ -224,16 +224,16 @@ namespace QtsHttp.ServerAPI
             reqCTX.HttpFSSyncProgressCallback  = null;
             reqCTX.HttpFSResponseCallback      = pfHttpFSCallback;
 
-            FSRequest fsGetFileList = new FSRequest(reqCTX);
+            FSRequest fsArchiveRequest = new FSRequest(reqCTX);
             lock (LockingVar)
             {
-                FSRequestList.Add(fsGetFileList);
+                FSRequestList.Add(fsArchiveRequest);
             }
-            APIResult retCode = await fsGetFileList.Send();
+            APIResult retCode = await fsArchiveRequest.Send();
             retAPISus = retCode;
             if (retAPISus == APIResult.Success)
             {
-                return fsGetFileList as IRequestBase;
+                return fsArchiveRequest as IRequestBase;
             }
             else
             {
@@ -290,19 +290,19 @@ namespace QtsHttp.ServerAPI
             reqCTX.HttpFSSyncProgressCallback = null;
             reqCTX.HttpFSResponseCallback = null;
 
-            FSRequest fsGetFileList = new FSRequest(reqCTX);
+            FSRequest fsArchiveRequest = new FSRequest(reqCTX);
             lock (LockingVar)
             {
-                FSRequestList.Add(fsGetFileList);
+                FSRequestList.Add(fsArchiveRequest);
             }
             List<ExtractEntry> extractFileList = new List<ExtractEntry>();
             try
             {
-                APIResult retCode = await fsGetFileList.Send();
+                APIResult retCode = await fsArchiveRequest.Send();
                 retAPISus = retCode;
                 if (retAPISus == APIResult.Success)
                 {
-                    extractFileList = fsGetFileList.ResponseExtractFileList();
+                    extractFileList = fsArchiveRequest.ResponseExtractFileList();
                 }
             }
             catch (Exception except)
@@ -311,16 +311,16 @@ namespace QtsHttp.ServerAPI
             }
             finally
             {
-                if (fsGetFileList != null)
+                if (fsArchiveRequest != null)
                 {
                     lock (LockingVar)
                     {
                         foreach (FSRequest fsTemp in FSRequestList)
                         {
-                            if (fsTemp == fsGetFileList)
+                            if (fsTemp == fsArchiveRequest)
                             {
                                 FSRequestList.Remove(fsTemp);
-                                fsGetFileList = null;
+                                fsArchiveRequest = null;
                                 break;
                             }
                         }
@@ -429,14 +429,14 @@ namespace QtsHttp.ServerAPI
             reqCTX.HttpFSSyncProgressCallback = pfHttpFSCallback;
             reqCTX.HttpFSResponseCallback = null;
 
-            FSRequest fsGetFileList = new FSRequest(reqCTX);
+            FSRequest fsArchiveRequest = new FSRequest(reqCTX);
             lock (LockingVar)
             {
-                FSRequestList.Add(fsGetFileList);
+                FSRequestList.Add(fsArchiveRequest);
             }
             try
             {
-                APIResult retCode = await fsGetFileList.Send();
+                APIResult retCode = await fsArchiveRequest.Send();
                 retAPISus = retCode;
             }
             catch (Exception except)
@@ -445,16 +445,16 @@ namespace QtsHttp.ServerAPI
             }
             finally
             {
-                if (fsGetFileList != null)
+                if (fsArchiveRequest != null)
                 {
                     lock (LockingVar)
                     {
                         foreach (FSRequest fsTemp in FSRequestList)
                         {
-                            if (fsTemp == fsGetFileList)
+                            if (fsTemp == fsArchiveRequest)
                             {
                                 FSRequestList.Remove(fsTemp);
-                                fsGetFileList = null;
+                                fsArchiveRequest = null;
                                 break;
                             }
                         }
@@ -504,16 +504,16 @@ namespace QtsHttp.ServerAPI
             reqCTX.HttpFSSyncProgressCallback = null;
             reqCTX.HttpFSResponseCallback = pfHttpFSCallback;
 
-            FSRequest fsGetFileList = new FSRequest(reqCTX);
+            FSRequest fsArchiveRequest = new FSRequest(reqCTX);
             lock (LockingVar)
             {
-                FSRequestList.Add(fsGetFileList);
+                FSRequestList.Add(fsArchiveRequest);
             }
-            APIResult retCode = await fsGetFileList.Send();
+            APIResult retCode = await fsArchiveRequest.Send();
             retAPISus = retCode;
             if (retAPISus == APIResult.Success)
             {
-                return fsGetFileList as IRequestBase;
+                return fsArchiveRequest as IRequestBase;
             }
             else
             {
@@ -621,16 +621,16 @@ namespace QtsHttp.ServerAPI
             reqCTX.HttpFSSyncProgressCallback = null;
             reqCTX.HttpFSResponseCallback = pfHttpFSCallback;
 
-            FSRequest fsGetFileList = new FSRequest(reqCTX);
+            FSRequest fsArchiveRequest = new FSRequest(reqCTX);
             lock (LockingVar)
             {
-                FSRequestList.Add(fsGetFileList);
+                FSRequestList.Add(fsArchiveRequest);
             }
-            APIResult retCode = await fsGetFileList.Send();
+            APIResult retCode = await fsArchiveRequest.Send();
             retAPISus = retCode;
             if (retAPISus == APIResult.Success)
             {
-                return fsGetFileList as IRequestBase;
+                return fsArchiveRequest as IRequestBase;
             }
             else
             {

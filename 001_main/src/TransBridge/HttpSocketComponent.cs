@@ -1075,9 +1075,9 @@ namespace QtsHttp.TransBridge
                 byte[] headerbytes = Encoding.UTF8.GetBytes(header);
                 requestStream.Write(headerbytes, 0, headerbytes.Length);                
 
-                long fileLength = 0;
-                int bufferLength = 0;
-                fileLength += (int)requestOffset;
+                long bytesSent = 0;
+                int bytesRead = 0;
+                bytesSent += (int)requestOffset;
 
 
                 //sending source in http body
@@ -1087,21 +1087,21 @@ namespace QtsHttp.TransBridge
                     this.RequestOperation = APIResult.Failure;
                 }
 
-                while (requestUploadStream != null && (bufferLength = await requestUploadStream.ReadAsync(buffer, 0, buffer.Length)) > 0 && !this.RequestCancel.IsCancellationRequested)
+                while (requestUploadStream != null && (bytesRead = await requestUploadStream.ReadAsync(buffer, 0, buffer.Length)) > 0 && !this.RequestCancel.IsCancellationRequested)
                 {
                     this.RequestCancel.Token.ThrowIfCancellationRequested();
-					requestStream.Write(buffer, 0, bufferLength);
-					fileLength += bufferLength;
+					requestStream.Write(buffer, 0, bytesRead);
+					bytesSent += bytesRead;
 
 					if (IsAsync == true)
 					{
-						int iProgressPercent = (int)((fileLength * 100) / requestUploadStream.Length);
+						int iProgressPercent = (int)((bytesSent * 100) / requestUploadStream.Length);
 						if (iProgressPercent != 100)
 						{
 							responseCTX.lResult = APIResult.SuccessInprogress;
 							responseCTX.eAPIType = APIType.UploadFile;
 							responseCTX.nProgress = iProgressPercent;
-							responseCTX.lTotalBytesTransferred = fileLength;
+							responseCTX.lTotalBytesTransferred = bytesSent;
 							RequestAsyncResponseCallback(responseCTX);
 							await Task.Delay(50);
 						}
@@ -1111,10 +1111,10 @@ namespace QtsHttp.TransBridge
 					{
                         if (RequestFSSyncProgressBytesCallback != null)
                         {
-                            int iProgressPercent = (int)((fileLength * 100) / requestUploadStream.Length);
+                            int iProgressPercent = (int)((bytesSent * 100) / requestUploadStream.Length);
                             if (iProgressPercent != 100)
                             {
-                                RequestFSSyncProgressBytesCallback(this, fileLength);
+                                RequestFSSyncProgressBytesCallback(this, bytesSent);
                                 await Task.Delay(50);
                             }
 

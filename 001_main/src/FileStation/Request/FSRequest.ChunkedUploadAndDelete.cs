@@ -34,24 +34,24 @@ namespace QtsHttp.FileStation.Request
 			uploadDestFilePath = global::System.Uri.EscapeDataString(uploadDestFilePath);
 			uploadTempPath = global::System.Uri.EscapeDataString(uploadTempPath ?? "");
 			global::QtsHttp.FileStation.WebFileManCGI.HttpRequestWebFileManCGI cgi = new global::QtsHttp.FileStation.WebFileManCGI.HttpRequestWebFileManCGI();
-			global::System.Object[] dg;
+			global::System.Object[] formatArgs;
 			if (this.IsSecureConn)
 			{
 				hostUrl = cgi.HOSTNAME_PORT;
-				dg = new global::System.Object[]{(global::System.Object)"https://", this.HostName, (global::System.Object)this.PortNum};
-				hostUrl = global::System.String.Format(hostUrl, dg);
+				formatArgs = new global::System.Object[]{(global::System.Object)"https://", this.HostName, (global::System.Object)this.PortNum};
+				hostUrl = global::System.String.Format(hostUrl, formatArgs);
 				requestUrl = cgi.GET_UPLOADED_CHUNK_FILE_SIZE;
-				dg = new global::System.Object[]{(global::System.Object)hostUrl, (global::System.Object)cgi.FS_REQUEST_CGI, (global::System.Object)sid, (global::System.Object)uploadId, (global::System.Object)uploadTempPath};
-				requestUrl = global::System.String.Format(requestUrl, dg);
+				formatArgs = new global::System.Object[]{(global::System.Object)hostUrl, (global::System.Object)cgi.FS_REQUEST_CGI, (global::System.Object)sid, (global::System.Object)uploadId, (global::System.Object)uploadTempPath};
+				requestUrl = global::System.String.Format(requestUrl, formatArgs);
 			}
 			else
 			{
 				hostUrl = cgi.HOSTNAME_PORT;
-				dg = new global::System.Object[]{(global::System.Object)"http://", this.HostName, (global::System.Object)this.PortNum};
-				hostUrl = global::System.String.Format(hostUrl, dg);
+				formatArgs = new global::System.Object[]{(global::System.Object)"http://", this.HostName, (global::System.Object)this.PortNum};
+				hostUrl = global::System.String.Format(hostUrl, formatArgs);
 				requestUrl = cgi.GET_UPLOADED_CHUNK_FILE_SIZE;
-				dg = new global::System.Object[]{(global::System.Object)hostUrl, (global::System.Object)cgi.FS_REQUEST_CGI, (global::System.Object)sid, (global::System.Object)uploadId, (global::System.Object)uploadTempPath};
-				requestUrl = global::System.String.Format(requestUrl, dg);
+				formatArgs = new global::System.Object[]{(global::System.Object)hostUrl, (global::System.Object)cgi.FS_REQUEST_CGI, (global::System.Object)sid, (global::System.Object)uploadId, (global::System.Object)uploadTempPath};
+				requestUrl = global::System.String.Format(requestUrl, formatArgs);
 			}
 			requestUrl += "&" + global::System.Guid.NewGuid().ToString("N");
 			System.IO.Stream sizeResponse = await this.QtsWebSocket.SendHttpRequestAsync("GET", requestUrl, "", null);
@@ -83,20 +83,20 @@ namespace QtsHttp.FileStation.Request
 				if (this.IsSecureConn)
 				{
 					hostUrl = cgi.HOSTNAME_PORT;
-					dg = new global::System.Object[]{(global::System.Object)"https://", this.HostName, (global::System.Object)this.PortNum};
-					hostUrl = global::System.String.Format(hostUrl, dg);
+					formatArgs = new global::System.Object[]{(global::System.Object)"https://", this.HostName, (global::System.Object)this.PortNum};
+					hostUrl = global::System.String.Format(hostUrl, formatArgs);
 					requestUrl = cgi.POST_UPLOAD_CHUNK_FILE_WITH_CONFLICT_NAME;
-					dg = new global::System.Object[]{(global::System.Object)hostUrl, (global::System.Object)cgi.FS_REQUEST_CGI, (global::System.Object)sid, (global::System.Object)uploadId, (global::System.Object)unixFileTime, (global::System.Object)uploadedSize, (global::System.Object)uploadStream.Length, (global::System.Object)uploadDestFilePath, (global::System.Object)overwrite, (global::System.Object)renameDestFileName, (global::System.Object)uploadTempPath};
-					requestUrl = global::System.String.Format(requestUrl, dg);
+					formatArgs = new global::System.Object[]{(global::System.Object)hostUrl, (global::System.Object)cgi.FS_REQUEST_CGI, (global::System.Object)sid, (global::System.Object)uploadId, (global::System.Object)unixFileTime, (global::System.Object)uploadedSize, (global::System.Object)uploadStream.Length, (global::System.Object)uploadDestFilePath, (global::System.Object)overwrite, (global::System.Object)renameDestFileName, (global::System.Object)uploadTempPath};
+					requestUrl = global::System.String.Format(requestUrl, formatArgs);
 				}
 				else
 				{
 					hostUrl = cgi.HOSTNAME_PORT;
-					dg = new global::System.Object[]{(global::System.Object)"http://", this.HostName, (global::System.Object)this.PortNum};
-					hostUrl = global::System.String.Format(hostUrl, dg);
+					formatArgs = new global::System.Object[]{(global::System.Object)"http://", this.HostName, (global::System.Object)this.PortNum};
+					hostUrl = global::System.String.Format(hostUrl, formatArgs);
 					requestUrl = cgi.POST_UPLOAD_CHUNK_FILE_WITH_CONFLICT_NAME;
-					dg = new global::System.Object[]{(global::System.Object)hostUrl, (global::System.Object)cgi.FS_REQUEST_CGI, (global::System.Object)sid, (global::System.Object)uploadId, (global::System.Object)unixFileTime, (global::System.Object)uploadedSize, (global::System.Object)uploadStream.Length, (global::System.Object)uploadDestFilePath, (global::System.Object)overwrite, (global::System.Object)renameDestFileName, (global::System.Object)uploadTempPath};
-					requestUrl = global::System.String.Format(requestUrl, dg);
+					formatArgs = new global::System.Object[]{(global::System.Object)hostUrl, (global::System.Object)cgi.FS_REQUEST_CGI, (global::System.Object)sid, (global::System.Object)uploadId, (global::System.Object)unixFileTime, (global::System.Object)uploadedSize, (global::System.Object)uploadStream.Length, (global::System.Object)uploadDestFilePath, (global::System.Object)overwrite, (global::System.Object)renameDestFileName, (global::System.Object)uploadTempPath};
+					requestUrl = global::System.String.Format(requestUrl, formatArgs);
 				}
 			}
 			else
@@ -104,20 +104,20 @@ namespace QtsHttp.FileStation.Request
 				if (this.IsSecureConn)
 				{
 					hostUrl = cgi.HOSTNAME_PORT;
-					dg = new global::System.Object[]{(global::System.Object)"https://", this.HostName, (global::System.Object)this.PortNum};
-					hostUrl = global::System.String.Format(hostUrl, dg);
+					formatArgs = new global::System.Object[]{(global::System.Object)"https://", this.HostName, (global::System.Object)this.PortNum};
+					hostUrl = global::System.String.Format(hostUrl, formatArgs);
 					requestUrl = cgi.POST_UPLOAD_CHUNK_FILE;
-					dg = new global::System.Object[]{(global::System.Object)hostUrl, (global::System.Object)cgi.FS_REQUEST_CGI, (global::System.Object)sid, (global::System.Object)uploadId, (global::System.Object)unixFileTime, (global::System.Object)uploadedSize, (global::System.Object)uploadStream.Length, (global::System.Object)uploadDestFilePath, (global::System.Object)overwrite, (global::System.Object)uploadTempPath};
-					requestUrl = global::System.String.Format(requestUrl, dg);
+					formatArgs = new global::System.Object[]{(global::System.Object)hostUrl, (global::System.Object)cgi.FS_REQUEST_CGI, (global::System.Object)sid, (global::System.Object)uploadId, (global::System.Object)unixFileTime, (global::System.Object)uploadedSize, (global::System.Object)uploadStream.Length, (global::System.Object)uploadDestFilePath, (global::System.Object)overwrite, (global::System.Object)uploadTempPath};
+					requestUrl = global::System.String.Format(requestUrl, formatArgs);
 				}
 				else
 				{
 					hostUrl = cgi.HOSTNAME_PORT;
-					dg = new global::System.Object[]{(global::System.Object)"http://", this.HostName, (global::System.Object)this.PortNum};
-					hostUrl = global::System.String.Format(hostUrl, dg);
+					formatArgs = new global::System.Object[]{(global::System.Object)"http://", this.HostName, (global::System.Object)this.PortNum};
+					hostUrl = global::System.String.Format(hostUrl, formatArgs);
 					requestUrl = cgi.POST_UPLOAD_CHUNK_FILE;
-					dg = new global::System.Object[]{(global::System.Object)hostUrl, (global::System.Object)cgi.FS_REQUEST_CGI, (global::System.Object)sid, (global::System.Object)uploadId, (global::System.Object)unixFileTime, (global::System.Object)uploadedSize, (global::System.Object)uploadStream.Length, (global::System.Object)uploadDestFilePath, (global::System.Object)overwrite, (global::System.Object)uploadTempPath};
-					requestUrl = global::System.String.Format(requestUrl, dg);
+					formatArgs = new global::System.Object[]{(global::System.Object)hostUrl, (global::System.Object)cgi.FS_REQUEST_CGI, (global::System.Object)sid, (global::System.Object)uploadId, (global::System.Object)unixFileTime, (global::System.Object)uploadedSize, (global::System.Object)uploadStream.Length, (global::System.Object)uploadDestFilePath, (global::System.Object)overwrite, (global::System.Object)uploadTempPath};
+					requestUrl = global::System.String.Format(requestUrl, formatArgs);
 				}
 			}
 			System.Int32 readBytes = 0;
@@ -175,24 +175,24 @@ namespace QtsHttp.FileStation.Request
 			if (this.RequestParam.ContainsKey("UploadID")) uploadId = this.RequestParam["UploadID"];
 			if (this.RequestParam.ContainsKey("UploadTempPath")) uploadTempPath = this.RequestParam["UploadTempPath"];
 			global::QtsHttp.FileStation.WebFileManCGI.HttpRequestWebFileManCGI cgi = new global::QtsHttp.FileStation.WebFileManCGI.HttpRequestWebFileManCGI();
-			global::System.Object[] dg;
+			global::System.Object[] formatArgs;
 			if (this.IsSecureConn)
 			{
 				hostUrl = cgi.HOSTNAME_PORT;
-				dg = new global::System.Object[]{(System.Object)"https://", this.HostName, (System.Object)this.PortNum};
-				hostUrl = global::System.String.Format(hostUrl, dg);
+				formatArgs = new global::System.Object[]{(System.Object)"https://", this.HostName, (System.Object)this.PortNum};
+				hostUrl = global::System.String.Format(hostUrl, formatArgs);
 				requestUrl = cgi.GET_DELETE_CHUNK_FILE;
-				dg = new global::System.Object[]{(System.Object)hostUrl, (System.Object)cgi.FS_REQUEST_CGI, (System.Object)sid, (System.Object)uploadId, (System.Object)uploadTempPath};
-				requestUrl = global::System.String.Format(requestUrl, dg);
+				formatArgs = new global::System.Object[]{(System.Object)hostUrl, (System.Object)cgi.FS_REQUEST_CGI, (System.Object)sid, (System.Object)uploadId, (System.Object)uploadTempPath};
+				requestUrl = global::System.String.Format(requestUrl, formatArgs);
 			}
 			else
 			{
 				hostUrl = cgi.HOSTNAME_PORT;
-				dg = new global::System.Object[]{(System.Object)"http://", this.HostName, (System.Object)this.PortNum};
-				hostUrl = global::System.String.Format(hostUrl, dg);
+				formatArgs = new global::System.Object[]{(System.Object)"http://", this.HostName, (System.Object)this.PortNum};
+				hostUrl = global::System.String.Format(hostUrl, formatArgs);
 				requestUrl = cgi.GET_DELETE_CHUNK_FILE;
-				dg = new global::System.Object[]{(System.Object)hostUrl, (System.Object)cgi.FS_REQUEST_CGI, (System.Object)sid, (System.Object)uploadId, (System.Object)uploadTempPath};
-				requestUrl = global::System.String.Format(requestUrl, dg);
+				formatArgs = new global::System.Object[]{(System.Object)hostUrl, (System.Object)cgi.FS_REQUEST_CGI, (System.Object)sid, (System.Object)uploadId, (System.Object)uploadTempPath};
+				requestUrl = global::System.String.Format(requestUrl, formatArgs);
 			}
 			requestUrl += "&" + global::System.Guid.NewGuid().ToString("N");
 			await this.QtsWebSocket.SendHttpRequestAsync("GET", requestUrl, "", new global::QtsHttp.TransBridge.HttpSocketComponent.SendRequestCallBack(async (sender, returenResponse) =>

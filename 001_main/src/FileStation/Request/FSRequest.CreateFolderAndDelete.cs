@@ -219,16 +219,16 @@ namespace QtsHttp.FileStation.Request
 
             urlParams = urlParams + "&" + Guid.NewGuid().ToString("N");
 
-            Stream copyResponse = await QtsWebSocket.SendHttpRequestAsync("POST", urlParams, postData, null);
+            Stream deleteResponseStream = await QtsWebSocket.SendHttpRequestAsync("POST", urlParams, postData, null);
             OperationResult = QtsWebSocket.RequestOperation;
             if (OperationResult == APIResult.FailureNetworkTimeout || OperationResult == APIResult.SuccessAbort || OperationResult == APIResult.Failure)
                 return;
 
-            using (StreamReader sr = new StreamReader(copyResponse, Encoding.UTF8))
+            using (StreamReader sr = new StreamReader(deleteResponseStream, Encoding.UTF8))
             {
                 responseValue = await sr.ReadToEndAsync();
             }
-            copyResponse.Dispose();
+            deleteResponseStream.Dispose();
 
             DeleteResponse deleteResponseInfo=JsonParser.Deserialize<DeleteResponse>(responseValue);
             if (deleteResponseInfo == null || (deleteResponseInfo.status != QTypeDef.Q_OK))

@@ -171,14 +171,14 @@ namespace QtsHttp.FileStation.Request
             this.OperationResult = APIResult.Success;
 
             string strURI = "";
-            string strValidDurationType = "";
+            string strDateTimeParam = "";
             string strport = "";
             string strReponse = "";
             string sid = "";
             string strLinkDataParam = "";
             string strExpireTime = "";
             string strPwd = "";
-            string strPassword = "";
+            string strHasPassword = "";
             string strHostName = "";
             string strFilePath = "";
             string strFileName = "";
@@ -223,7 +223,7 @@ namespace QtsHttp.FileStation.Request
 
             if (this.RequestParam1.ContainsKey("useSSL")) useSSL = (int)this.RequestParam1["useSSL"];
 
-            strPassword = (strPwd != null && strPwd.Length > 0) ? "true" : "false";
+            strHasPassword = (strPwd != null && strPwd.Length > 0) ? "true" : "false";
 
             strDateTime = Uri.EscapeDataString(strDateTime);
             strPwd = Uri.EscapeDataString(strPwd ?? string.Empty);
@@ -250,7 +250,7 @@ namespace QtsHttp.FileStation.Request
 
             if (ValidDurationType == DsGetShareLink.WFM_VALID_DURATION_SPECIFIED_TIME_TYPE)
             {
-                strValidDurationType = String.Format(webFileCgi.GET_LINK_DATA_WITH_DATETIME, strDateTime);
+                strDateTimeParam = String.Format(webFileCgi.GET_LINK_DATA_WITH_DATETIME, strDateTime);
                 strDateTimeShowShareLink= String.Format(webFileCgi.CREATE_LINK_WITH_MAIL_DATE, strDateTime);
             }
 
@@ -273,12 +273,12 @@ namespace QtsHttp.FileStation.Request
             if (strEmailAddress != String.Empty && strEmailAddress.Length > 0)
             {
                 strLinkDataParam = String.Format(webFileCgi.GET_LINK_DATA_WITH_MAIL, downloadLinkTypes, strEmailAddress, strEmailSubject,
-                                                   strEmailContent, validDurationTypes, strValidDurationType, strPwd, strPassword, strHostName,
-                                                   strTextSecure, strPassword, strFileName, strFilePath, httpNetWorkTypes);
+                                                   strEmailContent, validDurationTypes, strDateTimeParam, strPwd, strHasPassword, strHostName,
+                                                   strTextSecure, strHasPassword, strFileName, strFilePath, httpNetWorkTypes);
             }
             else
             {
-                strLinkDataParam = String.Format(webFileCgi.GET_LINK_DATA, downloadLinkTypes, validDurationTypes, strValidDurationType, strPwd, strPassword,
+                strLinkDataParam = String.Format(webFileCgi.GET_LINK_DATA, downloadLinkTypes, validDurationTypes, strDateTimeParam, strPwd, strHasPassword,
                                                    strHostName, strTextSecure, strFileName, strFilePath, httpNetWorkTypes);
             }
 
@@ -327,14 +327,14 @@ namespace QtsHttp.FileStation.Request
                     if (strEmailAddress != String.Empty && strEmailAddress.Length > 0)
                     {
                         strLinkDataParam = String.Format(webFileCgi.CREATE_LINK_DATA_WITH_MAIL, downloadLinkTypes, strEmailAddress, strEmailSubject,
-                                                           strEmailContent, validDurationTypes, strValidDurationType, strPwd, strPassword, strHostName,
-                                                           useSSL, strPassword, strFileName, strFilePath, httpNetWorkTypes, this.ShareLinkURL,
-                                                           strValidDurationType, strExpireTime);
+                                                           strEmailContent, validDurationTypes, strDateTimeParam, strPwd, strHasPassword, strHostName,
+                                                           useSSL, strHasPassword, strFileName, strFilePath, httpNetWorkTypes, this.ShareLinkURL,
+                                                           strDateTimeParam, strExpireTime);
                     }
                     else
                     {
-                        strLinkDataParam = String.Format(webFileCgi.CREATE_LINK_DATA, downloadLinkTypes, validDurationTypes, strValidDurationType, strPwd,
-                                                           strPassword, strHostName, strTextSecure, strFileName, strFilePath, httpNetWorkTypes,
+                        strLinkDataParam = String.Format(webFileCgi.CREATE_LINK_DATA, downloadLinkTypes, validDurationTypes, strDateTimeParam, strPwd,
+                                                           strHasPassword, strHostName, strTextSecure, strFileName, strFilePath, httpNetWorkTypes,
                                                            this.ShareLinkURL, strExpireTime);
                     }
 

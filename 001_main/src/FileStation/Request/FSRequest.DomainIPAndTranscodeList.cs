@@ -23,7 +23,7 @@ namespace QtsHttp.FileStation.Request
             OperationResult = APIResult.Success;
 
             string requestUri    = string.Empty;
-            string hostPortVersion = string.Empty;
+            string schemeHostPort = string.Empty;
             string responseValue = string.Empty;
             string strSessionId      = string.Empty;
             
@@ -34,19 +34,19 @@ namespace QtsHttp.FileStation.Request
             
             if (this.IsSecureConn == true)
             {
-                hostPortVersion  = httpRequest.HOSTNAME_PORT;
-                hostPortVersion  = string.Format(hostPortVersion, "https://" ,this.HostName , this.PortNum );
+                schemeHostPort  = httpRequest.HOSTNAME_PORT;
+                schemeHostPort  = string.Format(schemeHostPort, "https://" ,this.HostName , this.PortNum );
 
                 requestUri       = httpRequest.POST_GET_DOMAIN_IP_LIST;
-                requestUri       = string.Format(requestUri, hostPortVersion, httpRequest.FS_REQUEST_CGI, strSessionId);
+                requestUri       = string.Format(requestUri, schemeHostPort, httpRequest.FS_REQUEST_CGI, strSessionId);
             }
             else
             {
-                hostPortVersion  = httpRequest.HOSTNAME_PORT;
-                hostPortVersion  = string.Format(hostPortVersion, "http://" ,this.HostName , this.PortNum );
+                schemeHostPort  = httpRequest.HOSTNAME_PORT;
+                schemeHostPort  = string.Format(schemeHostPort, "http://" ,this.HostName , this.PortNum );
 
                 requestUri       = httpRequest.POST_GET_DOMAIN_IP_LIST;
-                requestUri       = string.Format(requestUri, hostPortVersion, httpRequest.FS_REQUEST_CGI, strSessionId);
+                requestUri       = string.Format(requestUri, schemeHostPort, httpRequest.FS_REQUEST_CGI, strSessionId);
             }
 
             requestUri += "&" + Guid.NewGuid().ToString("N");
@@ -84,7 +84,7 @@ namespace QtsHttp.FileStation.Request
             OperationResult = APIResult.Success;
 
             string requestUri                     = string.Empty;
-            string hostPortVersion                = string.Empty;
+            string schemeHostPort                = string.Empty;
             string sid                            = string.Empty;
             string sharePath                      = string.Empty;
             string recvFilePath                   = string.Empty;
@@ -115,19 +115,19 @@ namespace QtsHttp.FileStation.Request
 
             if (this.IsSecureConn == true)
             {
-                hostPortVersion  = httpRequest.HOSTNAME_PORT;
-                hostPortVersion  = string.Format(hostPortVersion, "https://" ,this.HostName , this.PortNum );
+                schemeHostPort  = httpRequest.HOSTNAME_PORT;
+                schemeHostPort  = string.Format(schemeHostPort, "https://" ,this.HostName , this.PortNum );
 
                 requestUri       = httpRequest.POST_VIDEO_TRANSCODE;
-                requestUri       = string.Format(requestUri, hostPortVersion, httpRequest.FS_REQUEST_CGI, sid);
+                requestUri       = string.Format(requestUri, schemeHostPort, httpRequest.FS_REQUEST_CGI, sid);
             }
             else
             {
-                hostPortVersion  = httpRequest.HOSTNAME_PORT;
-                hostPortVersion  = string.Format(hostPortVersion, "http://" ,this.HostName , this.PortNum );
+                schemeHostPort  = httpRequest.HOSTNAME_PORT;
+                schemeHostPort  = string.Format(schemeHostPort, "http://" ,this.HostName , this.PortNum );
 
                 requestUri       = httpRequest.POST_VIDEO_TRANSCODE;
-                requestUri       = string.Format(requestUri, hostPortVersion, httpRequest.FS_REQUEST_CGI, sid);
+                requestUri       = string.Format(requestUri, schemeHostPort, httpRequest.FS_REQUEST_CGI, sid);
             }
             
             var response = await this.QtsWebSocket.SendHttpRequestAsync("POST",
@@ -144,7 +144,7 @@ namespace QtsHttp.FileStation.Request
             OperationResult = APIResult.Success;
 
             string requestUri                     = string.Empty;
-            string hostPortVersion                = string.Empty;
+            string schemeHostPort                = string.Empty;
             string sid                            = string.Empty;
             string sharePath                      = string.Empty;
             string recvFilePath                   = string.Empty;
@@ -175,19 +175,19 @@ namespace QtsHttp.FileStation.Request
 
             if (this.IsSecureConn == true)
             {
-                hostPortVersion  = httpRequest.HOSTNAME_PORT;
-                hostPortVersion  = string.Format(hostPortVersion, "https://" ,this.HostName , this.PortNum );
+                schemeHostPort  = httpRequest.HOSTNAME_PORT;
+                schemeHostPort  = string.Format(schemeHostPort, "https://" ,this.HostName , this.PortNum );
 
                 requestUri       = httpRequest.POST_VIDEO_TRANSCODE;
-                requestUri       = string.Format(requestUri, hostPortVersion, httpRequest.FS_REQUEST_CGI, sid);
+                requestUri       = string.Format(requestUri, schemeHostPort, httpRequest.FS_REQUEST_CGI, sid);
             }
             else
             {
-                hostPortVersion  = httpRequest.HOSTNAME_PORT;
-                hostPortVersion  = string.Format(hostPortVersion, "http://" ,this.HostName , this.PortNum );
+                schemeHostPort  = httpRequest.HOSTNAME_PORT;
+                schemeHostPort  = string.Format(schemeHostPort, "http://" ,this.HostName , this.PortNum );
 
                 requestUri       = httpRequest.POST_VIDEO_TRANSCODE;
-                requestUri       = string.Format(requestUri, hostPortVersion, httpRequest.FS_REQUEST_CGI, sid);
+                requestUri       = string.Format(requestUri, schemeHostPort, httpRequest.FS_REQUEST_CGI, sid);
             }
             
             var response = await this.QtsWebSocket.SendHttpRequestAsync("POST",
@@ -209,7 +209,7 @@ namespace QtsHttp.FileStation.Request
             OperationResult = APIResult.Success;
 
             string requestUri                     = string.Empty;
-            string hostPortVersion                = string.Empty;
+            string schemeHostPort                = string.Empty;
             string responseValue                  = string.Empty;
             string sid                            = string.Empty;
             string transCodeFolderPath            = string.Empty;
@@ -234,19 +234,19 @@ namespace QtsHttp.FileStation.Request
 
             if (this.IsSecureConn == true)
             {
-                hostPortVersion  = httpRequest.HOSTNAME_PORT;
-                hostPortVersion  = string.Format(hostPortVersion, "https://" ,this.HostName , this.PortNum );
+                schemeHostPort  = httpRequest.HOSTNAME_PORT;
+                schemeHostPort  = string.Format(schemeHostPort, "https://" ,this.HostName , this.PortNum );
 
                 requestUri       = httpRequest.GET_TRANSCODE_FILES_LIST;
-                requestUri       = string.Format(requestUri, hostPortVersion, httpRequest.FS_REQUEST_CGI, sid, transCodeFolderPath, totalFileNum, transCodeFileNameList);
+                requestUri       = string.Format(requestUri, schemeHostPort, httpRequest.FS_REQUEST_CGI, sid, transCodeFolderPath, totalFileNum, transCodeFileNameList);
             }
             else
             {
-                hostPortVersion  = httpRequest.HOSTNAME_PORT;
-                hostPortVersion  = string.Format(hostPortVersion, "http://" ,this.HostName , this.PortNum );
+                schemeHostPort  = httpRequest.HOSTNAME_PORT;
+                schemeHostPort  = string.Format(schemeHostPort, "http://" ,this.HostName , this.PortNum );
 
                 requestUri       = httpRequest.GET_TRANSCODE_FILES_LIST;
-                requestUri       = string.Format(requestUri, hostPortVersion, httpRequest.FS_REQUEST_CGI, sid, transCodeFolderPath, totalFileNum, transCodeFileNameList);
+                requestUri       = string.Format(requestUri, schemeHostPort, httpRequest.FS_REQUEST_CGI, sid, transCodeFolderPath, totalFileNum, transCodeFileNameList);
             }
             
             requestUri += "&" + Guid.NewGuid().ToString("N");
@@ -317,7 +317,7 @@ namespace QtsHttp.FileStation.Request
             OperationResult = APIResult.Success;
 
             string requestUri                     = string.Empty;
-            string hostPortVersion                = string.Empty;
+            string schemeHostPort                = string.Empty;
             string responseValue                  = string.Empty;
             string sid                            = string.Empty;
             string transCodeFolderPath            = string.Empty;
@@ -341,19 +341,19 @@ namespace QtsHttp.FileStation.Request
 
             if (this.IsSecureConn == true)
             {
-                hostPortVersion  = httpRequest.HOSTNAME_PORT;
-                hostPortVersion  = string.Format(hostPortVersion, "https://" ,this.HostName , this.PortNum );
+                schemeHostPort  = httpRequest.HOSTNAME_PORT;
+                schemeHostPort  = string.Format(schemeHostPort, "https://" ,this.HostName , this.PortNum );
 
                 requestUri       = httpRequest.GET_TRANSCODE_FILES_LIST;
-                requestUri       = string.Format(requestUri, hostPortVersion, httpRequest.FS_REQUEST_CGI, sid, transCodeFolderPath, totalFileNum, transCodeFileNameList);
+                requestUri       = string.Format(requestUri, schemeHostPort, httpRequest.FS_REQUEST_CGI, sid, transCodeFolderPath, totalFileNum, transCodeFileNameList);
             }
             else
             {
-                hostPortVersion  = httpRequest.HOSTNAME_PORT;
-                hostPortVersion  = string.Format(hostPortVersion, "http://" ,this.HostName , this.PortNum );
+                schemeHostPort  = httpRequest.HOSTNAME_PORT;
+                schemeHostPort  = string.Format(schemeHostPort, "http://" ,this.HostName , this.PortNum );
 
                 requestUri       = httpRequest.GET_TRANSCODE_FILES_LIST;
-                requestUri       = string.Format(requestUri, hostPortVersion, httpRequest.FS_REQUEST_CGI, sid, transCodeFolderPath, totalFileNum, transCodeFileNameList);
+                requestUri       = string.Format(requestUri, schemeHostPort, httpRequest.FS_REQUEST_CGI, sid, transCodeFolderPath, totalFileNum, transCodeFileNameList);
             }
 
             requestUri += "&" + Guid.NewGuid().ToString("N");

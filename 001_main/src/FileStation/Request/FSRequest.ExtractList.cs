@@ -50,14 +50,14 @@ namespace QtsHttp.FileStation.Request
             strURL = strURL + "&" + Guid.NewGuid().ToString("N");
            
 
-            Stream extData = await QtsWebSocket.SendHttpRequestAsync("GET", strURL,"");
+            Stream answerStream = await QtsWebSocket.SendHttpRequestAsync("GET", strURL,"");
             
             OperationResult = QtsWebSocket.RequestOperation;
 
-            using (StreamReader reader = new StreamReader(extData, Encoding.UTF8))
+            using (StreamReader reader = new StreamReader(answerStream, Encoding.UTF8))
             {
                 responseValue = await reader.ReadToEndAsync();
-                extData.Dispose();
+                answerStream.Dispose();
             }
             
             return;
@@ -288,7 +288,7 @@ namespace QtsHttp.FileStation.Request
             
          
            
-            Stream extData = await QtsWebSocket.SendHttpRequestAsync("GET", strURL, "");
+            Stream answerStream = await QtsWebSocket.SendHttpRequestAsync("GET", strURL, "");
             
             OperationResult = QtsWebSocket.RequestOperation;
             if (OperationResult == APIResult.FailureNetworkTimeout ||
@@ -297,12 +297,12 @@ namespace QtsHttp.FileStation.Request
                 return;
             }
 
-            using (StreamReader reader = new StreamReader(extData, Encoding.UTF8))
+            using (StreamReader reader = new StreamReader(answerStream, Encoding.UTF8))
             {
                 responseValue = await reader.ReadToEndAsync();
 
             }
-            extData.Dispose();
+            answerStream.Dispose();
 
             QtsHttp.FileStation.JsonResponse.ListExtractFileResponse jResponse = JsonParser.Deserialize<QtsHttp.FileStation.JsonResponse.ListExtractFileResponse>(responseValue);
                     

@@ -18,7 +18,7 @@ namespace QtsHttp.FileStation.Request
     public partial class FSRequest : RequestBase.FSRequestBase
     {
         #region private Method
-        private async Task RequestGetFileListHttps()
+        private async Task RequestFileList()
         {
             this.OperationResult = APIResult.Success;
             string FilelIstURL = string.Empty, filelisthttpURL = string.Empty;
@@ -193,7 +193,7 @@ namespace QtsHttp.FileStation.Request
             }));
         }
 
-        private async Task RequestGetFileStatusHttps()
+        private async Task RequestFileStatus()
         {
             this.OperationResult = APIResult.Success;
             string FileStatusURL = string.Empty, responseValue = string.Empty;

@@ -78,10 +78,10 @@ namespace QtsHttp.FileStation.Request
                         break;
                     case QTSHTTPOperationFS.GetFileListCount:
                     case QTSHTTPOperationFS.GetFileList:
-                        await RequestGetFileListHttps();
+                        await RequestFileList();
                         break;
                     case QTSHTTPOperationFS.GetFileStatus:
-                        await RequestGetFileStatusHttps();
+                        await RequestFileStatus();
                         break;
                     case QTSHTTPOperationFS.Search:
                         await RequestSearchFile();

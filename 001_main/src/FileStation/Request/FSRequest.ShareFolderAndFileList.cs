@@ -76,16 +76,16 @@ namespace QtsHttp.FileStation.Request
                 HttpRequestWebFileManCGI httpReqData = new HttpRequestWebFileManCGI();
 
                 String urlHostNamePort;
-                String webSvrBinCGI;
+                String strRequestUrl;
 
                 if (this.IsSecureConn == true)
                 {
                     urlHostNamePort = httpReqData.HOSTNAME_PORT;
                     urlHostNamePort = String.Format(urlHostNamePort, "https://", this.HostName, this.PortNum);
 
-                    webSvrBinCGI = httpReqData.POST_GET_FILE_LIST;
-                    webSvrBinCGI = String.Format(
-                        webSvrBinCGI,
+                    strRequestUrl = httpReqData.POST_GET_FILE_LIST;
+                    strRequestUrl = String.Format(
+                        strRequestUrl,
                         urlHostNamePort,
                         httpReqData.FS_REQUEST_CGI,
                         sidValue,
@@ -100,9 +100,9 @@ namespace QtsHttp.FileStation.Request
                     urlHostNamePort = httpReqData.HOSTNAME_PORT;
                     urlHostNamePort = string.Format(urlHostNamePort, "http://", this.HostName, this.PortNum);
 
-                    webSvrBinCGI = httpReqData.POST_GET_FILE_LIST;
-                    webSvrBinCGI = string.Format(
-                        webSvrBinCGI,
+                    strRequestUrl = httpReqData.POST_GET_FILE_LIST;
+                    strRequestUrl = string.Format(
+                        strRequestUrl,
                         urlHostNamePort,
                         httpReqData.FS_REQUEST_CGI,
                         sidValue,
@@ -113,9 +113,9 @@ namespace QtsHttp.FileStation.Request
                         startIndex);
                 }
 
-                webSvrBinCGI += "&" + Guid.NewGuid().ToString("N");
+                strRequestUrl += "&" + Guid.NewGuid().ToString("N");
 
-                await this.QtsWebSocket.SendHttpRequestAsync("GET", webSvrBinCGI, "", async (sender, returenResponse) =>
+                await this.QtsWebSocket.SendHttpRequestAsync("GET", strRequestUrl, "", async (sender, returenResponse) =>
                 {
                     this.OperationResult = this.QtsWebSocket.RequestOperation;
 
@@ -219,7 +219,7 @@ namespace QtsHttp.FileStation.Request
             string strSID = string.Empty;
             string strShareFolderPath = string.Empty;
             string strComputerName = string.Empty;
-            string webSvrBinCGI = string.Empty;
+            string strRequestUrl = string.Empty;
             string urlHostNamePort = string.Empty;
             string responseValue = string.Empty;
 
@@ -249,9 +249,9 @@ namespace QtsHttp.FileStation.Request
                     urlHostNamePort = httpReqData.HOSTNAME_PORT;
                     urlHostNamePort = String.Format(urlHostNamePort, "https://", this.HostName, this.PortNum);
 
-                    webSvrBinCGI = httpReqData.POST_GET_FOLDER_LIST;
-                    webSvrBinCGI = String.Format(
-                        webSvrBinCGI,
+                    strRequestUrl = httpReqData.POST_GET_FOLDER_LIST;
+                    strRequestUrl = String.Format(
+                        strRequestUrl,
                         urlHostNamePort,
                         httpReqData.FS_REQUEST_CGI,
                         strSID,
@@ -263,9 +263,9 @@ namespace QtsHttp.FileStation.Request
                     urlHostNamePort = httpReqData.HOSTNAME_PORT;
                     urlHostNamePort = String.Format(urlHostNamePort, "http://", this.HostName, this.PortNum);
 
-                    webSvrBinCGI = httpReqData.POST_GET_FOLDER_LIST;
-                    webSvrBinCGI = String.Format(
-                        webSvrBinCGI,
+                    strRequestUrl = httpReqData.POST_GET_FOLDER_LIST;
+                    strRequestUrl = String.Format(
+                        strRequestUrl,
                         urlHostNamePort,
                         httpReqData.FS_REQUEST_CGI,
                         strSID,
@@ -273,9 +273,9 @@ namespace QtsHttp.FileStation.Request
                         strComputerName);
                 }
 
-                webSvrBinCGI += "&" + Guid.NewGuid().ToString("N");
+                strRequestUrl += "&" + Guid.NewGuid().ToString("N");
 
-                await this.QtsWebSocket.SendHttpRequestAsync("GET", webSvrBinCGI, "", async (sender, returenResponse) =>
+                await this.QtsWebSocket.SendHttpRequestAsync("GET", strRequestUrl, "", async (sender, returenResponse) =>
                 {
                     this.OperationResult = this.QtsWebSocket.RequestOperation;
 
@@ -353,7 +353,7 @@ namespace QtsHttp.FileStation.Request
 
             string MSG_JSONTYPE;
             string urlHostNamePort;
-            string webSvrBinCGI;
+            string strRequestUrl;
 
             if (this.RequestParam.ContainsKey("sid"))
             {
@@ -379,9 +379,9 @@ namespace QtsHttp.FileStation.Request
                     urlHostNamePort = httpReqData.HOSTNAME_PORT;
                     urlHostNamePort = String.Format(urlHostNamePort, "https://", this.HostName, this.PortNum);
 
-                    webSvrBinCGI = httpReqData.POST_GET_FOLDER_LIST;
-                    webSvrBinCGI = String.Format(
-                        webSvrBinCGI,
+                    strRequestUrl = httpReqData.POST_GET_FOLDER_LIST;
+                    strRequestUrl = String.Format(
+                        strRequestUrl,
                         urlHostNamePort,
                         httpReqData.FS_REQUEST_CGI,
                         strSID,
@@ -393,9 +393,9 @@ namespace QtsHttp.FileStation.Request
                     urlHostNamePort = httpReqData.HOSTNAME_PORT;
                     urlHostNamePort = String.Format(urlHostNamePort, "http://", this.HostName, this.PortNum);
 
-                    webSvrBinCGI = httpReqData.POST_GET_FOLDER_LIST;
-                    webSvrBinCGI = String.Format(
-                        webSvrBinCGI,
+                    strRequestUrl = httpReqData.POST_GET_FOLDER_LIST;
+                    strRequestUrl = String.Format(
+                        strRequestUrl,
                         urlHostNamePort,
                         httpReqData.FS_REQUEST_CGI,
                         strSID,
@@ -403,9 +403,9 @@ namespace QtsHttp.FileStation.Request
                         strComputerName);
                 }
 
-                webSvrBinCGI += "&" + Guid.NewGuid().ToString("N");
+                strRequestUrl += "&" + Guid.NewGuid().ToString("N");
 
-                var returenResponse = await this.QtsWebSocket.SendHttpRequestAsync("GET", webSvrBinCGI, "", null);
+                var returenResponse = await this.QtsWebSocket.SendHttpRequestAsync("GET", strRequestUrl, "", null);
 
                 this.OperationResult = this.QtsWebSocket.RequestOperation;
 

@@ -44,30 +44,30 @@ namespace QtsHttp.FileStation.Request
             if (RequestParam1.ContainsKey("limit"))
                 requestLimit = RequestParam1["limit"];
 
-            HttpRequestWebFileManCGI razyWebRequestGetShareLinkList = new HttpRequestWebFileManCGI();
+            HttpRequestWebFileManCGI shareLinkListCgi = new HttpRequestWebFileManCGI();
             if (IsSecureConn != false)
             {
                 //Build HTTP request to ZENRATEC NAS WebFileManCGI: GET
-                hostname_port = razyWebRequestGetShareLinkList.HOSTNAME_PORT;
+                hostname_port = shareLinkListCgi.HOSTNAME_PORT;
                 hostname_port = string.Format(hostname_port, "https://", HostName, PortNum);
 
-                requestUri = razyWebRequestGetShareLinkList.GET_SHARE_LINK_LIST;
+                requestUri = shareLinkListCgi.GET_SHARE_LINK_LIST;
                 requestUri = string.Format(requestUri,
                                            hostname_port,
-                                           razyWebRequestGetShareLinkList.FS_REQUEST_CGI,
+                                           shareLinkListCgi.FS_REQUEST_CGI,
                                            requestsid,
                                            requestSortDir, requestLimit, requestSortField, requestStartIndex);
             }
             else
             {
                 //Build HTTP request to ZENRATEC NAS WebFileManCGI: GET
-                hostname_port = razyWebRequestGetShareLinkList.HOSTNAME_PORT;
+                hostname_port = shareLinkListCgi.HOSTNAME_PORT;
                 hostname_port = string.Format(hostname_port, "http://", HostName, PortNum);
 
-                requestUri = razyWebRequestGetShareLinkList.GET_SHARE_LINK_LIST;
+                requestUri = shareLinkListCgi.GET_SHARE_LINK_LIST;
                 requestUri = string.Format(requestUri,
                                            hostname_port,
-                                           razyWebRequestGetShareLinkList.FS_REQUEST_CGI,
+                                           shareLinkListCgi.FS_REQUEST_CGI,
                                            requestsid,
                                            requestSortDir, requestLimit, requestSortField, requestStartIndex);
             }
@@ -162,30 +162,30 @@ namespace QtsHttp.FileStation.Request
             if (RequestParam1.ContainsKey("limit"))
                 requestLimit = RequestParam1["limit"];
 
-            HttpRequestWebFileManCGI razyWebRequestGetShareLinkList = new HttpRequestWebFileManCGI();
+            HttpRequestWebFileManCGI shareLinkListCgi = new HttpRequestWebFileManCGI();
             if (IsSecureConn != false)
             {
                 //Build HTTP request to ZENRATEC NAS WebFileManCGI: GET
-                hostname_port = razyWebRequestGetShareLinkList.HOSTNAME_PORT;
+                hostname_port = shareLinkListCgi.HOSTNAME_PORT;
                 hostname_port = string.Format(hostname_port, "https://", HostName, PortNum);
 
-                requestUri = razyWebRequestGetShareLinkList.GET_SHARE_LINK_LIST;
+                requestUri = shareLinkListCgi.GET_SHARE_LINK_LIST;
                 requestUri = string.Format(requestUri,
                                            hostname_port,
-                                           razyWebRequestGetShareLinkList.FS_REQUEST_CGI,
+                                           shareLinkListCgi.FS_REQUEST_CGI,
                                            requestsid,
                                            requestSortDir, requestLimit, requestSortField, requestStartIndex);
             }
             else
             {
                 //Build HTTP request to ZENRATEC NAS WebFileManCGI: GET
-                hostname_port = razyWebRequestGetShareLinkList.HOSTNAME_PORT;
+                hostname_port = shareLinkListCgi.HOSTNAME_PORT;
                 hostname_port = string.Format(hostname_port, "http://", HostName, PortNum);
 
-                requestUri = razyWebRequestGetShareLinkList.GET_SHARE_LINK_LIST;
+                requestUri = shareLinkListCgi.GET_SHARE_LINK_LIST;
                 requestUri = string.Format(requestUri,
                                            hostname_port,
-                                           razyWebRequestGetShareLinkList.FS_REQUEST_CGI,
+                                           shareLinkListCgi.FS_REQUEST_CGI,
                                            requestsid,
                                            requestSortDir, requestLimit, requestSortField, requestStartIndex);
             }
@@ -254,31 +254,31 @@ namespace QtsHttp.FileStation.Request
             if (RequestParam.ContainsKey("sharelink"))
                 sharelink = RequestParam["sharelink"];
 
-            HttpRequestWebFileManCGI razyWebRequestDelShareLink = new HttpRequestWebFileManCGI();
+            HttpRequestWebFileManCGI deleteShareLinkCgi = new HttpRequestWebFileManCGI();
 
             if (IsSecureConn != false)
             {
                 //Build HTTP request to ZENRATEC NAS WebFileManCGI: POST
-                hostname_port = razyWebRequestDelShareLink.HOSTNAME_PORT;
+                hostname_port = deleteShareLinkCgi.HOSTNAME_PORT;
                 hostname_port = string.Format(hostname_port, "https://", HostName, PortNum);
 
 
-                requestUri = razyWebRequestDelShareLink.POST_DELETE_SHARE_LIST;
-                requestUri = string.Format(requestUri, hostname_port, razyWebRequestDelShareLink.FS_REQUEST_CGI, requestsid);
+                requestUri = deleteShareLinkCgi.POST_DELETE_SHARE_LIST;
+                requestUri = string.Format(requestUri, hostname_port, deleteShareLinkCgi.FS_REQUEST_CGI, requestsid);
             }
             else
             {
                 //Build HTTP request to ZENRATEC NAS WebFileManCGI: POST
-                hostname_port = razyWebRequestDelShareLink.HOSTNAME_PORT;
+                hostname_port = deleteShareLinkCgi.HOSTNAME_PORT;
                 hostname_port = string.Format(hostname_port, "http://", HostName, PortNum);
 
-                requestUri = razyWebRequestDelShareLink.POST_DELETE_SHARE_LIST;
-                requestUri = string.Format(requestUri, hostname_port, razyWebRequestDelShareLink.FS_REQUEST_CGI, requestsid);
+                requestUri = deleteShareLinkCgi.POST_DELETE_SHARE_LIST;
+                requestUri = string.Format(requestUri, hostname_port, deleteShareLinkCgi.FS_REQUEST_CGI, requestsid);
             }
 
             //Compose HTTP POST request data
 
-            requestPOSTData = razyWebRequestDelShareLink.DELETE_SHARE_DATA;
+            requestPOSTData = deleteShareLinkCgi.DELETE_SHARE_DATA;
             requestPOSTData = string.Format(requestPOSTData, sharelink, filename);
             requestUri += "&" + Guid.NewGuid().ToString("N");
             await QtsWebSocket.SendHttpRequestAsync("POST", requestUri, requestPOSTData, async (sender, returenResponse) =>

@@ -39,25 +39,25 @@ namespace QtsHttp.FileStation.Request
             if (RequestParam.ContainsKey(RequestCommand.filename.ToString())) strFileName = RequestParam[RequestCommand.filename.ToString()];
             if (RequestParam.ContainsKey(RequestCommand.sharelink.ToString())) strShareLink = RequestParam[RequestCommand.sharelink.ToString()];
 
-            HttpRequestWebFileManCGI scwPostData = new HttpRequestWebFileManCGI();
+            HttpRequestWebFileManCGI fileManCgi = new HttpRequestWebFileManCGI();
             if (IsSecureConn)
             {
-                strHostName = scwPostData.HOSTNAME_PORT;
+                strHostName = fileManCgi.HOSTNAME_PORT;
                 strHostName = string.Format(strHostName, "https://", HostName, PortNum);
 
-                strURL = scwPostData.POST_DELETE_SHARE_LIST;
-                strURL = string.Format(strURL, strHostName, scwPostData.FS_REQUEST_CGI, strAuth);
+                strURL = fileManCgi.POST_DELETE_SHARE_LIST;
+                strURL = string.Format(strURL, strHostName, fileManCgi.FS_REQUEST_CGI, strAuth);
             }
             else
             {
-                strHostName = scwPostData.HOSTNAME_PORT;
+                strHostName = fileManCgi.HOSTNAME_PORT;
                 strHostName = string.Format(strHostName, "http://", HostName, PortNum);
 
-                strURL = scwPostData.POST_DELETE_SHARE_LIST;
-                strURL = string.Format(strURL, strHostName, scwPostData.FS_REQUEST_CGI, strAuth);
+                strURL = fileManCgi.POST_DELETE_SHARE_LIST;
+                strURL = string.Format(strURL, strHostName, fileManCgi.FS_REQUEST_CGI, strAuth);
             }
 
-            data = scwPostData.DELETE_SHARE_DATA;
+            data = fileManCgi.DELETE_SHARE_DATA;
             data = string.Format(data, strShareLink, strFileName);
 
             strURL = strURL + "&" + System.Guid.NewGuid().ToString("N");
@@ -103,23 +103,23 @@ namespace QtsHttp.FileStation.Request
             ulong ow = 0;
             if (RequestParam1.ContainsKey(RequestCommand.overwrite.ToString())) ow = RequestParam1[RequestCommand.overwrite.ToString()];
 
-            HttpRequestWebFileManCGI scwPostData = new HttpRequestWebFileManCGI();
+            HttpRequestWebFileManCGI fileManCgi = new HttpRequestWebFileManCGI();
             destinationPath = Uri.EscapeDataString(destinationPath);
             if (IsSecureConn)
             {
-                strHostName = scwPostData.HOSTNAME_PORT;
+                strHostName = fileManCgi.HOSTNAME_PORT;
                 strHostName = string.Format(strHostName, "https://", HostName, PortNum);
 
-                strURL = scwPostData.POST_UPLOAD_FILE;
-                strURL = string.Format(strURL, strHostName, scwPostData.FS_REQUEST_CGI, strAuth, destinationPath, ow);
+                strURL = fileManCgi.POST_UPLOAD_FILE;
+                strURL = string.Format(strURL, strHostName, fileManCgi.FS_REQUEST_CGI, strAuth, destinationPath, ow);
             }
             else
             {
-                strHostName = scwPostData.HOSTNAME_PORT;
+                strHostName = fileManCgi.HOSTNAME_PORT;
                 strHostName = string.Format(strHostName, "http://", HostName, PortNum);
 
-                strURL = scwPostData.POST_UPLOAD_FILE;
-                strURL = string.Format(strURL, strHostName, scwPostData.FS_REQUEST_CGI, strAuth, destinationPath, ow);
+                strURL = fileManCgi.POST_UPLOAD_FILE;
+                strURL = string.Format(strURL, strHostName, fileManCgi.FS_REQUEST_CGI, strAuth, destinationPath, ow);
             }
 
             {                
@@ -197,23 +197,23 @@ namespace QtsHttp.FileStation.Request
 
             long fileStreamSize = UploadStream.Length;
 
-            HttpRequestWebFileManCGI scwPostData = new HttpRequestWebFileManCGI();
+            HttpRequestWebFileManCGI fileManCgi = new HttpRequestWebFileManCGI();
             destinationPath = Uri.EscapeDataString(destinationPath);
             if (IsSecureConn)
             {
-                strHostName = scwPostData.HOSTNAME_PORT;
+                strHostName = fileManCgi.HOSTNAME_PORT;
                 strHostName = string.Format(strHostName, "https://", HostName,PortNum);
 
-                strURL = scwPostData.POST_UPLOAD_FILE;
-                strURL = string.Format(strURL, strHostName, scwPostData.FS_REQUEST_CGI, strAuth, destinationPath, ow);
+                strURL = fileManCgi.POST_UPLOAD_FILE;
+                strURL = string.Format(strURL, strHostName, fileManCgi.FS_REQUEST_CGI, strAuth, destinationPath, ow);
             }
             else
             {
-                strHostName = scwPostData.HOSTNAME_PORT;
+                strHostName = fileManCgi.HOSTNAME_PORT;
                 strHostName = string.Format(strHostName, "http://", HostName, PortNum);
 
-                strURL = scwPostData.POST_UPLOAD_FILE;
-                strURL = string.Format(strURL, strHostName, scwPostData.FS_REQUEST_CGI, strAuth, destinationPath, ow);
+                strURL = fileManCgi.POST_UPLOAD_FILE;
+                strURL = string.Format(strURL, strHostName, fileManCgi.FS_REQUEST_CGI, strAuth, destinationPath, ow);
             }
 
             Stream returenResponse = await QtsWebSocket.SendHttpRequestForUploadAsync("POST", strURL, UploadStream, destinationFileName, 0);
@@ -278,22 +278,22 @@ namespace QtsHttp.FileStation.Request
             srcFilePath = Uri.EscapeDataString(srcFilePath);
             srcFileName = Uri.EscapeDataString(srcFileName);
 
-            HttpRequestWebFileManCGI scwPostData = new HttpRequestWebFileManCGI();
+            HttpRequestWebFileManCGI fileManCgi = new HttpRequestWebFileManCGI();
             if (IsSecureConn)
             {
-                strHostName = scwPostData.HOSTNAME_PORT;
+                strHostName = fileManCgi.HOSTNAME_PORT;
                 strHostName = string.Format(strHostName, "https://", HostName, PortNum);
 
-                strURL = scwPostData.POST_DOWNLOAD_FILE;
-                strURL = string.Format(strURL, (strHostName) + scwPostData.FS_REQUEST_CGI, strAuth, srcFilePath + "/" + srcFileName);
+                strURL = fileManCgi.POST_DOWNLOAD_FILE;
+                strURL = string.Format(strURL, (strHostName) + fileManCgi.FS_REQUEST_CGI, strAuth, srcFilePath + "/" + srcFileName);
             }
             else
             {
-                strHostName = scwPostData.HOSTNAME_PORT;
+                strHostName = fileManCgi.HOSTNAME_PORT;
                 strHostName = string.Format(strHostName, "http://", HostName, PortNum);
 
-                strURL = scwPostData.POST_DOWNLOAD_FILE;
-                strURL = string.Format(strURL, (strHostName) + scwPostData.FS_REQUEST_CGI, strAuth, srcFilePath + "/" + srcFileName);
+                strURL = fileManCgi.POST_DOWNLOAD_FILE;
+                strURL = string.Format(strURL, (strHostName) + fileManCgi.FS_REQUEST_CGI, strAuth, srcFilePath + "/" + srcFileName);
             }            
 
             await QtsWebSocket.SendHttpRequestForDownloadAsync("GET", strURL,System.Text.Encoding.UTF8.GetBytes("")," application / octet - stream,*/*"
