@@ -17,7 +17,7 @@ namespace QtsHttp.ServerAPI
     {
         public async Task<List<FileEntry>> TranscodeList(string strTranscodeFilePath, int totalFileNum, List<FileEntry> fileList, CancellationTokenSource reqCancellation)
         {
-            APIResult rvt = APIResult.Failure;
+            APIResult sendResult = APIResult.Failure;
             if (HasLogin == false) throw new QNnotAuthorizationException();
 
             RequestCTX fsReqCTX = new RequestCTX();
@@ -59,8 +59,8 @@ namespace QtsHttp.ServerAPI
             List<FileEntry> transcodeFileList = new List<FileEntry>();
             try
             {
-                rvt = await fsRequest.Send();
-                if (rvt == APIResult.Success)
+                sendResult = await fsRequest.Send();
+                if (sendResult == APIResult.Success)
                 {
                     transcodeFileList = fsRequest.ResponseFileList();
                 }
@@ -92,7 +92,7 @@ namespace QtsHttp.ServerAPI
 
         public async Task<NASInfo> NasDomainIPList(CancellationTokenSource reqCancellation)
         {
-            APIResult rvt = APIResult.Failure;
+            APIResult sendResult = APIResult.Failure;
             if (HasLogin == false) throw new QNnotAuthorizationException();
 
             RequestCTX fsReqCTX = new RequestCTX();
@@ -121,8 +121,8 @@ namespace QtsHttp.ServerAPI
             NASInfo nasinfo = new NASInfo();
             try
             {
-                rvt = await fsRequest.Send();
-                if(rvt == APIResult.Success)
+                sendResult = await fsRequest.Send();
+                if(sendResult == APIResult.Success)
                 {
                     nasinfo = fsRequest.ResponseNASInfo();
                 }
@@ -154,7 +154,7 @@ namespace QtsHttp.ServerAPI
         public async Task<IRequestBase> NasDomainIPList(Object objExtData
             , AsyncResponseCallback pfHttpFSCallback)
         {
-            APIResult rvt = APIResult.Failure;
+            APIResult sendResult = APIResult.Failure;
             if (HasLogin == false) return null;
 
             RequestCTX fsReqCTX = new RequestCTX();
@@ -180,9 +180,9 @@ namespace QtsHttp.ServerAPI
             {
                 this.FSRequestList.Add(fsRequest);
             }
-            rvt = await fsRequest.Send();
+            sendResult = await fsRequest.Send();
             {
-                if (rvt == APIResult.Success)
+                if (sendResult == APIResult.Success)
                 {
                     return fsRequest;
                 }
@@ -195,7 +195,7 @@ namespace QtsHttp.ServerAPI
             , int partTotalFileSize, List<string> partExtractfileList, OverWrite overWrite, ExtractPathMode extractPathMode
             , Object objExtData, SyncProgressCallback pfHttpFSCallback, CancellationTokenSource reqCancellation)
         {
-            APIResult rvt = APIResult.Failure;
+            APIResult sendResult = APIResult.Failure;
 
             if (HasLogin == false) throw new QNnotAuthorizationException();
 
@@ -254,8 +254,8 @@ namespace QtsHttp.ServerAPI
             }
             try
             {
-                rvt = await fsRequest.Send();
-                if (rvt == APIResult.Success)
+                sendResult = await fsRequest.Send();
+                if (sendResult == APIResult.Success)
                 {
                     ;
                 }
@@ -294,7 +294,7 @@ namespace QtsHttp.ServerAPI
             , int partTotalFileSize, List<string> partExtractfileList, OverWrite overWrite, ExtractPathMode extractPathMode
             , Object objExtData, AsyncResponseCallback pfHttpFSCallback)
         {
-            APIResult rvt = APIResult.Failure;
+            APIResult sendResult = APIResult.Failure;
 
             if (HasLogin == false) return null;
 
@@ -351,9 +351,9 @@ namespace QtsHttp.ServerAPI
             {
                 this.FSRequestList.Add(fsRequest);
             }
-            rvt = await fsRequest.Send();
+            sendResult = await fsRequest.Send();
             {
-                if (rvt == APIResult.Success)
+                if (sendResult == APIResult.Success)
                 {
                     return fsRequest;
                 }

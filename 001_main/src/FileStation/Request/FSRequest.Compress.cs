@@ -334,7 +334,7 @@ namespace QtsHttp.FileStation.Request
 
             if (HttpFSSyncProgressCallback != null && OperationResult == APIResult.Success && !string.IsNullOrEmpty(FSProcessid))
             {
-                int ress = 0;
+                int nCompressPercent = 0;
                 int status = 0;
 
                 urlParams = webFileCgi.GET_COMPRESS_STATUS;
@@ -369,22 +369,22 @@ namespace QtsHttp.FileStation.Request
                         if (status == QTypeDef.Q_OK)
                         {
                             //已解壓縮或壓縮完成
-                            ress = 100;
+                            nCompressPercent = 100;
                             OperationResult = APIResult.Success;
                         }
                         else if (status == 6)
                         {
 
                             //進度中
-                            ress = 0;
+                            nCompressPercent = 0;
                             OperationResult = APIResult.SuccessInprogress;
                         }
                         else
                             throw new QNAPIResultFailException();
 
-                        if (ress < 100)
+                        if (nCompressPercent < 100)
                         {
-                            HttpFSSyncProgressCallback(ExtData, ress);
+                            HttpFSSyncProgressCallback(ExtData, nCompressPercent);
                         }
                     }
                     catch (Exception ex)
@@ -398,19 +398,19 @@ namespace QtsHttp.FileStation.Request
                         }
                         throw ex;
                     }
-                } while (ress < 100 && !FSCancellation.IsCancellationRequested);
+                } while (nCompressPercent < 100 && !FSCancellation.IsCancellationRequested);
 
                 //cancelled while the NAS is still compressing: cancel it there too
-                if (ress < 100)
+                if (nCompressPercent < 100)
                 {
                     await RequestCompressFileCancel(strSid);
                     throw new QNSuccessAbortException();
                 }
 
                 //after finish compressing send out a callback
-                if (ress == 100)
+                if (nCompressPercent == 100)
                 {
-                    HttpFSSyncProgressCallback(ExtData, ress);
+                    HttpFSSyncProgressCallback(ExtData, nCompressPercent);
                 }
             }
         }

@@ -17,12 +17,12 @@ namespace QtsHttp.FileStation.Request
 		public async Task RequestDeleteChunkedUploadFile()
 		{
 			this.OperationResult = APIResult.Success;
-			string pstrSendMsg = string.Empty;
+			string strDeleteUrl = string.Empty;
 			string strHostPort = string.Empty;
 			string stringResult = string.Empty;
 			string strSesion = string.Empty;
 			string uploadid = string.Empty;
-			string tmp_server = string.Empty;
+			string strUploadTempPath = string.Empty;
 
 			if (RequestParam.ContainsKey("sid"))
 				strSesion = RequestParam["sid"];
@@ -31,7 +31,7 @@ namespace QtsHttp.FileStation.Request
 				uploadid = RequestParam["UploadID"];
 
 			if (RequestParam.ContainsKey("UploadTempPath"))
-				tmp_server = RequestParam["UploadTempPath"];
+				strUploadTempPath = RequestParam["UploadTempPath"];
 
 			HttpRequestWebFileManCGI request = new HttpRequestWebFileManCGI();
 
@@ -39,21 +39,21 @@ namespace QtsHttp.FileStation.Request
 			{
 				strHostPort = request.HOSTNAME_PORT;
 				strHostPort = String.Format(strHostPort, "https://", HostName, PortNum);
-				pstrSendMsg = request.GET_DELETE_CHUNK_FILE;
+				strDeleteUrl = request.GET_DELETE_CHUNK_FILE;
 
-				pstrSendMsg = String.Format(pstrSendMsg, strHostPort, request.FS_REQUEST_CGI, strSesion, uploadid, tmp_server);
+				strDeleteUrl = String.Format(strDeleteUrl, strHostPort, request.FS_REQUEST_CGI, strSesion, uploadid, strUploadTempPath);
 			}
 			else
 			{
 				strHostPort = request.HOSTNAME_PORT;
 				strHostPort = String.Format(strHostPort, "http://", HostName, PortNum);
-				pstrSendMsg = request.GET_DELETE_CHUNK_FILE;
+				strDeleteUrl = request.GET_DELETE_CHUNK_FILE;
 
-				pstrSendMsg = String.Format(pstrSendMsg, strHostPort, request.FS_REQUEST_CGI, strSesion, uploadid, tmp_server);
+				strDeleteUrl = String.Format(strDeleteUrl, strHostPort, request.FS_REQUEST_CGI, strSesion, uploadid, strUploadTempPath);
 			}
 
-			pstrSendMsg = pstrSendMsg + "&" + Guid.NewGuid().ToString("N");
-			Stream stream = await QtsWebSocket.SendHttpRequestAsync("GET", pstrSendMsg, "", null);
+			strDeleteUrl = strDeleteUrl + "&" + Guid.NewGuid().ToString("N");
+			Stream stream = await QtsWebSocket.SendHttpRequestAsync("GET", strDeleteUrl, "", null);
 			OperationResult = QtsWebSocket.RequestOperation;
 
 			if (OperationResult == APIResult.FailureNetworkTimeout || OperationResult == APIResult.SuccessAbort

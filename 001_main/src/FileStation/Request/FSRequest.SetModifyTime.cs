@@ -22,7 +22,7 @@ namespace QtsHttp.FileStation.Request
             string httpGetCmd = string.Empty;
             string hostnamePort = string.Empty;
             string responseValue = string.Empty;
-            string setModifyTimeMet = string.Empty;
+            string setModifyTimeUrl = string.Empty;
             string sid = string.Empty;
             string path = string.Empty;
             string filename = string.Empty;
@@ -49,20 +49,20 @@ namespace QtsHttp.FileStation.Request
             {
                 hostnamePort = webFileCgi.HOSTNAME_PORT;
                 hostnamePort = String.Format(hostnamePort, "https://", HostName, this.PortNum);
-                setModifyTimeMet = webFileCgi.POST_SET_FILE_MODIFY_TIME;
-                setModifyTimeMet = String.Format(setModifyTimeMet, hostnamePort,
+                setModifyTimeUrl = webFileCgi.POST_SET_FILE_MODIFY_TIME;
+                setModifyTimeUrl = String.Format(setModifyTimeUrl, hostnamePort,
                     webFileCgi.FS_REQUEST_CGI, sid, modifyTime, Uri.EscapeDataString(path), Uri.EscapeDataString(filename));
             }
             else
             {
                 hostnamePort = webFileCgi.HOSTNAME_PORT;
                 hostnamePort = String.Format(hostnamePort, "http://", HostName, this.PortNum);
-                setModifyTimeMet = webFileCgi.POST_SET_FILE_MODIFY_TIME;
-                setModifyTimeMet = String.Format(setModifyTimeMet, hostnamePort,
+                setModifyTimeUrl = webFileCgi.POST_SET_FILE_MODIFY_TIME;
+                setModifyTimeUrl = String.Format(setModifyTimeUrl, hostnamePort,
                         webFileCgi.FS_REQUEST_CGI, sid, modifyTime, Uri.EscapeDataString(path), Uri.EscapeDataString(filename));
             }
 
-            httpGetCmd = setModifyTimeMet + "&" + Guid.NewGuid().ToString("N");
+            httpGetCmd = setModifyTimeUrl + "&" + Guid.NewGuid().ToString("N");
 
             Stream returenResponse = await
                 QtsWebSocket.SendHttpRequestAsync("GET", httpGetCmd, "", null);
@@ -117,7 +117,7 @@ namespace QtsHttp.FileStation.Request
             String responseValue = String.Empty;
             String httpGetCmd = String.Empty;
             String hostnamePort = String.Empty;
-            String setModifyTimeMet = String.Empty;
+            String setModifyTimeUrl = String.Empty;
             String sid = String.Empty;
             String filePath = String.Empty;
             String filename = String.Empty;
@@ -146,20 +146,20 @@ namespace QtsHttp.FileStation.Request
             {
                 hostnamePort = webFileCgi.HOSTNAME_PORT;
                 hostnamePort = String.Format(hostnamePort, "https://", HostName, this.PortNum);
-                setModifyTimeMet = webFileCgi.POST_SET_FILE_MODIFY_TIME;
-                setModifyTimeMet = String.Format(setModifyTimeMet, hostnamePort,
+                setModifyTimeUrl = webFileCgi.POST_SET_FILE_MODIFY_TIME;
+                setModifyTimeUrl = String.Format(setModifyTimeUrl, hostnamePort,
                     webFileCgi.FS_REQUEST_CGI, sid, modifyTime, Uri.EscapeDataString(filePath), Uri.EscapeDataString(filename));
             }
             else
             {
                 hostnamePort = webFileCgi.HOSTNAME_PORT;
                 hostnamePort = String.Format(hostnamePort, "http://", HostName, this.PortNum);
-                setModifyTimeMet = webFileCgi.POST_SET_FILE_MODIFY_TIME;
-                setModifyTimeMet = String.Format(setModifyTimeMet, hostnamePort,
+                setModifyTimeUrl = webFileCgi.POST_SET_FILE_MODIFY_TIME;
+                setModifyTimeUrl = String.Format(setModifyTimeUrl, hostnamePort,
                         webFileCgi.FS_REQUEST_CGI, sid, modifyTime, Uri.EscapeDataString(filePath), Uri.EscapeDataString(filename));
             }
 
-            httpGetCmd = setModifyTimeMet + "&" + Guid.NewGuid().ToString("N");
+            httpGetCmd = setModifyTimeUrl + "&" + Guid.NewGuid().ToString("N");
 
             await QtsWebSocket.SendHttpRequestAsync("GET", httpGetCmd, "",
                 async (object sender, Stream returenResponse) =>

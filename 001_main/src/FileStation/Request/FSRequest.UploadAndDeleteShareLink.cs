@@ -100,8 +100,8 @@ namespace QtsHttp.FileStation.Request
             if (RequestParam.ContainsKey(RequestCommand.destpath.ToString())) destinationPath = RequestParam[RequestCommand.destpath.ToString()];
             if (RequestParam.ContainsKey(RequestCommand.destfilename.ToString())) destinationFileName = RequestParam[RequestCommand.destfilename.ToString()];
             if (RequestParam.ContainsKey("uploadfilepath")) srcFilePath = RequestParam["uploadfilepath"];
-            ulong ow = 0;
-            if (RequestParam1.ContainsKey(RequestCommand.overwrite.ToString())) ow = RequestParam1[RequestCommand.overwrite.ToString()];
+            ulong nOverwriteFlag = 0;
+            if (RequestParam1.ContainsKey(RequestCommand.overwrite.ToString())) nOverwriteFlag = RequestParam1[RequestCommand.overwrite.ToString()];
 
             HttpRequestWebFileManCGI fileManCgi = new HttpRequestWebFileManCGI();
             destinationPath = Uri.EscapeDataString(destinationPath);
@@ -111,7 +111,7 @@ namespace QtsHttp.FileStation.Request
                 strHostName = string.Format(strHostName, "https://", HostName, PortNum);
 
                 strURL = fileManCgi.POST_UPLOAD_FILE;
-                strURL = string.Format(strURL, strHostName, fileManCgi.FS_REQUEST_CGI, strAuth, destinationPath, ow);
+                strURL = string.Format(strURL, strHostName, fileManCgi.FS_REQUEST_CGI, strAuth, destinationPath, nOverwriteFlag);
             }
             else
             {
@@ -119,7 +119,7 @@ namespace QtsHttp.FileStation.Request
                 strHostName = string.Format(strHostName, "http://", HostName, PortNum);
 
                 strURL = fileManCgi.POST_UPLOAD_FILE;
-                strURL = string.Format(strURL, strHostName, fileManCgi.FS_REQUEST_CGI, strAuth, destinationPath, ow);
+                strURL = string.Format(strURL, strHostName, fileManCgi.FS_REQUEST_CGI, strAuth, destinationPath, nOverwriteFlag);
             }
 
             {                
@@ -192,8 +192,8 @@ namespace QtsHttp.FileStation.Request
             if (RequestParam.ContainsKey(RequestCommand.destpath.ToString())) destinationPath = RequestParam[RequestCommand.destpath.ToString()];
             if (RequestParam.ContainsKey(RequestCommand.destfilename.ToString())) destinationFileName = RequestParam[RequestCommand.destfilename.ToString()];
             if (RequestParam.ContainsKey("uploadfilepath")) srcFilePath = RequestParam["uploadfilepath"];
-            ulong ow = 0;
-            if (RequestParam1.ContainsKey(RequestCommand.overwrite.ToString())) ow = RequestParam1[RequestCommand.overwrite.ToString()];
+            ulong nOverwriteFlag = 0;
+            if (RequestParam1.ContainsKey(RequestCommand.overwrite.ToString())) nOverwriteFlag = RequestParam1[RequestCommand.overwrite.ToString()];
 
             long fileStreamSize = UploadStream.Length;
 
@@ -205,7 +205,7 @@ namespace QtsHttp.FileStation.Request
                 strHostName = string.Format(strHostName, "https://", HostName,PortNum);
 
                 strURL = fileManCgi.POST_UPLOAD_FILE;
-                strURL = string.Format(strURL, strHostName, fileManCgi.FS_REQUEST_CGI, strAuth, destinationPath, ow);
+                strURL = string.Format(strURL, strHostName, fileManCgi.FS_REQUEST_CGI, strAuth, destinationPath, nOverwriteFlag);
             }
             else
             {
@@ -213,7 +213,7 @@ namespace QtsHttp.FileStation.Request
                 strHostName = string.Format(strHostName, "http://", HostName, PortNum);
 
                 strURL = fileManCgi.POST_UPLOAD_FILE;
-                strURL = string.Format(strURL, strHostName, fileManCgi.FS_REQUEST_CGI, strAuth, destinationPath, ow);
+                strURL = string.Format(strURL, strHostName, fileManCgi.FS_REQUEST_CGI, strAuth, destinationPath, nOverwriteFlag);
             }
 
             Stream returenResponse = await QtsWebSocket.SendHttpRequestForUploadAsync("POST", strURL, UploadStream, destinationFileName, 0);
