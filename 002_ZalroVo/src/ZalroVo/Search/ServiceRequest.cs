@@ -152,19 +152,19 @@ namespace ZalroVo.Search
             ckCmdPacket[7] = 'l';
 
             Byte[] packetBytes = new Byte[16];
-            int buf_num = 0;
+            int packetPos = 0;
             int num = 0;
             string hexText = string.Empty;
 
             foreach (char b in ckCmdPacket)
             {
                 if (b == '\0')
-                    packetBytes[buf_num++] = 0;
+                    packetBytes[packetPos++] = 0;
                 else
                 {
                     num = Convert.ToInt32(b);
                     hexText = string.Format("{0:X}", num);
-                    packetBytes[buf_num++] = (byte)Convert.ToInt32(hexText, 16);
+                    packetBytes[packetPos++] = (byte)Convert.ToInt32(hexText, 16);
                 }
             } // foreach()
 
@@ -174,10 +174,10 @@ namespace ZalroVo.Search
             buf.Result = 0;
             buf.pad = 0;
 
-            this.ConvertUshortToByteHex(ref packetBytes, ref buf_num, buf.SeqNum);
-            this.ConvertUshortToByteHex(ref packetBytes, ref buf_num, buf.Cmd);
-            this.ConvertUshortToByteHex(ref packetBytes, ref buf_num, buf.Result);
-            this.ConvertUshortToByteHex(ref packetBytes, ref buf_num, buf.pad);
+            this.ConvertUshortToByteHex(ref packetBytes, ref packetPos, buf.SeqNum);
+            this.ConvertUshortToByteHex(ref packetBytes, ref packetPos, buf.Cmd);
+            this.ConvertUshortToByteHex(ref packetBytes, ref packetPos, buf.Result);
+            this.ConvertUshortToByteHex(ref packetBytes, ref packetPos, buf.pad);
 
             this.socket.MessageReceived += this.SocketOnMessageReceived;
 
