@@ -18,7 +18,7 @@ using QtsHttp.TransBridge;
 namespace QtsHttp.FileStation.Request
 {
     /// <summary>
-    /// What the Web File Manager subroutines (Request.cs) send their requests through: the connection and
+    /// What the Web File Manager subroutines (FSRequest.WebFileManSubroutines.cs) send their requests through: the connection and
     /// session of this request (theArpcHttp), the parameters the caller handed in (theFSCmdStorage) and the
     /// handling of the NAS's answer.
     /// </summary>
@@ -270,7 +270,7 @@ namespace QtsHttp.FileStation.Request
                 switch (owner.lOperation)
                 {
                     case QTSHTTPOperationFS.CompressFiles:
-                        // Request.cs asks once for each source_fileN, so the entries of the list come in turn
+                        // FSRequest.WebFileManSubroutines.cs asks once for each source_fileN, so the entries of the list come in turn
                         string[] names = CompressFileNames();
                         return names.Length == 0 ? "" : names[compressNameCursor++ % names.Length];
                     case QTSHTTPOperationFS.ListContentsExtractedFile:
